@@ -1,0 +1,7 @@
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement
+.Save.JsToSh
+{
+    public class JsToShSetGcxx: YsToJs.JsSetGcxx
+    {
+    }
+}

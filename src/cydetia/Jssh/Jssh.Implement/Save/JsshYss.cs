@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
+using Alvorio.ZaoJia.NetCore.Common.Py;
+using Alvorio.ZaoJia.NetCore.CommonAPI.ViewFunctions;
+using Alvorio.ZaoJia.NetCore.CommonAPI.Xlxx;
+using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions.Sheet;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface.Yss;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.ResxLocal;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.XlxxMatch;
+using Alvorio.ZaoJia.NetCore.StandardFunctions;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.CalFunctions;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.Container;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.Help;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Extension;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
+using Alvorio.ZaoJia.NetCore.WPF.EpFrame.CommonFunctions;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
+using Alvorio.ZaoJia.NetCore.WPF.PrintModel.ModuleInterface.IUI;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.XyfqJs;
+using MonitoredUndo;
+using static Alvorio.NetCore.Factory.GlobalData;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save;
+
+[ServiceImplAttr(typeof(IYss), "jssh", true)]
+public partial class JsshYss : YssService, IJsshYss, IYsExtension, IMethodCallbackRefresh
+{
+    protected IJsshRcjViewHelpers JsshRcjViewHelpers => GetViewHelpers<IJsshRcjViewHelpers>();
+
+    public bool GetZhysIsHtn(ZaoJia_GC_Zhys zaoJia_GC_Zhys)
+    {
+        return zaoJia_GC_Zhys.GetJsExpand().IsHtn;
+    }
+
+    public virtual bool GetCurGcIsHtn(ZaoJia_GcBase curGc)
+    {
+        return curGc.IsHt() && !curGc.IsYsSh();
+    }
+
+    /// <summary>
+    /// 获取是否存在合同暂估、按实结算
+    /// </summary>
+    public bool GetZhysExistHtn(ZaoJia_GcBase curGc, List<int> lstSelYss)
+    {
+        var selYss = YssFunctions_STD.GetInstance().GetYssItems(curGc.GcGuid)
+            .Where(o => lstSelYss.Contains(o.Ysid))
+            .ToList();
+        foreach (ZaoJia_GC_Zhys zaoJia_GC_Zhys in selYss.Descendants(true))
+        {
+            if (GetZhysIsHtn(zaoJia_GC_Zhys) is true)
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    public void EditHtwDezc(EditEndedArgs args, bool IsReSetRcjBh, bool IsEditBh, bool IsMatchHsXxj)
+    {
+        object[] objArr;
+        if (!args.GetCurrentItem(out objArr))
+        {
+            return;
+        }
+
+        ZaoJia_GC_Dezc zaoJia_GC_Dezc = objArr[0] as ZaoJia_GC_Dezc;
+        ZaoJia_Rcj zaoJia_Rcj = objArr[1] as ZaoJia_Rcj;
+        int rcjId = zaoJia_GC_Dezc.RcjId;
+        var num = false;
+        List<ZaoJia_GC_Dezc> zaoJia_GC_Dezcs = new List<ZaoJia_GC_Dezc>();
+        var flag = true;
+        if (!args.GcFunc.Gc.IsTb())
+        {
+            if (!args.GcFunc.Dezc.IsTbXgDezc(args.PropertyName) && !RcjViewCommonFunctions.GetInstance().IsZbcl(zaoJia_Rcj) &&
+                !zaoJia_Rcj.IsCetz)
+            {
+                flag = false;
+            }
+            else
+            {
+                flag = true;
+            }
+        }
+        else if (!args.GcFunc.Dezc.IsTbXgDezc(args.PropertyName))
+        {
+            flag = false;
+        }
+        else
+        {
+            flag = true;
+        }
+
+        if (!"RcjLbMx".Equals(args.PropertyName) && !"Xxj".Equals(args.PropertyName))
+        {
+            flag = false;
+        }
+
+        if (!flag)
+        {
+            zaoJia_GC_Dezcs = new List<ZaoJia_GC_Dezc>
+            {
+                zaoJia_GC_Dezc
+            };
+        }
+        else
+        {
+            if ("RcjLbMx".Equals(args.PropertyName))
+            {
+                List<ZaoJia_GC_Dezc> dezc = GetEditList(args.GcFunc, zaoJia_GC_Dezc);
+                List<ZaoJia_GC_Dezc> zaoJiaGcDezcs = new List<ZaoJia_GC_Dezc>();
+                List<ZaoJia_GC_Dezc> zaoJiaGcDezcs1 = new List<ZaoJia_GC_Dezc>();
+                if (dezc != null)
+                {
+                    foreach (ZaoJia_GC_Dezc zaoJiaGcDezc in dezc)
+                    {
+                        if (zaoJiaGcDezc.Parent == null)
+                        {
+                            zaoJiaGcDezcs.Add(zaoJiaGcDezc);
+                        }
+                        else
+                        {
+                            zaoJiaGcDezcs1.Add(zaoJiaGcDezc);
+                        }
+                    }
+                }
+
+                var zaoJiaGcDezcs2 = zaoJiaGcDezcs.Union(args.GcFunc.Rcj.FilterDezc(zaoJiaGcDezcs1,
+                    (ZaoJia_GC_Dezc o) => (o.Parent as ZaoJia_GC_Dezc)?.RcjId ?? -100,
+                    rcj => rcj.PbLb == 6));
+                zaoJia_GC_Dezcs = zaoJiaGcDezcs2?.ToList();
+                if (zaoJia_GC_Dezcs == null)
+                {
+                    zaoJia_GC_Dezcs = new List<ZaoJia_GC_Dezc>();
+                }
+
+                if (dezc?.Count != zaoJia_GC_Dezcs?.Count)
+                {
+                    num = true;
+                }
+            }
+            else
+            {
+                zaoJia_GC_Dezcs = GetEditList(args.GcFunc, zaoJia_GC_Dezc);
+            }
+
+            var zaoJiaGcDezcs3 = new List<ZaoJia_GC_Dezc>();
+            foreach (ZaoJia_GC_Dezc zaoJiaGcDezc1 in zaoJia_GC_Dezcs)
+            {
+                if (!args.GcFunc.Zhys.GetZhys(zaoJiaGcDezc1.Ysid).GetJsExpand().IsHtn)
+                {
+                    zaoJiaGcDezcs3.Add(zaoJiaGcDezc1);
+                }
+            }
+
+            if (zaoJia_GC_Dezcs.Count != zaoJiaGcDezcs3.Count)
+            {
+                IsReSetRcjBh = true;
+            }
+
+            zaoJia_GC_Dezcs = zaoJiaGcDezcs3;
+        }
+
+        if ("Xxj".Equals(args.PropertyName))
+        {
+            args.GcFunc.Project.YgzXxjCalTz(zaoJia_Rcj);
+        }
+
+        JsshRcjViewHelpers.EditDezcRcj(args);
+        foreach (ZaoJia_GC_Dezc zaoJiaGcDezc2 in zaoJia_GC_Dezcs)
+        {
+            zaoJiaGcDezc2.RcjId = 0;
+        }
+
+        foreach (RcjJsCommon zaoJiaRcjSjfx in zaoJia_Rcj.GetJsCommon().DwgcRcjDictionary.Values)
+        {
+            zaoJiaRcjSjfx.IsUse = false;
+        }
+
+        if (zaoJia_Rcj.GetJsCommon().DwgcRcjDictionary.TryGetValue(args.GcFunc.Gc.GId, out RcjJsCommon value))
+        {
+            value.IsUse = true;
+        }
+
+        zaoJia_Rcj = args.GcFunc.Rcj.InsertCloneRcjIntoList(zaoJia_Rcj, IsReSetRcjBh, IsEditBh,
+            IsMatchHsXxj, args.GcFunc.Gc, null, true);
+        if (num)
+        {
+            ZaoJia_Rcj zaoJiaRcj = args.GcFunc.Rcj.SetNewRcjBh(zaoJia_Rcj, true);
+            if (zaoJiaRcj != null && zaoJia_Rcj != zaoJiaRcj)
+            {
+                zaoJia_Rcj = zaoJiaRcj;
+            }
+        }
+
+        zaoJia_GC_Dezc.RcjId = rcjId;
+        foreach (ZaoJia_GC_Dezc zaoJiaGcDezc3 in zaoJia_GC_Dezcs)
+        {
+            zaoJiaGcDezc3.RcjId = zaoJia_Rcj.Id;
+            args.GcFunc.OnChanging(zaoJiaGcDezc3, "RcjId", rcjId, zaoJia_Rcj.Id);
+        }
+    }
+
+    protected List<ZaoJia_GC_Dezc> GetEditList(IGcFunctions_STD gcFunc, ZaoJia_GC_Dezc dezc)
+    {
+        return gcFunc.Dezc.GcData().Where(o => dezc.RcjId == o.RcjId).ToList();
+    }
+
+    public void SetRcjHtsl(List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> tuples)
+    {
+        foreach (Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> tuple in tuples)
+        {
+            tuple.Item1.Sl_De = 0m;
+        }
+    }
+
+    protected override bool CanEditFromLb(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys curZhys, string boundPropName)
+    {
+        return (!curGc.IsHt() || curGc.IsYsSh()) && base.CanEditFromLb(curGc, curZhys, boundPropName);
+    }
+
+    [MethodCallbackRefresh]
+    public virtual void EditFqGclMxFqResult(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys curZhys,
+        ZhysFqGclJsCommon selFqGclMx, object oldCellValueParam, object newCellValueParam)
+    {
+        ZhysJsCommon zhysJsCommon = curZhys.GetJsshCommon(curGc);
+        decimal oldSl = zhysJsCommon.Sl;
+        decimal oldCysl = zhysJsCommon.Cysl;
+        string oldJss = zhysJsCommon.Jss;
+        string selZhysPerFix = curZhys.GetJsshPropertyName(curGc) + ".";
+        using (new UndoBatch(curGc, "修改分期工程量明细", UndoRedoCallBack))
+        {
+            zhysJsCommon.Sl = zhysJsCommon.LstFqGcl.Sum(o => o.FqResult);
+            this.EditJsSl(curGc, curZhys, "Sl", oldSl, zhysJsCommon.Sl, null, selFqGclMx.Fq);
+            ChangeFactory.OnChanging(curGc, curZhys, $"{selZhysPerFix}Sl", oldSl, zhysJsCommon.Sl);
+            ChangeFactory.OnChanging(curGc, curZhys, $"{selZhysPerFix}Cysl", oldCysl, zhysJsCommon.Cysl);
+            ChangeFactory.OnChanging(curGc, curZhys, $"{selZhysPerFix}Jss", oldJss, zhysJsCommon.Jss);
+            if (zhysJsCommon.Sl != 0)
+            {
+                decimal totalFqBl = 0m;
+                decimal sum = zhysJsCommon.LstFqGcl.Sum(o => o.FqResult);
+                for (var i = 0; i < zhysJsCommon.LstFqGcl.Count; i++)
+                {
+                    var item = zhysJsCommon.LstFqGcl[i];
+                    if (i != zhysJsCommon.LstFqGcl.Count - 1)
+                    {
+                        var oldFqBl = item.FqBl;
+                        item.FqBl = MathExtension.Round(item.FqResult / (sum == 0 ? 1 : sum), 4) * 100;
+                        item.FqBl = MathExtension.RoundWithoutEndZero(item.FqBl);
+                        ChangeFactory.OnChanging(curGc, curZhys,
+                            curZhys.GetJsshFqPropertyName(curGc, item, "FqBl"), oldFqBl,
+                            item.FqBl);
+                        totalFqBl += item.FqBl;
+                    }
+                    else
+                    {
+                        var oldFqBl = item.FqBl;
+                        item.FqBl = 100 - totalFqBl;
+                        ChangeFactory.OnChanging(curGc, curZhys,
+                            curZhys.GetJsshFqPropertyName(curGc, item, "FqBl"), oldFqBl,
+                            item.FqBl);
+                    }
+                }
+            }
+
+            ChangeFactory.OnChanging(curGc, curZhys, curZhys.GetJsshFqPropertyName(curGc, selFqGclMx, "FqResult"),
+                oldCellValueParam, newCellValueParam);
+            GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalAll(curGc.GcGuid, EnumCal.Zhys, false);
+        }
+    }
+
+    /// <summary>
+    /// 修改工程量明细占挂账比例
+    /// </summary>
+    [MethodCallbackRefresh]
+    public virtual void EditFqGclMxFqBl(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys,
+        ZhysFqGclJsCommon zhysFqGclJsCommon, decimal oldCellValue, decimal newCellValueParam, int fqNum)
+    {
+        using (new UndoBatch(curGc, "修改分期工程量明细", UndoRedoCallBack))
+        {
+            UpdateOtherNodeFqBl(curGc, selZhys, zhysFqGclJsCommon, oldCellValue, fqNum);
+            //修改每期结算量
+            this.UpdateFqResultByFqBl(curGc, selZhys);
+            ChangeFactory.OnChanging(curGc, selZhys,
+                selZhys.GetJsshFqPropertyName(curGc, zhysFqGclJsCommon, "FqBl"), oldCellValue,
+                newCellValueParam);
+            ResetSpecialQdFqSl(curGc, selZhys);
+            GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalAll(curGc.GcGuid, EnumCal.Zhys, false);
+        }
+    }
+
+    /// <summary>
+    /// 更新其他节点的分期比例
+    /// 只针对修改工程量明细分期比例
+    /// </summary>
+    private void UpdateOtherNodeFqBl(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, ZhysFqGclJsCommon zhysFqGclJsCommon,
+        decimal oldCellValue, int fqNum)
+    {
+        ZhysJsCommon zhysJsCommon = selZhys.GetJsshCommon(curGc);
+        zhysFqGclJsCommon.FqBl = MathExtension.Round(zhysFqGclJsCommon.FqBl, 2);
+        decimal cz = zhysFqGclJsCommon.FqBl - oldCellValue;
+        if (zhysJsCommon.LstFqGcl.Count <= 1)
+        {
+            return;
+        }
+
+        if (zhysJsCommon.LstFqGcl.Count < fqNum)
+        {
+            return;
+        }
+
+        ZhysFqGclJsCommon info = zhysJsCommon.LstFqGcl[fqNum - 1];
+        if (info.FqBl >= cz)
+        {
+            var oldFqBl = info.FqBl;
+            info.FqBl = MathExtension.Round(info.FqBl - cz, 2);
+            info.FqBl = MathExtension.RoundWithoutEndZero(info.FqBl);
+            cz = 0;
+            ChangeFactory.OnChanging(curGc, selZhys, selZhys.GetJsshFqPropertyName(curGc, info, "FqBl"), oldFqBl,
+                info.FqBl);
+        }
+        else
+        {
+            cz -= info.FqBl;
+            var oldFqBl = info.FqBl;
+            info.FqBl = 0;
+            ChangeFactory.OnChanging(curGc, selZhys, selZhys.GetJsshFqPropertyName(curGc, info, "FqBl"), oldFqBl,
+                info.FqBl);
+        }
+
+        if (cz > 0)
+        {
+            //优先调整从选中项后的分期行占比
+            for (int index = fqNum - 1; index < zhysJsCommon.LstFqGcl.Count; index++)
+            {
+                var item = zhysJsCommon.LstFqGcl[index];
+                if (item != info && item != zhysFqGclJsCommon)
+                {
+                    if (cz == 0)
+                    {
+                        break;
+                    }
+
+                    DealOtherFqBl(curGc, selZhys, item, ref cz);
+                }
+            }
+
+            for (var index = 0; index < fqNum - 1; index++)
+            {
+                var item = zhysJsCommon.LstFqGcl[index];
+                if (item != info && item != zhysFqGclJsCommon)
+                {
+                    if (cz == 0)
+                    {
+                        break;
+                    }
+
+                    DealOtherFqBl(curGc, selZhys, item, ref cz);
+                }
+            }
+        }
+    }
+
+    private void DealOtherFqBl(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, ZhysFqGclJsCommon item, ref decimal cz)
+    {
+        if (item.FqBl >= cz)
+        {
+            var oldFqBl = item.FqBl;
+            item.FqBl = MathExtension.Round(item.FqBl - cz, 2);
+            item.FqBl = MathExtension.RoundWithoutEndZero(item.FqBl);
+            ChangeFactory.OnChanging(curGc, selZhys, selZhys.GetJsshFqPropertyName(curGc, item, "FqBl"), oldFqBl,
+                item.FqBl);
+            cz = 0;
+        }
+        else
+        {
+            cz -= item.FqBl;
+            var oldFqBl = item.FqBl;
+            item.FqBl = 0;
+            ChangeFactory.OnChanging(curGc, selZhys, selZhys.GetJsshFqPropertyName(curGc, item, "FqBl"), oldFqBl,
+                item.FqBl);
+        }
+    }
+}
