@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Classs.SysHelprtAndModels.Extensions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;

@@ -1,0 +1,15 @@
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options
+{
+    /// <summary>What an audit project records of its conversions.</summary>
+    public class ShProjectOptions
+    {
+        /// <summary>Audit rounds (多级审核): one for a first audit.</summary>
+        public SaveAsDjShOptions SaveAsDjSh { get; set; } = new SaveAsDjShOptions();
+    }
+
+    public class SaveAsDjShOptions
+    {
+        /// <summary>The number of audit rounds so far.</summary>
+        public int Count { get; set; } = 1;
+    }
+}

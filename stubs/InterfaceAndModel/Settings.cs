@@ -1,0 +1,70 @@
+// Stand-ins for the host platform's settings (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings) that the module's configuration fills.
+using System.Collections.Generic;
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
+{
+    public enum EnumUI { Ys, Jssh, Yssh }
+
+    public class GlobalSettings
+    {
+        public SoftInfo SoftInfo { get; } = new SoftInfo();
+        public UISettings UI { get; } = new UISettings();
+    }
+
+    public class SoftInfo
+    {
+        public BasicInfoExpand BasicInfoExpand { get; } = new BasicInfoExpand();
+    }
+
+    public class BasicInfoExpand : Dictionary<string, string>
+    {
+        public void AppendSoftInfo(string name, string value) => this[name] = value;
+    }
+
+    public class UISettings
+    {
+        /// <summary>Hidden columns: UI name → grid name → column names.</summary>
+        public Dictionary<string, Dictionary<string, List<string>>> HiddenCols { get; } = new Dictionary<string, Dictionary<string, List<string>>>();
+    }
+
+    /// <summary>The module's share of the settings.</summary>
+    public class GlobalZaoJia_Expand
+    {
+        public static GlobalZaoJia_Expand gSet { get; set; } = new GlobalZaoJia_Expand();
+
+        public ExpandUI UI { get; } = new ExpandUI();
+        public List<JjcxColumns> JjcxColumnsList { get; set; } = new List<JjcxColumns>();
+    }
+
+    public class ExpandUI
+    {
+        public Dictionary<string, List<GcxxItem>> DicGcxxItem_UI_Js { get; } = new Dictionary<string, List<GcxxItem>>();
+        public Dictionary<string, List<GcxxItem>> DicGcxxItem_UI_Jssh { get; } = new Dictionary<string, List<GcxxItem>>();
+        public Dictionary<string, List<GcxxItem>> DicGcxxItem_UI_Yssh { get; } = new Dictionary<string, List<GcxxItem>>();
+    }
+
+    public class GcxxItem
+    {
+        public string PropertyName { get; set; }
+        public string DisPlayName { get; set; }
+        public string Description { get; set; }
+        public bool ReadOnly { get; set; }
+    }
+
+    public class JjcxColumns
+    {
+        public string Mc { get; set; }
+        public string Bm { get; set; }
+        public bool IsFltz { get; set; }
+    }
+
+    public class DwhzFlag
+    {
+        public string Name { get; set; }
+        public bool Dwhz { get; set; }
+        public bool Gfsj { get; set; }
+        public string Markup { get; set; }
+        public string Hzzd { get; set; }
+        public bool DefaultItem { get; set; }
+    }
+}

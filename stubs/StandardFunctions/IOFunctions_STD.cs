@@ -1,0 +1,81 @@
+// Stand-in for the host platform's file IO (Alvorio.ZaoJia.NetCore.StandardFunctions): projects are JSON files here,
+// {"Project": {...}, "Gcs": [...]}, so that inputs can be written by hand; column settings are read from XML.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Alvorio.NetCore.Factory.Helpers;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Newtonsoft.Json;
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions
+{
+    public class IOFunctions_STD
+    {
+        private static readonly IOFunctions_STD Instance = new IOFunctions_STD();
+
+        public static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.Auto,
+            Formatting = Formatting.Indented,
+        };
+
+        public static IOFunctions_STD GetInstance() => Instance;
+
+        private class ProjectFile
+        {
+            public ZaoJia_Project Project { get; set; }
+            public List<ZaoJia_GcBase> Gcs { get; set; } = new List<ZaoJia_GcBase>();
+        }
+
+        /// <summary>Opens a project file; returns the guids of the projects read.</summary>
+        public List<string> ReadFile(string path, out bool isOpened, out bool isNeedPassword)
+        {
+            isNeedPassword = false;
+            var file = JsonConvert.DeserializeObject<ProjectFile>(File.ReadAllText(path), JsonSettings);
+            ZaoJia_Project project = file.Project;
+            isOpened = GlobalZaoJia.ZaoJiaData.ContainsKey(project.GcGuid);
+            project.FilePath = project.CachePath = Path.GetFullPath(path);
+            var data = new GlobalZaoJia();
+            data.LstXmTree.Add(project);
+            data.LstXmTree.AddRange(file.Gcs);
+            foreach (ZaoJia_GcBase gc in data.LstXmTree)
+            {
+                gc.ProjectGcGuid = project.GcGuid;
+            }
+            GlobalZaoJia.ZaoJiaData[project.GcGuid] = data;
+            return new List<string> { project.GcGuid };
+        }
+
+        /// <summary>Writes an open project to a file.</summary>
+        public bool SaveFile(string gcGuid, string path, bool isSaveAs)
+        {
+            GlobalZaoJia data = GlobalZaoJia.ZaoJiaData[gcGuid];
+            var file = new ProjectFile { Project = data.Project, Gcs = data.LstXmTree.Skip(1).ToList() };
+            File.WriteAllText(path, JsonConvert.SerializeObject(file, JsonSettings));
+            if (!isSaveAs) data.Project.FilePath = path;
+            return true;
+        }
+
+        /// <summary>Reads the hidden columns of the named grids from the node <paramref name="nodeName"/>: one element a grid,
+        /// one Col child a hidden column. The base file sets every grid; a later file replaces the grids it names.</summary>
+        public void ReadColSet(XmlHelper xmlHelper, string nodeName, string uiName, string[] gridNames, bool isBase)
+        {
+            var settings = GlobalZaoJia.gSet.UI.HiddenCols;
+            if (!settings.TryGetValue(uiName, out var grids) || isBase)
+            {
+                settings[uiName] = grids = new Dictionary<string, List<string>>();
+            }
+            XElement node = xmlHelper.XElement(nodeName);
+            foreach (string grid in gridNames)
+            {
+                XElement gridNode = node?.Element(grid);
+                if (gridNode != null || isBase)
+                {
+                    grids[grid] = gridNode?.Elements("Col").Select(c => c.Attribute("Name").Value).ToList() ?? new List<string>();
+                }
+            }
+        }
+    }
+}
