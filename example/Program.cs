@@ -37,8 +37,10 @@ namespace Jssh.Example
                     var ex = GlobalZaoJia_Expand.gSet.UI;
                     Console.WriteLine($"gcxx Js {ex.DicGcxxItem_UI_Js.Count}, Jssh {ex.DicGcxxItem_UI_Jssh.Count}, Yssh {ex.DicGcxxItem_UI_Yssh.Count}");
                     return 0;
+                case "rcj":
+                    return RcjCommand.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: io <project.json> | config");
+                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc …");
                     return 2;
             }
         }

@@ -16,6 +16,16 @@ namespace Jssh.Tests
             return dir;
         }
 
+        /// <summary>A copy of one of the example's project files, in a folder of its own.</summary>
+        public static string CopyExample(string relativePath)
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "example", "projects"))) dir = Path.GetDirectoryName(dir);
+            string path = Path.Combine(NewDir(), Path.GetFileName(relativePath));
+            File.Copy(Path.Combine(dir, "example", "projects", relativePath), path);
+            return path;
+        }
+
         public static string Write(string dir, string json)
         {
             string path = Path.Combine(dir, "project.json");

@@ -1,21 +1,56 @@
-// Stand-in for the host platform's global data (Alvorio.ZaoJia.NetCore.InterfaceAndModel): the open projects and the settings.
+// Stand-in for the host platform's global data (Alvorio.ZaoJia.NetCore.InterfaceAndModel): the open projects, the settings,
+// and the views' refresh queue (recorded here, since no view runs).
 using System.Collections.Generic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.InfoExtension;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings;
 using Newtonsoft.Json;
 
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 {
-    /// <summary>One open project: its tree (the project itself first). Also the holder of the host's global settings.</summary>
+    /// <summary>One open project: its tree (the project itself first) and its nodes' information rows.
+    /// Also the holder of the host's global settings.</summary>
     public class GlobalZaoJia
     {
         public static Dictionary<string, GlobalZaoJia> ZaoJiaData { get; } = new Dictionary<string, GlobalZaoJia>();
 
         public static GlobalSettings gSet { get; set; } = new GlobalSettings();
 
+        /// <summary>The refresh requests sent to the views: (project, node, what changed).</summary>
+        public static List<(string ProjectGuid, string GcGuid, DataEventArgs Args)> DoneData { get; } = new List<(string, string, DataEventArgs)>();
+
+        public static void AddDoneData(string projectGuid, string gcGuid, DataEventArgs args) => DoneData.Add((projectGuid, gcGuid, args));
+
         public List<ZaoJia_GcBase> LstXmTree { get; set; } = new List<ZaoJia_GcBase>();
+
+        /// <summary>Information rows per node GcGuid, by group.</summary>
+        public Dictionary<string, Dictionary<string, ListEx<InfoProperty>>> DicInfo { get; set; } = new Dictionary<string, Dictionary<string, ListEx<InfoProperty>>>();
 
         [JsonIgnore]
         public ZaoJia_Project Project => (ZaoJia_Project)LstXmTree[0];
+    }
+
+    /// <summary>The host's calculation engine for one project.</summary>
+    public interface ICalculate
+    {
+        GlobalZaoJia zaoJiaData { get; set; }
+        void SetProjectData(string projectGuid);
+        bool CalXm(EnumCal ecal = EnumCal.CalXm);
+        bool CalAll(string gcGuid, EnumCal ecal = EnumCal.CalXm, bool needCheck = false);
+        bool CalAll(string gcGuid, ZaoJia_GC_Zhys zhys);
+        bool CalAll<T>(string gcGuid, List<T> lstZhys) where T : ZaoJia_GC_Zhys;
+        void CheckFbfxZhhj(string gcGuid, bool needCheck);
+        void YgzTzCalXxj(ZaoJia_Rcj rcj, ZaoJia_GcBase gc = null);
+        void YgzXxjCalTz(ZaoJia_Rcj rcj, ZaoJia_GcBase gc = null);
+        void ClearDwgcCache(string gcGuid);
+        void CalForUpdate(ZaoJia_GcBase dwgc);
+        void CalQdZhdj(string gcGuid, ZaoJia_GC_Zhys qd, EnumCal ecal = EnumCal.CalXm);
+        void SetRcjRef(string gcGuid);
+        void CalDwgcFy(string gcGuid);
+        void SumXmTree();
+        void CalZjcs(string gcGuid);
+        bool CalDwhzDetail(string gcGuid);
+        void CalRcjHz(string gcGuid, ZaoJia_GcBase gc);
+        object GetCalcCacheToMudle(string gcGuid);
     }
 }

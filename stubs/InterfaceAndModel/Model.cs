@@ -1,9 +1,46 @@
-// Stand-ins for the host platform's data model (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model): the project tree.
+// Stand-ins for the host platform's data model (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model): the project tree,
+// each node's tables (GcData) and information rows, the model rows, and small host helpers around them.
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.InfoExtension;
+using Alvorio.ZaoJia.NetCore.StandardFunctions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 {
+    public class ListEx<T> : List<T>
+    {
+        public ListEx() { }
+
+        public ListEx(IEnumerable<T> items) : base(items) { }
+    }
+
+    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb }
+
+    /// <summary>The node kinds (ZaoJia_GcBase.Lb) that the rcj views tell apart.</summary>
+    public enum EnumHierarchy : byte { UNIT = 1, SH_PROJ = 2, JS = 3, SH_UNIT_COMP = 3 }
+
+    public enum EvDataChangingMode { RefreshRcj, CancelTc, IsRefrehRcj, IsRefrehFq, RcjWkLdFt, DoingEdits }
+
+    /// <summary>What changed, for the views to refresh.</summary>
+    public class DataEventArgs : EventArgs
+    {
+        public DataEventArgs(object data, EvDataChangingMode mode)
+        {
+            Data = data; Mode = mode;
+        }
+
+        public object Data { get; }
+        public EvDataChangingMode Mode { get; }
+    }
+
+    /// <summary>The expand data that a module hangs on a project rcj.</summary>
+    public interface IXmRcjExpand { }
+
     /// <summary>Extra data that modules hang on a row, by key.</summary>
     public class ExpandModel : Dictionary<string, object>
     {
@@ -12,18 +49,85 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public T Get<T>() => Values.OfType<T>().FirstOrDefault();
     }
 
-    /// <summary>A node of the project tree: Lb 1 the project, 2 a single project (单项), 3 a unit project (单位).</summary>
+    /// <summary>A node of the project tree: Lb 1 the project, 2 a single project (单项), 3 a unit project (单位).
+    /// GcState 0 budget, 1 settlement, 2 audit.</summary>
     public class ZaoJia_GcBase
     {
+        /// <summary>The row class of each table kind.</summary>
+        public static readonly Dictionary<EpDataType, Type> RowTypes = new Dictionary<EpDataType, Type>
+        {
+            [EpDataType.RCJ] = typeof(ZaoJia_Rcj),
+            [EpDataType.GC_XMRCJ_DATA] = typeof(ZaoJia_Rcj),
+        };
+
         public string GcGuid { get; set; }
         public string ProjectGcGuid { get; set; }
-        public int GId { get; set; }
-        public int ParentGId { get; set; }
+        public string GId { get; set; }
+        public string ParentGId { get; set; }
         public byte Lb { get; set; }
         public string Mc { get; set; }
         public byte GcState { get; set; }
         public bool IsCached { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+
+        [JsonConverter(typeof(GcDataConverter))]
+        public Dictionary<EpDataType, IList> Datas { get; set; } = new Dictionary<EpDataType, IList>();
+
+        /// <summary>One of the node's tables, created empty on first use.</summary>
+        public object GcData(EpDataType type, bool isLoad = true)
+        {
+            if (!Datas.TryGetValue(type, out IList list))
+            {
+                Datas[type] = list = (IList)Activator.CreateInstance(typeof(ListEx<>).MakeGenericType(RowTypes[type]));
+            }
+            return list;
+        }
+
+        [JsonIgnore]
+        public ZaoJia_Project Xm => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].Project;
+
+        public ZaoJia_Project GetProject() => Xm;
+
+        /// <summary>The project's rcj (项目人材机), kept on the project node.</summary>
+        public ListEx<ZaoJia_Rcj> GetXmRcjList() => (ListEx<ZaoJia_Rcj>)Xm.GcData(EpDataType.GC_XMRCJ_DATA);
+
+        /// <summary>The project's tax mode (计税方式).</summary>
+        public string GetJsfs() => Xm.GetValue("XMGK", "JSFS");
+
+        /// <summary>A precision setting of the project (decimal places), 2 when unset.</summary>
+        public int GetPrecision(string name) => int.TryParse(Xm.GetValue("JD", name), out int p) ? p : 2;
+
+        private Dictionary<string, ListEx<InfoProperty>> Info
+        {
+            get
+            {
+                var dicInfo = GlobalZaoJia.ZaoJiaData[ProjectGcGuid].DicInfo;
+                if (!dicInfo.TryGetValue(GcGuid, out var info)) dicInfo[GcGuid] = info = new Dictionary<string, ListEx<InfoProperty>>();
+                return info;
+            }
+        }
+
+        private InfoProperty FindInfo(string key, string bm)
+            => Info.TryGetValue(key, out var rows) ? rows.FirstOrDefault(o => o.Bm == bm) : null;
+
+        public string GetValue(string key, string bm) => FindInfo(key, bm)?.Value;
+
+        /// <summary>Sets an information row; false when the node has no such row.</summary>
+        public bool SetValue(string key, string bm, string value)
+        {
+            InfoProperty row = FindInfo(key, bm);
+            if (row == null) return false;
+            row.Value = value;
+            return true;
+        }
+
+        /// <summary>Adds an information row, or sets it when the node has it.</summary>
+        public void AddValue(string key, string bm, string value, string description)
+        {
+            if (SetValue(key, bm, value)) return;
+            if (!Info.TryGetValue(key, out var rows)) Info[key] = rows = new ListEx<InfoProperty>();
+            rows.Add(new InfoProperty { Bm = bm, Value = value, Lb = key, Mc = description });
+        }
     }
 
     /// <summary>The project: the root of its tree (Lb 1).</summary>
@@ -34,12 +138,94 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public string CreateTime { get; set; }
         public bool IsModified { get; set; }
 
+        [JsonIgnore]
+        public ICalculate Cal { get; set; }
+
         public List<ZaoJia_GcBase> GetProjectGcList() => GlobalZaoJia.ZaoJiaData[GcGuid].LstXmTree;
+    }
+
+    /// <summary>A labour, material or machine resource (人材机) of the project.</summary>
+    public class ZaoJia_Rcj
+    {
+        public int Id { get; set; }
+        public string Bh { get; set; }
+        public string Mc { get; set; }
+        public string Mc2 { get; set; }
+        public string Gg { get; set; }
+        public string Dw { get; set; }
+        /// <summary>1 labour, 2 material, 3 machine.</summary>
+        public byte RcjLb { get; set; }
+        public byte RcjLbMx { get; set; }
+        public bool IsZg { get; set; }
+        public bool IsJg { get; set; }
+        public bool IsJp { get; set; }
+        public bool IsCetz { get; set; }
+        public bool IsZstz { get; set; }
+        public bool IsChaiFen { get; set; }
+        public bool IsBcRcj { get; set; }
+        public bool IsLockDj { get; set; }
+        public string ZmColor { get; set; }
+        public decimal Xxj { get; set; }
+        public decimal HsXxj { get; set; }
+        public decimal Tzxs { get; set; }
+        public string Jgly { get; set; }
+        /// <summary>Main material flag per unit project GId.</summary>
+        public Dictionary<string, bool> DicIsZycl { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
     }
 
     public class ZaoJia_GC_Zhys
     {
         public int Id { get; set; }
         public string Mc { get; set; }
+    }
+
+    /// <summary>Reads a node's tables by kind: {"RCJ": [ {...}, ... ]}.</summary>
+    public class GcDataConverter : JsonConverter<Dictionary<EpDataType, IList>>
+    {
+        public override Dictionary<EpDataType, IList> ReadJson(JsonReader reader, Type objectType, Dictionary<EpDataType, IList> existing, bool hasExisting, JsonSerializer serializer)
+        {
+            var result = new Dictionary<EpDataType, IList>();
+            foreach (JProperty table in JObject.Load(reader).Properties())
+            {
+                var type = Enum.Parse<EpDataType>(table.Name);
+                Type listType = typeof(ListEx<>).MakeGenericType(ZaoJia_GcBase.RowTypes[type]);
+                result[type] = (IList)table.Value.ToObject(listType, serializer);
+            }
+            return result;
+        }
+
+        public override void WriteJson(JsonWriter writer, Dictionary<EpDataType, IList> value, JsonSerializer serializer)
+        {
+            writer.WriteStartObject();
+            foreach (var table in value)
+            {
+                writer.WritePropertyName(table.Key.ToString());
+                serializer.Serialize(writer, table.Value, table.Value.GetType());
+            }
+            writer.WriteEndObject();
+        }
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.InfoExtension
+{
+    /// <summary>An information row of a node (工程信息): group Lb, code Bm, value.</summary>
+    public class InfoProperty
+    {
+        public string Lb { get; set; }
+        public string Bm { get; set; }
+        public string Mc { get; set; }
+        public string Value { get; set; }
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.Model
+{
+    public static class EntityHelper
+    {
+        /// <summary>A deep copy through serialization (back references marked JsonIgnore are left unset).</summary>
+        public static T DeepCopyWithSerialize<T>(T value)
+            => (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(value, typeof(object), IOFunctions_STD.JsonSettings), typeof(object), IOFunctions_STD.JsonSettings);
     }
 }

@@ -13,7 +13,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
 
     public class SoftInfo
     {
+        public BasicInfo BasicInfo { get; } = new BasicInfo();
         public BasicInfoExpand BasicInfoExpand { get; } = new BasicInfoExpand();
+    }
+
+    public class BasicInfo
+    {
+        /// <summary>Editing a coefficient keeps the tax-excluded price and recomputes the tax-included one.</summary>
+        public bool XgClsl { get; set; }
     }
 
     public class BasicInfoExpand : Dictionary<string, string>

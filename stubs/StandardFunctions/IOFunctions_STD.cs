@@ -1,5 +1,5 @@
 // Stand-in for the host platform's file IO (Alvorio.ZaoJia.NetCore.StandardFunctions): projects are JSON files here,
-// {"Project": {...}, "Gcs": [...]}, so that inputs can be written by hand; column settings are read from XML.
+// {"Project": {...}, "Gcs": [...], "DicInfo": {...}}, so that inputs can be written by hand; column settings are read from XML.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.InfoExtension;
 using Newtonsoft.Json;
 
 namespace Alvorio.ZaoJia.NetCore.StandardFunctions
@@ -27,6 +28,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         {
             public ZaoJia_Project Project { get; set; }
             public List<ZaoJia_GcBase> Gcs { get; set; } = new List<ZaoJia_GcBase>();
+            public Dictionary<string, Dictionary<string, ListEx<InfoProperty>>> DicInfo { get; set; } = new Dictionary<string, Dictionary<string, ListEx<InfoProperty>>>();
         }
 
         /// <summary>Opens a project file; returns the guids of the projects read.</summary>
@@ -37,7 +39,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             ZaoJia_Project project = file.Project;
             isOpened = GlobalZaoJia.ZaoJiaData.ContainsKey(project.GcGuid);
             project.FilePath = project.CachePath = Path.GetFullPath(path);
-            var data = new GlobalZaoJia();
+            var data = new GlobalZaoJia { DicInfo = file.DicInfo };
             data.LstXmTree.Add(project);
             data.LstXmTree.AddRange(file.Gcs);
             foreach (ZaoJia_GcBase gc in data.LstXmTree)
@@ -52,7 +54,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public bool SaveFile(string gcGuid, string path, bool isSaveAs)
         {
             GlobalZaoJia data = GlobalZaoJia.ZaoJiaData[gcGuid];
-            var file = new ProjectFile { Project = data.Project, Gcs = data.LstXmTree.Skip(1).ToList() };
+            var file = new ProjectFile { Project = data.Project, Gcs = data.LstXmTree.Skip(1).ToList(), DicInfo = data.DicInfo };
             File.WriteAllText(path, JsonConvert.SerializeObject(file, JsonSettings));
             if (!isSaveAs) data.Project.FilePath = path;
             return true;

@@ -256,7 +256,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Rcj
 
         public List<string> ReadRcjTreeBm()
         {
-            return new XmlHelper(Path.Combine(DirHelper.DataDir, @"Config\Rcj.xml"), 0)
+            return new XmlHelper(Path.Combine(DirHelper.DataDir, "Config", "Rcj.xml"), 0)
             .XElement("JsshRcjHzTree")
             .Elements()
             .Select(o => o.Attribute("Bm")?.Value)

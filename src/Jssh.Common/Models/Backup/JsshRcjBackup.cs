@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup
+{
+    /// <summary>Copies of a project rcj's values kept by the conversions, by backup key.</summary>
+    public class JsshRcjBackup
+    {
+        public Dictionary<string, object> DataDictionary { get; set; } = new Dictionary<string, object>();
+    }
+}

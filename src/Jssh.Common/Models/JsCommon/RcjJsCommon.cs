@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using MonitoredUndo;
+using Newtonsoft.Json;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
+{
+    /// <summary>The settlement values of one project rcj in one unit project.</summary>
+    public class RcjJsCommon
+    {
+        /// <summary>调差: the rcj's price difference is adjusted.</summary>
+        public bool IsTc { get; set; }
+        /// <summary>调差 was set by a rule, not by hand.</summary>
+        public bool IsAutoTc { get; set; }
+        /// <summary>取费 setting.</summary>
+        public byte Qf { get; set; }
+        /// <summary>风险幅度范围.</summary>
+        public string Fxfdfw { get; set; }
+        /// <summary>供货方式: 1 supplied by the owner (甲供).</summary>
+        public byte Ghfs { get; set; }
+        /// <summary>甲供数量 and whether it was set by hand.</summary>
+        public decimal JgSl { get; set; }
+        public bool IsBreakJgSl { get; set; }
+        /// <summary>计取价 (tax excluded, tax included) and its price source.</summary>
+        public decimal Jqj { get; set; }
+        public decimal HsJqj { get; set; }
+        public string JqjJgly { get; set; }
+        public string Bz { get; set; }
+        public decimal Sl { get; set; }
+        /// <summary>Period (分期) prices by period number, from 1.</summary>
+        public Dictionary<int, RcjFqCommon> DicFqData { get; set; } = new Dictionary<int, RcjFqCommon>();
+
+        [JsonIgnore]
+        public ZaoJia_Rcj CurRcj { get; set; }
+
+        [JsonIgnore]
+        public XmRcjJsCommon CurXmRcjCommon { get; set; }
+
+        /// <summary>Sets the supply mode; an owner-supplied rcj that is not 暂估 leaves 调差.</summary>
+        public void SetGhfs(ZaoJia_Rcj rcj, byte ghfs)
+        {
+            Ghfs = ghfs;
+            if (ghfs == 1 && !rcj.IsZg)
+            {
+                IsTc = false;
+                IsAutoTc = false;
+            }
+        }
+
+        /// <summary>Same settlement price settings: 计取价 (and its tax-included form when asked), 调差, supply, fee and periods.</summary>
+        public bool IsEquals(RcjJsCommon other, bool isMatchHsXxj)
+            => Jqj == other.Jqj && (!isMatchHsXxj || HsJqj == other.HsJqj) && IsTc == other.IsTc && Ghfs == other.Ghfs
+               && Qf == other.Qf && Fxfdfw == other.Fxfdfw && DicFqData.Count == other.DicFqData.Count
+               && DicFqData.All(p => other.DicFqData.TryGetValue(p.Key, out var o) && p.Value.Jsj == o.Jsj && (!isMatchHsXxj || p.Value.HsJsj == o.HsJsj));
+
+        /// <summary>Opens one undo step on the unit project for a batch of rcj edits; closing it recalculates the rcj when asked.</summary>
+        public static IDisposable BeginEditRcjCommonWithUnReDo(ZaoJia_GcBase gc, string description, bool isRefresh = false,
+            Action<IEnumerable<IChange>, object> RefreshViewUndoRedoCallBack = null, EnumUndoRedoView undoView = EnumUndoRedoView.UnitProjectRcjView)
+            => new RcjEditScope(gc, new UndoBatch(gc, description, RefreshViewUndoRedoCallBack, undoView), isRefresh);
+
+        private sealed class RcjEditScope : IDisposable
+        {
+            private readonly ZaoJia_GcBase _gc;
+            private readonly UndoBatch _batch;
+            private readonly bool _isRefresh;
+
+            public RcjEditScope(ZaoJia_GcBase gc, UndoBatch batch, bool isRefresh)
+            {
+                _gc = gc; _batch = batch; _isRefresh = isRefresh;
+            }
+
+            public void Dispose()
+            {
+                _batch.Dispose();
+                if (_isRefresh)
+                {
+                    _gc.GetProject().Cal?.CalAll(_gc.GcGuid, EnumCal.RefreshRcj, false);
+                }
+            }
+        }
+    }
+
+    /// <summary>The settlement price of one period (分期).</summary>
+    public class RcjFqCommon
+    {
+        /// <summary>计算价 (tax excluded, tax included), its coefficient and price source.</summary>
+        public decimal Jsj { get; set; }
+        public decimal HsJsj { get; set; }
+        public decimal JsjTzxs { get; set; }
+        public string JsjJgly { get; set; }
+        /// <summary>基准价 and 信息价 of the period.</summary>
+        public decimal JbJ_F0 { get; set; }
+        public decimal Xxj_Ft { get; set; }
+    }
+
+    /// <summary>The settlement values of one project rcj, per unit project GId.</summary>
+    public class XmRcjJsCommon
+    {
+        public Dictionary<string, RcjJsCommon> DwgcRcjDictionary { get; set; } = new Dictionary<string, RcjJsCommon>();
+
+        [JsonIgnore]
+        public IXmRcjExpand CurRcjExpand { get; set; }
+
+        [JsonIgnore]
+        public ZaoJia_Rcj CurRcj { get; set; }
+
+        /// <summary>The values of the unit project, made from the rcj's prices when it has none.</summary>
+        public RcjJsCommon GetRcjCommon(ZaoJia_GcBase gc, bool isSs)
+        {
+            if (!DwgcRcjDictionary.TryGetValue(gc.GId, out RcjJsCommon common))
+            {
+                DwgcRcjDictionary[gc.GId] = common = CreateDwgcRcjJsCommon(gc);
+            }
+            common.CurRcj = CurRcj;
+            common.CurXmRcjCommon = this;
+            return common;
+        }
+
+        /// <summary>New unit values: 计取价 and the first period's price from the rcj's price.</summary>
+        public virtual RcjJsCommon CreateDwgcRcjJsCommon(ZaoJia_GcBase gc) => Init(new RcjJsCommon(), gc);
+
+        protected RcjJsCommon Init(RcjJsCommon common, ZaoJia_GcBase gc)
+        {
+            common.Jqj = CurRcj.Xxj;
+            common.HsJqj = CurRcj.HsXxj;
+            common.JqjJgly = CurRcj.Jgly;
+            common.DicFqData[1] = Extension.RcjJsshExtension.InitFqDataByRcj(gc, CurRcj);
+            return common;
+        }
+    }
+
+    /// <summary>Where a project rcj keeps its settlement values ("Js").</summary>
+    public class RcjJsExpand : IXmRcjExpand
+    {
+        public Dictionary<string, XmRcjJsCommon> DataDictionary { get; set; } = new Dictionary<string, XmRcjJsCommon>();
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host platform's global flags (Alvorio.ZaoJia.NetCore.CommonAPI).
+namespace Alvorio.ZaoJia.NetCore.CommonAPI
+{
+    public static class GlobalOther
+    {
+        /// <summary>True while the host applies (应用) project rcj to the units.</summary>
+        public static bool IsYyXmRcjing { get; set; }
+    }
+}

@@ -1,0 +1,104 @@
+// Stand-ins for the host platform's view functions (Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions…): no view
+// runs here, so they do the data part of each call and record what the view would be told.
+using System;
+using System.Collections.Generic;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjAndZbclEdit.Base;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjAndZbclEdit.Decorator;
+using MonitoredUndo;
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack
+{
+    /// <summary>A service whose methods tell the host which tree to refresh.</summary>
+    public interface IMethodCallbackRefresh
+    {
+        Action<string> MethodRefreshAction { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class MethodCallbackRefreshAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class AutoTestMethodAttribute : Attribute { }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions
+{
+    public class RcjViewCommonFunctions
+    {
+        private static readonly RcjViewCommonFunctions Instance = new RcjViewCommonFunctions();
+
+        public static RcjViewCommonFunctions GetInstance() => Instance;
+
+        /// <summary>Edits of a unit project's rcj summary.</summary>
+        public RcjHzEditHelper RcjHzEdit { get; } = new RcjHzEditHelper();
+
+        /// <summary>Edits of the project's rcj.</summary>
+        public RcjHzEditHelper XmRcjEdit { get; } = new RcjHzEditHelper();
+    }
+
+    /// <summary>The arguments of a grid's cell-edit-ended event.</summary>
+    public class EditEndedArgs
+    {
+        public GcFunctionsRef GcFunc { get; set; }
+        public string PropertyName { get; set; }
+        public object[] CurrentItem { get; set; }
+
+        public bool GetCurrentItem(out object[] row)
+        {
+            row = CurrentItem;
+            return row != null;
+        }
+    }
+
+    public class GcFunctionsRef
+    {
+        public ZaoJia_GcBase Gc { get; set; }
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj
+{
+    public class RcjHzEditHelper
+    {
+        /// <summary>Applies one edit to each rcj in one undo step; the sub-group callback may hang further work on the edit.</summary>
+        public void DoingRcjCommonEdits(object gc, List<ZaoJia_Rcj> rcjs, Action<ZaoJia_Rcj> editAction, bool isOthLd, string description,
+            Action<object, IRcjAndZbclEdit, object> subGroupCallback = null, object subGruopCallBackState = null)
+        {
+            var edit = new RcjEditRefreshZbclDecorator();
+            subGroupCallback?.Invoke(gc, edit, subGruopCallBackState);
+            using (new UndoBatch(gc, description))
+            {
+                foreach (ZaoJia_Rcj rcj in rcjs)
+                {
+                    editAction(rcj);
+                    edit.OnEdited(rcj);
+                }
+            }
+        }
+
+        private class RcjEditRefreshZbclDecorator : AbsRcjEditRefreshZbclDecorator { }
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjAndZbclEdit.Base
+{
+    public interface IRcjAndZbclEdit { }
+
+    public interface IRcjAndZbclEdit<T> : IRcjAndZbclEdit
+    {
+        event Action<T> EditAction;
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjAndZbclEdit.Decorator
+{
+    /// <summary>An rcj edit that also refreshes the 指标材料; EditAction runs after each rcj is edited.</summary>
+    public abstract class AbsRcjEditRefreshZbclDecorator : IRcjAndZbclEdit<ZaoJia_Rcj>
+    {
+        public event Action<ZaoJia_Rcj> EditAction;
+
+        public void OnEdited(ZaoJia_Rcj rcj) => EditAction?.Invoke(rcj);
+    }
+}
