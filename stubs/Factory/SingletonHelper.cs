@@ -1,5 +1,6 @@
 // Stand-in for the host platform's service locator (Alvorio.NetCore.Factory.Helpers.Singleton): the host scans the
-// module's assembly for [ServiceImplAttr] and resolves a service for the keys of the project kind that is open.
+// module's assembly for [ServiceImplAttr] and resolves a service for the keys of the project kind that is open;
+// it also learns the module's expand-data classes by name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,10 @@ namespace Alvorio.NetCore.Factory.Helpers.Singleton
             foreach (Type type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
             {
                 Types.Add(type);
+                if (typeof(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand.IExpandModelInfo).IsAssignableFrom(type))
+                {
+                    Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ExpandModel.Types[type.Name] = type;
+                }
                 foreach (ServiceImplAttr attr in type.GetCustomAttributes<ServiceImplAttr>())
                 {
                     Services.Add((attr, type));

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.InfoExtension;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Newtonsoft.Json;
@@ -39,14 +40,39 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>The expand data that a module hangs on a project rcj.</summary>
-    public interface IXmRcjExpand { }
+    public interface IXmRcjExpand : Expand.IExpandModelInfo { }
 
-    /// <summary>Extra data that modules hang on a row, by key.</summary>
-    public class ExpandModel : Dictionary<string, object>
+    /// <summary>Extra data that modules hang on a row, by the name of its class; a missing entry whose class is known is made on first use.</summary>
+    public class ExpandModel : Dictionary<string, IExpandModelInfo>
     {
-        public void AddData(string key, object value) => this[key] = value;
+        /// <summary>The known expand classes by name (the host registers the modules' classes).</summary>
+        public static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>();
 
-        public T Get<T>() => Values.OfType<T>().FirstOrDefault();
+        public new IExpandModelInfo this[string key]
+        {
+            get
+            {
+                if (!TryGetValue(key, out IExpandModelInfo value) && Types.TryGetValue(key, out Type type))
+                {
+                    base[key] = value = (IExpandModelInfo)Activator.CreateInstance(type);
+                }
+                return value;
+            }
+            set => base[key] = value;
+        }
+
+        public void AddData(string key, IExpandModelInfo value) => base[key] = value;
+
+        public T Get<T>() where T : IExpandModelInfo => (T)this[typeof(T).Name];
+
+        public void ClearData(string key) => Remove(key);
+
+        /// <summary>Replaces this row's expand data with copies of another row's.</summary>
+        public void CopyData(ExpandModel other)
+        {
+            Clear();
+            foreach (var item in other) base[item.Key] = Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(item.Value);
+        }
     }
 
     /// <summary>A node of the project tree: Lb 1 the project, 2 a single project (单项), 3 a unit project (单位).
@@ -227,5 +253,17 @@ namespace Alvorio.ZaoJia.NetCore.Model
         /// <summary>A deep copy through serialization (back references marked JsonIgnore are left unset).</summary>
         public static T DeepCopyWithSerialize<T>(T value)
             => (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(value, typeof(object), IOFunctions_STD.JsonSettings), typeof(object), IOFunctions_STD.JsonSettings);
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand
+{
+    /// <summary>Expand data of a row.</summary>
+    public interface IExpandModelInfo { }
+
+    /// <summary>A row that carries expand data.</summary>
+    public interface IExpandModel
+    {
+        ExpandModel ExpandModel { get; }
     }
 }

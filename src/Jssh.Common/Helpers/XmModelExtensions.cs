@@ -11,7 +11,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         /// <summary>The audit project's options, created on first use.</summary>
         public static ShProjectOptions GetShProjectOptions(this ZaoJia_Project project)
         {
-            if (!(project.ExpandModel.TryGetValue(ShProjectOptionsKey, out object value) && value is ShProjectOptions options))
+            if (!(project.ExpandModel.TryGetValue(ShProjectOptionsKey, out var value) && value is ShProjectOptions options))
             {
                 project.ExpandModel[ShProjectOptionsKey] = options = new ShProjectOptions();
             }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand;
 using Alvorio.ZaoJia.NetCore.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
@@ -14,9 +15,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public const string RcjShExpandKey = "RcjShExpand";
         public const string RcjBackupKey = "JsshRcjBackup";
 
-        private static T GetOrAdd<T>(ZaoJia_Rcj rcj, string key) where T : class, new()
+        private static T GetOrAdd<T>(ZaoJia_Rcj rcj, string key) where T : class, IExpandModelInfo, new()
         {
-            if (!(rcj.ExpandModel.TryGetValue(key, out object value) && value is T result))
+            if (!(rcj.ExpandModel.TryGetValue(key, out var value) && value is T result))
             {
                 rcj.ExpandModel[key] = result = new T();
             }
@@ -83,7 +84,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>The compare-audit state of the rcj in the unit project; None where it has no audit values.</summary>
         public static EnumDbShState GetRcjDbShState(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, string gid = null)
-            => rcj.ExpandModel.TryGetValue(RcjShExpandKey, out object value) && value is RcjShExpand expand
+            => rcj.ExpandModel.TryGetValue(RcjShExpandKey, out var value) && value is RcjShExpand expand
                && expand.DataDictionary.TryGetValue("Sh", out XmRcjShCommon common)
                && common.DwgcRcjDictionary.TryGetValue(gid ?? gc.GId, out RcjJsCommon dwgc) && dwgc is RcjShCommon sh
                 ? sh.GetCurrentDbShState() : EnumDbShState.None;
@@ -93,7 +94,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         {
             foreach (string key in new[] { RcjJsExpandKey, RcjShExpandKey, RcjBackupKey })
             {
-                if (other.ExpandModel.TryGetValue(key, out object value)) rcj.ExpandModel[key] = EntityHelper.DeepCopyWithSerialize(value);
+                if (other.ExpandModel.TryGetValue(key, out var value)) rcj.ExpandModel[key] = EntityHelper.DeepCopyWithSerialize(value);
             }
         }
 
@@ -103,7 +104,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>The unit project's rcj: the project rcj that have settlement or audit values for it.</summary>
         public static ListEx<ZaoJia_Rcj> GetJsshDwgcRcjhzMxList(this ZaoJia_GcBase gc)
-            => new ListEx<ZaoJia_Rcj>(gc.GetXmRcjList().Where(rcj => rcj.ExpandModel.TryGetValue(gc.IsJs() ? RcjJsExpandKey : RcjShExpandKey, out object _)
+            => new ListEx<ZaoJia_Rcj>(gc.GetXmRcjList().Where(rcj => rcj.ExpandModel.TryGetValue(gc.IsJs() ? RcjJsExpandKey : RcjShExpandKey, out _)
                 && rcj.GetJsshXmRcjCommon(gc).DwgcRcjDictionary.ContainsKey(gc.GId)));
     }
 }

@@ -1,7 +1,9 @@
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand;
+
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options
 {
     /// <summary>What an audit project records of its conversions.</summary>
-    public class ShProjectOptions
+    public class ShProjectOptions : IExpandModelInfo
     {
         /// <summary>Audit rounds (多级审核): one for a first audit.</summary>
         public SaveAsDjShOptions SaveAsDjSh { get; set; } = new SaveAsDjShOptions();
