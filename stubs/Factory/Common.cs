@@ -5,11 +5,21 @@ using MonitoredUndo;
 
 namespace Alvorio.NetCore.Factory
 {
-    /// <summary>The kinds of data a project node holds (its tables) or a model row is.</summary>
+    /// <summary>The kinds of data a project node holds (its tables) or a model row is. Several names denote one table.</summary>
     public enum EpDataType
     {
-        RCJ,
-        GC_XMRCJ_DATA,
+        RCJ = 1, Rcj = 1, ZaoJia_Rcj = 1, GC_XMRCJ_DATA = 1, 人材机 = 1,
+        ZaoJia_GC_Zhys = 10, ZaoJia_GC_Fbfx = 10, GcZhys = 10, GcFbfx = 10, Zhys = 10, Fbfx = 10, GC_Zhys = 10, 工程量清单 = 10,
+        ZaoJia_GC_Csxm = 11, ZaoJia_GC_Zhys_Csxm = 11, Csxm = 11, GC_ZHYS_CS = 11, 措施项目 = 11,
+        ZaoJia_GC_Dezc = 12, GcDezc = 12, Dezc = 12,
+        ZaoJia_GC_Qtxm = 20, ZaoJia_Gc_Qtxm = 20, GcQtxm = 20, Qtxm = 20, eQtxm = 20, EpGc_Qtxm = 20, GC_QTXM = 20, GC_Qtxm = 20, 其他项目 = 20,
+        ZaoJia_GC_Zlje = 21, GcZlje = 21, Zlje = 21, GC_ZLJE = 21, GC_Zlje = 21,
+        ZaoJia_GC_Zygczg = 22, ZaoJia_GC_Zygczgj = 22, GcZygczgj = 22, Zygczgj = 22, GC_Zygczg = 22, GC_Zygczgj = 22,
+        ZaoJia_GC_Jrg = 23, ZaoJia_Gc_Jrg = 23, GcJrg = 23, Jrg = 23, eJrg = 23, GC_Jrg = 23,
+        ZaoJia_GC_Zcbfwf = 24, GcZcbfwf = 24, Zcbfwf = 24, EpGc_Zcbfwf = 24, GC_zcbfwf = 24,
+        ZaoJia_GC_Spxcqz = 25, GcSpxcqz = 25, Spxcqz = 25, GC_Spxcqz = 25, 现场签证 = 25,
+        ZaoJia_GC_Dwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
+        ZaoJia_GC_Qfbl = 40, Qfbl = 40, EpGc_Qfbl = 40, 工程_费用比例 = 40,
     }
 
     /// <summary>The view an undo step belongs to.</summary>

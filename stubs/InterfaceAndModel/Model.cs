@@ -20,6 +20,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ListEx(IEnumerable<T> items) : base(items) { }
     }
 
+    public class DictionaryEx<TKey, TValue> : Dictionary<TKey, TValue> { }
+
     public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb }
 
     /// <summary>The node kinds (ZaoJia_GcBase.Lb) that the rcj views tell apart.</summary>
@@ -77,13 +79,22 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     /// <summary>A node of the project tree: Lb 1 the project, 2 a single project (单项), 3 a unit project (单位).
     /// GcState 0 budget, 1 settlement, 2 audit.</summary>
-    public class ZaoJia_GcBase
+    public class ZaoJia_GcBase : Expand.IExpandModel
     {
-        /// <summary>The row class of each table kind.</summary>
+        /// <summary>The row class of each table kind; the quota compositions are kept by quota Id.</summary>
         public static readonly Dictionary<EpDataType, Type> RowTypes = new Dictionary<EpDataType, Type>
         {
             [EpDataType.RCJ] = typeof(ZaoJia_Rcj),
-            [EpDataType.GC_XMRCJ_DATA] = typeof(ZaoJia_Rcj),
+            [EpDataType.ZaoJia_GC_Zhys] = typeof(ZaoJia_GC_Zhys),
+            [EpDataType.ZaoJia_GC_Csxm] = typeof(ZaoJia_GC_Zhys),
+            [EpDataType.ZaoJia_GC_Qtxm] = typeof(ZaoJia_GC_Qtxm),
+            [EpDataType.ZaoJia_GC_Zlje] = typeof(ZaoJia_GC_Zlje),
+            [EpDataType.ZaoJia_GC_Zygczg] = typeof(ZaoJia_GC_Zygczg),
+            [EpDataType.ZaoJia_GC_Jrg] = typeof(ZaoJia_GC_Jrg),
+            [EpDataType.ZaoJia_GC_Zcbfwf] = typeof(ZaoJia_GC_Zcbfwf),
+            [EpDataType.ZaoJia_GC_Spxcqz] = typeof(ZaoJia_GC_Spxcqz),
+            [EpDataType.ZaoJia_GC_Dwhz] = typeof(ZaoJia_GC_Dwhz),
+            [EpDataType.ZaoJia_GC_Qfbl] = typeof(ZaoJia_GC_Qfbl),
         };
 
         public string GcGuid { get; set; }
@@ -97,17 +108,23 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
 
         [JsonConverter(typeof(GcDataConverter))]
-        public Dictionary<EpDataType, IList> Datas { get; set; } = new Dictionary<EpDataType, IList>();
+        public Dictionary<EpDataType, IEnumerable> Datas { get; set; } = new Dictionary<EpDataType, IEnumerable>();
+
+        public static Type TableType(EpDataType type) => type == EpDataType.ZaoJia_GC_Dezc
+            ? typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>>) : typeof(ListEx<>).MakeGenericType(RowTypes[type]);
 
         /// <summary>One of the node's tables, created empty on first use.</summary>
-        public object GcData(EpDataType type, bool isLoad = true)
+        public IEnumerable GcData(EpDataType type, bool isLoad = true)
         {
-            if (!Datas.TryGetValue(type, out IList list))
+            if (!Datas.TryGetValue(type, out IEnumerable list))
             {
-                Datas[type] = list = (IList)Activator.CreateInstance(typeof(ListEx<>).MakeGenericType(RowTypes[type]));
+                Datas[type] = list = (IEnumerable)Activator.CreateInstance(TableType(type));
             }
             return list;
         }
+
+        /// <summary>The quota compositions by quota Id.</summary>
+        public DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>> GetDezcDic() => (DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>>)GcData(EpDataType.ZaoJia_GC_Dezc);
 
         [JsonIgnore]
         public ZaoJia_Project Xm => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].Project;
@@ -171,7 +188,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A labour, material or machine resource (人材机) of the project.</summary>
-    public class ZaoJia_Rcj
+    public class ZaoJia_Rcj : Expand.IExpandModel
     {
         public int Id { get; set; }
         public string Bh { get; set; }
@@ -200,28 +217,21 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
     }
 
-    public class ZaoJia_GC_Zhys
-    {
-        public int Id { get; set; }
-        public string Mc { get; set; }
-    }
-
     /// <summary>Reads a node's tables by kind: {"RCJ": [ {...}, ... ]}.</summary>
-    public class GcDataConverter : JsonConverter<Dictionary<EpDataType, IList>>
+    public class GcDataConverter : JsonConverter<Dictionary<EpDataType, IEnumerable>>
     {
-        public override Dictionary<EpDataType, IList> ReadJson(JsonReader reader, Type objectType, Dictionary<EpDataType, IList> existing, bool hasExisting, JsonSerializer serializer)
+        public override Dictionary<EpDataType, IEnumerable> ReadJson(JsonReader reader, Type objectType, Dictionary<EpDataType, IEnumerable> existing, bool hasExisting, JsonSerializer serializer)
         {
-            var result = new Dictionary<EpDataType, IList>();
+            var result = new Dictionary<EpDataType, IEnumerable>();
             foreach (JProperty table in JObject.Load(reader).Properties())
             {
                 var type = Enum.Parse<EpDataType>(table.Name);
-                Type listType = typeof(ListEx<>).MakeGenericType(ZaoJia_GcBase.RowTypes[type]);
-                result[type] = (IList)table.Value.ToObject(listType, serializer);
+                result[type] = (IEnumerable)table.Value.ToObject(ZaoJia_GcBase.TableType(type), serializer);
             }
             return result;
         }
 
-        public override void WriteJson(JsonWriter writer, Dictionary<EpDataType, IList> value, JsonSerializer serializer)
+        public override void WriteJson(JsonWriter writer, Dictionary<EpDataType, IEnumerable> value, JsonSerializer serializer)
         {
             writer.WriteStartObject();
             foreach (var table in value)

@@ -7,6 +7,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options
     {
         /// <summary>Audit rounds (多级审核): one for a first audit.</summary>
         public SaveAsDjShOptions SaveAsDjSh { get; set; } = new SaveAsDjShOptions();
+
+        public EnumShProjectState State { get; set; }
     }
 
     public class SaveAsDjShOptions

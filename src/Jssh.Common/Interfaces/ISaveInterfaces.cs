@@ -1,0 +1,131 @@
+using System;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
+{
+    /// <summary>One step of a unit project's conversion.</summary>
+    public interface IJsshSetGcData
+    {
+        void SetGcData(ZaoJia_GcBase gc);
+    }
+
+    /// <summary>A settlement→audit step, told which copies to make.</summary>
+    public interface IJsToShSetGcData
+    {
+        JsDataToShOptions SetDataOptions { get; set; }
+    }
+
+    /// <summary>One step of a budget-audit conversion.</summary>
+    public interface IYsshSetGcData
+    {
+        void SetGcData(ZaoJia_GcBase gc);
+    }
+
+    /// <summary>An audit→settlement step that drops audit-removed rows, or keeps them zeroed.</summary>
+    public interface ISetClearShRemoveData
+    {
+        void SetIsClearShRemoveData(bool isClearData);
+    }
+
+    /// <summary>Drops the rows of a unit project that a conversion leaves out.</summary>
+    public interface IjsshRemoveData
+    {
+        void ZhysRemoveJsshData(ZaoJia_GcBase gc);
+    }
+
+    /// <summary>Settlement values made from a row's budget values.</summary>
+    public interface IJsshSetYsData<in T>
+    {
+        void SetYsData(ZaoJia_GcBase gc, T model);
+    }
+
+    /// <summary>Audit/submitted values made from a row's settlement values.</summary>
+    public interface IJsshSetJsData<in T>
+    {
+        void SetJsData(ZaoJia_GcBase gc, T model, JsDataToShOptions options);
+    }
+
+    /// <summary>Settlement values made from a row's audit values.</summary>
+    public interface IJsshSetShData<in T>
+    {
+        void ShDataSetJs(ZaoJia_GcBase gc, T model);
+    }
+
+    /// <summary>Copies of a row's keyed values ("Js", "Sh", "Ss", "Ht", …).</summary>
+    public interface IJsshBackupCommonData
+    {
+        void BackupCommonData(string fromKey, string toKey);
+    }
+
+    public interface IJsshExpandData
+    {
+        void ClearData(string key);
+    }
+
+    /// <summary>A row's compare-audit state.</summary>
+    public interface IDbShState
+    {
+        EnumDbShState GetCurrentDbShState();
+        void SetCurrentDbShState(EnumDbShState state);
+    }
+
+    /// <summary>The module's file conversions and file services.</summary>
+    public interface IJsshSave
+    {
+        ZaoJia_Project OpenFile(string filePath, out bool isNeedPassword);
+        ZaoJia_Project YsSaveAsJs(ZaoJia_Project ysProject);
+        ZaoJia_Project YsSaveAsSh(ZaoJia_Project ysProject, bool isLockDj, JsDataToShOptions options);
+        string[] GetJsExpandKeys(Type type);
+        string[] GetShExpandKeys(Type type);
+        bool TryOpenJsFile(ZaoJia_Project shProject, out ZaoJia_Project jsProject);
+        void SetCreateDbShDataSetHelpersFunc(Func<string, ZaoJia_Project, ZaoJia_Project, IDbShDataSetHelpers> createFunc);
+        IDbShDataSetHelpers CreateDbShDataSetHelpers(string xmMc, ZaoJia_Project ssProject, ZaoJia_Project shProject);
+        void YsDxToShDx(ZaoJia_GcBase gc);
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh
+{
+    /// <summary>Sets up the compare audit of a whole project.</summary>
+    public interface IDbShDataSetHelpers { }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup
+{
+    /// <summary>Keeps a copy of a row's values under a key.</summary>
+    public interface ISetBackup
+    {
+        void SetBackup(ZaoJia_GcBase gc, string key, object instance);
+    }
+
+    public interface ICopyBackup
+    {
+        void CopyBackup(string fromKey, string toKey);
+        void CutBackup(string fromKey, string toKey);
+    }
+
+    public interface IClearBackup
+    {
+        void ClearBackup(string key);
+    }
+
+    /// <summary>Backs up every row of one table of a unit project.</summary>
+    public interface IGcSaveBackup
+    {
+        void SaveGcBackup(ZaoJia_GcBase gc, string key);
+    }
+
+    public interface IGcCopyBackup
+    {
+        void CopyGcBackup(ZaoJia_GcBase gc, string fromKey, string toKey);
+        void CutGcBackup(ZaoJia_GcBase gc, string fromKey, string toKey);
+    }
+
+    public interface IGcClearBackup
+    {
+        void ClearGcBackup(ZaoJia_GcBase gc, string key);
+    }
+}

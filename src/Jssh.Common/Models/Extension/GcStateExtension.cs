@@ -1,0 +1,29 @@
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
+{
+    /// <summary>The module's values and state on a project node.</summary>
+    public static class GcStateExtension
+    {
+        public static GcJsExpand GetJsExpand(this ZaoJia_GcBase gc) => gc.ExpandModel.Get<GcJsExpand>();
+        public static GcShExpand GetShExpand(this ZaoJia_GcBase gc) => gc.ExpandModel.Get<GcShExpand>();
+        public static JsshGcBackup GetBackup(this ZaoJia_GcBase gc) => gc.ExpandModel.Get<JsshGcBackup>();
+        public static GcJsCommon GetJsCommon(this ZaoJia_GcBase gc) => gc.GetJsExpand().GetJsCommon();
+        public static GcJsCommon GetShCommon(this ZaoJia_GcBase gc, bool isSs = false) => gc.GetShExpand().GetShCommon(isSs);
+        public static GcJsCommon GetSsCommon(this ZaoJia_GcBase gc) => gc.GetShExpand().GetShCommon(true);
+
+        /// <summary>Makes the node a budget (GcState 0), settlement (1) or audit (2) node.</summary>
+        public static void SetYsState(this ZaoJia_GcBase gc) => gc.GcState = 0;
+        public static void SetJsState(this ZaoJia_GcBase gc) => gc.GcState = 1;
+        public static void SetShState(this ZaoJia_GcBase gc) => gc.GcState = 2;
+
+        public static EnumShProjectState GetShProjectState(this ZaoJia_Project project) => project.GetShProjectOptions().State;
+
+        public static void SetShProjectState(this ZaoJia_Project project, EnumShProjectState state) => project.GetShProjectOptions().State = state;
+    }
+}

@@ -1,0 +1,90 @@
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
+{
+    /// <summary>The settlement (or audited, submitted, contract) values of a bill item, quota or measure.</summary>
+    public class ZhysJsCommon
+    {
+        public decimal Sl { get; set; }
+        public decimal Cysl { get; set; }
+        public string Jss { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
+        public decimal MemoryHj { get; set; }
+        public bool IsBreakHjRelation { get; set; }
+        public decimal Fl { get; set; }
+        public string Jsjc { get; set; }
+        public decimal Zjf { get; set; }
+        public decimal ZjfHj { get; set; }
+        public string YjFiles { get; set; }
+        public string YjFileMd5 { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a other-items row.</summary>
+    public class QtxmJsCommon
+    {
+        public decimal Je { get; set; }
+        public string Jsjc { get; set; }
+        public bool IsBreakSameRelation { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a provisional-sum row.</summary>
+    public class ZljeJsCommon
+    {
+        public decimal Je { get; set; }
+        public decimal Fl { get; set; }
+        public string Jsgs { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a specialist provisional-estimate row.</summary>
+    public class ZygczgjJsCommon
+    {
+        public decimal Je { get; set; }
+        public string Jsgs { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a day-work row.</summary>
+    public class JrgJsCommon
+    {
+        public decimal Sl { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
+        public string Jsgs { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a service-fee row.</summary>
+    public class ZcbfwfJsCommon
+    {
+        public decimal Je { get; set; }
+        public string Jsgs { get; set; }
+        public string Jsjc { get; set; }
+        public decimal Xmjz { get; set; }
+        public decimal Fl { get; set; }
+        public bool IsBreakHjRelation { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a claim/site-visa row.</summary>
+    public class SpxcqzJsCommon
+    {
+        public decimal Sl { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a unit-summary row.</summary>
+    public class DwhzJsCommon
+    {
+        public string Jsgs { get; set; }
+        public string Jsyj { get; set; }
+        public decimal Jsjs { get; set; }
+        public decimal Fl { get; set; }
+        public decimal Hj { get; set; }
+        public bool IsTc { get; set; }
+    }
+
+    /// <summary>The settlement (or audited, submitted, contract) values of a quota composition.</summary>
+    public class DezcJsCommon
+    {
+        public decimal Sl { get; set; }
+        public decimal Hl { get; set; }
+        public int SsRcjId { get; set; }
+    }
+}

@@ -1,0 +1,154 @@
+// Stand-ins for the host platform's model rows (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model): the budget values of each
+// table row, in the host's own fields; the module's settlement/audit values hang on ExpandModel.
+using System.Collections.Generic;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand;
+using Newtonsoft.Json;
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
+{
+    /// <summary>A row that knows its table kind.</summary>
+    public interface IData { }
+
+    /// <summary>A row of a tree table: its parent by ParentId, its children rebuilt from the list.</summary>
+    public class ParentAndChildren
+    {
+        public int Id { get; set; }
+        public int ParentId { get; set; }
+
+        [JsonIgnore]
+        public ParentAndChildren Parent { get; set; }
+
+        [JsonIgnore]
+        public List<ParentAndChildren> Children { get; set; } = new List<ParentAndChildren>();
+    }
+
+    /// <summary>A bill item, quota, measure or main-material row (综合预算): ZhysLb 0 quota, 1 bill item, 2 measure, 4 division, 5 main material/equipment.</summary>
+    public class ZaoJia_GC_Zhys : ParentAndChildren, IExpandModel, IData
+    {
+        public int Ysid { get; set; }
+        public byte ZhysLb { get; set; }
+        public byte Cslb { get; set; }
+        public string Bh { get; set; }
+        public string Mc { get; set; }
+        public string Dw { get; set; }
+        public short Qfid { get; set; }
+        public string Q { get; set; }
+        public decimal Yssl { get; set; }
+        public decimal Cysl { get; set; }
+        public decimal Zhdj { get; set; }
+        public decimal Zhhj { get; set; }
+        public decimal Fl { get; set; }
+        public string Jsjc { get; set; }
+        public decimal Zjf { get; set; }
+        public decimal Zjfhj { get; set; }
+        public bool LockZhdj { get; set; }
+        public bool IsDel { get; set; }
+        public bool IsBzj { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A composition row of a quota (定额组成): an rcj and its quantity.</summary>
+    public class ZaoJia_GC_Dezc : ParentAndChildren, IExpandModel, IData
+    {
+        public int RcjId { get; set; }
+        public int Ysid { get; set; }
+        public decimal Sl { get; set; }
+        public bool IsDel { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>An other-items row (其他项目).</summary>
+    public class ZaoJia_GC_Qtxm : ParentAndChildren, IExpandModel, IData
+    {
+        public short Qfid { get; set; }
+        public string Xmlb { get; set; }
+        public string Mc { get; set; }
+        public string Jsjc { get; set; }
+        public decimal Je { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A provisional-sum row (暂列金额).</summary>
+    public class ZaoJia_GC_Zlje : ParentAndChildren, IExpandModel, IData
+    {
+        public short Qfid { get; set; }
+        public string Mc { get; set; }
+        public string Jsgs { get; set; }
+        public decimal Fl { get; set; }
+        public decimal Je { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A specialist provisional-estimate row (专业工程暂估价).</summary>
+    public class ZaoJia_GC_Zygczg : ParentAndChildren, IExpandModel, IData
+    {
+        public short Qfid { get; set; }
+        public string Mc { get; set; }
+        public string Jsgs { get; set; }
+        public decimal Je { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A day-work row (计日工).</summary>
+    public class ZaoJia_GC_Jrg : ParentAndChildren, IExpandModel, IData
+    {
+        public short Qfid { get; set; }
+        public short Xmlb { get; set; }
+        public string Bh { get; set; }
+        public string Mc { get; set; }
+        public string Dw { get; set; }
+        public string Jsgs { get; set; }
+        public decimal Sl { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
+        public decimal HsXxj { get; set; }
+        public decimal Tzxs { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A general-contractor service-fee row (总承包服务费).</summary>
+    public class ZaoJia_GC_Zcbfwf : ParentAndChildren, IExpandModel, IData
+    {
+        public short Qfid { get; set; }
+        public string Mc { get; set; }
+        public string Jsgs { get; set; }
+        public string Jsjc { get; set; }
+        public decimal Xmjz { get; set; }
+        public decimal Fl { get; set; }
+        public decimal Je { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A claim/site-visa row (索赔与现场签证).</summary>
+    public class ZaoJia_GC_Spxcqz : ParentAndChildren, IExpandModel, IData
+    {
+        public short Qfid { get; set; }
+        public string Mc { get; set; }
+        public decimal Sl { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A unit-summary row (单位汇总): a cost line with its base, rate and amount.</summary>
+    public class ZaoJia_GC_Dwhz : ParentAndChildren, IExpandModel, IData
+    {
+        public string Xmlb { get; set; }
+        public string Mc { get; set; }
+        public string Jsgs { get; set; }
+        public string Jsyj { get; set; }
+        public decimal Jsjs { get; set; }
+        public decimal Fl { get; set; }
+        public decimal Je { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A fee-rate row (取费比例).</summary>
+    public class ZaoJia_GC_Qfbl : IData
+    {
+        public string FyBh { get; set; }
+        public string Mc { get; set; }
+        public decimal Bl { get; set; }
+        public bool IsHidden { get; set; }
+    }
+}
