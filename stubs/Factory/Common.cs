@@ -8,8 +8,10 @@ namespace Alvorio.NetCore.Factory
     /// <summary>The kinds of data a project node holds (its tables) or a model row is. Several names denote one table.</summary>
     public enum EpDataType
     {
-        RCJ = 1, Rcj = 1, ZaoJia_Rcj = 1, GC_XMRCJ_DATA = 1, 人材机 = 1,
+        RCJ = 1, Rcj = 1, ZaoJia_Rcj = 1, GC_XMRCJ_DATA = 1, 人材机 = 1, XmDlm = 1,
+        ZaoJia_GC_Report = 2, Report = 2,
         ZaoJia_GC_Zhys = 10, ZaoJia_GC_Fbfx = 10, GcZhys = 10, GcFbfx = 10, Zhys = 10, Fbfx = 10, GC_Zhys = 10, 工程量清单 = 10,
+        ZaoJia_GC_Gljd = 13, GcBwys = 13,
         ZaoJia_GC_Csxm = 11, ZaoJia_GC_Zhys_Csxm = 11, Csxm = 11, GC_ZHYS_CS = 11, 措施项目 = 11,
         ZaoJia_GC_Dezc = 12, GcDezc = 12, Dezc = 12,
         ZaoJia_GC_Qtxm = 20, ZaoJia_Gc_Qtxm = 20, GcQtxm = 20, Qtxm = 20, eQtxm = 20, EpGc_Qtxm = 20, GC_QTXM = 20, GC_Qtxm = 20, 其他项目 = 20,
@@ -20,6 +22,12 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Spxcqz = 25, GcSpxcqz = 25, Spxcqz = 25, GC_Spxcqz = 25, 现场签证 = 25,
         ZaoJia_GC_Dwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
         ZaoJia_GC_Qfbl = 40, Qfbl = 40, EpGc_Qfbl = 40, 工程_费用比例 = 40,
+    }
+
+    /// <summary>A row with a code and a name (编号/名称).</summary>
+    public interface ICch
+    {
+        int Id { get; }
     }
 
     /// <summary>The view an undo step belongs to.</summary>

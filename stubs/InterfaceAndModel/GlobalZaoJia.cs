@@ -26,6 +26,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
         /// <summary>Information rows per node GcGuid, by group.</summary>
         public Dictionary<string, Dictionary<string, ListEx<InfoProperty>>> DicInfo { get; set; } = new Dictionary<string, Dictionary<string, ListEx<InfoProperty>>>();
 
+        /// <summary>Report pages (成果表) per node GcGuid.</summary>
+        public Dictionary<string, ListEx<ZaoJia_GC_Report>> DicReport { get; set; } = new Dictionary<string, ListEx<ZaoJia_GC_Report>>();
+
         [JsonIgnore]
         public ZaoJia_Project Project => (ZaoJia_Project)LstXmTree[0];
     }

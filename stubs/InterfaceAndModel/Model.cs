@@ -22,6 +22,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public class DictionaryEx<TKey, TValue> : Dictionary<TKey, TValue> { }
 
+    public enum GcModeEnum : byte { 预算 = 0, 合同结算 = 1, 额度审核结算 = 2 }
+
+    public enum GcLbEnum : byte { 项目 = 1, 单项工程 = 2, 单位工程 = 3 }
+
+    public enum GcCzztEnum : byte { 招标 = 1, 投标 = 2, 结算 = 3, 审核 = 4 }
+
     public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb }
 
     /// <summary>The node kinds (ZaoJia_GcBase.Lb) that the rcj views tell apart.</summary>
@@ -104,6 +110,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public byte Lb { get; set; }
         public string Mc { get; set; }
         public byte GcState { get; set; }
+        /// <summary>The node's pricing mode (GcModeEnum).</summary>
+        public byte GcMode { get; set; }
+        /// <summary>The bill items / other items are locked against edits.</summary>
+        public bool LockQd { get; set; }
+        public bool LockQtxm { get; set; }
         public bool IsCached { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
 
@@ -130,6 +141,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ZaoJia_Project Xm => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].Project;
 
         public ZaoJia_Project GetProject() => Xm;
+
+        public List<ZaoJia_GcBase> GetProjectGcList() => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].LstXmTree;
+
+        /// <summary>The node's stage (操作状态, XMGK/CZZT): GcCzztEnum.</summary>
+        public byte GetCzzt() => byte.TryParse(GetValue("XMGK", "CZZT"), out byte czzt) ? czzt : (byte)0;
 
         /// <summary>The project's rcj (项目人材机), kept on the project node.</summary>
         public ListEx<ZaoJia_Rcj> GetXmRcjList() => (ListEx<ZaoJia_Rcj>)Xm.GcData(EpDataType.GC_XMRCJ_DATA);
@@ -164,6 +180,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             return true;
         }
 
+        public void CreateOrUpdateValue(string key, string bm, string value) => AddValue(key, bm, value, bm);
+
         /// <summary>Adds an information row, or sets it when the node has it.</summary>
         public void AddValue(string key, string bm, string value, string description)
         {
@@ -184,7 +202,6 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         [JsonIgnore]
         public ICalculate Cal { get; set; }
 
-        public List<ZaoJia_GcBase> GetProjectGcList() => GlobalZaoJia.ZaoJiaData[GcGuid].LstXmTree;
     }
 
     /// <summary>A labour, material or machine resource (人材机) of the project.</summary>
@@ -212,6 +229,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public decimal HsXxj { get; set; }
         public decimal Tzxs { get; set; }
         public string Jgly { get; set; }
+        /// <summary>The unit projects (GId) that use the rcj.</summary>
+        public List<string> LstRefGId { get; set; }
         /// <summary>Main material flag per unit project GId.</summary>
         public Dictionary<string, bool> DicIsZycl { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();

@@ -28,6 +28,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public int Ysid { get; set; }
         public byte ZhysLb { get; set; }
         public byte Cslb { get; set; }
+        /// <summary>序号 of a bill item.</summary>
+        public int Xh { get; set; }
         public string Bh { get; set; }
         public string Mc { get; set; }
         public string Dw { get; set; }
@@ -50,6 +52,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A composition row of a quota (定额组成): an rcj and its quantity.</summary>
     public class ZaoJia_GC_Dezc : ParentAndChildren, IExpandModel, IData
     {
+        /// <summary>The redirect in use on the row, if any.</summary>
+        [JsonIgnore]
+        public object PropertyInject { get; set; }
+
+        public object GetPropertyInject() => PropertyInject;
+
         public int RcjId { get; set; }
         public int Ysid { get; set; }
         public decimal Sl { get; set; }
@@ -141,6 +149,13 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public decimal Fl { get; set; }
         public decimal Je { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A report page (成果表) of a node; State tells which module's report it is.</summary>
+    public class ZaoJia_GC_Report
+    {
+        public string Mc { get; set; }
+        public byte State { get; set; }
     }
 
     /// <summary>A fee-rate row (取费比例).</summary>

@@ -21,6 +21,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
     {
         /// <summary>Editing a coefficient keeps the tax-excluded price and recomputes the tax-included one.</summary>
         public bool XgClsl { get; set; }
+
+        /// <summary>How report pages follow conversions: 0 not at all, 1 per unit project, 2 per project.</summary>
+        public int ReportMode { get; set; }
     }
 
     public class BasicInfoExpand : Dictionary<string, string>

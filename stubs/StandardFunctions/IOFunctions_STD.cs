@@ -24,6 +24,30 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public static IOFunctions_STD GetInstance() => Instance;
 
+        /// <summary>The report page templates per node kind (Lb).</summary>
+        public static Dictionary<byte, ListEx<ZaoJia_GC_Report>> ReportMbList { get; } = new Dictionary<byte, ListEx<ZaoJia_GC_Report>>();
+
+        /// <summary>Loads the report page templates: one empty list per node kind here.</summary>
+        public void ReadReportTree()
+        {
+            foreach (byte lb in new byte[] { 1, 2, 3 }) ReportMbList[lb] = new ListEx<ZaoJia_GC_Report>();
+        }
+
+        /// <summary>Makes a single-project node (单项) of a project from a template; the caller places it in the tree.</summary>
+        public ZaoJia_GcBase CreateDxgc(string projectGuid, string mbName, string bh, string mc)
+        {
+            var tree = GlobalZaoJia.ZaoJiaData[projectGuid].LstXmTree;
+            int gid = tree.Select(g => int.TryParse(g.GId, out int n) ? n : 0).DefaultIfEmpty().Max() + 1;
+            return new ZaoJia_GcBase { GcGuid = System.Guid.NewGuid().ToString("N"), GId = gid.ToString(), Lb = 2, Mc = mc, ProjectGcGuid = projectGuid };
+        }
+
+        /// <summary>Copies a companion file (js.EJS11, ht.EYS11) beside the project's cache file.</summary>
+        public void CopyExpandFileToCachePath(string projectGuid, string path, string fileName, bool isOverwrite)
+        {
+            string dir = Path.GetDirectoryName(GlobalZaoJia.ZaoJiaData[projectGuid].Project.CachePath);
+            File.Copy(path, Path.Combine(dir, fileName), true);
+        }
+
         private class ProjectFile
         {
             public ZaoJia_Project Project { get; set; }

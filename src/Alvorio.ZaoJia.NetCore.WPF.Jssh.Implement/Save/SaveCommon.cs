@@ -6,7 +6,6 @@ using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extension;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;

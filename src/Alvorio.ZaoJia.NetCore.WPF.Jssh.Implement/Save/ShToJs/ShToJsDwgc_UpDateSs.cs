@@ -1,6 +1,5 @@
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.NetCore.Factory.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;

@@ -1,7 +1,5 @@
 using Alvorio.NetCore.Factory;
-using Alvorio.NetCore.Factory.Helpers.Common;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.CommonAPI.CommonMethod;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;

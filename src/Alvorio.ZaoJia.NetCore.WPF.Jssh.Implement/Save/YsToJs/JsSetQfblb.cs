@@ -1,13 +1,11 @@
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extensions;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.YsToJs
 {

@@ -8,9 +8,7 @@ using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.XmTreeFunctions;
 using IOFunctions = Alvorio.ZaoJia.NetCore.CommonAPI.IOFunctions;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Expand;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand;
 

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.GC;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.JsToSh;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extension;
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;

@@ -1,10 +1,8 @@
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
-using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.JsToYs;

@@ -1,12 +1,9 @@
-using Alvorio.ZaoJia.NetCore.Model.WindQuota;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.Bizlogic.ModelExtensions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 

@@ -1,12 +1,9 @@
 using System;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.CommonAPI.SharedFunctions.GetCommon;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;

@@ -6,7 +6,6 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.ModelConverter;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;

@@ -1,11 +1,59 @@
 using System;
+using System.Collections.Generic;
+using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 
-namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
 {
-    /// <summary>The module's state of a project node and its rcj-tree settings, kept in the node's information rows.</summary>
-    public static class GcJsshExtension
+    /// <summary>The module's state of a project node and its settings, kept in the node's information rows
+    /// (in the namespace that encloses the module, so that every part of it sees them).</summary>
+    public static class GcModelExtensions
     {
+        /// <summary>The price-difference fee lines that a settlement adds to a unit's fee rates.</summary>
+        public static readonly QfblConfig BlRgJc = new QfblConfig("RGJC", "人工价差");
+        public static readonly QfblConfig BlClJc = new QfblConfig("CLJC", "材料价差");
+        public static readonly QfblConfig BlZgclJc = new QfblConfig("ZGCLJC", "暂估材料价差");
+        public static readonly QfblConfig BlJxJc = new QfblConfig("JXJC", "机械价差");
+
+        public static readonly QfblConfig[] AddRcjBlConfgs = { BlRgJc, BlClJc, BlZgclJc, BlJxJc };
+
+        /// <summary>Fee lines hidden in a settlement (shown again in an audit), and those hidden in a budget audit.</summary>
+        public static readonly HashSet<string> HiddenBl = new HashSet<string> { BlZgclJc.FyBh };
+        public static readonly HashSet<string> HiddenBlYssh = new HashSet<string> { BlRgJc.FyBh, BlClJc.FyBh, BlZgclJc.FyBh, BlJxJc.FyBh };
+
+        /// <summary>A node inside the contract (合同内): it came from the budget, not added for changes.</summary>
+        public static bool IsHt(this ZaoJia_GcBase gc) => gc.GetJsExpand().IsHtn;
+
+        /// <summary>A unit's settlement settings: installments off, and the rcj-tree tabs' settings.</summary>
+        public static void SetGcxx(this ZaoJia_GcBase gc)
+        {
+            gc.AddValue("JSSH", "ISJSFQ", "False", "结算是否分期");
+            gc.AddValue("JSSH", "JSFQFS", "0", "结算分期方式");
+            gc.AddValue("JSSH", "JSFQNUM", "0", "结算分期数");
+            SingletonHelper.GetSingle<IJsshRcj>().InitRcjTreegcxx(gc);
+        }
+
+        /// <summary>An audit unit's settings: the submitted (SS) and audited (SH) rcj-tree settings start as the settlement's.</summary>
+        public static void SetShGcxx(this ZaoJia_GcBase gc, ZaoJia_GcBase fromGc)
+        {
+            gc.AddValue("JSSH", "SSFQNUM", fromGc.GetValue("JSSH", "JSFQNUM") ?? "0", "送审分期数");
+            gc.AddValue("JSSH", "SHFQNUM", fromGc.GetValue("JSSH", "JSFQNUM") ?? "0", "审核分期数");
+            foreach (string bm in SingletonHelper.GetSingle<IJsshRcj>().ReadRcjTreeBm())
+            {
+                foreach (string prefix in new[] { "SS", "SH" })
+                {
+                    foreach (string row in new[] { bm + "RCJTZFS", "IS" + bm + "JSFQ", bm + "JSFQDATA", "IS" + bm + "RCJTZ" })
+                    {
+                        string value = fromGc.GetValue(bm.GetRcjTreeKey(), row);
+                        if (value != null) gc.AddValue((prefix + bm).GetRcjTreeKey(), row, value, row);
+                    }
+                }
+            }
+        }
+
         /// <summary>A settlement node (GcState 1).</summary>
         public static bool IsJs(this ZaoJia_GcBase gc) => gc.GcState == 1;
 

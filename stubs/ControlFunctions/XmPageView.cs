@@ -1,0 +1,28 @@
+// Stand-in for the host platform's project page (Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions): open projects
+// are closed here by dropping them from the open set (saving first when asked).
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
+using Alvorio.ZaoJia.NetCore.StandardFunctions;
+
+namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
+{
+    public abstract class AbsXmPageView
+    {
+        public bool CloseProject(string projectGuid, bool isForce) => GlobalZaoJia.ZaoJiaData.Remove(projectGuid);
+
+        public bool CloseAndSaveProject(string projectGuid, bool isSave, bool isForce)
+        {
+            if (isSave && GlobalZaoJia.ZaoJiaData.TryGetValue(projectGuid, out GlobalZaoJia data))
+            {
+                IOFunctions_STD.GetInstance().SaveFile(projectGuid, data.Project.FilePath, false);
+            }
+            return CloseProject(projectGuid, isForce);
+        }
+    }
+
+    public class XmPageView : AbsXmPageView
+    {
+        private static readonly XmPageView Instance = new XmPageView();
+
+        public static XmPageView GetInstance() => Instance;
+    }
+}

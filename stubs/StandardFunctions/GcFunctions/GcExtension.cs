@@ -1,0 +1,20 @@
+// Stand-in for the host platform's gc extensions (Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension).
+using System;
+using System.Collections;
+using System.Linq;
+using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension
+{
+    public static class GcExtension
+    {
+        /// <summary>Runs an action on each row of one of the node's tables (the quota compositions: on each composition).</summary>
+        public static void GcDataDoAction<T>(this ZaoJia_GcBase gc, EpDataType type, Action<ZaoJia_GcBase, T> action)
+        {
+            IEnumerable data = gc.GcData(type);
+            var rows = data is IDictionary dictionary ? dictionary.Values.Cast<IEnumerable>().SelectMany(l => l.Cast<object>()) : data.Cast<object>();
+            foreach (T row in rows.OfType<T>().ToList()) action(gc, row);
+        }
+    }
+}
