@@ -22,6 +22,29 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public class DictionaryEx<TKey, TValue> : Dictionary<TKey, TValue> { }
 
+    /// <summary>The host's list helpers.</summary>
+    public static class CollectionExtension
+    {
+        public static T DeepCopyWithSerialize<T>(this T value) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(value);
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items.ToList()) action(item);
+        }
+
+        public static int RemoveAll<T>(this IList<T> list, Func<T, bool> match)
+        {
+            var removed = list.Where(match).ToList();
+            foreach (T item in removed) list.Remove(item);
+            return removed.Count;
+        }
+
+        public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            foreach (T item in items.ToList()) list.Add(item);
+        }
+    }
+
     public enum GcModeEnum : byte { 预算 = 0, 合同结算 = 1, 额度审核结算 = 2 }
 
     public enum GcLbEnum : byte { 项目 = 1, 单项工程 = 2, 单位工程 = 3 }
@@ -118,6 +141,22 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public bool IsCached { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
 
+        /// <summary>The node's totals (工程造价 and its parts), in the budget fields.</summary>
+        public decimal Zzj { get; set; }
+        public decimal FbfxHj { get; set; }
+        public decimal CsxmHj { get; set; }
+        public decimal DjCsxmHj { get; set; }
+        public decimal QtxmHj { get; set; }
+        public decimal Zgj { get; set; }
+        public decimal Jgf { get; set; }
+        public decimal Aqwm { get; set; }
+        public decimal GfHj { get; set; }
+        public decimal SjHj { get; set; }
+        public decimal Glf { get; set; }
+        public decimal Lr { get; set; }
+
+        public void SetGcMc(string mc) => Mc = mc;
+
         [JsonConverter(typeof(GcDataConverter))]
         public Dictionary<EpDataType, IEnumerable> Datas { get; set; } = new Dictionary<EpDataType, IEnumerable>();
 
@@ -141,6 +180,19 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ZaoJia_Project Xm => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].Project;
 
         public ZaoJia_Project GetProject() => Xm;
+
+        /// <summary>The project's rcj list (the live list).</summary>
+        public ListEx<ZaoJia_Rcj> GetProjectRcj() => GetXmRcjList();
+
+        /// <summary>Gives a new row the next free Id among the project's rows of its class.</summary>
+        public void SetDataID(object row)
+        {
+            var idProperty = row.GetType().GetProperty("Id");
+            int max = GetProjectGcList().SelectMany(g => g.Datas.Values)
+                .SelectMany(t => t is IDictionary d ? d.Values.Cast<IEnumerable>().SelectMany(l => l.Cast<object>()) : t.Cast<object>())
+                .Where(o => o.GetType() == row.GetType() && o != row).Select(o => (int)idProperty.GetValue(o)).DefaultIfEmpty().Max();
+            idProperty.SetValue(row, max + 1);
+        }
 
         public List<ZaoJia_GcBase> GetProjectGcList() => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].LstXmTree;
 

@@ -10,7 +10,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public interface IData { }
 
     /// <summary>A row of a tree table: its parent by ParentId, its children rebuilt from the list.</summary>
-    public class ParentAndChildren
+    public class ParentAndChildren : Alvorio.NetCore.Factory.ICch
     {
         public int Id { get; set; }
         public int ParentId { get; set; }

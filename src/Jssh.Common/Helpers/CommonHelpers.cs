@@ -1,5 +1,13 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Alvorio.NetCore.Factory.Helpers;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
 {
@@ -8,5 +16,62 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
     {
         /// <summary>The module's quota-data configuration file (fee columns and the like).</summary>
         public virtual string GetJsshDedataConfigPath() => Path.Combine(DirHelper.DataDir, "Config", "JsshDedata.xml");
+
+        /// <summary>Whether a row was removed by the audit (审减): its compare-audit state is Remove or ShRemove.</summary>
+        public virtual bool IsShRemoveData<T>(T item, Func<T, object> getExpandFunc, out EnumDbShState state)
+        {
+            state = (getExpandFunc(item) as IDbShState)?.GetCurrentDbShState() ?? EnumDbShState.None;
+            return state == EnumDbShState.Remove || state == EnumDbShState.ShRemove;
+        }
+
+        /// <summary>Audit-removed rows are dropped (isClear), or kept with their submitted values as the audited ones
+        /// and then handed to <paramref name="notClearOtherAction"/>.</summary>
+        public virtual void HandleShRemoveData<T>(IList<T> list, Func<T, object> getExpandFunc, bool isClear,
+            Func<T, IJsshBackupCommonData> getCopyCommonItem, Action<T> notClearOtherAction)
+        {
+            if (list == null) return;
+            foreach (T item in list.Where(o => IsShRemoveData(o, getExpandFunc, out _)).ToList())
+            {
+                if (isClear)
+                {
+                    list.Remove(item);
+                    continue;
+                }
+                getCopyCommonItem?.Invoke(item)?.BackupCommonData("Ss", "Sh");
+                notClearOtherAction?.Invoke(item);
+            }
+        }
+
+        /// <summary>Drops the audit-removed rows that pass <paramref name="filter"/>, calling <paramref name="removeAction"/> on each.</summary>
+        public virtual void RemoveShRemoveData<T>(IList<T> list, Func<T, object> getExpandFunc, Action<T> removeAction, Func<T, bool> filter)
+        {
+            foreach (T item in list.Where(o => (filter == null || filter(o)) && IsShRemoveData(o, getExpandFunc, out _)).ToList())
+            {
+                removeAction?.Invoke(item);
+                list.Remove(item);
+            }
+        }
+
+        /// <summary>The quotas under an audit-removed bill item are audit-removed too.</summary>
+        public virtual void DeChildrenSetRemoveEditFlag(IList<ZaoJia_GC_Zhys> list)
+        {
+            if (list == null) return;
+            foreach (ZaoJia_GC_Zhys qd in list.Where(o => IsShRemoveData(o, z => z.GetShExpand(), out _)).ToList())
+            {
+                foreach (ZaoJia_GC_Zhys de in list.Where(o => o.ParentId == qd.Id))
+                {
+                    de.GetShExpand().SetCurrentDbShState(qd.GetShExpand().GetCurrentDbShState());
+                }
+            }
+        }
+
+        /// <summary>A row's settlement values become its audited values; its submitted backup is dropped.</summary>
+        public virtual void ConvertShDataToJs<T>(ZaoJia_GcBase gc, T model, Func<T, IJsshSetShData<T>> getSetData, Func<T, IClearBackup> getClearBackup)
+        {
+            getSetData(model).ShDataSetJs(gc, model);
+            getClearBackup?.Invoke(model)?.ClearBackup("Ss");
+        }
+
+        public virtual void ClearSsBackup(IClearBackup backup) => backup.ClearBackup("Ss");
     }
 }

@@ -58,6 +58,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
     }
 }
 
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
+{
+    /// <summary>The unit-project work of a settlement→audit conversion: the same rows are left out.</summary>
+    public class DwgcDataJsToShHelpers : DwgcDataYsToJsHelpers { }
+
+    /// <summary>The unit-project work of a budget→audit conversion: the same rows are left out.</summary>
+    public class DwgcDataYsToShHelpers : DwgcDataYsToJsHelpers { }
+}
+
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.Import
 {
     /// <summary>The import variant: an imported settlement keeps the settlement values it brings, else starts from the budget.</summary>

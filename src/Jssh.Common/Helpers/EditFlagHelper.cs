@@ -1,3 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
+
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
 {
     /// <summary>Edit flags and change notes (增减说明) of audited rows.</summary>
@@ -5,5 +11,24 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
     {
         /// <summary>The first line of a change note: the part the unit project wrote itself.</summary>
         public virtual string GetFirstContent(string zjsm) => (zjsm ?? "").Split('\n')[0];
+
+        /// <summary>Flags the audited bill and measure rows of a unit whose audited total differs from the submitted one
+        /// (EditFlag 1, else 0) and writes their change note (审增/审减 and the amount), unless it was written by hand.</summary>
+        public virtual void UpdateEditFlagAndZjSm(ZaoJia_GcBase gc, bool flag = false) => UpdateEditFlagAndZjSm(gc, null, flag);
+
+        public virtual void UpdateEditFlagAndZjSm(ZaoJia_GcBase gc, IList<ZaoJia_GC_Zhys> rows, bool flag)
+        {
+            rows ??= ((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Zhys)).Concat((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm)).ToList();
+            foreach (ZaoJia_GC_Zhys zhys in rows)
+            {
+                var sh = zhys.GetShCommon();
+                decimal diff = sh.Hj - zhys.GetSsCommon().Hj;
+                sh.EditFlag = diff == 0 ? 0 : 1;
+                if (!sh.IsNoAutoASetZjsm)
+                {
+                    sh.ZjSm = diff == 0 ? string.Empty : (diff > 0 ? "审增" : "审减") + System.Math.Abs(diff).ToString("0.##");
+                }
+            }
+        }
     }
 }

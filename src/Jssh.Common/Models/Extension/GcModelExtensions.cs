@@ -54,6 +54,18 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
             }
         }
 
+        /// <summary>Makes the node a budget (GcState 0), settlement (1) or audit (2) node.</summary>
+        public static void SetYsState(this ZaoJia_GcBase gc) => gc.GcState = 0;
+        public static void SetJsState(this ZaoJia_GcBase gc) => gc.GcState = 1;
+        public static void SetShState(this ZaoJia_GcBase gc) => gc.GcState = 2;
+
+        public static Common.Models.ShExpand.EnumShProjectState GetShProjectState(this ZaoJia_Project project) => project.GetShProjectOptions().State;
+
+        public static void SetShProjectState(this ZaoJia_Project project, Common.Models.ShExpand.EnumShProjectState state) => project.GetShProjectOptions().State = state;
+
+        /// <summary>A project node that carries a unit's data itself: it has no unit projects under it.</summary>
+        public static bool IsShowXmDwgcData(this ZaoJia_GcBase gc) => gc.Lb == 1 && !gc.GetProjectGcList().Exists(o => o.Lb == 3);
+
         /// <summary>A settlement node (GcState 1).</summary>
         public static bool IsJs(this ZaoJia_GcBase gc) => gc.GcState == 1;
 

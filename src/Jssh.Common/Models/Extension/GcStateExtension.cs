@@ -17,13 +17,5 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static GcJsCommon GetShCommon(this ZaoJia_GcBase gc, bool isSs = false) => gc.GetShExpand().GetShCommon(isSs);
         public static GcJsCommon GetSsCommon(this ZaoJia_GcBase gc) => gc.GetShExpand().GetShCommon(true);
 
-        /// <summary>Makes the node a budget (GcState 0), settlement (1) or audit (2) node.</summary>
-        public static void SetYsState(this ZaoJia_GcBase gc) => gc.GcState = 0;
-        public static void SetJsState(this ZaoJia_GcBase gc) => gc.GcState = 1;
-        public static void SetShState(this ZaoJia_GcBase gc) => gc.GcState = 2;
-
-        public static EnumShProjectState GetShProjectState(this ZaoJia_Project project) => project.GetShProjectOptions().State;
-
-        public static void SetShProjectState(this ZaoJia_Project project, EnumShProjectState state) => project.GetShProjectOptions().State = state;
     }
 }

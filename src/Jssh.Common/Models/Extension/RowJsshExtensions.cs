@@ -9,6 +9,11 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
     /// <summary>The module's values on a bill item, quota or measure.</summary>
     public static class ZhysJsshExtension
     {
+        /// <summary>A bill item (ZhysLb 1), a quota (0), a measure priced as a whole (2).</summary>
+        public static bool IsQd(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 1;
+        public static bool IsDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 0;
+        public static bool IsZjcs(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 2;
+
         public static ZhysJsExpand GetJsExpand(this ZaoJia_GC_Zhys model) => model.ExpandModel.Get<ZhysJsExpand>();
         public static ZhysShExpand GetShExpand(this ZaoJia_GC_Zhys model) => model.ExpandModel.Get<ZhysShExpand>();
         public static JsshZhysBackup GetBackup(this ZaoJia_GC_Zhys model) => model.ExpandModel.Get<JsshZhysBackup>();

@@ -5,5 +5,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     {
         /// <summary>工程造价: the node's total.</summary>
         public decimal Zzj { get; set; }
+
+        /// <summary>Zeroes the totals.</summary>
+        public void ClearAll() => Zzj = 0;
     }
 }

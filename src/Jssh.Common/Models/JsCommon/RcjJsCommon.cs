@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using MonitoredUndo;
 using Newtonsoft.Json;
 
@@ -94,6 +95,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         /// <summary>基准价 and 信息价 of the period.</summary>
         public decimal JbJ_F0 { get; set; }
         public decimal Xxj_Ft { get; set; }
+        /// <summary>The period's quantities: all, in bill items, in measures, and those adjusted (调差).</summary>
+        public decimal Sl { get; set; }
+        public decimal FbfxSl { get; set; }
+        public decimal CsxmSl { get; set; }
+        public decimal TcSl { get; set; }
+        public decimal FbfxTcSl { get; set; }
+        public decimal CsxmTcSl { get; set; }
     }
 
     /// <summary>The settlement values of one project rcj, per unit project GId.</summary>
@@ -133,8 +141,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     }
 
     /// <summary>Where a project rcj keeps its settlement values ("Js").</summary>
-    public class RcjJsExpand : IXmRcjExpand
+    public class RcjJsExpand : ExpandBase.JsshExpandBase<XmRcjJsCommon>, IXmRcjExpand
     {
-        public Dictionary<string, XmRcjJsCommon> DataDictionary { get; set; } = new Dictionary<string, XmRcjJsCommon>();
+        /// <summary>The settlement values become the audited values.</summary>
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_Rcj rcj)
+        {
+            DataDictionary["Js"] = Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize<XmRcjJsCommon>(rcj.GetShExpand().GetCommon("Sh"));
+        }
     }
 }

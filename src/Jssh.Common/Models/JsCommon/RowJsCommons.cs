@@ -16,6 +16,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal ZjfHj { get; set; }
         public string YjFiles { get; set; }
         public string YjFileMd5 { get; set; }
+        /// <summary>Audit edit flag and change note (增减说明); a note written by hand is not regenerated.</summary>
+        public int EditFlag { get; set; }
+        public string ZjSm { get; set; }
+        public bool IsNoAutoASetZjsm { get; set; }
     }
 
     /// <summary>The settlement (or audited, submitted, contract) values of a other-items row.</summary>

@@ -9,6 +9,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     /// <summary>Where a bill item, quota or measure keeps its settlement values ("Js").</summary>
     public class ZhysJsExpand : JsshExpandBase<ZhysJsCommon>, IJsshSetYsData<ZaoJia_GC_Zhys>, IJsshSetShData<ZaoJia_GC_Zhys>
     {
+        /// <summary>The row is inside the contract (合同内).</summary>
+        public bool IsHtn { get; set; }
+
         public ZhysJsCommon GetJsCommon() => GetCommon("Js");
 
         /// <summary>The settlement values start as the budget values.</summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
 {
@@ -16,6 +17,20 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
         public EnumDbShState GetCurrentDbShState() => CurrentDbShState;
 
         public void SetCurrentDbShState(EnumDbShState state) => CurrentDbShState = state;
+
+        /// <summary>Audit values made from (a copy of) settlement values.</summary>
+        public static RcjShCommon From(RcjJsCommon js)
+        {
+            var sh = new RcjShCommon();
+            foreach (var property in typeof(RcjJsCommon).GetProperties())
+            {
+                if (property.CanWrite && property.Name != nameof(CurRcj) && property.Name != nameof(CurXmRcjCommon))
+                {
+                    property.SetValue(sh, property.GetValue(js));
+                }
+            }
+            return sh;
+        }
     }
 
     /// <summary>The audit ("Sh") or submitted ("Ss") values of one project rcj, per unit project GId.</summary>
@@ -25,8 +40,22 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
     }
 
     /// <summary>Where a project rcj keeps its audit ("Sh") and submitted ("Ss") values.</summary>
-    public class RcjShExpand : IXmRcjExpand
+    public class RcjShExpand : Models.ExpandBase.JsshExpandBase<XmRcjShCommon>, IXmRcjExpand
     {
-        public Dictionary<string, XmRcjShCommon> DataDictionary { get; set; } = new Dictionary<string, XmRcjShCommon>();
+        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        public void SetJsData(ZaoJia_Rcj rcj, Models.ShExpand.Options.JsDataToShOptions options)
+        {
+            var js = Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(rcj.GetJsCommon());
+            foreach (string key in new[] { options.IsSs ? "Ss" : null, options.IsSh ? "Sh" : null })
+            {
+                if (key == null) continue;
+                var copy = new XmRcjShCommon();
+                foreach (var dwgc in js.DwgcRcjDictionary)
+                {
+                    copy.DwgcRcjDictionary[dwgc.Key] = RcjShCommon.From(dwgc.Value);
+                }
+                DataDictionary[key] = copy;
+            }
+        }
     }
 }

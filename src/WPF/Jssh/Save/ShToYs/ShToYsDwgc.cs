@@ -136,14 +136,14 @@ public class ShToYsDwgc
 			}
 
 			CommonFunctions.GetInstance().ResetRelationShip(list, false);
-			gc.GcDataDoAction(epDataType, (_, o) =>
+			gc.GcDataDoAction<ZaoJia_GC_Zhys>(epDataType, (_, o) =>
 			{
 				convertHelpers.Convert(o);
 			});
 		}
 		else
 		{
-			SetData(gc, epDataType, o => o.GetShExpand(), isClearShRemoveData,
+			SetData<ZaoJia_GC_Zhys>(gc, epDataType, o => o.GetShExpand(), isClearShRemoveData,
 				ConvertShRemoveZhys, convertHelpers.Convert);
 		}
 	}
@@ -194,7 +194,7 @@ public class ShToYsDwgc
 	protected void SetQtxm(ZaoJia_GcBase gc, bool isClearShRemoveData
 		, ShToYsConvertHelpers convertHelpers)
 	{
-		SetData(gc, EpDataType.Qtxm, o => o.GetShExpand(), isClearShRemoveData,
+		SetData<ZaoJia_GC_Qtxm>(gc, EpDataType.Qtxm, o => o.GetShExpand(), isClearShRemoveData,
 			ConvertShRemoveQtxm, convertHelpers.Convert);
 	}
 
@@ -223,7 +223,7 @@ public class ShToYsDwgc
 			list.Remove(item);
 		}
 
-		gc.GcDataDoAction(epDataType, (_, o) => convertAction(o));
+		gc.GcDataDoAction<T>(epDataType, (_, o) => convertAction(o));
 	}
 
 	/// <summary>
@@ -234,12 +234,12 @@ public class ShToYsDwgc
 	{
 		if (isClearShRemoveData)
 		{
-			DeleteShRemoveWithoutBt(gc, EpDataType.Zlje, o => o.GetShExpand(),
+			DeleteShRemoveWithoutBt<ZaoJia_GC_Zlje>(gc, EpDataType.Zlje, o => o.GetShExpand(),
 				convertHelpers.Convert);
 		}
 		else
 		{
-			SetData(gc, EpDataType.Zlje, o => o.GetShExpand(), isClearShRemoveData,
+			SetData<ZaoJia_GC_Zlje>(gc, EpDataType.Zlje, o => o.GetShExpand(), isClearShRemoveData,
 				ConvertShRemoveZlje, convertHelpers.Convert);
 		}
 	}
@@ -262,12 +262,12 @@ public class ShToYsDwgc
 	{
 		if (isClearShRemoveData)
 		{
-			DeleteShRemoveWithoutBt(gc, EpDataType.Zygczgj, o => o.GetShExpand(),
+			DeleteShRemoveWithoutBt<ZaoJia_GC_Zygczg>(gc, EpDataType.Zygczgj, o => o.GetShExpand(),
 				convertHelpers.Convert);
 		}
 		else
 		{
-			SetData(gc, EpDataType.Zygczgj, o => o.GetShExpand()
+			SetData<ZaoJia_GC_Zygczg>(gc, EpDataType.Zygczgj, o => o.GetShExpand()
 				, isClearShRemoveData
 				, ConvertShRemoveZygczgj, convertHelpers.Convert);
 		}
@@ -290,12 +290,12 @@ public class ShToYsDwgc
 	{
 		if (isClearShRemoveData)
 		{
-			DeleteShRemoveWithoutBt(gc, EpDataType.Jrg, o => o.GetShExpand(),
+			DeleteShRemoveWithoutBt<ZaoJia_GC_Jrg>(gc, EpDataType.Jrg, o => o.GetShExpand(),
 				convertHelpers.Convert);
 		}
 		else
 		{
-			SetData(gc, EpDataType.Jrg, o => o.GetShExpand(), isClearShRemoveData,
+			SetData<ZaoJia_GC_Jrg>(gc, EpDataType.Jrg, o => o.GetShExpand(), isClearShRemoveData,
 				ConvertShRemoveJrg, convertHelpers.Convert);
 		}
 
@@ -326,12 +326,12 @@ public class ShToYsDwgc
 	{
 		if (isClearShRemoveData)
 		{
-			DeleteShRemoveWithoutBt(gc, EpDataType.Zcbfwf, o => o.GetShExpand(),
+			DeleteShRemoveWithoutBt<ZaoJia_GC_Zcbfwf>(gc, EpDataType.Zcbfwf, o => o.GetShExpand(),
 				convertHelpers.Convert);
 		}
 		else
 		{
-			SetData(gc, EpDataType.Zcbfwf, o => o.GetShExpand(), isClearShRemoveData,
+			SetData<ZaoJia_GC_Zcbfwf>(gc, EpDataType.Zcbfwf, o => o.GetShExpand(), isClearShRemoveData,
 				ConvertShRemoveZcbfwf, convertHelpers.Convert);
 		}
 	}
@@ -356,12 +356,12 @@ public class ShToYsDwgc
 	{
 		if (isClearShRemoveData)
 		{
-			DeleteShRemoveWithoutBt(gc, EpDataType.Spxcqz, o => o.GetShExpand()
+			DeleteShRemoveWithoutBt<ZaoJia_GC_Spxcqz>(gc, EpDataType.Spxcqz, o => o.GetShExpand()
 				, convertHelpers.Convert);
 		}
 		else
 		{
-			SetData(gc, EpDataType.Spxcqz, o => o.GetShExpand(), isClearShRemoveData,
+			SetData<ZaoJia_GC_Spxcqz>(gc, EpDataType.Spxcqz, o => o.GetShExpand(), isClearShRemoveData,
 				ConvertShRemoveSpxcqz, convertHelpers.Convert);
 		}
 	}
@@ -387,7 +387,7 @@ public class ShToYsDwgc
 			list.RemoveAll(o => ((DwhzJsCommon) o.GetShCommon()).IsTc);
 		}
 
-		SetData(gc, EpDataType.Dwhz, o => o.GetShExpand(), isClearShRemoveData,
+		SetData<ZaoJia_GC_Dwhz>(gc, EpDataType.Dwhz, o => o.GetShExpand(), isClearShRemoveData,
 			ConvertShRemoveDwhz, convertHelpers.Convert);
 	}
 
@@ -408,6 +408,6 @@ public class ShToYsDwgc
 	{
 		CommonHelpers.HandleShRemoveData(gc.GcData(epDataType) as IList<T>
 			, getDbShStateFunc, isClear, null, notClearOtherAction);
-		gc.GcDataDoAction(epDataType, (_, o) => convertAction(o));
+		gc.GcDataDoAction<T>(epDataType, (_, o) => convertAction(o));
 	}
 }
