@@ -39,8 +39,10 @@ namespace Jssh.Example
                     return 0;
                 case "rcj":
                     return RcjCommand.Run(args);
+                case "convert":
+                    return ConvertCommand.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc …");
+                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json>");
                     return 2;
             }
         }

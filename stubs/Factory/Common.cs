@@ -8,7 +8,7 @@ namespace Alvorio.NetCore.Factory
     /// <summary>The kinds of data a project node holds (its tables) or a model row is. Several names denote one table.</summary>
     public enum EpDataType
     {
-        RCJ = 1, Rcj = 1, ZaoJia_Rcj = 1, GC_XMRCJ_DATA = 1, 人材机 = 1, XmDlm = 1,
+        GC_XMRCJ_DATA = 1, RCJ = 1, Rcj = 1, ZaoJia_Rcj = 1, 人材机 = 1, XmDlm = 1,
         ZaoJia_GC_Report = 2, Report = 2,
         ZaoJia_GC_Zhys = 10, ShYzrdl = 10, MaterialZcj11 = 10, ZaoJia_GC_Fbfx = 10, GcZhys = 10, GcFbfx = 10, Zhys = 10, Fbfx = 10, GC_Zhys = 10, 工程量清单 = 10,
         ZaoJia_GC_Gljd = 13, GcBwys = 13,

@@ -116,6 +116,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             [EpDataType.RCJ] = typeof(ZaoJia_Rcj),
             [EpDataType.ZaoJia_GC_Zhys] = typeof(ZaoJia_GC_Zhys),
             [EpDataType.ZaoJia_GC_Csxm] = typeof(ZaoJia_GC_Zhys),
+            [EpDataType.ZaoJia_GC_Gljd] = typeof(ZaoJia_GC_Zhys),
+            [EpDataType.ZaoJia_GC_Report] = typeof(ZaoJia_GC_Report),
             [EpDataType.ZaoJia_GC_Qtxm] = typeof(ZaoJia_GC_Qtxm),
             [EpDataType.ZaoJia_GC_Zlje] = typeof(ZaoJia_GC_Zlje),
             [EpDataType.ZaoJia_GC_Zygczg] = typeof(ZaoJia_GC_Zygczg),
@@ -307,7 +309,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             writer.WriteStartObject();
             foreach (var table in value)
             {
-                writer.WritePropertyName(table.Key.ToString());
+                writer.WritePropertyName(typeof(EpDataType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                    .First(f => (EpDataType)f.GetValue(null) == table.Key).Name);
                 serializer.Serialize(writer, table.Value, table.Value.GetType());
             }
             writer.WriteEndObject();

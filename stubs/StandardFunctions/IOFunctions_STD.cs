@@ -1,10 +1,14 @@
 // Stand-in for the host platform's file IO (Alvorio.ZaoJia.NetCore.StandardFunctions): projects are JSON files here,
-// {"Project": {...}, "Gcs": [...], "DicInfo": {...}}, so that inputs can be written by hand; column settings are read from XML.
+// {"Project": {...}, "Gcs": [...], "DicInfo": {...}}, so that inputs can be written by hand; an open project works in a
+// cache folder of its own (DataDir/cache), as the host's does; column settings are read from XML.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using System;
 using Alvorio.NetCore.Factory.Helpers;
+using Alvorio.NetCore.Factory.Helpers.Singleton;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.InfoExtension;
@@ -20,6 +24,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         {
             TypeNameHandling = TypeNameHandling.Auto,
             Formatting = Formatting.Indented,
+            Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() },
         };
 
         public static IOFunctions_STD GetInstance() => Instance;
@@ -55,14 +60,15 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             public Dictionary<string, Dictionary<string, ListEx<InfoProperty>>> DicInfo { get; set; } = new Dictionary<string, Dictionary<string, ListEx<InfoProperty>>>();
         }
 
-        /// <summary>Opens a project file; returns the guids of the projects read.</summary>
+        /// <summary>Opens a project file into a cache folder of its own, with the companion files and folders that the
+        /// module lists for it (IIOService); returns the guids of the projects read.</summary>
         public List<string> ReadFile(string path, out bool isOpened, out bool isNeedPassword)
         {
             isNeedPassword = false;
+            path = Path.GetFullPath(path);
             var file = JsonConvert.DeserializeObject<ProjectFile>(File.ReadAllText(path), JsonSettings);
             ZaoJia_Project project = file.Project;
             isOpened = GlobalZaoJia.ZaoJiaData.ContainsKey(project.GcGuid);
-            project.FilePath = project.CachePath = Path.GetFullPath(path);
             var data = new GlobalZaoJia { DicInfo = file.DicInfo };
             data.LstXmTree.Add(project);
             data.LstXmTree.AddRange(file.Gcs);
@@ -71,17 +77,44 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
                 gc.ProjectGcGuid = project.GcGuid;
             }
             GlobalZaoJia.ZaoJiaData[project.GcGuid] = data;
+            project.FilePath = project.CachePath = path;
+            string cacheDir = Path.Combine(DirHelper.DataDir, "cache", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(cacheDir);
+            CopyCompanions(data, cacheDir);
+            project.CachePath = Path.Combine(cacheDir, Path.GetFileName(path));
+            File.Copy(path, project.CachePath, true);
             return new List<string> { project.GcGuid };
         }
 
-        /// <summary>Writes an open project to a file.</summary>
+        /// <summary>Writes an open project to a file, with its companion files and folders beside it.</summary>
         public bool SaveFile(string gcGuid, string path, bool isSaveAs)
         {
             GlobalZaoJia data = GlobalZaoJia.ZaoJiaData[gcGuid];
             var file = new ProjectFile { Project = data.Project, Gcs = data.LstXmTree.Skip(1).ToList(), DicInfo = data.DicInfo };
+            path = Path.GetFullPath(path);
             File.WriteAllText(path, JsonConvert.SerializeObject(file, JsonSettings));
             if (!isSaveAs) data.Project.FilePath = path;
+            CopyCompanions(data, Path.GetDirectoryName(path));
             return true;
+        }
+
+        /// <summary>Copies the companions that the module lists beside the project's cache file into a folder.</summary>
+        private static void CopyCompanions(GlobalZaoJia data, string toDir)
+        {
+            byte state = data.Project.GcState;
+            if (state != 1 && state != 2) return;
+            var io = SingletonHelper.GetSingle<IIOService>(state);
+            foreach (string file in io.FilePath_Expand(data).Where(f => Path.GetDirectoryName(f) != toDir && f != data.Project.FilePath))
+            {
+                File.Copy(file, Path.Combine(toDir, Path.GetFileName(file)), true);
+            }
+            foreach (string dir in io.DirPath_Expand(data))
+            {
+                string target = Path.Combine(toDir, Path.GetFileName(dir));
+                if (target == dir) continue;
+                Directory.CreateDirectory(target);
+                foreach (string file in Directory.GetFiles(dir)) File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+            }
         }
 
         /// <summary>Reads the hidden columns of the named grids from the node <paramref name="nodeName"/>: one element a grid,

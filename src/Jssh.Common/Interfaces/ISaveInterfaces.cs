@@ -78,6 +78,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
         ZaoJia_Project OpenFile(string filePath, out bool isNeedPassword);
         ZaoJia_Project YsSaveAsJs(ZaoJia_Project ysProject);
         ZaoJia_Project YsSaveAsSh(ZaoJia_Project ysProject, bool isLockDj, JsDataToShOptions options);
+        ZaoJia_Project JsSaveAsSh(ZaoJia_Project jsProject);
+        ZaoJia_Project JsSaveAsSs(ZaoJia_Project jsProject);
+        ZaoJia_Project JsSaveAsShWithoutSs(ZaoJia_Project jsProject);
+        ZaoJia_Project ShSaveAsJs(ZaoJia_Project shProject, bool isClearYjwj, bool isClearShRemoveData);
+        ZaoJia_Project ShSaveAsYs(ZaoJia_Project shProject, bool isClearShRemoveData);
+        bool SsSaveAsJs(ZaoJia_Project shProject, string saveFilePath);
+        bool SsSaveAsYs(ZaoJia_Project shProject, string saveFilePath);
+        ZaoJia_Project SaveAsDjSh(ZaoJia_Project shProject);
+        bool SaveAsFile(ZaoJia_Project project, string filePath, bool isSaveAs, bool isDeleteTempData);
         string[] GetJsExpandKeys(Type type);
         string[] GetShExpandKeys(Type type);
         bool TryOpenJsFile(ZaoJia_Project shProject, out ZaoJia_Project jsProject);
