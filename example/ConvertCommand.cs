@@ -9,6 +9,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.YsToJs;
 
 namespace Jssh.Example
 {
@@ -36,6 +37,7 @@ namespace Jssh.Example
             ZaoJia_Project result = kind switch
             {
                 "ys2js" => save.YsSaveAsJs(project),
+                "ys2js-import" => SingletonHelper.GetSingle<YsToJsProjectImport>().YsSaveAsJs(project, true, true),
                 "ys2sh" => save.YsSaveAsSh(project, false, JsDataToShOptions.SsAndSh),
                 "js2sh" => save.JsSaveAsSh(project),
                 "js2ss" => save.JsSaveAsSs(project),

@@ -46,6 +46,17 @@ namespace Jssh.Tests
         }
 
         [Fact]
+        public void ImportedBudgetKeepsItsColourMarks()
+        {
+            string path = TestProjects.CopyExample("ys/budget.json");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("\"Mc\": \"综合工日\"", "\"Mc\": \"综合工日\", \"ZmColor\": \"red\""));
+            GlobalZaoJia js = JsshHost.Open(Convert("ys2js-import", path));
+            Assert.True(js.Project.IsJs());
+            Assert.Equal("red", js.Project.GetXmRcjList().Single().ZmColor);
+            Assert.Equal("", JsshHost.Open(Convert("ys2js", path)).Project.GetXmRcjList().Single().ZmColor);
+        }
+
+        [Fact]
         public void SettlementBecomesAuditWithItsSubmittedCopyOrOnlyOne()
         {
             string js = Settlement();
