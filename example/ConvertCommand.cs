@@ -45,11 +45,19 @@ namespace Jssh.Example
                 "sh2js" => save.ShSaveAsJs(project, false, true),
                 "sh2ys" => save.ShSaveAsYs(project, true),
                 "djsh" => save.SaveAsDjSh(project),
+                "ysdx2shdx" => DxToSh(save, project),
                 _ => throw new ArgumentException("unknown kind " + kind),
             };
             Print(GlobalZaoJia.ZaoJiaData[result.GcGuid], engine);
             save.SaveAsFile(result, output, true, true);
             return 0;
+        }
+
+        /// <summary>The budget's single projects (单项) each brought to audit.</summary>
+        private static ZaoJia_Project DxToSh(IJsshSave save, ZaoJia_Project project)
+        {
+            foreach (ZaoJia_GcBase dx in project.GetProjectGcList().Where(g => g.Lb == 2).ToList()) save.YsDxToShDx(dx);
+            return project;
         }
 
         private static void Print(GlobalZaoJia data, CalculateRecorder engine)

@@ -67,6 +67,9 @@ namespace Jssh.Tests
             Assert.Equal((10m, 10m), (Q1(sh).GetShCommon().Sl, Q1(sh).GetSsCommon().Sl));
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(shPath), "js.EJS11")));
 
+            GlobalZaoJia dx = JsshHost.Open(Convert("ysdx2shdx", TestProjects.CopyExample("ys/budget.json")));
+            Assert.Equal(new byte[] { 0, 2, 0 }, dx.LstXmTree.Select(g => g.GcState));
+
             GlobalZaoJia ss = JsshHost.Open(Convert("js2ss", js));
             Assert.Equal(new[] { "Ss" }, Q1(ss).GetShExpand().DataDictionary.Keys);
             Assert.Empty(ConvertCommand.LastEngine.Requests);
