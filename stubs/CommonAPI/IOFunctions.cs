@@ -3,7 +3,12 @@ using Alvorio.ZaoJia.NetCore.Model;
 
 namespace Alvorio.ZaoJia.NetCore.CommonAPI
 {
-    public class IOFunctions
+    public interface IIOFunctions
+    {
+        T DeepCopyWithSerialize<T>(T value);
+    }
+
+    public class IOFunctions : IIOFunctions
     {
         private static readonly IOFunctions Instance = new IOFunctions();
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Enum;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.EpFrame;

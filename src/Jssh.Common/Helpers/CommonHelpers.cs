@@ -5,6 +5,7 @@ using System.Linq;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;

@@ -65,11 +65,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
         void ClearData(string key);
     }
 
-    /// <summary>A row's compare-audit state.</summary>
-    public interface IDbShState
+    /// <summary>Re-pairs rows by hand in the contrast view, in one undo step.</summary>
+    public interface IContrastMatchHelp
     {
-        EnumDbShState GetCurrentDbShState();
-        void SetCurrentDbShState(EnumDbShState state);
+        void ReplaceSsData(ZaoJia_GcBase curGc, Func<bool> action);
     }
 
     /// <summary>The module's file conversions and file services.</summary>
@@ -98,8 +97,37 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh
 {
-    /// <summary>Sets up the compare audit of a whole project.</summary>
-    public interface IDbShDataSetHelpers { }
+    /// <summary>A row's compare-audit state.</summary>
+    public interface IDbShState
+    {
+        EnumDbShState GetCurrentDbShState();
+        void SetCurrentDbShState(EnumDbShState state);
+    }
+
+    /// <summary>Sets up the compare audit of a whole project: one unit pair at a time, then the tree.</summary>
+    public interface IDbShDataSetHelpers
+    {
+        void SetData(string ssGcGId, string shGcGId, int gcIndex, IQdMatchHelper qdMatchHelper);
+        void ResetProjectParentId(ZaoJia_Project project);
+    }
+
+    /// <summary>The key by which a submitted bill item is paired with an audited one.</summary>
+    public interface IQdMatchHelper
+    {
+        string GetQdMatchKey(ZaoJia_GC_Zhys qd);
+    }
+
+    /// <summary>Pairs the submitted and audited rows of one table.</summary>
+    public interface IDbShMatchHelper
+    {
+        void BeginMatch();
+    }
+
+    /// <summary>Compares one unit pair (or a unit on one side only).</summary>
+    public interface IDbShDwgcDataSet
+    {
+        void SetData();
+    }
 }
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup

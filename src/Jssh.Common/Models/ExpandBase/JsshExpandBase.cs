@@ -6,6 +6,7 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand;
 using Alvorio.ZaoJia.NetCore.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase

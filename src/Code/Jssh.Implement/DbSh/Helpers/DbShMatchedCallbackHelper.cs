@@ -6,7 +6,6 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.EpFrame;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension;

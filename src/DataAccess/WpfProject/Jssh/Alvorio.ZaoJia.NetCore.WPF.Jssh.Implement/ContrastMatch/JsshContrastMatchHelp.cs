@@ -6,7 +6,6 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using MonitoredUndo;
 

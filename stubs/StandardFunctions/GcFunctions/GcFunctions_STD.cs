@@ -1,0 +1,37 @@
+// Stand-in for the host platform's per-node functions (Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions).
+using System.Linq;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
+{
+    /// <summary>The functions of one project node.</summary>
+    public interface IGcFunctions_STD
+    {
+        ZaoJia_GcBase CurrentGc { get; }
+        IRcjFunctions_STD Rcj { get; }
+    }
+
+    public interface IRcjFunctions_STD
+    {
+        /// <summary>Adds a copy of an rcj to the project's rcj, with a new Id; returns the copy.</summary>
+        ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj);
+    }
+
+    public class GcFunctions_STD : IGcFunctions_STD, IRcjFunctions_STD
+    {
+        public GcFunctions_STD(ZaoJia_GcBase gc) => CurrentGc = gc;
+
+        public ZaoJia_GcBase CurrentGc { get; }
+
+        public IRcjFunctions_STD Rcj => this;
+
+        public ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj)
+        {
+            ZaoJia_Rcj copy = rcj.DeepCopyWithSerialize();
+            var list = CurrentGc.GetXmRcjList();
+            copy.Id = list.Select(o => o.Id).DefaultIfEmpty().Max() + 1;
+            list.Add(copy);
+            return copy;
+        }
+    }
+}
