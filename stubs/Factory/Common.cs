@@ -10,24 +10,25 @@ namespace Alvorio.NetCore.Factory
     {
         GC_XMRCJ_DATA = 1, RCJ = 1, Rcj = 1, ZaoJia_Rcj = 1, 人材机 = 1, XmDlm = 1,
         ZaoJia_GC_Report = 2, Report = 2,
-        ZaoJia_GC_Zhys = 10, ShYzrdl = 10, MaterialZcj11 = 10, ZaoJia_GC_Fbfx = 10, GcZhys = 10, GcFbfx = 10, Zhys = 10, Fbfx = 10, GC_Zhys = 10, 工程量清单 = 10,
+        ZaoJia_GC_Zhys = 10, ZaoJia_GC_QDQD = 10, ShYzrdl = 10, MaterialZcj11 = 10, ZaoJia_GC_Fbfx = 10, GcZhys = 10, GcFbfx = 10, Zhys = 10, Fbfx = 10, GC_Zhys = 10, 工程量清单 = 10,
         ZaoJia_GC_Gljd = 13, GcBwys = 13,
-        ZaoJia_GC_Csxm = 11, ShYzrfl = 11, MaterialZc = 11, ZaoJia_GC_Zhys_Csxm = 11, Csxm = 11, GC_ZHYS_CS = 11, 措施项目 = 11,
+        ZaoJia_GC_Csxm = 11, ZaoJia_GC_BGSJ = 11, DbShZjcs = 11, ShYzrfl = 11, MaterialZc = 11, ZaoJia_GC_Zhys_Csxm = 11, Csxm = 11, GC_ZHYS_CS = 11, 措施项目 = 11,
         ZaoJia_GC_Dezc = 12, GcDezc = 12, Dezc = 12,
         ZaoJia_GC_Qtxm = 20, ShGcqtxm = 20, MaterialQtf = 20, ZaoJia_Gc_Qtxm = 20, GcQtxm = 20, Qtxm = 20, eQtxm = 20, EpGc_Qtxm = 20, GC_QTXM = 20, GC_Qtxm = 20, 其他项目 = 20,
-        ZaoJia_GC_Zlje = 21, ShGclje = 21, MaterialZcf1 = 21, GcZlje = 21, Zlje = 21, GC_ZLJE = 21, GC_Zlje = 21,
-        ZaoJia_GC_Zygczg = 22, ShGczgj = 22, MaterialZcf2 = 22, ZaoJia_GC_Zygczgj = 22, GcZygczgj = 22, Zygczgj = 22, GC_Zygczg = 22, GC_Zygczgj = 22,
-        ZaoJia_GC_Jrg = 23, ShGcjrg = 23, MaterialZcf3 = 23, ZaoJia_Gc_Jrg = 23, GcJrg = 23, Jrg = 23, eJrg = 23, GC_Jrg = 23,
-        ZaoJia_GC_Zcbfwf = 24, ShGczcbfwf = 24, MaterialZcf4 = 24, GcZcbfwf = 24, Zcbfwf = 24, EpGc_Zcbfwf = 24, GC_zcbfwf = 24,
+        ZaoJia_GC_Zlje = 21, DbShZlje = 21, ShGclje = 21, MaterialZcf1 = 21, GcZlje = 21, Zlje = 21, GC_ZLJE = 21, GC_Zlje = 21,
+        ZaoJia_GC_Zygczg = 22, DbShSypz = 22, ShGczgj = 22, MaterialZcf2 = 22, ZaoJia_GC_Zygczgj = 22, GcZygczgj = 22, Zygczgj = 22, GC_Zygczg = 22, GC_Zygczgj = 22,
+        ZaoJia_GC_Jrg = 23, JRG = 23, XmJrgLeafs = 23, ShGcjrg = 23, MaterialZcf3 = 23, ZaoJia_Gc_Jrg = 23, GcJrg = 23, Jrg = 23, eJrg = 23, GC_Jrg = 23,
+        ZaoJia_GC_Zcbfwf = 24, DbShZcbfwf = 24, 工程_政策处理措施 = 24, ShGczcbfwf = 24, MaterialZcf4 = 24, GcZcbfwf = 24, Zcbfwf = 24, EpGc_Zcbfwf = 24, GC_zcbfwf = 24,
         ZaoJia_GC_Spxcqz = 25, ShGcspxcqz = 25, MaterialZcf5 = 25, GcSpxcqz = 25, Spxcqz = 25, GC_Spxcqz = 25, 现场签证 = 25,
-        ZaoJia_GC_Dwhz = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
+        ZaoJia_GC_Dwhz = 30, DBShDWHZ = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
         ZaoJia_GC_Qfbl = 40, Zgk = 40, Qfbl = 40, EpGc_Qfbl = 40, 工程_费用比例 = 40,
     }
 
-    /// <summary>A row with a code and a name (编号/名称).</summary>
+    /// <summary>A row of a tree table: its Id and level (层次).</summary>
     public interface ICch
     {
         int Id { get; }
+        int Cch { get; }
     }
 
     /// <summary>The view an undo step belongs to.</summary>

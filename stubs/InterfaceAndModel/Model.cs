@@ -66,6 +66,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             Data = data; Mode = mode;
         }
 
+        /// <summary>A change of a row (kind 1: the row was replaced).</summary>
+        public DataEventArgs(object data, int kind) : this(data, EvDataChangingMode.RefreshRcj)
+        {
+        }
+
         public object Data { get; }
         public EvDataChangingMode Mode { get; }
     }
@@ -110,6 +115,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// GcState 0 budget, 1 settlement, 2 audit.</summary>
     public class ZaoJia_GcBase : Expand.IExpandModel
     {
+        /// <summary>The keys of the submitted copy and of the submitted contract copy.</summary>
+        public const string Ss = nameof(Ss);
+        public const string SsHt = nameof(SsHt);
+
         /// <summary>The row class of each table kind; the quota compositions are kept by quota Id.</summary>
         public static readonly Dictionary<EpDataType, Type> RowTypes = new Dictionary<EpDataType, Type>
         {
@@ -285,6 +294,16 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public string Jgly { get; set; }
         /// <summary>The unit projects (GId) that use the rcj.</summary>
         public List<string> LstRefGId { get; set; }
+        /// <summary>The quantity used per unit project GId.</summary>
+        public Dictionary<string, decimal> DicRefSl { get; set; }
+
+        /// <summary>The rcj is no longer used by a unit project.</summary>
+        public void RemoveGc(string gid)
+        {
+            LstRefGId?.Remove(gid);
+            DicRefSl?.Remove(gid);
+        }
+
         /// <summary>Main material flag per unit project GId.</summary>
         public Dictionary<string, bool> DicIsZycl { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();

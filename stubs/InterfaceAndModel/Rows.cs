@@ -6,14 +6,23 @@ using Newtonsoft.Json;
 
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 {
-    /// <summary>A row that knows its table kind.</summary>
-    public interface IData { }
+    /// <summary>A table row, known by its Id.</summary>
+    public interface IData
+    {
+        int Id { get; }
+    }
 
     /// <summary>A row of a tree table: its parent by ParentId, its children rebuilt from the list.</summary>
     public class ParentAndChildren : Alvorio.NetCore.Factory.ICch
     {
+        /// <summary>The key of the submitted copy and of the submitted contract copy (名 of the data keys).</summary>
+        public const string Ss = nameof(Ss);
+        public const string SsHt = nameof(SsHt);
+
         public int Id { get; set; }
         public int ParentId { get; set; }
+        /// <summary>层次: the row's level in its tree, from 1.</summary>
+        public int Cch { get; set; }
 
         [JsonIgnore]
         public ParentAndChildren Parent { get; set; }
@@ -46,6 +55,15 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public bool LockZhdj { get; set; }
         public bool IsDel { get; set; }
         public bool IsBzj { get; set; }
+        /// <summary>The quota this row is linked to (关联定额), 0 for none.</summary>
+        public int GldeId { get; set; }
+        /// <summary>A blank row not filled in yet.</summary>
+        public bool IsBlank { get; set; }
+        /// <summary>项目特征, 采购单位, 主材类别 ("主"/"设"), 含量.</summary>
+        public string Qdtz { get; set; }
+        public string Cgdw { get; set; }
+        public string Zmlb { get; set; }
+        public decimal Hl { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
     }
 
@@ -61,6 +79,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public int RcjId { get; set; }
         public int Ysid { get; set; }
         public decimal Sl { get; set; }
+        /// <summary>The quantity per quota unit, the composition's amount, and the main-material row made from it.</summary>
+        public decimal Sl_De { get; set; }
+        public decimal xhj { get; set; }
+        public int GlzcsbId { get; set; }
         public bool IsDel { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
     }
@@ -142,6 +164,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public class ZaoJia_GC_Dwhz : ParentAndChildren, IExpandModel, IData
     {
         public string Xmlb { get; set; }
+        /// <summary>The fee code and name the line stands for.</summary>
+        public string FyBh { get; set; }
+        public string FyMc { get; set; }
         public string Mc { get; set; }
         public string Jsgs { get; set; }
         public string Jsyj { get; set; }
@@ -161,9 +186,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A fee-rate row (取费比例).</summary>
     public class ZaoJia_GC_Qfbl : IData
     {
+        public int Id { get; set; }
         public string FyBh { get; set; }
         public string Mc { get; set; }
         public decimal Bl { get; set; }
+        /// <summary>The rate set by hand (比例设置).</summary>
+        public decimal Blsz { get; set; }
         public bool IsHidden { get; set; }
     }
 }

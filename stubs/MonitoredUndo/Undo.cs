@@ -28,6 +28,19 @@ namespace MonitoredUndo
         public object NewValue { get; }
     }
 
+    /// <summary>A whole object replaced: its state before (a copy) and after.</summary>
+    public class PropertyAllChange : IChange
+    {
+        public PropertyAllChange(object target, object oldInstance, object newInstance)
+        {
+            Target = target; OldInstance = oldInstance; NewInstance = newInstance;
+        }
+
+        public object Target { get; }
+        public object OldInstance { get; }
+        public object NewInstance { get; }
+    }
+
     /// <summary>One undo step: the changes recorded while it is open.</summary>
     public class UndoBatch : IDisposable
     {
@@ -57,7 +70,7 @@ namespace MonitoredUndo
         internal static readonly Stack<UndoBatch> Open = new Stack<UndoBatch>();
         public static List<UndoBatch> History { get; } = new List<UndoBatch>();
 
-        internal static void Record(IChange change)
+        public static void Record(IChange change)
         {
             if (Open.Count > 0) Open.Peek().Changes.Add(change);
         }

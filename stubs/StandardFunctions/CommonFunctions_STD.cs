@@ -15,6 +15,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public T CreateModelInstance<T>(EpDataType type) where T : new() => new T();
 
+        public GcFunctions.IGcFunctions_STD GetGcFunctions(ZaoJia_GcBase gc) => new GcFunctions.GcFunctions_STD(gc);
+
         /// <summary>Sets a property by name, converting the value to its type, and records the change for undo.</summary>
         public void SetPropertyValue(object obj, string propertyName, object value)
         {

@@ -29,6 +29,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public static IOFunctions_STD GetInstance() => Instance;
 
+        /// <summary>Names are stored in plain text in these project files.</summary>
+        public string Decrypt(string text) => text;
+
         /// <summary>The report page templates per node kind (Lb).</summary>
         public static Dictionary<byte, ListEx<ZaoJia_GC_Report>> ReportMbList { get; } = new Dictionary<byte, ListEx<ZaoJia_GC_Report>>();
 

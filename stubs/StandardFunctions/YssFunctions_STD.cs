@@ -22,6 +22,49 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         /// <summary>Renumbers the measure items (措施序号) of a unit project.</summary>
         public void SetCsxhAll(string gcGuid) => Renumber(Gc(gcGuid).GcData(EpDataType.ZaoJia_GC_Csxm) as IList<ZaoJia_GC_Zhys>);
 
+        /// <summary>The bill rows (lb 0) or measure rows (lb 1) of a unit project.</summary>
+        public ListEx<ZaoJia_GC_Zhys> GetYssItems(string gcGuid, int lb)
+            => (ListEx<ZaoJia_GC_Zhys>)Gc(gcGuid).GcData(lb == 0 ? EpDataType.ZaoJia_GC_Zhys : EpDataType.ZaoJia_GC_Csxm);
+
+        /// <summary>Inserts a blank row of a kind into the bill (Cslb 0) or measure table, at an index (-1: at the end).</summary>
+        public ZaoJia_GC_Zhys InsertBlank(ZaoJia_GcBase gc, EnumInsertZhys mode, int index, byte cslb, byte zhysLb, int cch, bool isTop)
+        {
+            var rows = (ListEx<ZaoJia_GC_Zhys>)gc.GcData(cslb == 0 ? EpDataType.ZaoJia_GC_Zhys : EpDataType.ZaoJia_GC_Csxm);
+            var row = new ZaoJia_GC_Zhys { Cslb = cslb, ZhysLb = zhysLb, Cch = cch, IsBlank = true };
+            gc.SetDataID(row);
+            rows.Insert(index < 0 || index > rows.Count ? rows.Count : index, row);
+            return row;
+        }
+
+        /// <summary>Inserts a blank measure row (总价措施, Cslb 2) after the given count of them.</summary>
+        public ZaoJia_GC_Zhys InsertBlankCsmx(string gcGuid, EnumInsertZhys mode, int count, byte zhysLb, int cch)
+        {
+            ZaoJia_GcBase gc = Gc(gcGuid);
+            var rows = (ListEx<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm);
+            var row = new ZaoJia_GC_Zhys { Cslb = 2, ZhysLb = zhysLb, Cch = cch, IsBlank = true };
+            gc.SetDataID(row);
+            rows.Insert(System.Math.Min(count, rows.Count), row);
+            return row;
+        }
+
+        /// <summary>Makes a row a division (分部) at a level.</summary>
+        public void SetFb(string gcGuid, ZaoJia_GC_Zhys row, int cch)
+        {
+            row.ZhysLb = (byte)EnumZhysType.Fb;
+            row.Cch = cch;
+        }
+
+        /// <summary>A main-material/equipment row's quantity and price: the quota's quantity times the composition's, at the rcj's price.</summary>
+        public void SetZcsb_Gcl_Zhdj(ZaoJia_GcBase gc, ZaoJia_GC_Zhys row, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, bool isLock)
+        {
+            decimal deSl = (dezc.Parent as ZaoJia_GC_Zhys)?.Yssl ?? 0;
+            row.Hl = dezc.Sl;
+            row.Yssl = deSl * dezc.Sl;
+            row.Q = row.Yssl.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            row.Zhdj = rcj.Xxj;
+            row.Zhhj = (row.Yssl * row.Zhdj).Round(2);
+        }
+
         private static void Renumber(IList<ZaoJia_GC_Zhys> rows)
         {
             int xh = 0;

@@ -7,6 +7,7 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 
@@ -74,5 +75,30 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         }
 
         public virtual void ClearSsBackup(IClearBackup backup) => backup.ClearBackup("Ss");
+
+        /// <summary>The key by which a submitted rcj is paired with an audited one: code, name, spec and unit.</summary>
+        public virtual string GetRcjMatchKey(ZaoJia_Rcj rcj) => $"{rcj.Bh}|{rcj.Mc}|{rcj.Gg}|{rcj.Dw}";
+
+        /// <summary>Sets the compare-audit state of a node and of every row of its tables.</summary>
+        public virtual void GcSetDbShState(ZaoJia_GcBase gc, EnumDbShState state)
+        {
+            gc.GetShExpand().SetCurrentDbShState(state);
+            foreach (var table in gc.Datas.Values)
+            {
+                var rows = table is System.Collections.IDictionary dictionary
+                    ? dictionary.Values.Cast<System.Collections.IEnumerable>().SelectMany(l => l.Cast<object>())
+                    : table.Cast<object>();
+                foreach (var row in rows.OfType<InterfaceAndModel.Model.Expand.IExpandModel>())
+                {
+                    foreach (var expand in row.ExpandModel.Where(e => e.Key.EndsWith("ShExpand")).Select(e => e.Value).OfType<IDbShState>())
+                    {
+                        expand.SetCurrentDbShState(state);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The Xmlb of the unit-summary line that is not counted in the cost (不计入工程造价).</summary>
+        public virtual string GetDwhzXmlbBjrgczj(ZaoJia_GcBase gc) => "BJRGCZJ";
     }
 }

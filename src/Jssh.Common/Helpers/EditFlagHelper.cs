@@ -16,6 +16,19 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         /// (EditFlag 1, else 0) and writes their change note (审增/审减 and the amount), unless it was written by hand.</summary>
         public virtual void UpdateEditFlagAndZjSm(ZaoJia_GcBase gc, bool flag = false) => UpdateEditFlagAndZjSm(gc, null, flag);
 
+        /// <summary>The same for the bill and measure rows only.</summary>
+        public virtual void UpdateEditFlagAndZjSmWithoutRcj(ZaoJia_GcBase gc, IList<ZaoJia_GC_Zhys> rows) => UpdateEditFlagAndZjSm(gc, rows, false);
+
+        /// <summary>An audited rcj's change note: 审增/审减 and the price difference against the submitted one.</summary>
+        public virtual void UpdateRcjEditFlagAndZjSm(ZaoJia_GcBase gc, ZaoJia_Rcj rcj, object rows, bool flag)
+        {
+            if (!(rcj.GetSsDwgcCommon(gc) is Models.ShCommon.RcjShCommon ss)) return;
+            if (!(rcj.GetShCommon().DwgcRcjDictionary.TryGetValue(gc.GId, out var common) && common is Models.ShCommon.RcjShCommon sh)) return;
+            if (sh.IsNoAutoASetZjsm) return;
+            decimal diff = sh.Jqj - ss.Jqj;
+            sh.Zjsm = diff == 0 ? string.Empty : (diff > 0 ? "审增" : "审减") + System.Math.Abs(diff).ToString("0.##");
+        }
+
         public virtual void UpdateEditFlagAndZjSm(ZaoJia_GcBase gc, IList<ZaoJia_GC_Zhys> rows, bool flag)
         {
             rows ??= ((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Zhys)).Concat((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm)).ToList();

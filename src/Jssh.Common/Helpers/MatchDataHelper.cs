@@ -73,6 +73,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             HandleMatchedData(matchedAction);
         }
 
+        /// <summary>Runs an action on each added row, on each pair, and on each submitted row with no partner.</summary>
+        public void HandleData(Action<MatchResult<T>, T> addAction, Action<MatchResult<T>, T, T> matchedAction, Action<MatchResult<T>, T> removeAction)
+        {
+            HandleData(addAction, matchedAction);
+            foreach (T ss in ShRemoveDataResult.ToList()) removeAction(this, ss);
+        }
+
         public void HandleMatchedData(Action<MatchResult<T>, T, T> matchedAction)
         {
             foreach (var (ss, sh) in MatchSuccessedResult.ToList()) matchedAction(this, ss, sh);

@@ -6,6 +6,18 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models
         None, Original, Change, Passed, Add, Matched_success, Delete, Replace, Ss, Sh, Remove, New, Equal, Js,
         InsertFromSs, AutoPlace, Yrw, TcDel, ShTg, Redundant, IsNew, InAddNoCsData, DqfShAndResult, Deleted, D, init,
         YSD, Wsh, UseJsh, Update, UnCommitted, UnChange, ShZeng, ShRemove, Saved, Reduce, OriginalYs, Modify,
-        MatchedNotEqual, Match, LXTZ, Jssh_DbSn, Jhcx, InAdd, Ht, CGBC, BackDataResume,
+        MatchedNotEqual, Match, LXTZ, Jssh_DbSn, Jhcx, InAdd, Ht, CGBC, BackDataResume, 清单部分,
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models
+{
+    /// <summary>Where the compare audit of a unit stands.</summary>
+    public enum EnumShGcState { None, MatchFinish }
+
+    /// <summary>The module's names of the host's tables.</summary>
+    public static class EnumJsshDataType
+    {
+        public const Alvorio.NetCore.Factory.EpDataType Spxcqz = Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Spxcqz;
     }
 }

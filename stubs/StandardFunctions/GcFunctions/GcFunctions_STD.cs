@@ -9,12 +9,15 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     {
         ZaoJia_GcBase CurrentGc { get; }
         IRcjFunctions_STD Rcj { get; }
+
+        /// <summary>A copy of an rcj, not yet in any list.</summary>
+        ZaoJia_Rcj Clone(ZaoJia_Rcj rcj);
     }
 
     public interface IRcjFunctions_STD
     {
-        /// <summary>Adds a copy of an rcj to the project's rcj, with a new Id; returns the copy.</summary>
-        ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj);
+        /// <summary>Adds an rcj to the project's rcj with a new Id; returns it.</summary>
+        ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh);
     }
 
     public class GcFunctions_STD : IGcFunctions_STD, IRcjFunctions_STD
@@ -25,13 +28,14 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         public IRcjFunctions_STD Rcj => this;
 
-        public ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj)
+        public ZaoJia_Rcj Clone(ZaoJia_Rcj rcj) => rcj.DeepCopyWithSerialize();
+
+        public ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh)
         {
-            ZaoJia_Rcj copy = rcj.DeepCopyWithSerialize();
             var list = CurrentGc.GetXmRcjList();
-            copy.Id = list.Select(o => o.Id).DefaultIfEmpty().Max() + 1;
-            list.Add(copy);
-            return copy;
+            rcj.Id = list.Select(o => o.Id).DefaultIfEmpty().Max() + 1;
+            list.Add(rcj);
+            return rcj;
         }
     }
 }

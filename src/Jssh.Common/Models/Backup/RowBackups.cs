@@ -2,6 +2,13 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup
 {
+    /// <summary>The keys of a bill row's backups: the submitted fields (Ss) and the submitted contract fields (SsHt).</summary>
+    public class JsshZhysBackupData
+    {
+        public object Ss { get; set; }
+        public object SsHt { get; set; }
+    }
+
     /// <summary>Copies of a project node's own fields.</summary>
     public class JsshGcBackup : JsshBackupBase { }
 

@@ -40,6 +40,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 
         public void ClearData(string key) => DataDictionary.Remove(key);
 
+        public void AddData(string key, TCommon common) => DataDictionary[key] = common;
+
+        /// <summary>Takes a copy of another row's values under a key (none when it has none).</summary>
+        public void CopyDataFromKey(JsshExpandBase<TCommon> other, string key)
+        {
+            if (other.DataDictionary.TryGetValue(key, out TCommon common)) SetCommon(key, common);
+            else DataDictionary.Remove(key);
+        }
+
         public EnumDbShState GetCurrentDbShState() => DbShState;
 
         public void SetCurrentDbShState(EnumDbShState state) => DbShState = state;
@@ -64,6 +73,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 
         public void ClearBackup(string key) => DataDictionary.Remove(key);
 
+        /// <summary>Takes copies of another row's backups under the given keys.</summary>
+        public void CopyBackupFromKeys(JsshBackupBase other, params string[] keys)
+        {
+            foreach (string key in keys)
+            {
+                if (other.DataDictionary.TryGetValue(key, out object data)) DataDictionary[key] = CopyFields(data);
+                else DataDictionary.Remove(key);
+            }
+        }
+
         /// <summary>The kept copy under a key, or null.</summary>
         public T GetBackup<T>(string key) where T : class => DataDictionary.TryGetValue(key, out object data) ? data as T : null;
 
@@ -81,5 +100,50 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
             }
             return copy;
         }
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
+{
+    /// <summary>A project rcj's module values; temp data is kept while a re-pairing is undone.</summary>
+    public abstract class AbsJsshRcjExpand<T> : JsshExpandBase<T>, IXmRcjExpand where T : class, new()
+    {
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsRemainTempData { get; set; }
+    }
+
+    /// <summary>Values of one class made from another's: the properties of the same name, deep-copied.</summary>
+    public static class CommonCopy
+    {
+        public static T To<T>(object source) where T : new()
+        {
+            var target = new T();
+            if (source == null) return target;
+            foreach (PropertyInfo property in typeof(T).GetProperties().Where(p => p.CanWrite && p.GetIndexParameters().Length == 0))
+            {
+                PropertyInfo from = source.GetType().GetProperty(property.Name);
+                if (from != null && from.CanRead && property.PropertyType.IsAssignableFrom(from.PropertyType)
+                    && !from.IsDefined(typeof(Newtonsoft.Json.JsonIgnoreAttribute), true))
+                {
+                    property.SetValue(target, from.GetValue(source));
+                }
+            }
+            return EntityHelper.DeepCopyWithSerialize(target);
+        }
+    }
+
+    /// <summary>One key of a row's backup (its submitted "Ss" or contract "Ht" fields).</summary>
+    public class BackupView
+    {
+        private readonly JsshBackupBase _backup;
+        private readonly string _key;
+
+        public BackupView(JsshBackupBase backup, string key)
+        {
+            _backup = backup;
+            _key = key;
+        }
+
+        public void SetData(ZaoJia_GcBase gc, object instance) => _backup.SetBackup(gc, _key, instance);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
@@ -23,6 +24,27 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
         /// <summary>Fee lines hidden in a settlement (shown again in an audit), and those hidden in a budget audit.</summary>
         public static readonly HashSet<string> HiddenBl = new HashSet<string> { BlZgclJc.FyBh };
         public static readonly HashSet<string> HiddenBlYssh = new HashSet<string> { BlRgJc.FyBh, BlClJc.FyBh, BlZgclJc.FyBh, BlJxJc.FyBh };
+
+        /// <summary>A budget node (GcState 0).</summary>
+        public static bool IsYs(this ZaoJia_GcBase gc) => gc.GcState == 0;
+
+        public static void SetShGcState(this ZaoJia_GcBase gc, Common.Models.EnumShGcState state) => gc.GetShExpand().ShGcState = state;
+
+        /// <summary>Recalculates the unit.</summary>
+        public static void CalDwgc(this ZaoJia_GcBase gc) => gc.GetProject().Cal?.CalAll(gc.GcGuid, EnumCal.All);
+
+        /// <summary>The key of a unit's own copy of a project rcj's backup.</summary>
+        public static string GetDbShDwgcRcjBackupKey(this ZaoJia_GcBase gc, string key) => key + "|RCJBACKUP|" + gc.GId;
+
+        /// <summary>Rows whose linked quota (GldeId) is gone lose the link.</summary>
+        public static void ReSetGcGldeId(this ZaoJia_GcBase gc)
+        {
+            foreach (var list in new[] { gc.GetFbfxList(), gc.GetCsxmList() })
+            {
+                var ids = new HashSet<int>(list.Select(o => o.Id));
+                foreach (ZaoJia_GC_Zhys zhys in list.Where(o => o.GldeId != 0 && !ids.Contains(o.GldeId))) zhys.GldeId = 0;
+            }
+        }
 
         /// <summary>A node inside the contract (合同内): it came from the budget, not added for changes.</summary>
         public static bool IsHt(this ZaoJia_GcBase gc) => gc.GetJsExpand().IsHtn;

@@ -78,6 +78,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static RcjJsCommon GetJsshDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, string key = null)
             => key == "Ss" ? rcj.GetSsCommon().GetRcjCommon(gc, true) : gc.IsJs() ? rcj.GetJsDwgcCommon(gc) : rcj.GetShDwgcCommon(gc);
 
+        /// <summary>The unit's submitted values of the rcj, if it has them.</summary>
+        public static RcjShCommon GetSsDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc)
+            => rcj.GetSsCommon().DwgcRcjDictionary.TryGetValue(gc.GId, out RcjJsCommon common) ? common as RcjShCommon : null;
+
+        /// <summary>The unit's own copy of the rcj's submitted backup.</summary>
+        public static ExpandBase.BackupView GetSsBackupByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, bool isHt)
+            => new ExpandBase.BackupView(rcj.GetBackup(), gc.GetDbShDwgcRcjBackupKey(isHt ? "SsHt" : "Ss"));
+
         public static bool IsJsTc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetJsDwgcCommon(gc).IsTc;
 
         public static bool IsShTc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetShDwgcCommon(gc).IsTc;

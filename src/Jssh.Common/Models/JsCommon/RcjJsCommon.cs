@@ -12,6 +12,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     /// <summary>The settlement values of one project rcj in one unit project.</summary>
     public class RcjJsCommon
     {
+        /// <summary>The unit uses the rcj (set by the calculation).</summary>
+        public bool IsUse { get; set; }
+        /// <summary>The compare-audit state of the rcj in the unit.</summary>
+        public EnumDbShState DbShState { get; set; }
         /// <summary>调差: the rcj's price difference is adjusted.</summary>
         public bool IsTc { get; set; }
         /// <summary>调差 was set by a rule, not by hand.</summary>
@@ -115,6 +119,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         [JsonIgnore]
         public ZaoJia_Rcj CurRcj { get; set; }
 
+        /// <summary>No unit has values.</summary>
+        public bool CheckIsEmptyData() => DwgcRcjDictionary.Count == 0;
+
+        /// <summary>Drops the values of a unit.</summary>
+        public void ClearDwgcData(ZaoJia_GcBase gc) => DwgcRcjDictionary.Remove(gc.GId);
+
         /// <summary>The values of the unit project, made from the rcj's prices when it has none.</summary>
         public RcjJsCommon GetRcjCommon(ZaoJia_GcBase gc, bool isSs)
         {
@@ -141,7 +151,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     }
 
     /// <summary>Where a project rcj keeps its settlement values ("Js").</summary>
-    public class RcjJsExpand : ExpandBase.JsshExpandBase<XmRcjJsCommon>, IXmRcjExpand
+    public class RcjJsExpand : ExpandBase.AbsJsshRcjExpand<XmRcjJsCommon>
     {
         /// <summary>The settlement values become the audited values.</summary>
         public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_Rcj rcj)

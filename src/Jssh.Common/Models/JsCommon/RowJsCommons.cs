@@ -1,6 +1,6 @@
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
 {
-    /// <summary>The settlement (or audited, submitted, contract) values of a bill item, quota or measure.</summary>
+    /// <summary>The settlement (or contract) values of a bill item, quota or measure.</summary>
     public class ZhysJsCommon
     {
         public decimal Sl { get; set; }
@@ -16,13 +16,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal ZjfHj { get; set; }
         public string YjFiles { get; set; }
         public string YjFileMd5 { get; set; }
-        /// <summary>Audit edit flag and change note (增减说明); a note written by hand is not regenerated.</summary>
         public int EditFlag { get; set; }
         public string ZjSm { get; set; }
         public bool IsNoAutoASetZjsm { get; set; }
+        /// <summary>How the row is settled (结算方式): 0 by quantity and price.</summary>
+        public byte JsType { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a other-items row.</summary>
+    /// <summary>The settlement (or contract) values of a other-items row.</summary>
     public class QtxmJsCommon
     {
         public decimal Je { get; set; }
@@ -30,7 +31,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public bool IsBreakSameRelation { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a provisional-sum row.</summary>
+    /// <summary>The settlement (or contract) values of a provisional-sum row.</summary>
     public class ZljeJsCommon
     {
         public decimal Je { get; set; }
@@ -38,14 +39,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public string Jsgs { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a specialist provisional-estimate row.</summary>
+    /// <summary>The settlement (or contract) values of a specialist provisional-estimate row.</summary>
     public class ZygczgjJsCommon
     {
         public decimal Je { get; set; }
         public string Jsgs { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a day-work row.</summary>
+    /// <summary>The settlement (or contract) values of a day-work row.</summary>
     public class JrgJsCommon
     {
         public decimal Sl { get; set; }
@@ -54,7 +55,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public string Jsgs { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a service-fee row.</summary>
+    /// <summary>The settlement (or contract) values of a service-fee row.</summary>
     public class ZcbfwfJsCommon
     {
         public decimal Je { get; set; }
@@ -65,7 +66,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public bool IsBreakHjRelation { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a claim/site-visa row.</summary>
+    /// <summary>The settlement (or contract) values of a claim/site-visa row.</summary>
     public class SpxcqzJsCommon
     {
         public decimal Sl { get; set; }
@@ -73,7 +74,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal Hj { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a unit-summary row.</summary>
+    /// <summary>The settlement (or contract) values of a unit-summary row.</summary>
     public class DwhzJsCommon
     {
         public string Jsgs { get; set; }
@@ -84,11 +85,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public bool IsTc { get; set; }
     }
 
-    /// <summary>The settlement (or audited, submitted, contract) values of a quota composition.</summary>
+    /// <summary>The settlement (or contract) values of a quota composition.</summary>
     public class DezcJsCommon
     {
         public decimal Sl { get; set; }
         public decimal Hl { get; set; }
-        public int SsRcjId { get; set; }
     }
 }

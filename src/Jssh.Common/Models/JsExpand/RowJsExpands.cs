@@ -30,7 +30,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model) => DataDictionary["Js"] = CommonCopy.To<ZhysJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a other-items row keeps its settlement values ("Js").</summary>
@@ -47,7 +47,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Qtxm model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Qtxm model) => DataDictionary["Js"] = CommonCopy.To<QtxmJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a provisional-sum row keeps its settlement values ("Js").</summary>
@@ -65,7 +65,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zlje model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zlje model) => DataDictionary["Js"] = CommonCopy.To<ZljeJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a specialist provisional-estimate row keeps its settlement values ("Js").</summary>
@@ -82,7 +82,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zygczg model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zygczg model) => DataDictionary["Js"] = CommonCopy.To<ZygczgjJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a day-work row keeps its settlement values ("Js").</summary>
@@ -101,7 +101,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Jrg model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Jrg model) => DataDictionary["Js"] = CommonCopy.To<JrgJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a service-fee row keeps its settlement values ("Js").</summary>
@@ -121,7 +121,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zcbfwf model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Zcbfwf model) => DataDictionary["Js"] = CommonCopy.To<ZcbfwfJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a claim/site-visa row keeps its settlement values ("Js").</summary>
@@ -139,7 +139,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Spxcqz model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Spxcqz model) => DataDictionary["Js"] = CommonCopy.To<SpxcqzJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a unit-summary row keeps its settlement values ("Js").</summary>
@@ -159,7 +159,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Dwhz model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Dwhz model) => DataDictionary["Js"] = CommonCopy.To<DwhzJsCommon>(model.GetShCommon());
     }
 
     /// <summary>Where a quota composition keeps its settlement values ("Js").</summary>
@@ -175,6 +175,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         }
 
         /// <summary>The settlement values become the audited values.</summary>
-        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Dezc model) => SetCommon("Js", model.GetShCommon());
+        public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_GC_Dezc model) => DataDictionary["Js"] = CommonCopy.To<DezcJsCommon>(model.GetShCommon());
     }
 }

@@ -12,11 +12,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
         public string Zjsm { get; set; }
         public string XmZjsm { get; set; }
         public bool IsNoAutoASetZjsm { get; set; }
-        public EnumDbShState CurrentDbShState { get; set; }
+        /// <summary>The rcj's price in this copy.</summary>
+        public decimal Xxj { get; set; }
 
-        public EnumDbShState GetCurrentDbShState() => CurrentDbShState;
+        /// <summary>The Ids of the submitted rcj paired with this audited one.</summary>
+        public List<int> LstDbShSsId { get; set; } = new List<int>();
 
-        public void SetCurrentDbShState(EnumDbShState state) => CurrentDbShState = state;
+        public EnumDbShState GetCurrentDbShState() => DbShState;
+
+        public void SetCurrentDbShState(EnumDbShState state) => DbShState = state;
 
         /// <summary>Audit values made from (a copy of) settlement values.</summary>
         public static RcjShCommon From(RcjJsCommon js)
@@ -40,8 +44,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
     }
 
     /// <summary>Where a project rcj keeps its audit ("Sh") and submitted ("Ss") values.</summary>
-    public class RcjShExpand : Models.ExpandBase.JsshExpandBase<XmRcjShCommon>, IXmRcjExpand
+    public class RcjShExpand : Models.ExpandBase.AbsJsshRcjExpand<XmRcjShCommon>
     {
+        public XmRcjShCommon GetSsCommon() => GetCommon("Ss");
+
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_Rcj rcj, Models.ShExpand.Options.JsDataToShOptions options)
         {

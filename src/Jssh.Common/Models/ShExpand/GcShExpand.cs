@@ -2,24 +2,36 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 {
     /// <summary>Where a project node keeps its audited ("Sh") and submitted ("Ss") values.</summary>
-    public class GcShExpand : JsshExpandBase<GcJsCommon>
+    public class GcShExpand : JsshExpandBase<GcShCommon>
     {
         public int JsLx { get; set; }
+        public bool IsHtn { get; set; }
+        public bool Cytc { get; set; }
 
-        public GcJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+        /// <summary>Where the compare audit of the unit stands.</summary>
+        public EnumShGcState ShGcState { get; set; }
+
+        /// <summary>The node whose values these are (the submitted node, while comparing).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GcBase CurrentGc { get; set; }
+
+        public GcShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public GcShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, JsDataToShOptions options)
         {
             JsLx = gc.GetJsExpand().JsLx;
             GcJsCommon js = gc.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<GcShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<GcShCommon>(js);
         }
     }
 }

@@ -3,133 +3,233 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 {
-    /// <summary>Where a bill item, quota or measure keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class ZhysShExpand : JsshExpandBase<ZhysJsCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>
+    /// <summary>Where a bill item, quota or measure keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class ZhysShExpand : JsshExpandBase<ZhysShCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>
     {
-        public ZhysJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Zhys Owner { get; set; }
+
+        public Backup.JsshZhysBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public ZhysShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public ZhysShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model, JsDataToShOptions options)
         {
             ZhysJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZhysShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZhysShCommon>(js);
         }
     }
 
-    /// <summary>Where a other-items row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class QtxmShExpand : JsshExpandBase<QtxmJsCommon>, IJsshSetJsData<ZaoJia_GC_Qtxm>
+    /// <summary>Where a other-items row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class QtxmShExpand : JsshExpandBase<QtxmShCommon>, IJsshSetJsData<ZaoJia_GC_Qtxm>
     {
-        public QtxmJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Qtxm Owner { get; set; }
+
+        public Backup.JsshQtxmBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public QtxmShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public QtxmShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Qtxm model, JsDataToShOptions options)
         {
             QtxmJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<QtxmShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<QtxmShCommon>(js);
         }
     }
 
-    /// <summary>Where a provisional-sum row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class ZljeShExpand : JsshExpandBase<ZljeJsCommon>, IJsshSetJsData<ZaoJia_GC_Zlje>
+    /// <summary>Where a provisional-sum row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class ZljeShExpand : JsshExpandBase<ZljeShCommon>, IJsshSetJsData<ZaoJia_GC_Zlje>
     {
-        public ZljeJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Zlje Owner { get; set; }
+
+        public Backup.JsshZljeBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public ZljeShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public ZljeShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zlje model, JsDataToShOptions options)
         {
             ZljeJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZljeShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZljeShCommon>(js);
         }
     }
 
-    /// <summary>Where a specialist provisional-estimate row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class ZygczgjShExpand : JsshExpandBase<ZygczgjJsCommon>, IJsshSetJsData<ZaoJia_GC_Zygczg>
+    /// <summary>Where a specialist provisional-estimate row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class ZygczgjShExpand : JsshExpandBase<ZygczgjShCommon>, IJsshSetJsData<ZaoJia_GC_Zygczg>
     {
-        public ZygczgjJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Zygczg Owner { get; set; }
+
+        public Backup.JsshZygczgjBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public ZygczgjShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public ZygczgjShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zygczg model, JsDataToShOptions options)
         {
             ZygczgjJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZygczgjShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZygczgjShCommon>(js);
         }
     }
 
-    /// <summary>Where a day-work row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class JrgShExpand : JsshExpandBase<JrgJsCommon>, IJsshSetJsData<ZaoJia_GC_Jrg>
+    /// <summary>Where a day-work row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class JrgShExpand : JsshExpandBase<JrgShCommon>, IJsshSetJsData<ZaoJia_GC_Jrg>
     {
-        public JrgJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Jrg Owner { get; set; }
+
+        public Backup.JsshJrgBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public JrgShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public JrgShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Jrg model, JsDataToShOptions options)
         {
             JrgJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<JrgShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<JrgShCommon>(js);
         }
     }
 
-    /// <summary>Where a service-fee row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class ZcbfwfShExpand : JsshExpandBase<ZcbfwfJsCommon>, IJsshSetJsData<ZaoJia_GC_Zcbfwf>
+    /// <summary>Where a service-fee row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class ZcbfwfShExpand : JsshExpandBase<ZcbfwfShCommon>, IJsshSetJsData<ZaoJia_GC_Zcbfwf>
     {
-        public ZcbfwfJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Zcbfwf Owner { get; set; }
+
+        public Backup.JsshZcbfwfBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public ZcbfwfShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public ZcbfwfShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zcbfwf model, JsDataToShOptions options)
         {
             ZcbfwfJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZcbfwfShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZcbfwfShCommon>(js);
         }
     }
 
-    /// <summary>Where a claim/site-visa row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class SpxcqzShExpand : JsshExpandBase<SpxcqzJsCommon>, IJsshSetJsData<ZaoJia_GC_Spxcqz>
+    /// <summary>Where a claim/site-visa row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class SpxcqzShExpand : JsshExpandBase<SpxcqzShCommon>, IJsshSetJsData<ZaoJia_GC_Spxcqz>
     {
-        public SpxcqzJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Spxcqz Owner { get; set; }
+
+        public Backup.JsshSpxcqzBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public SpxcqzShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public SpxcqzShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Spxcqz model, JsDataToShOptions options)
         {
             SpxcqzJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<SpxcqzShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<SpxcqzShCommon>(js);
         }
     }
 
-    /// <summary>Where a unit-summary row keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class DwhzShExpand : JsshExpandBase<DwhzJsCommon>, IJsshSetJsData<ZaoJia_GC_Dwhz>
+    /// <summary>Where a unit-summary row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class DwhzShExpand : JsshExpandBase<DwhzShCommon>, IJsshSetJsData<ZaoJia_GC_Dwhz>
     {
-        public DwhzJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Dwhz Owner { get; set; }
+
+        public Backup.JsshDwhzBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public DwhzShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public DwhzShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Dwhz model, JsDataToShOptions options)
         {
             DwhzJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<DwhzShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<DwhzShCommon>(js);
         }
     }
 
-    /// <summary>Where a quota composition keeps its audited ("Sh"), submitted ("Ss") and other copies.</summary>
-    public class DezcShExpand : JsshExpandBase<DezcJsCommon>, IJsshSetJsData<ZaoJia_GC_Dezc>
+    /// <summary>Where a quota composition keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
+    public class DezcShExpand : JsshExpandBase<DezcShCommon>, IJsshSetJsData<ZaoJia_GC_Dezc>
     {
-        public DezcJsCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        /// <summary>The row these values belong to (set when the row hands them out).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_GC_Dezc Owner { get; set; }
+
+        public Backup.JsshDezcBackup GetBackup() => Owner.GetBackup();
+        /// <summary>The audited values were taken from settlement values.</summary>
+        public bool IsJsData { get; set; }
+
+        public DezcShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
+
+        public DezcShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Dezc model, JsDataToShOptions options)
         {
             DezcJsCommon js = model.GetJsCommon();
-            if (options.IsSs) SetCommon("Ss", js);
-            if (options.IsSh) SetCommon("Sh", js);
+            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<DezcShCommon>(js);
+            if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<DezcShCommon>(js);
         }
     }
 }

@@ -334,7 +334,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.DbSh.Match
             var index = source.IndexOf(qd);
             for (int i = index + qd.CountDescendants(); i > index; i--)
             {
-                SetYssMatchHelper.DbShCommonHelpers.ResetShZhysData(source, i, dezcDic);
+                SetYssMatchHelper.DbShCommonHelpers.ResetShZhysData(source, i, dezcDic, EnumDbShState.Original);
             }
         }
     }

@@ -1,0 +1,68 @@
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
+{
+    /// <summary>The audited (or submitted) values of a bill item, quota or measure: the settlement values and the pairing of the compare audit.</summary>
+    public class ZhysShCommon : ZhysJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a other-items row: the settlement values and the pairing of the compare audit.</summary>
+    public class QtxmShCommon : QtxmJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a provisional-sum row: the settlement values and the pairing of the compare audit.</summary>
+    public class ZljeShCommon : ZljeJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a specialist provisional-estimate row: the settlement values and the pairing of the compare audit.</summary>
+    public class ZygczgjShCommon : ZygczgjJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a day-work row: the settlement values and the pairing of the compare audit.</summary>
+    public class JrgShCommon : JrgJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a service-fee row: the settlement values and the pairing of the compare audit.</summary>
+    public class ZcbfwfShCommon : ZcbfwfJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a claim/site-visa row: the settlement values and the pairing of the compare audit.</summary>
+    public class SpxcqzShCommon : SpxcqzJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a unit-summary row: the settlement values and the pairing of the compare audit.</summary>
+    public class DwhzShCommon : DwhzJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+    }
+
+    /// <summary>The audited (or submitted) values of a quota composition: the settlement values and the pairing of the compare audit.</summary>
+    public class DezcShCommon : DezcJsCommon
+    {
+        /// <summary>The Id of the submitted row this audited row is paired with.</summary>
+        public int DbShSsId { get; set; }
+        public int SsRcjId { get; set; }
+    }
+}

@@ -1,0 +1,115 @@
+// Stand-ins for the host platform's tree and table helpers (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model): a unit's
+// tables by name, the project tree, and the bill tree of a table (Parent/Children, levels).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Alvorio.NetCore.Factory;
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
+{
+    /// <summary>Kinds of bill rows (ZhysLb): 0 quota, 1 bill item, 2 measure item, 4 division (分部), 5 main material/equipment.</summary>
+    public enum EnumZhysType : byte { De = 0, Qd = 1, Cs = 2, Fb = 4, Zcsb = 5 }
+
+    /// <summary>Where a new row goes.</summary>
+    public enum EnumInsertZhys { Insert, 新增在后 }
+
+    public static class GcTableExtension
+    {
+        public static ListEx<ZaoJia_GC_Zhys> GetFbfxList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Zhys);
+        public static ListEx<ZaoJia_GC_Zhys> GetCsxmList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm);
+        /// <summary>The measure rows priced by unit (单价措施, Cslb 1).</summary>
+        public static ListEx<ZaoJia_GC_Zhys> GetDjcsList(this ZaoJia_GcBase gc) => new ListEx<ZaoJia_GC_Zhys>(gc.GetCsxmList().Where(ZhysExtension.IsDjcs));
+        public static ListEx<ZaoJia_GC_Qtxm> GetQtxmList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Qtxm>)gc.GcData(EpDataType.ZaoJia_GC_Qtxm);
+        public static ListEx<ZaoJia_GC_Zlje> GetZljeList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zlje>)gc.GcData(EpDataType.ZaoJia_GC_Zlje);
+        public static ListEx<ZaoJia_GC_Zygczg> GetZygczgList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zygczg>)gc.GcData(EpDataType.ZaoJia_GC_Zygczg);
+        public static ListEx<ZaoJia_GC_Jrg> GetJrgList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Jrg>)gc.GcData(EpDataType.ZaoJia_GC_Jrg);
+        public static ListEx<ZaoJia_GC_Zcbfwf> GetZcbfwfList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zcbfwf>)gc.GcData(EpDataType.ZaoJia_GC_Zcbfwf);
+        public static ListEx<ZaoJia_GC_Spxcqz> GetSpxcqzList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Spxcqz>)gc.GcData(EpDataType.ZaoJia_GC_Spxcqz);
+        public static ListEx<ZaoJia_GC_Dwhz> GetDwhzList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Dwhz>)gc.GcData(EpDataType.ZaoJia_GC_Dwhz);
+
+        public static Dictionary<int, ZaoJia_Rcj> GetXmRcjDic(this ZaoJia_GcBase gc) => gc.GetXmRcjList().ToDictionary(o => o.Id);
+
+        public static bool TryGetDezcListByYsid(this ZaoJia_GcBase gc, int id, out ListEx<ZaoJia_GC_Dezc> list) => gc.GetDezcDic().TryGetValue(id, out list);
+
+        /// <summary>Each quota's compositions with their rcj, by quota Id.</summary>
+        public static Dictionary<int, List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>>> GetAllDezcRcj(this ZaoJia_GcBase gc)
+        {
+            var rcj = gc.GetXmRcjDic();
+            return gc.GetDezcDic().ToDictionary(p => p.Key, p => p.Value.Where(d => rcj.ContainsKey(d.RcjId))
+                .Select(d => Tuple.Create(d, rcj[d.RcjId])).ToList());
+        }
+
+        /// <summary>The nodes under a node, in the project tree list.</summary>
+        public static List<ZaoJia_GcBase> Children(this ZaoJia_GcBase gc, IEnumerable<ZaoJia_GcBase> tree) => tree.Where(o => o.ParentGId == gc.GId && o != gc).ToList();
+
+        public static ZaoJia_GcBase Parent(this ZaoJia_GcBase gc, IEnumerable<ZaoJia_GcBase> tree) => tree.FirstOrDefault(o => o.GId == gc.ParentGId && o != gc);
+
+        /// <summary>-1 when the node lies deeper (higher Lb) than the other, 0 on the same level, 1 above it.</summary>
+        public static int CompareGcLevel(this ZaoJia_GcBase gc, ZaoJia_GcBase other) => gc.Lb > other.Lb ? -1 : gc.Lb == other.Lb ? 0 : 1;
+
+        /// <summary>Gives a node a new GId.</summary>
+        public static void ResetGcId(this ZaoJia_GcBase gc, string gid) => gc.GId = gid;
+
+        /// <summary>Sets the project and node of each composition (they are kept per node here, so nothing to change).</summary>
+        public static void SetGuid(this ListEx<ZaoJia_GC_Dezc> list, string projectGuid, string gcGuid) { }
+    }
+
+    public static class ZhysExtension
+    {
+        /// <summary>A measure priced by unit (单价措施, Cslb 1).</summary>
+        public static bool IsDjcs(ZaoJia_GC_Zhys zhys) => zhys.Cslb == 1;
+
+        public static bool IsFb(this ZaoJia_GC_Zhys zhys) => zhys?.ZhysLb == (byte)EnumZhysType.Fb;
+
+        /// <summary>A row at the top of its table (no parent).</summary>
+        public static bool IsZhysListTop(this ZaoJia_GC_Zhys zhys) => zhys.Parent == null;
+
+        public static List<ZaoJia_GC_Zhys> GetZhysChildren(this ZaoJia_GC_Zhys zhys) => zhys.Children.OfType<ZaoJia_GC_Zhys>().ToList();
+
+        /// <summary>The rows under a row, depth first (with the row itself first when asked).</summary>
+        public static List<T> Descendants<T>(this ParentAndChildren row, bool includeSelf) where T : ParentAndChildren
+        {
+            var result = new List<T>();
+            if (includeSelf && row is T self) result.Add(self);
+            foreach (ParentAndChildren child in row.Children)
+            {
+                result.AddRange(child.Descendants<T>(true));
+            }
+            return result;
+        }
+
+        public static int CountDescendants(this ParentAndChildren row) => row.Descendants<ParentAndChildren>(false).Count;
+
+        /// <summary>Compares tree levels (Cch): null on the same level, true when the row lies above the other, false when deeper.</summary>
+        public static bool? CompareLevel(this ParentAndChildren row, ParentAndChildren other) => row.Cch == other.Cch ? (bool?)null : row.Cch < other.Cch;
+
+        /// <summary>Links rows that were copied together (the first is the parent of the others by ParentId).</summary>
+        public static void RebuildParentAndChildren<T>(this ParentAndChildren row, IEnumerable<T> rows) where T : ParentAndChildren
+        {
+            foreach (T child in rows.Where(o => o.ParentId == row.Id && !row.Children.Contains(o)))
+            {
+                child.Parent = row;
+                row.Children.Add(child);
+            }
+        }
+
+        public static void RebuildParentAndChildren(this ParentAndChildren row, ParentAndChildren child)
+        {
+            child.Parent = row;
+            child.ParentId = row.Id;
+            if (!row.Children.Contains(child)) row.Children.Add(child);
+        }
+
+        /// <summary>Gives a copied row (and the rows under it) new Ids in the node, keeping their links.</summary>
+        public static void ResetZhysId(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc)
+        {
+            zhys.ParentId = zhys.Parent?.Id ?? zhys.ParentId;
+            gc.SetDataID(zhys);
+            foreach (ParentAndChildren child in zhys.Children)
+            {
+                child.ParentId = zhys.Id;
+                if (child is ZaoJia_GC_Zhys z) z.ResetZhysId(gc);
+            }
+        }
+    }
+}
