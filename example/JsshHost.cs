@@ -4,6 +4,8 @@ using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.IO;
 
 namespace Jssh.Example
@@ -19,6 +21,8 @@ namespace Jssh.Example
             _started = true;
             SingletonHelper.Register(typeof(JsIOService).Assembly);
             SingletonHelper.Register(typeof(CommonHelpers).Assembly);
+            // The host hands the module's compare-audit set-up to its save service.
+            SingletonHelper.GetSingle<IJsshSave>().SetCreateDbShDataSetHelpersFunc((xmMc, ss, sh) => new DbShDataSetHelpers(xmMc, ss, sh));
         }
 
         /// <summary>Opens a project file and makes its kind (GcState 1 settlement, 2 audit) the one services resolve for.</summary>

@@ -41,8 +41,10 @@ namespace Jssh.Example
                     return RcjCommand.Run(args);
                 case "convert":
                     return ConvertCommand.Run(args);
+                case "compare":
+                    return CompareCommand.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json>");
+                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> …");
                     return 2;
             }
         }

@@ -265,6 +265,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         [JsonIgnore]
         public ICalculate Cal { get; set; }
 
+        /// <summary>The project's rcj by Id (see GetXmRcjDic).</summary>
+        [JsonIgnore]
+        public Dictionary<int, ZaoJia_Rcj> XmRcjDic { get; } = new Dictionary<int, ZaoJia_Rcj>();
+
     }
 
     /// <summary>A labour, material or machine resource (人材机) of the project.</summary>

@@ -27,7 +27,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public static ListEx<ZaoJia_GC_Spxcqz> GetSpxcqzList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Spxcqz>)gc.GcData(EpDataType.ZaoJia_GC_Spxcqz);
         public static ListEx<ZaoJia_GC_Dwhz> GetDwhzList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Dwhz>)gc.GcData(EpDataType.ZaoJia_GC_Dwhz);
 
-        public static Dictionary<int, ZaoJia_Rcj> GetXmRcjDic(this ZaoJia_GcBase gc) => gc.GetXmRcjList().ToDictionary(o => o.Id);
+        /// <summary>The project's rcj by Id: one dictionary per project, brought up to date on each call and on each rcj added.</summary>
+        public static Dictionary<int, ZaoJia_Rcj> GetXmRcjDic(this ZaoJia_GcBase gc)
+        {
+            var dic = gc.Xm.XmRcjDic;
+            dic.Clear();
+            foreach (ZaoJia_Rcj rcj in gc.GetXmRcjList()) dic[rcj.Id] = rcj;
+            return dic;
+        }
 
         public static bool TryGetDezcListByYsid(this ZaoJia_GcBase gc, int id, out ListEx<ZaoJia_GC_Dezc> list) => gc.GetDezcDic().TryGetValue(id, out list);
 

@@ -78,6 +78,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             foreach (ZaoJia_GcBase gc in data.LstXmTree)
             {
                 gc.ProjectGcGuid = project.GcGuid;
+                LinkTrees(gc);
             }
             GlobalZaoJia.ZaoJiaData[project.GcGuid] = data;
             project.FilePath = project.CachePath = path;
@@ -87,6 +88,20 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             project.CachePath = Path.Combine(cacheDir, Path.GetFileName(path));
             File.Copy(path, project.CachePath, true);
             return new List<string> { project.GcGuid };
+        }
+
+        /// <summary>Rebuilds the tree links of a node's tables (Parent/Children from ParentId; compositions within their quota).</summary>
+        private static void LinkTrees(ZaoJia_GcBase gc)
+        {
+            foreach (var table in gc.Datas.Values)
+            {
+                var lists = table is System.Collections.IDictionary dictionary ? dictionary.Values.Cast<System.Collections.IEnumerable>() : new[] { table };
+                foreach (var list in lists)
+                {
+                    var rows = list.OfType<ParentAndChildren>().ToList();
+                    if (rows.Count > 0) CommonAPI.CommonFunctions.GetInstance().ResetRelationShip(rows, false);
+                }
+            }
         }
 
         /// <summary>Writes an open project to a file, with its companion files and folders beside it.</summary>

@@ -57,7 +57,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         /// <summary>A main-material/equipment row's quantity and price: the quota's quantity times the composition's, at the rcj's price.</summary>
         public void SetZcsb_Gcl_Zhdj(ZaoJia_GcBase gc, ZaoJia_GC_Zhys row, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, bool isLock)
         {
-            decimal deSl = (dezc.Parent as ZaoJia_GC_Zhys)?.Yssl ?? 0;
+            int deId = gc.GetDezcDic().FirstOrDefault(p => p.Value.Contains(dezc)).Key;
+            decimal deSl = gc.GetFbfxList().Concat(gc.GetCsxmList()).FirstOrDefault(o => o.Id == deId)?.Yssl ?? 0;
             row.Hl = dezc.Sl;
             row.Yssl = deSl * dezc.Sl;
             row.Q = row.Yssl.ToString(System.Globalization.CultureInfo.InvariantCulture);

@@ -8,7 +8,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
 {
     /// <summary>Pairs submitted (ss) rows with audited (sh) rows by a key, in list order: each audited row takes the first
     /// unpaired submitted row with its key. Rows the filter rejects take no part. Through <c>getDbShState</c> an audited row
-    /// starts as added (Add) and a paired one is marked Matched_success.</summary>
+    /// with no partner starts as added (Add), a paired one as updated from its partner (Update), and a submitted row with no partner as removed (Remove).</summary>
     public class MatchDataHelper<T, TKey>
     {
         private readonly IList<T> _ssList;
@@ -40,11 +40,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
                     result.ShAddDataResult.Add(sh);
                     continue;
                 }
-                SetState(sh, EnumDbShState.Matched_success);
+                SetState(sh, EnumDbShState.Update);
                 result.MatchSuccessedResult.Add((unpaired[index], sh));
                 unpaired.RemoveAt(index);
             }
-            foreach (T ss in unpaired) result.ShRemoveDataResult.Add(ss);
+            foreach (T ss in unpaired)
+            {
+                SetState(ss, EnumDbShState.Remove);
+                result.ShRemoveDataResult.Add(ss);
+            }
             return result;
         }
 

@@ -35,6 +35,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
             var list = CurrentGc.GetXmRcjList();
             rcj.Id = list.Select(o => o.Id).DefaultIfEmpty().Max() + 1;
             list.Add(rcj);
+            CurrentGc.Xm.XmRcjDic[rcj.Id] = rcj;
             return rcj;
         }
     }

@@ -24,11 +24,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public ZhysShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model, JsDataToShOptions options)
         {
             ZhysJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZhysShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<ZhysShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZhysShCommon>(js);
         }
     }
@@ -49,11 +54,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public QtxmShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Qtxm model, JsDataToShOptions options)
         {
             QtxmJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<QtxmShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<QtxmShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<QtxmShCommon>(js);
         }
     }
@@ -74,11 +84,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public ZljeShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zlje model, JsDataToShOptions options)
         {
             ZljeJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZljeShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<ZljeShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZljeShCommon>(js);
         }
     }
@@ -99,11 +114,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public ZygczgjShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zygczg model, JsDataToShOptions options)
         {
             ZygczgjJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZygczgjShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<ZygczgjShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZygczgjShCommon>(js);
         }
     }
@@ -124,11 +144,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public JrgShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Jrg model, JsDataToShOptions options)
         {
             JrgJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<JrgShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<JrgShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<JrgShCommon>(js);
         }
     }
@@ -149,11 +174,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public ZcbfwfShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zcbfwf model, JsDataToShOptions options)
         {
             ZcbfwfJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<ZcbfwfShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<ZcbfwfShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZcbfwfShCommon>(js);
         }
     }
@@ -174,11 +204,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public SpxcqzShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Spxcqz model, JsDataToShOptions options)
         {
             SpxcqzJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<SpxcqzShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<SpxcqzShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<SpxcqzShCommon>(js);
         }
     }
@@ -199,11 +234,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public DwhzShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Dwhz model, JsDataToShOptions options)
         {
             DwhzJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<DwhzShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<DwhzShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<DwhzShCommon>(js);
         }
     }
@@ -224,11 +264,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public DezcShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Dezc model, JsDataToShOptions options)
         {
             DezcJsCommon js = model.GetJsCommon();
-            if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<DezcShCommon>(js);
+            if (options.IsSs)
+            {
+                var ss = CommonCopy.To<DezcShCommon>(js);
+                ss.DbShSsId = model.Id;
+                DataDictionary["Ss"] = ss;
+            }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<DezcShCommon>(js);
         }
     }
