@@ -14,6 +14,8 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Gljd = 13, GcBwys = 13,
         ZaoJia_GC_Csxm = 11, ZaoJia_GC_BGSJ = 11, DbShZjcs = 11, ShYzrfl = 11, MaterialZc = 11, ZaoJia_GC_Zhys_Csxm = 11, Csxm = 11, GC_ZHYS_CS = 11, 措施项目 = 11,
         ZaoJia_GC_Dezc = 12, GcDezc = 12, Dezc = 12,
+        ZaoJia_GC_Hsxx = 14,
+        ZaoJia_GC_Gcljss = 15, C_GC_Gcljss = 15, GCLJS = 15,
         ZaoJia_GC_Qtxm = 20, ShGcqtxm = 20, MaterialQtf = 20, ZaoJia_Gc_Qtxm = 20, GcQtxm = 20, Qtxm = 20, eQtxm = 20, EpGc_Qtxm = 20, GC_QTXM = 20, GC_Qtxm = 20, 其他项目 = 20,
         ZaoJia_GC_Zlje = 21, DbShZlje = 21, ShGclje = 21, MaterialZcf1 = 21, GcZlje = 21, Zlje = 21, GC_ZLJE = 21, GC_Zlje = 21,
         ZaoJia_GC_Zygczg = 22, DbShSypz = 22, ShGczgj = 22, MaterialZcf2 = 22, ZaoJia_GC_Zygczgj = 22, GcZygczgj = 22, Zygczgj = 22, GC_Zygczg = 22, GC_Zygczgj = 22,

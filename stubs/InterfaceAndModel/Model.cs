@@ -171,8 +171,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         [JsonConverter(typeof(GcDataConverter))]
         public Dictionary<EpDataType, IEnumerable> Datas { get; set; } = new Dictionary<EpDataType, IEnumerable>();
 
-        public static Type TableType(EpDataType type) => type == EpDataType.ZaoJia_GC_Dezc
-            ? typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>>) : typeof(ListEx<>).MakeGenericType(RowTypes[type]);
+        /// <summary>The tables kept per quota Id (compositions, 换算 entries, quantity formulas); the others are lists.</summary>
+        public static Type TableType(EpDataType type) => type switch
+        {
+            EpDataType.ZaoJia_GC_Dezc => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>>),
+            EpDataType.ZaoJia_GC_Hsxx => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Hsxx>>),
+            EpDataType.ZaoJia_GC_Gcljss => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Gcljss>>),
+            _ => typeof(ListEx<>).MakeGenericType(RowTypes[type]),
+        };
 
         /// <summary>One of the node's tables, created empty on first use.</summary>
         public IEnumerable GcData(EpDataType type, bool isLoad = true)
@@ -183,6 +189,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             }
             return list;
         }
+
+        /// <summary>The 换算 entries of the quotas, by quota Id.</summary>
+        public DictionaryEx<int, ListEx<ZaoJia_GC_Hsxx>> GetHuanSuanDic() => (DictionaryEx<int, ListEx<ZaoJia_GC_Hsxx>>)GcData(EpDataType.ZaoJia_GC_Hsxx);
+
+        /// <summary>The quantity formulas (工程量计算式) of the rows, by row Id.</summary>
+        public DictionaryEx<int, ListEx<ZaoJia_GC_Gcljss>> GetGclJssDic() => (DictionaryEx<int, ListEx<ZaoJia_GC_Gcljss>>)GcData(EpDataType.ZaoJia_GC_Gcljss);
 
         /// <summary>The quota compositions by quota Id.</summary>
         public DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>> GetDezcDic() => (DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>>)GcData(EpDataType.ZaoJia_GC_Dezc);

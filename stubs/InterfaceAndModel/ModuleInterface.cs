@@ -10,4 +10,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
         List<string> DirPath_Expand(GlobalZaoJia zaojiaData);
         int ShLevel(GlobalZaoJia zaojiaData);
     }
+
+    /// <summary>A module's rules for the nodes of its kind (budget, settlement, audit).</summary>
+    public interface IGcStateFun
+    {
+        /// <summary>Recalculates what follows from a quota that was added (the module's rule); whether anything changed.</summary>
+        bool AutoCalCgjx(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys);
+    }
 }

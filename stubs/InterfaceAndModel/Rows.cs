@@ -42,16 +42,28 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public string Bh { get; set; }
         public string Mc { get; set; }
         public string Dw { get; set; }
+        /// <summary>The conversion factor from the quantity to the counted quantity (Cysl = Yssl × Zhxs).</summary>
+        public decimal Zhxs { get; set; } = 1;
         public short Qfid { get; set; }
-        public string Q { get; set; }
-        public decimal Yssl { get; set; }
-        public decimal Cysl { get; set; }
-        public decimal Zhdj { get; set; }
-        public decimal Zhhj { get; set; }
-        public decimal Fl { get; set; }
-        public string Jsjc { get; set; }
-        public decimal Zjf { get; set; }
-        public decimal Zjfhj { get; set; }
+        private string _q;
+        private decimal _yssl, _cysl, _zhdj, _zhhj, _fl, _zjf, _zjfhj;
+        private string _jsjc;
+
+        /// <summary>The redirect in use on the row (a module's values), if any: the budget fields below then read and write it.</summary>
+        [JsonIgnore]
+        public IZhysPropertyInject PropertyInject { get; set; }
+
+        public object GetPropertyInject() => PropertyInject;
+
+        public string Q { get => PropertyInject != null ? PropertyInject.Q : _q; set { if (PropertyInject != null) PropertyInject.Q = value; else _q = value; } }
+        public decimal Yssl { get => PropertyInject?.Yssl ?? _yssl; set { if (PropertyInject != null) PropertyInject.Yssl = value; else _yssl = value; } }
+        public decimal Cysl { get => PropertyInject?.Cysl ?? _cysl; set { if (PropertyInject != null) PropertyInject.Cysl = value; else _cysl = value; } }
+        public decimal Zhdj { get => PropertyInject?.Zhdj ?? _zhdj; set { if (PropertyInject != null) PropertyInject.Zhdj = value; else _zhdj = value; } }
+        public decimal Zhhj { get => PropertyInject?.Zhhj ?? _zhhj; set { if (PropertyInject != null) PropertyInject.Zhhj = value; else _zhhj = value; } }
+        public decimal Fl { get => PropertyInject?.Fl ?? _fl; set { if (PropertyInject != null) PropertyInject.Fl = value; else _fl = value; } }
+        public string Jsjc { get => PropertyInject != null ? PropertyInject.Jsjc : _jsjc; set { if (PropertyInject != null) PropertyInject.Jsjc = value; else _jsjc = value; } }
+        public decimal Zjf { get => PropertyInject?.Zjf ?? _zjf; set { if (PropertyInject != null) PropertyInject.Zjf = value; else _zjf = value; } }
+        public decimal Zjfhj { get => PropertyInject?.Zjfhj ?? _zjfhj; set { if (PropertyInject != null) PropertyInject.Zjfhj = value; else _zjfhj = value; } }
         public bool LockZhdj { get; set; }
         public bool IsDel { get; set; }
         public bool IsBzj { get; set; }
@@ -70,15 +82,17 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A composition row of a quota (定额组成): an rcj and its quantity.</summary>
     public class ZaoJia_GC_Dezc : ParentAndChildren, IExpandModel, IData
     {
-        /// <summary>The redirect in use on the row, if any.</summary>
+        private decimal _sl;
+
+        /// <summary>The redirect in use on the row (a module's values), if any: the quantity then reads and writes it.</summary>
         [JsonIgnore]
-        public object PropertyInject { get; set; }
+        public Helpers.PropertyInject.Interfaces.IDezcPropertyInject PropertyInject { get; set; }
 
         public object GetPropertyInject() => PropertyInject;
 
         public int RcjId { get; set; }
         public int Ysid { get; set; }
-        public decimal Sl { get; set; }
+        public decimal Sl { get => PropertyInject?.Sl ?? _sl; set { if (PropertyInject != null) PropertyInject.Sl = value; else _sl = value; } }
         /// <summary>The quantity per quota unit, the composition's amount, and the main-material row made from it.</summary>
         public decimal Sl_De { get; set; }
         public decimal xhj { get; set; }
@@ -103,6 +117,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
+        public int Xh { get; set; }
+        public string Dw { get; set; }
+        public string Bz { get; set; }
         public string Jsgs { get; set; }
         public decimal Fl { get; set; }
         public decimal Je { get; set; }
@@ -114,6 +131,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
+        public int Xh { get; set; }
+        /// <summary>The work it covers (工程内容).</summary>
+        public string Gcnr { get; set; }
+        public string Bz { get; set; }
         public string Jsgs { get; set; }
         public decimal Je { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
@@ -126,6 +147,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public short Xmlb { get; set; }
         public string Bh { get; set; }
         public string Mc { get; set; }
+        public int Xh { get; set; }
+        public string Bz { get; set; }
         public string Dw { get; set; }
         public string Jsgs { get; set; }
         public decimal Sl { get; set; }
@@ -141,6 +164,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
+        public int Xh { get; set; }
+        /// <summary>The service it covers (服务内容).</summary>
+        public string Fwnr { get; set; }
+        public string Bz { get; set; }
         public string Jsgs { get; set; }
         public string Jsjc { get; set; }
         public decimal Xmjz { get; set; }
@@ -154,6 +181,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
+        public int Xh { get; set; }
+        public string Dw { get; set; }
+        public string Bz { get; set; }
         public decimal Sl { get; set; }
         public decimal Dj { get; set; }
         public decimal Hj { get; set; }
@@ -163,6 +193,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A unit-summary row (单位汇总): a cost line with its base, rate and amount.</summary>
     public class ZaoJia_GC_Dwhz : ParentAndChildren, IExpandModel, IData
     {
+        /// <summary>计算序号.</summary>
+        public int Xh { get; set; }
         public string Xmlb { get; set; }
         /// <summary>The fee code and name the line stands for.</summary>
         public string FyBh { get; set; }
@@ -174,6 +206,25 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public decimal Fl { get; set; }
         public decimal Je { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+    }
+
+    /// <summary>A 换算 (conversion) entry applied to a quota.</summary>
+    public class ZaoJia_GC_Hsxx
+    {
+        public int Id { get; set; }
+        public string Mc { get; set; }
+        public string Hsxx { get; set; }
+    }
+
+    /// <summary>A quantity-formula line (工程量计算式) of a row.</summary>
+    public class ZaoJia_GC_Gcljss
+    {
+        public int Id { get; set; }
+        public string Bh { get; set; }
+        public string Mc { get; set; }
+        public string Jss { get; set; }
+        public decimal Sl { get; set; }
+        public bool IsDel { get; set; }
     }
 
     /// <summary>A report page (成果表) of a node; State tells which module's report it is.</summary>

@@ -64,7 +64,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public static class ZhysExtension
     {
         /// <summary>A measure priced by unit (单价措施, Cslb 1).</summary>
-        public static bool IsDjcs(ZaoJia_GC_Zhys zhys) => zhys.Cslb == 1;
+        public static bool IsDjcs(this ZaoJia_GC_Zhys zhys) => zhys.Cslb == 1;
 
         public static bool IsFb(this ZaoJia_GC_Zhys zhys) => zhys?.ZhysLb == (byte)EnumZhysType.Fb;
 
@@ -83,6 +83,24 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
                 result.AddRange(child.Descendants<T>(true));
             }
             return result;
+        }
+
+        /// <summary>The rows under a row get their levels (Cch) from their parents, and their place in the table after it, in tree order.</summary>
+        public static void RebuildLevelByZhysParent(this ZaoJia_GC_Zhys zhys, IList<ZaoJia_GC_Zhys> source)
+        {
+            void Level(ParentAndChildren parent)
+            {
+                foreach (ParentAndChildren child in parent.Children)
+                {
+                    child.Cch = parent.Cch + 1;
+                    Level(child);
+                }
+            }
+            Level(zhys);
+            var rows = zhys.Descendants<ZaoJia_GC_Zhys>(false);
+            foreach (ZaoJia_GC_Zhys row in rows) source.Remove(row);
+            int index = source.IndexOf(zhys) + 1;
+            for (int i = 0; i < rows.Count; i++) source.Insert(index + i, rows[i]);
         }
 
         public static int CountDescendants(this ParentAndChildren row) => row.Descendants<ParentAndChildren>(false).Count;

@@ -66,6 +66,23 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             row.Zhhj = (row.Yssl * row.Zhdj).Round(2);
         }
 
+        /// <summary>The decimal places of a quota's quantity by its unit: none for counted units, three for tonnes, else two.</summary>
+        public int GetGuiFanGclWs_De(ZaoJia_GcBase gc, string dw)
+        {
+            string unit = (dw ?? "").TrimStart('0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '.');
+            if (unit == "t" || unit == "吨") return 3;
+            return new[] { "个", "件", "根", "套", "台", "组", "块", "项", "樘", "座", "株", "处" }.Contains(unit) ? 0 : 2;
+        }
+
+        /// <summary>A quota whose quantity follows its bill item's: the bill's quantity times the quota's content (含量), counted per its conversion factor.</summary>
+        public void EditSl_Glde(ZaoJia_GcBase gc, ZaoJia_GC_Zhys de, bool isRefresh)
+        {
+            if (de.Hl == 0 || !(de.Parent is ZaoJia_GC_Zhys qd)) return;
+            de.Yssl = (qd.Yssl * de.Hl).Round(GetGuiFanGclWs_De(gc, de.Dw));
+            de.Cysl = de.Yssl * de.Zhxs;
+            de.Q = de.Cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         private static void Renumber(IList<ZaoJia_GC_Zhys> rows)
         {
             int xh = 0;

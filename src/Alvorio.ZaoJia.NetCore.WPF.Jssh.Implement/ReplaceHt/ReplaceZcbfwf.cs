@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Consts;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.DbSh.Match;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Extensions;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.YsDataBehavior;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ReplaceHt
 {

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Behaviors;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.CommonApi;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Consts;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.DbSh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.ReplaceHt;
@@ -13,8 +10,6 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.DbSh.Match;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Extensions;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.YsDataBehavior;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ReplaceHt
 {

@@ -9,6 +9,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension
 {
     public static class GcExtension
     {
+        /// <summary>The module's service for the node's kind (GcState 0 budget, 1 settlement, 2 audit), else the current one.</summary>
+        public static T GetSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>(new object[] { gc.GcState }.Concat(Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.Keys).ToArray());
+
         /// <summary>Runs an action on each row of one of the node's tables (the quota compositions: on each composition).</summary>
         public static void GcDataDoAction<T>(this ZaoJia_GcBase gc, EpDataType type, Action<ZaoJia_GcBase, T> action)
         {

@@ -5,7 +5,6 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
@@ -22,6 +21,7 @@ using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension.DezcJsshExt
 using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension.RcjJsshExtension;
 using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension.ZhysJsshExtension;
 using DbShState = Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.EnumDbShState;
+using CommonHelpers = Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension.CommonHelpers;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ReplaceHt;
 

@@ -18,5 +18,21 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension
                 target.Add(qfbl.DeepCopyWithSerialize());
             }
         }
+
+        /// <summary>Cuts the rows' quantity links (GldeId) to other quotas, for the row and the rows under it.</summary>
+        public static void BreakGcGldeId(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys)
+        {
+            foreach (ZaoJia_GC_Zhys row in zhys.Descendants<ZaoJia_GC_Zhys>(true)) row.GldeId = 0;
+        }
+    }
+
+    /// <summary>Brings the pricing-program (计价程序) lines that brought-in rows use into the target unit.</summary>
+    public static class CopyJjcxHelpers
+    {
+        /// <summary>When rows of some fee programs were brought in, the target unit takes the source's fee lines that it lacks (one fee table per unit).</summary>
+        public static void InsertJjcx(ZaoJia_GcBase sourceGc, ZaoJia_GcBase targetGc, IEnumerable<short> qfids)
+        {
+            if (sourceGc != targetGc && qfids.Any()) CommonHelpers.TargetGcCheckAndCopyJjcx(sourceGc, targetGc);
+        }
     }
 }

@@ -1,41 +1,104 @@
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup
 {
-    /// <summary>The keys of a bill row's backups: the submitted fields (Ss) and the submitted contract fields (SsHt).</summary>
-    public class JsshZhysBackupData
+    /// <summary>Copies of a ZaoJia_GC_Zhys's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshZhysBackup : JsshBackupBase<JsshZhysBackupData> { }
+
+    /// <summary>One kept copy of a ZaoJia_GC_Zhys's own fields.</summary>
+    public class JsshZhysBackupData : ZaoJia_GC_Zhys, IBackupData
     {
-        public object Ss { get; set; }
-        public object SsHt { get; set; }
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
     }
 
-    /// <summary>Copies of a project node's own fields.</summary>
-    public class JsshGcBackup : JsshBackupBase { }
+    /// <summary>Copies of a ZaoJia_GC_Qtxm's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshQtxmBackup : JsshBackupBase<JsshQtxmBackupData> { }
 
-    /// <summary>Copies of a bill item, quota or measure's own fields.</summary>
-    public class JsshZhysBackup : JsshBackupBase { }
+    /// <summary>One kept copy of a ZaoJia_GC_Qtxm's own fields.</summary>
+    public class JsshQtxmBackupData : ZaoJia_GC_Qtxm, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
 
-    /// <summary>Copies of a other-items row's own fields.</summary>
-    public class JsshQtxmBackup : JsshBackupBase { }
+    /// <summary>Copies of a ZaoJia_GC_Zlje's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshZljeBackup : JsshBackupBase<JsshZljeBackupData> { }
 
-    /// <summary>Copies of a provisional-sum row's own fields.</summary>
-    public class JsshZljeBackup : JsshBackupBase { }
+    /// <summary>One kept copy of a ZaoJia_GC_Zlje's own fields.</summary>
+    public class JsshZljeBackupData : ZaoJia_GC_Zlje, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
 
-    /// <summary>Copies of a specialist provisional-estimate row's own fields.</summary>
-    public class JsshZygczgjBackup : JsshBackupBase { }
+    /// <summary>Copies of a ZaoJia_GC_Zygczg's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshZygczgjBackup : JsshBackupBase<JsshZygczgjBackupData> { }
 
-    /// <summary>Copies of a day-work row's own fields.</summary>
-    public class JsshJrgBackup : JsshBackupBase { }
+    /// <summary>One kept copy of a ZaoJia_GC_Zygczg's own fields.</summary>
+    public class JsshZygczgjBackupData : ZaoJia_GC_Zygczg, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
 
-    /// <summary>Copies of a service-fee row's own fields.</summary>
-    public class JsshZcbfwfBackup : JsshBackupBase { }
+    /// <summary>Copies of a ZaoJia_GC_Jrg's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshJrgBackup : JsshBackupBase<JsshJrgBackupData> { }
 
-    /// <summary>Copies of a claim/site-visa row's own fields.</summary>
-    public class JsshSpxcqzBackup : JsshBackupBase { }
+    /// <summary>One kept copy of a ZaoJia_GC_Jrg's own fields.</summary>
+    public class JsshJrgBackupData : ZaoJia_GC_Jrg, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
 
-    /// <summary>Copies of a unit-summary row's own fields.</summary>
-    public class JsshDwhzBackup : JsshBackupBase { }
+    /// <summary>Copies of a ZaoJia_GC_Zcbfwf's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshZcbfwfBackup : JsshBackupBase<JsshZcbfwfBackupData> { }
 
-    /// <summary>Copies of a quota composition's own fields.</summary>
-    public class JsshDezcBackup : JsshBackupBase { }
+    /// <summary>One kept copy of a ZaoJia_GC_Zcbfwf's own fields.</summary>
+    public class JsshZcbfwfBackupData : ZaoJia_GC_Zcbfwf, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
+
+    /// <summary>Copies of a ZaoJia_GC_Spxcqz's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshSpxcqzBackup : JsshBackupBase<JsshSpxcqzBackupData> { }
+
+    /// <summary>One kept copy of a ZaoJia_GC_Spxcqz's own fields.</summary>
+    public class JsshSpxcqzBackupData : ZaoJia_GC_Spxcqz, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
+
+    /// <summary>Copies of a ZaoJia_GC_Dwhz's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshDwhzBackup : JsshBackupBase<JsshDwhzBackupData> { }
+
+    /// <summary>One kept copy of a ZaoJia_GC_Dwhz's own fields.</summary>
+    public class JsshDwhzBackupData : ZaoJia_GC_Dwhz, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
+
+    /// <summary>Copies of a ZaoJia_GC_Dezc's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshDezcBackup : JsshBackupBase<JsshDezcBackupData> { }
+
+    /// <summary>One kept copy of a ZaoJia_GC_Dezc's own fields.</summary>
+    public class JsshDezcBackupData : ZaoJia_GC_Dezc, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
+
+    /// <summary>Copies of a ZaoJia_GcBase's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshGcBackup : JsshBackupBase<JsshGcBackupData> { }
+
+    /// <summary>One kept copy of a ZaoJia_GcBase's own fields.</summary>
+    public class JsshGcBackupData : ZaoJia_GcBase, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
+
+    /// <summary>Copies of a ZaoJia_Rcj's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
+    public class JsshRcjBackup : JsshBackupBase<JsshRcjBackupData> { }
+
+    /// <summary>One kept copy of a ZaoJia_Rcj's own fields.</summary>
+    public class JsshRcjBackupData : ZaoJia_Rcj, IBackupData
+    {
+        public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+    }
 }

@@ -59,7 +59,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
     {
         public Dictionary<string, object> DataDictionary { get; set; } = new Dictionary<string, object>();
 
-        public void SetBackup(ZaoJia_GcBase gc, string key, object instance) => DataDictionary[key] = CopyFields(instance);
+        public void SetBackup(ZaoJia_GcBase gc, string key, object instance) => DataDictionary[key] = CreateData(gc, instance);
+
+        /// <summary>The kept copy of a row's fields.</summary>
+        protected virtual object CreateData(ZaoJia_GcBase gc, object instance) => CopyFields(instance);
 
         public void CopyBackup(string fromKey, string toKey)
         {
@@ -90,15 +93,50 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
         public static object CopyFields(object instance)
         {
             object copy = Activator.CreateInstance(instance.GetType());
-            foreach (PropertyInfo property in instance.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
+            CopyFieldsInto(instance, copy);
+            return copy;
+        }
+
+        /// <summary>Copies the plain fields that two objects share by name.</summary>
+        public static void CopyFieldsInto(object from, object to)
+        {
+            foreach (PropertyInfo property in to.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
             {
                 Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal))
+                PropertyInfo source = from.GetType().GetProperty(property.Name);
+                if (source != null && source.PropertyType == property.PropertyType
+                    && (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)))
                 {
-                    property.SetValue(copy, property.GetValue(instance));
+                    property.SetValue(to, source.GetValue(from));
                 }
             }
-            return copy;
+        }
+    }
+
+    /// <summary>A kept copy of a row's fields, filled from the row.</summary>
+    public interface IBackupData
+    {
+        void SetData(ZaoJia_GcBase gc, object row);
+    }
+
+    /// <summary>Backups whose copies are of one data class.</summary>
+    public abstract class JsshBackupBase<TData> : JsshBackupBase where TData : class, IBackupData, new()
+    {
+        protected override object CreateData(ZaoJia_GcBase gc, object instance)
+        {
+            var data = new TData();
+            data.SetData(gc, instance);
+            return data;
+        }
+
+        /// <summary>The copy under a key, made empty on first use.</summary>
+        public TData Get(string key)
+        {
+            if (!(DataDictionary.TryGetValue(key, out object data) && data is TData result))
+            {
+                DataDictionary[key] = result = new TData();
+            }
+            return result;
         }
     }
 }
@@ -130,20 +168,5 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
             }
             return EntityHelper.DeepCopyWithSerialize(target);
         }
-    }
-
-    /// <summary>One key of a row's backup (its submitted "Ss" or contract "Ht" fields).</summary>
-    public class BackupView
-    {
-        private readonly JsshBackupBase _backup;
-        private readonly string _key;
-
-        public BackupView(JsshBackupBase backup, string key)
-        {
-            _backup = backup;
-            _key = key;
-        }
-
-        public void SetData(ZaoJia_GcBase gc, object instance) => _backup.SetBackup(gc, _key, instance);
     }
 }

@@ -83,8 +83,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
             => rcj.GetSsCommon().DwgcRcjDictionary.TryGetValue(gc.GId, out RcjJsCommon common) ? common as RcjShCommon : null;
 
         /// <summary>The unit's own copy of the rcj's submitted backup.</summary>
-        public static ExpandBase.BackupView GetSsBackupByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, bool isHt)
-            => new ExpandBase.BackupView(rcj.GetBackup(), gc.GetDbShDwgcRcjBackupKey(isHt ? "SsHt" : "Ss"));
+        public static JsshRcjBackupData GetSsBackupByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, bool isHt)
+            => rcj.GetBackup().Get(gc.GetDbShDwgcRcjBackupKey(isHt ? "SsHt" : "Ss"));
+
+        /// <summary>The rcj's contract copy.</summary>
+        public static JsshRcjBackupData GetHtBackup(this ZaoJia_Rcj rcj) => rcj.GetBackup().Get("Ht");
+
+        /// <summary>The unit's audit values of the rcj.</summary>
+        public static RcjShCommon GetCurRcjShCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => (RcjShCommon)rcj.GetShDwgcCommon(gc);
 
         public static bool IsJsTc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetJsDwgcCommon(gc).IsTc;
 

@@ -16,6 +16,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static bool IsDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 0;
         public static bool IsZjcs(this ZaoJia_GC_Zhys zhys) => zhys.Cslb == 2;
 
+        /// <summary>The row has no submitted values.</summary>
+        public static bool IsHasNoSsData(this ZaoJia_GC_Zhys zhys) => !zhys.GetShExpand().DataDictionary.ContainsKey("Ss");
+
         /// <summary>The quota's compositions with their submitted and audited rcj.</summary>
         public static System.Collections.Generic.List<System.Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj, ZaoJia_Rcj>> GetDeSsAndShRcj(this ZaoJia_GC_Zhys de, ZaoJia_GcBase gc)
         {
@@ -54,8 +57,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static ZhysShCommon GetShCommon(this ZaoJia_GC_Zhys model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static ZhysShCommon GetSsCommon(this ZaoJia_GC_Zhys model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Zhys model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Zhys model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshZhysBackupData GetSsBackup(this ZaoJia_GC_Zhys model) => model.GetBackup().Get("Ss");
+        public static JsshZhysBackupData GetHtBackup(this ZaoJia_GC_Zhys model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Zhys model)
         {
@@ -84,8 +87,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static QtxmShCommon GetShCommon(this ZaoJia_GC_Qtxm model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static QtxmShCommon GetSsCommon(this ZaoJia_GC_Qtxm model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Qtxm model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Qtxm model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshQtxmBackupData GetSsBackup(this ZaoJia_GC_Qtxm model) => model.GetBackup().Get("Ss");
+        public static JsshQtxmBackupData GetHtBackup(this ZaoJia_GC_Qtxm model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Qtxm model)
         {
@@ -114,8 +117,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static ZljeShCommon GetShCommon(this ZaoJia_GC_Zlje model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static ZljeShCommon GetSsCommon(this ZaoJia_GC_Zlje model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Zlje model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Zlje model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshZljeBackupData GetSsBackup(this ZaoJia_GC_Zlje model) => model.GetBackup().Get("Ss");
+        public static JsshZljeBackupData GetHtBackup(this ZaoJia_GC_Zlje model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Zlje model)
         {
@@ -144,8 +147,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static ZygczgjShCommon GetShCommon(this ZaoJia_GC_Zygczg model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static ZygczgjShCommon GetSsCommon(this ZaoJia_GC_Zygczg model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Zygczg model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Zygczg model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshZygczgjBackupData GetSsBackup(this ZaoJia_GC_Zygczg model) => model.GetBackup().Get("Ss");
+        public static JsshZygczgjBackupData GetHtBackup(this ZaoJia_GC_Zygczg model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Zygczg model)
         {
@@ -174,8 +177,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static JrgShCommon GetShCommon(this ZaoJia_GC_Jrg model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static JrgShCommon GetSsCommon(this ZaoJia_GC_Jrg model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Jrg model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Jrg model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshJrgBackupData GetSsBackup(this ZaoJia_GC_Jrg model) => model.GetBackup().Get("Ss");
+        public static JsshJrgBackupData GetHtBackup(this ZaoJia_GC_Jrg model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Jrg model)
         {
@@ -204,8 +207,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static ZcbfwfShCommon GetShCommon(this ZaoJia_GC_Zcbfwf model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static ZcbfwfShCommon GetSsCommon(this ZaoJia_GC_Zcbfwf model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Zcbfwf model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Zcbfwf model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshZcbfwfBackupData GetSsBackup(this ZaoJia_GC_Zcbfwf model) => model.GetBackup().Get("Ss");
+        public static JsshZcbfwfBackupData GetHtBackup(this ZaoJia_GC_Zcbfwf model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Zcbfwf model)
         {
@@ -234,8 +237,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static SpxcqzShCommon GetShCommon(this ZaoJia_GC_Spxcqz model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static SpxcqzShCommon GetSsCommon(this ZaoJia_GC_Spxcqz model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Spxcqz model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Spxcqz model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshSpxcqzBackupData GetSsBackup(this ZaoJia_GC_Spxcqz model) => model.GetBackup().Get("Ss");
+        public static JsshSpxcqzBackupData GetHtBackup(this ZaoJia_GC_Spxcqz model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Spxcqz model)
         {
@@ -264,8 +267,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static DwhzShCommon GetShCommon(this ZaoJia_GC_Dwhz model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static DwhzShCommon GetSsCommon(this ZaoJia_GC_Dwhz model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Dwhz model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Dwhz model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshDwhzBackupData GetSsBackup(this ZaoJia_GC_Dwhz model) => model.GetBackup().Get("Ss");
+        public static JsshDwhzBackupData GetHtBackup(this ZaoJia_GC_Dwhz model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Dwhz model)
         {
@@ -281,6 +284,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
     /// <summary>The module's values on a quota composition.</summary>
     public static class DezcJsshExtension
     {
+        /// <summary>The composition has no submitted values.</summary>
+        public static bool IsHasNoSsData(this ZaoJia_GC_Dezc dezc) => !dezc.GetShExpand().DataDictionary.ContainsKey("Ss");
+
         public static DezcJsExpand GetJsExpand(this ZaoJia_GC_Dezc model) => model.ExpandModel.Get<DezcJsExpand>();
         public static DezcShExpand GetShExpand(this ZaoJia_GC_Dezc model)
         {
@@ -294,8 +300,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static DezcShCommon GetShCommon(this ZaoJia_GC_Dezc model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static DezcShCommon GetSsCommon(this ZaoJia_GC_Dezc model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
-        public static BackupView GetSsBackup(this ZaoJia_GC_Dezc model) => new BackupView(model.GetBackup(), "Ss");
-        public static BackupView GetHtBackup(this ZaoJia_GC_Dezc model) => new BackupView(model.GetBackup(), "Ht");
+        public static JsshDezcBackupData GetSsBackup(this ZaoJia_GC_Dezc model) => model.GetBackup().Get("Ss");
+        public static JsshDezcBackupData GetHtBackup(this ZaoJia_GC_Dezc model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Dezc model)
         {

@@ -21,6 +21,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public bool IsNoAutoASetZjsm { get; set; }
         /// <summary>How the row is settled (结算方式): 0 by quantity and price.</summary>
         public byte JsType { get; set; }
+        /// <summary>The linked bill item (关联清单): name, Id and flag.</summary>
+        public string GlQdMc { get; set; }
+        public int GlQdId { get; set; }
+        public int GlQdFlag { get; set; }
+
+        /// <summary>No quantity, price or total.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsEmptyData => Sl == 0 && Dj == 0 && Hj == 0 && string.IsNullOrEmpty(Jss);
     }
 
     /// <summary>The settlement (or contract) values of a other-items row.</summary>
@@ -90,5 +98,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     {
         public decimal Sl { get; set; }
         public decimal Hl { get; set; }
+
+        /// <summary>No quantity or content.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsEmptyData => Sl == 0 && Hl == 0;
     }
 }

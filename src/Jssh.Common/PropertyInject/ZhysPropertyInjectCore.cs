@@ -1,0 +1,65 @@
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject
+{
+    /// <summary>Sends a bill row's budget fields to settlement or audit values: Yssl→Sl, Cysl, Q→Jss, Zhdj→Dj, Zhhj→Hj, Fl, Jsjc, Zjf, Zjfhj→ZjfHj.</summary>
+    public class ZhysPropertyInjectCore : IZhysPropertyInject
+    {
+        public ZhysPropertyInjectCore(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZhysJsCommon common, bool isSh = false)
+        {
+            Gc = gc;
+            Zhys = zhys;
+            Common = common;
+            IsSh = isSh;
+        }
+
+        public ZaoJia_GcBase Gc { get; }
+        public ZaoJia_GC_Zhys Zhys { get; }
+        public ZhysJsCommon Common { get; protected set; }
+        /// <summary>The values are audit values.</summary>
+        public bool IsSh { get; }
+
+        public decimal Yssl { get => Common.Sl; set => Common.Sl = value; }
+        public decimal Cysl { get => Common.Cysl; set => Common.Cysl = value; }
+        public string Q { get => Common.Jss; set => Common.Jss = value; }
+        public decimal Zhdj { get => Common.Dj; set => Common.Dj = value; }
+        public decimal Zhhj { get => Common.Hj; set => Common.Hj = value; }
+        public decimal Fl { get => Common.Fl; set => Common.Fl = value; }
+        public string Jsjc { get => Common.Jsjc; set => Common.Jsjc = value; }
+        public decimal Zjf { get => Common.Zjf; set => Common.Zjf = value; }
+        public decimal Zjfhj { get => Common.ZjfHj; set => Common.ZjfHj = value; }
+
+        /// <summary>Re-reads the row's values after they were replaced.</summary>
+        public virtual void RefreshCommon(ZaoJia_GC_Zhys zhys) => Common = IsSh ? zhys.GetShCommon() : zhys.GetJsCommon();
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
+{
+    /// <summary>A bill row's budget fields sent to its settlement values.</summary>
+    public class JsZhysPropertyInject : Common.PropertyInject.ZhysPropertyInjectCore
+    {
+        public JsZhysPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common) : base(null, zhys, common) { }
+    }
+
+    /// <summary>A bill row's budget fields sent to its audit values.</summary>
+    public class ShZhysPropertyInject : Common.PropertyInject.ZhysPropertyInjectCore
+    {
+        public ShZhysPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common) : base(null, zhys, common, true) { }
+    }
+
+    /// <summary>A composition's quantity sent to its settlement values.</summary>
+    public class JsDezcPropertyInject : IDezcPropertyInject
+    {
+        private DezcJsCommon _common;
+
+        public JsDezcPropertyInject(ZaoJia_GC_Dezc dezc, DezcJsCommon common) => _common = common;
+
+        public decimal Sl { get => _common.Sl; set => _common.Sl = value; }
+
+        public void RefreshCommon(ZaoJia_GC_Dezc dezc) => _common = dezc.GetJsCommon();
+    }
+}
