@@ -75,6 +75,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         {
             js.SetYsData(gc, model);
             sh.SetJsData(gc, model, options);
+            // audited values without submitted ones: the row stands unmatched until a compare finds its submitted row
+            if (!options.IsSs && sh is Interfaces.DbSh.IDbShState state) state.SetCurrentDbShState(Models.EnumDbShState.Redundant);
         }
 
         public virtual void SetData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model, JsDataToShOptions options) => SetData(gc, model, model.GetJsExpand(), model.GetShExpand(), options);
