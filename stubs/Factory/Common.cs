@@ -24,6 +24,9 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Spxcqz = 25, ShGcspxcqz = 25, MaterialZcf5 = 25, GcSpxcqz = 25, Spxcqz = 25, GC_Spxcqz = 25, 现场签证 = 25,
         ZaoJia_GC_Dwhz = 30, DBShDWHZ = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
         ZaoJia_GC_Qfbl = 40, Zgk = 40, Qfbl = 40, EpGc_Qfbl = 40, 工程_费用比例 = 40,
+        ZaoJia_GC_Zbcl = 50, GcZbcl = 50,
+        ZaoJia_GC_Cecl = 51, GcCecl = 51,
+        XmZbcl = 52, XmCecl = 53,
     }
 
     /// <summary>A row of a tree table: its Id and level (层次).</summary>
@@ -40,6 +43,9 @@ namespace Alvorio.NetCore.Factory
     {
         /// <summary>Rounds half away from zero to <paramref name="digits"/> places.</summary>
         public static decimal Round(this decimal value, int digits) => Math.Round(value, digits, MidpointRounding.AwayFromZero);
+
+        /// <summary>A divisor that is never 0 (0 becomes 1).</summary>
+        public static decimal TrimForDiv(this decimal value) => value == 0 ? 1 : value;
 
         public static decimal RoundWithoutEndZero(this decimal value) => value / 1.000000000000000000000000000000000m;
 

@@ -135,6 +135,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             [EpDataType.ZaoJia_GC_Spxcqz] = typeof(ZaoJia_GC_Spxcqz),
             [EpDataType.ZaoJia_GC_Dwhz] = typeof(ZaoJia_GC_Dwhz),
             [EpDataType.ZaoJia_GC_Qfbl] = typeof(ZaoJia_GC_Qfbl),
+            [EpDataType.ZaoJia_GC_Zbcl] = typeof(ZaoJia_GC_Zbcl),
+            [EpDataType.ZaoJia_GC_Cecl] = typeof(ZaoJia_GC_Cecl),
+            [EpDataType.XmZbcl] = typeof(ZaoJia_Zbcl),
+            [EpDataType.XmCecl] = typeof(ZaoJia_Cecl),
         };
 
         public string GcGuid { get; set; }
@@ -284,7 +288,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A labour, material or machine resource (人材机) of the project.</summary>
-    public class ZaoJia_Rcj : Expand.IExpandModel
+    public class ZaoJia_Rcj : Expand.IExpandModel, IRcj
     {
         public int Id { get; set; }
         public string Bh { get; set; }

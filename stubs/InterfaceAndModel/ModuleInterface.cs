@@ -15,6 +15,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
     public interface IGcStateFun
     {
         /// <summary>Recalculates what follows from a quota that was added (the module's rule); whether anything changed.</summary>
+        /// <summary>Whether the calculation prices this composition.</summary>
+        bool IsCalThisDezc(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Dezc dezc);
+
         bool AutoCalCgjx(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys);
     }
 }

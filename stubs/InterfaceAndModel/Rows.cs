@@ -55,6 +55,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
         public object GetPropertyInject() => PropertyInject;
 
+        /// <summary>The row's own price and amount, whatever redirect is in use.</summary>
+        public decimal GetZhdj() => _zhdj;
+        public decimal GetZhhj() => _zhhj;
+
+        /// <summary>The quantity the row's price is worked on (实际工程量): its quantity.</summary>
+        [JsonIgnore]
+        public decimal Sjgcl => Yssl;
+
         public string Q { get => PropertyInject != null ? PropertyInject.Q : _q; set { if (PropertyInject != null) PropertyInject.Q = value; else _q = value; } }
         public decimal Yssl { get => PropertyInject?.Yssl ?? _yssl; set { if (PropertyInject != null) PropertyInject.Yssl = value; else _yssl = value; } }
         public decimal Cysl { get => PropertyInject?.Cysl ?? _cysl; set { if (PropertyInject != null) PropertyInject.Cysl = value; else _cysl = value; } }
@@ -80,8 +88,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A composition row of a quota (定额组成): an rcj and its quantity.</summary>
-    public class ZaoJia_GC_Dezc : ParentAndChildren, IExpandModel, IData
+    public class ZaoJia_GC_Dezc : ParentAndChildren, IExpandModel, IData, IRcj
     {
+        /// <summary>The quota the composition was first made for, and whether its quantity is fixed by hand.</summary>
+        public int Ysid_Base { get; set; }
+        public bool IsLockSl_De { get; set; }
         private decimal _sl;
 
         /// <summary>The redirect in use on the row (a module's values), if any: the quantity then reads and writes it.</summary>

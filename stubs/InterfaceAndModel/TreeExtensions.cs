@@ -8,7 +8,7 @@ using Alvorio.NetCore.Factory;
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 {
     /// <summary>Kinds of bill rows (ZhysLb): 0 quota, 1 bill item, 2 measure item, 4 division (分部), 5 main material/equipment.</summary>
-    public enum EnumZhysType : byte { De = 0, Qd = 1, Cs = 2, Fb = 4, Zcsb = 5 }
+    public enum EnumZhysType : byte { De = 0, Qd = 1, Cs = 2, Fyde = 3, Fb = 4, Zcsb = 5 }
 
     /// <summary>Where a new row goes.</summary>
     public enum EnumInsertZhys { Insert, 新增在后 }
@@ -47,9 +47,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         }
 
         /// <summary>The nodes under a node, in the project tree list.</summary>
-        public static List<ZaoJia_GcBase> Children(this ZaoJia_GcBase gc, IEnumerable<ZaoJia_GcBase> tree) => tree.Where(o => o.ParentGId == gc.GId && o != gc).ToList();
+        public static List<T> Children<T>(this ZaoJia_GcBase gc, IEnumerable<T> tree) where T : ZaoJia_GcBase => tree.Where(o => o.ParentGId == gc.GId && o != gc).ToList();
 
-        public static ZaoJia_GcBase Parent(this ZaoJia_GcBase gc, IEnumerable<ZaoJia_GcBase> tree) => tree.FirstOrDefault(o => o.GId == gc.ParentGId && o != gc);
+        public static T Parent<T>(this ZaoJia_GcBase gc, IEnumerable<T> tree) where T : ZaoJia_GcBase => tree.FirstOrDefault(o => o.GId == gc.ParentGId && o != gc);
 
         /// <summary>-1 when the node lies deeper (higher Lb) than the other, 0 on the same level, 1 above it.</summary>
         public static int CompareGcLevel(this ZaoJia_GcBase gc, ZaoJia_GcBase other) => gc.Lb > other.Lb ? -1 : gc.Lb == other.Lb ? 0 : 1;
@@ -65,6 +65,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         /// <summary>A measure priced by unit (单价措施, Cslb 1).</summary>
         public static bool IsDjcs(this ZaoJia_GC_Zhys zhys) => zhys.Cslb == 1;
+
+        /// <summary>A fee quota (费用定额): priced from the other rows.</summary>
+        public static bool IsFyDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == (byte)EnumZhysType.Fyde;
 
         public static bool IsFb(this ZaoJia_GC_Zhys zhys) => zhys?.ZhysLb == (byte)EnumZhysType.Fb;
 

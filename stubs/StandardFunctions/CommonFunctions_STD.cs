@@ -2,6 +2,8 @@
 // property setting with undo, and the price rules (tax-included/excluded prices, price precision).
 using System;
 using System.ComponentModel;
+using System.Linq;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 
@@ -15,7 +17,13 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public T CreateModelInstance<T>(EpDataType type) where T : new() => new T();
 
-        public GcFunctions.IGcFunctions_STD GetGcFunctions(ZaoJia_GcBase gc) => new GcFunctions.GcFunctions_STD(gc);
+        public GcFunctions.IGcFunctions_STD GetGcFunctions(ZaoJia_GcBase gc) => GcFunctions.GcFunctions_STD.GcFunctionsCreateCheckHelper.Create(gc);
+
+        /// <summary>The open node of a GcGuid.</summary>
+        public ZaoJia_GcBase Gc(string gcGuid) => GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).First(g => g.GcGuid == gcGuid);
+
+        /// <summary>The indicator materials are the project's (项目指标材料, project info XMGK/ISXMZBCL).</summary>
+        public bool IsXmZbcl(string gcGuid) => Gc(gcGuid).Xm.GetValue("XMGK", "ISXMZBCL") == "true";
 
         /// <summary>Sets a property by name, converting the value to its type, and records the change for undo.</summary>
         public void SetPropertyValue(object obj, string propertyName, object value)

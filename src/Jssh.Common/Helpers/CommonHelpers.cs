@@ -100,5 +100,21 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
 
         /// <summary>The Xmlb of the unit-summary line that is not counted in the cost (不计入工程造价).</summary>
         public virtual string GetDwhzXmlbBjrgczj(ZaoJia_GcBase gc) => "BJRGCZJ";
+
+        /// <summary>The Xmlb of the unit-summary lines that carry the totals: 分部分项, 措施项目, 其他项目, 规费, 税金, 工程造价, and 工程造价 with the overall-planning line (统筹).</summary>
+        public virtual string GetDwhzXmlbFbfx(ZaoJia_GcBase gc) => "FBFX";
+        public virtual string GetDwhzXmlbCsxm(ZaoJia_GcBase gc) => "CSXM";
+        public virtual string GetDwhzXmlbQtxm(ZaoJia_GcBase gc) => "QTXM";
+        public virtual string GetDwhzXmlbGf(ZaoJia_GcBase gc) => "GF";
+        public virtual string GetDwhzXmlbSj(ZaoJia_GcBase gc) => "SJ";
+        public virtual string GetDwhzXmlbGczj(ZaoJia_GcBase gc) => "GCZJ";
+        public virtual string GetDwhzXmlbGczjTch(ZaoJia_GcBase gc) => "GCZJTCH";
+
+        /// <summary>The price-difference rule of an rcj class (1 labour, 2 material, 3 machinery): against the control price (招审价) when the unit adjusts that class so, else against the base price.</summary>
+        public virtual RcjTcHelpers.ICeZsRcjTcHelper GetCalTcHelper(ZaoJia_GcBase gc, int rcjLb)
+            => gc.GetRcjTcFs(rcjLb) == Enums.RcjTzfsEnum.Zsj ? new RcjTcHelpers.ZsCe() : new RcjTcHelpers.CalRcjTcHelper();
+
+        /// <summary>The price-difference rule of provisional (暂估) materials: the whole difference, no risk range.</summary>
+        public virtual RcjTcHelpers.ICeZsRcjTcHelper GetZgTcHelper() => new RcjTcHelpers.CalRcjTcHelper(0m);
     }
 }

@@ -1,4 +1,5 @@
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
+using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
@@ -22,7 +23,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject
         /// <summary>The values are audit values.</summary>
         public bool IsSh { get; }
 
-        public decimal Yssl { get => Common.Sl; set => Common.Sl = value; }
+        public virtual decimal Yssl { get => Common.Sl; set => Common.Sl = value; }
         public decimal Cysl { get => Common.Cysl; set => Common.Cysl = value; }
         public string Q { get => Common.Jss; set => Common.Jss = value; }
         public decimal Zhdj { get => Common.Dj; set => Common.Dj = value; }
@@ -62,4 +63,44 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
 
         public void RefreshCommon(ZaoJia_GC_Dezc dezc) => _common = dezc.GetJsCommon();
     }
+
+    /// <summary>A bill row's budget fields sent to one period (分期) of its settlement values: the quantity is the period's.</summary>
+    public class JsZhysFqPropertyInject : Common.PropertyInject.ZhysPropertyInjectCore
+    {
+        private readonly int _fq;
+
+        public JsZhysFqPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common, int fq, bool isSh = false) : base(null, zhys, common, isSh) => _fq = fq;
+
+        private FqGcl Period => Common.LstFqGcl?.FirstOrDefault(o => o.Fq == _fq);
+
+        public override decimal Yssl
+        {
+            get => Period?.FqResult ?? Common.Sl;
+            set { if (Period != null) Period.FqResult = value; else Common.Sl = value; }
+        }
+    }
+
+    /// <summary>A bill row's budget fields sent to one period of its audit values.</summary>
+    public class ShZhysFqPropertyInject : JsZhysFqPropertyInject
+    {
+        public ShZhysFqPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common, int fq) : base(zhys, common, fq, true) { }
+    }
+
+    /// <summary>A composition's quantity sent to its audit values.</summary>
+    public class ShDezcPropertyInject : IDezcPropertyInject
+    {
+        private DezcJsCommon _common;
+
+        public ShDezcPropertyInject(ZaoJia_GC_Dezc dezc, DezcJsCommon common) => _common = common;
+
+        public decimal Sl { get => _common.Sl; set => _common.Sl = value; }
+
+        public void RefreshCommon(ZaoJia_GC_Dezc dezc) => _common = dezc.GetShCommon();
+    }
+
+    /// <summary>The property-injection configuration of a settlement calculation.</summary>
+    public class JsPropertyInjectConfig : Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models.DefaultPropertyInjectConfig { }
+
+    /// <summary>The property-injection configuration of an audit calculation.</summary>
+    public class ShPropertyInjectConfig : Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models.DefaultPropertyInjectConfig { }
 }

@@ -9,6 +9,13 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension
 {
     public static class GcExtension
     {
+        /// <summary>The project is a tender (招投标) / an electronic tender (电子投标), per project info XMGK/ISTB, XMGK/ISDZTB.</summary>
+        public static bool IsTb(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "ISTB") == "true";
+        public static bool IsDzTb(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "ISDZTB") == "true";
+
+        /// <summary>How difference/control-price materials are adjusted (XMGK/CEZSTZFS): "0" by the reference price (参考价), else by the floating price.</summary>
+        public static string GetCeZsTzfs(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "CEZSTZFS") ?? "0";
+
         /// <summary>The module's service for the node's kind (GcState 0 budget, 1 settlement, 2 audit), else the current one.</summary>
         public static T GetSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>(new object[] { gc.GcState }.Concat(Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.Keys).ToArray());
 

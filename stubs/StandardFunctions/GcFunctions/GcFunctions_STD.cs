@@ -1,5 +1,11 @@
-// Stand-in for the host platform's per-node functions (Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions).
+// Stand-in for the host platform's per-node functions (Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions): a node's
+// function set (the module registers its own for the node kinds it owns), rcj copies, the roll-up of quota compositions into
+// the bill item's compositions, and the indicator/difference material rows an rcj flag brings.
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using Alvorio.NetCore.Factory;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 
 namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
@@ -9,6 +15,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     {
         ZaoJia_GcBase CurrentGc { get; }
         IRcjFunctions_STD Rcj { get; }
+        IZhysCommonFunctions_STD Zhys { get; }
+        IDezcFunctions_STD Dezc { get; }
 
         /// <summary>A copy of an rcj, not yet in any list.</summary>
         ZaoJia_Rcj Clone(ZaoJia_Rcj rcj);
@@ -18,15 +26,90 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     {
         /// <summary>Adds an rcj to the project's rcj with a new Id; returns it.</summary>
         ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh);
+
+        /// <summary>Adds (isAdd) the indicator material row of an rcj whose flag (IsZg, IsJg, IsJp) is set, or removes it.</summary>
+        void AddOrDelZbcl(ZaoJia_Rcj rcj, string flag, bool isAdd);
+
+        /// <summary>Adds the difference/control-price material row of an rcj.</summary>
+        void AddCecl(ZaoJia_Rcj rcj);
+    }
+
+    /// <summary>A node's bill-row functions: the bill item's compositions gathered from its quotas' (工料机含量).</summary>
+    public interface IZhysCommonFunctions_STD
+    {
+        void SumQdDezc(ZaoJia_GC_Zhys qd);
+    }
+
+    /// <summary>A node's composition functions.</summary>
+    public interface IDezcFunctions_STD
+    {
+        ZaoJia_GC_Dezc Clone(ZaoJia_GC_Dezc oldDezc);
     }
 
     public class GcFunctions_STD : IGcFunctions_STD, IRcjFunctions_STD
     {
+        /// <summary>The function sets modules register for the nodes they own.</summary>
+        public static class GcFunctionsCreateCheckHelper
+        {
+            internal static readonly Dictionary<string, (Func<ZaoJia_GcBase, bool> Check, Func<ZaoJia_GcBase, IGcFunctions_STD> Create)> Sets
+                = new Dictionary<string, (Func<ZaoJia_GcBase, bool>, Func<ZaoJia_GcBase, IGcFunctions_STD>)>();
+
+            public static void RegisterGcFunctions(string name, Func<ZaoJia_GcBase, bool> check, Func<ZaoJia_GcBase, IGcFunctions_STD> create)
+                => Sets[name] = (check, create);
+
+            /// <summary>The registered set whose check takes the node, else the standard set.</summary>
+            public static IGcFunctions_STD Create(ZaoJia_GcBase gc)
+                => Sets.Values.Where(o => o.Check(gc)).Select(o => o.Create(gc)).FirstOrDefault() ?? new GcFunctions_STD(gc);
+        }
+
         public GcFunctions_STD(ZaoJia_GcBase gc) => CurrentGc = gc;
 
         public ZaoJia_GcBase CurrentGc { get; }
 
         public IRcjFunctions_STD Rcj => this;
+
+        private IZhysCommonFunctions_STD _zhys;
+        private IDezcFunctions_STD _dezc;
+
+        public IZhysCommonFunctions_STD Zhys => _zhys ??= InitZhysFunctions();
+        public IDezcFunctions_STD Dezc => _dezc ??= InitDezcFunctions();
+
+        protected virtual IZhysCommonFunctions_STD InitZhysFunctions() => new ZhysCommonFunctions_STD(this);
+        protected virtual IDezcFunctions_STD InitDezcFunctions() => new DezcFunctions_STD(this);
+
+        public void AddOrDelZbcl(ZaoJia_Rcj rcj, string flag, bool isAdd)
+        {
+            var data = GlobalZaoJia.ZaoJiaData[CurrentGc.ProjectGcGuid];
+            var rows = (IList<ZaoJia_GC_Zbcl>)CurrentGc.GcData(EpDataType.GcZbcl);
+            ZaoJia_Zbcl zbcl = Find(data.LstXmZbcl, rcj);
+            if (!isAdd)
+            {
+                if (zbcl != null) ((List<ZaoJia_GC_Zbcl>)rows).RemoveAll(o => o.RcjId == zbcl.Id);
+                return;
+            }
+            zbcl ??= Add(data.LstXmZbcl, new ZaoJia_Zbcl(), rcj);
+            if (rows.All(o => o.RcjId != zbcl.Id)) rows.Add(new ZaoJia_GC_Zbcl { Id = rows.Select(o => o.Id).DefaultIfEmpty().Max() + 1, RcjId = zbcl.Id });
+        }
+
+        public void AddCecl(ZaoJia_Rcj rcj)
+        {
+            var data = GlobalZaoJia.ZaoJiaData[CurrentGc.ProjectGcGuid];
+            var rows = (IList<ZaoJia_GC_Cecl>)CurrentGc.GcData(EpDataType.GcCecl);
+            ZaoJia_Cecl cecl = (ZaoJia_Cecl)Find(data.LstXmCecl, rcj) ?? Add(data.LstXmCecl, new ZaoJia_Cecl { TbDj = rcj.Xxj }, rcj);
+            if (rows.All(o => o.RcjId != cecl.Id)) rows.Add(new ZaoJia_GC_Cecl { Id = rows.Select(o => o.Id).DefaultIfEmpty().Max() + 1, RcjId = cecl.Id });
+        }
+
+        /// <summary>The project material that stands for an rcj: same code, name, spec and unit.</summary>
+        public static ZaoJia_Zbcl Find<T>(IEnumerable<T> list, ZaoJia_Rcj rcj) where T : ZaoJia_Zbcl
+            => list.FirstOrDefault(o => o.Bh == rcj.Bh && o.Mc == rcj.Mc && o.Gg == rcj.Gg && o.Dw == rcj.Dw);
+
+        private static T Add<T>(List<T> list, T zbcl, ZaoJia_Rcj rcj) where T : ZaoJia_Zbcl
+        {
+            zbcl.Id = list.Select(o => o.Id).DefaultIfEmpty().Max() + 1;
+            (zbcl.Bh, zbcl.Mc, zbcl.Gg, zbcl.Dw) = (rcj.Bh, rcj.Mc, rcj.Gg, rcj.Dw);
+            list.Add(zbcl);
+            return zbcl;
+        }
 
         public ZaoJia_Rcj Clone(ZaoJia_Rcj rcj) => rcj.DeepCopyWithSerialize();
 
@@ -38,5 +121,68 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
             CurrentGc.Xm.XmRcjDic[rcj.Id] = rcj;
             return rcj;
         }
+    }
+
+    /// <summary>A node's bill-row functions: a bill item's compositions are the sum of its quotas' compositions per rcj,
+    /// each as content per bill unit (含量 = composition quantity × quota quantity ÷ bill quantity).</summary>
+    public class ZhysCommonFunctions_STD : IZhysCommonFunctions_STD
+    {
+        public ZhysCommonFunctions_STD(IGcFunctions_STD gcFunctions) => GcFunctions = gcFunctions;
+
+        public IGcFunctions_STD GcFunctions { get; }
+        public ZaoJia_GcBase CurrentGc => GcFunctions.CurrentGc;
+
+        public void SumQdDezc(ZaoJia_GC_Zhys qd)
+        {
+            var dic = CurrentGc.GetDezcDic();
+            var qdList = new ListEx<ZaoJia_GC_Dezc>();
+            foreach (ZaoJia_GC_Zhys de in qd.Children.OfType<ZaoJia_GC_Zhys>().Where(o => o.ZhysLb == (byte)EnumZhysType.De))
+            {
+                if (!dic.TryGetValue(de.Id, out var list)) continue;
+                foreach (ZaoJia_GC_Dezc dezc in list.Where(o => !o.IsDel))
+                {
+                    var qdDezc = qdList.FirstOrDefault(o => o.RcjId == dezc.RcjId);
+                    if (qdDezc == null)
+                    {
+                        qdList.Add(qdDezc = new ZaoJia_GC_Dezc { Id = qdList.Count + 1, RcjId = dezc.RcjId });
+                        SetQdDezcSl_Zero(qdDezc, 0m);
+                    }
+                    SetQdDezcSlDe(qdDezc, dezc);
+                    SetQdDezcSl(qdDezc, dezc, de, qd, 6, 6);
+                }
+            }
+            dic[qd.Id] = qdList;
+        }
+
+        protected virtual void SetQdDezcSlDe(ZaoJia_GC_Dezc qdDezc, ZaoJia_GC_Dezc dezc) => qdDezc.Sl_De += dezc.Sl_De;
+
+        protected virtual void SetQdDezcSl(ZaoJia_GC_Dezc qdDezc, ZaoJia_GC_Dezc dezc, ZaoJia_GC_Zhys de, ZaoJia_GC_Zhys qd, int preZcsl, int sjgcl_Qd_Precision)
+            => qdDezc.Sl += (dezc.Sl * (de.Yssl / qd.Yssl.TrimForDiv()).Round(sjgcl_Qd_Precision)).Round(preZcsl);
+
+        protected virtual void SetQdDezcSl(ZaoJia_GC_Dezc qdDezc, ZaoJia_GC_Dezc dezc) => qdDezc.Sl = dezc.Sl;
+
+        protected virtual void SetQdDezcSl_Zero(ZaoJia_GC_Dezc qdDezc, decimal sl) => qdDezc.Sl = sl;
+    }
+
+    /// <summary>A node's composition functions: a copy of a composition, not yet in any list.</summary>
+    public class DezcFunctions_STD : IDezcFunctions_STD
+    {
+        public DezcFunctions_STD(IGcFunctions_STD gcFunctions) => GcFunctions = gcFunctions;
+
+        public IGcFunctions_STD GcFunctions { get; }
+        public ZaoJia_GcBase CurrentGc => GcFunctions.CurrentGc;
+
+        public virtual ZaoJia_GC_Dezc Clone(ZaoJia_GC_Dezc oldDezc)
+            => new ZaoJia_GC_Dezc { RcjId = oldDezc.RcjId, Ysid = oldDezc.Ysid, Sl = oldDezc.Sl, Sl_De = oldDezc.Sl_De };
+    }
+
+    /// <summary>The composition functions with the main-material/equipment rows (主材/设备) kept in step: a clone is a plain clone.</summary>
+    public class Dezc_Zhys_GlZcSb_Decorator : IDezcFunctions_STD
+    {
+        private readonly IDezcFunctions_STD _inner;
+
+        public Dezc_Zhys_GlZcSb_Decorator(IDezcFunctions_STD inner) => _inner = inner;
+
+        public ZaoJia_GC_Dezc Clone(ZaoJia_GC_Dezc oldDezc) => _inner.Clone(oldDezc);
     }
 }

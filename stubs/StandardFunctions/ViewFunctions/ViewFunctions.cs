@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj;
+using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjEditEndHelper;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjAndZbclEdit.Base;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjAndZbclEdit.Decorator;
 using MonitoredUndo;
@@ -58,10 +58,20 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions
     }
 }
 
-namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Rcj.RcjEditEndHelper
 {
     public class RcjHzEditHelper
     {
+        /// <summary>A calculation is under way (edits are not echoed to the view).</summary>
+        public bool IsCalculating { get; set; }
+
+        /// <summary>The project rcj an indicator or difference material stands for (same code, name, spec, unit).</summary>
+        public bool TrySearchRcj(ZaoJia_GcBase gc, ZaoJia_Zbcl zbcl, ref ZaoJia_Rcj rcj)
+        {
+            rcj = System.Linq.Enumerable.FirstOrDefault(gc.GetXmRcjList(), o => o.Bh == zbcl.Bh && o.Mc == zbcl.Mc && o.Gg == zbcl.Gg && o.Dw == zbcl.Dw);
+            return rcj != null;
+        }
+
         /// <summary>Applies one edit to each rcj in one undo step; the sub-group callback may hang further work on the edit.</summary>
         public void DoingRcjCommonEdits(object gc, List<ZaoJia_Rcj> rcjs, Action<ZaoJia_Rcj> editAction, bool isOthLd, string description,
             Action<object, IRcjAndZbclEdit, object> subGroupCallback = null, object subGruopCallBackState = null)

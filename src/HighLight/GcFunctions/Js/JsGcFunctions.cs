@@ -1,16 +1,7 @@
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Common;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Inputer.WPF;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.WPF;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.CommonAPI;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.ControlFunctions.Common;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.Common;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions;
-using Alvorio.ZaoJia.NetCore.Utility;
-using Alvorio.ZaoJia.NetCore.WPF.GcFacade;
-using Alvorio.ZaoJia.NetCore.WPF.GcFacade.BasicFunction.CacheData;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 

@@ -148,6 +148,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
     {
         [Newtonsoft.Json.JsonIgnore]
         public bool IsRemainTempData { get; set; }
+
+        /// <summary>The rcj whose values these are.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ZaoJia_Rcj CurRcj { get; private set; }
+
+        public void SetBaseData(ZaoJia_Rcj rcj) => CurRcj = rcj;
     }
 
     /// <summary>Values of one class made from another's: the properties of the same name, deep-copied.</summary>

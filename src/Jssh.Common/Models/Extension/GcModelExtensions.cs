@@ -108,6 +108,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
         /// <summary>Period (分期) counts of the settlement, submitted and audited quantities.</summary>
         public static int JsfqNum(this ZaoJia_GcBase gc) => Count(gc, "JSFQNUM");
 
+        /// <summary>The settlement is priced by periods (分期): more than one.</summary>
+        public static bool IsJsfq(this ZaoJia_GcBase gc) => gc.JsfqNum() > 1;
+
+        /// <summary>The adjust mode of an rcj class (1 labour RGTC, 2 material CLTC, 3 machinery JXTC).</summary>
+        public static Common.Enums.RcjTzfsEnum GetRcjTcFs(this ZaoJia_GcBase gc, int rcjLb)
+            => (Common.Enums.RcjTzfsEnum)(byte.TryParse(gc.RcjTzfs<string>(rcjLb == 1 ? "RGTC" : rcjLb == 3 ? "JXTC" : "CLTC"), out byte tzfs) ? tzfs : 0);
+
         public static int SsfqNum(this ZaoJia_GcBase gc) => Count(gc, "SSFQNUM");
 
         public static int ShfqNum(this ZaoJia_GcBase gc) => Count(gc, "SHFQNUM");

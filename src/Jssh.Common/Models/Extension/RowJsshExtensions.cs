@@ -284,6 +284,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
     /// <summary>The module's values on a quota composition.</summary>
     public static class DezcJsshExtension
     {
+        /// <summary>The composition's quantity per quota (Sl_De), apart from any redirect.</summary>
+        public static decimal GetSlDe(this ZaoJia_GC_Dezc dezc) => dezc.Sl_De;
+        public static void SetSlDe(this ZaoJia_GC_Dezc dezc, decimal slDe) => dezc.Sl_De = slDe;
+
         /// <summary>The composition has no submitted values.</summary>
         public static bool IsHasNoSsData(this ZaoJia_GC_Dezc dezc) => !dezc.GetShExpand().DataDictionary.ContainsKey("Ss");
 

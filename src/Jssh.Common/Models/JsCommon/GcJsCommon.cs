@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using System.Reflection;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
@@ -14,10 +17,28 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public GcJeWithoutRcjTz JeWithoutRcjTz { get; set; } = new GcJeWithoutRcjTz();
         public GcJeWithRcj JeWithRcj { get; set; } = new GcJeWithRcj();
 
+        /// <summary>安全文明施工费 of the node.</summary>
+        public decimal Aqwmsgf { get; set; }
+
+        /// <summary>The totals of a parent node: the sums of its children's (their audited, or with isSs their submitted, totals).</summary>
+        public void SumChildren(IEnumerable<ZaoJia_GcBase> children, bool isSs = false)
+        {
+            ClearAll();
+            foreach (ZaoJia_GcBase child in children)
+            {
+                GcJsCommon common = child.IsJs() ? child.GetJsCommon() : isSs ? child.GetSsCommon() : child.GetShCommon();
+                Zzj += common.Zzj;
+                Aqwmsgf += common.Aqwmsgf;
+                JeWithoutRcjTz.SumChildren(common.JeWithoutRcjTz);
+                JeWithRcj.SumChildren(common.JeWithRcj);
+            }
+        }
+
         /// <summary>Zeroes the totals.</summary>
         public void ClearAll()
         {
             Zzj = 0;
+            Aqwmsgf = 0;
             JeWithoutRcjTz.Clear();
             JeWithRcj.Clear();
         }

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
 {
     /// <summary>The settlement values of one project rcj in one unit project.</summary>
-    public class RcjJsCommon
+    public class RcjJsCommon : Interfaces.IJsshRcjSl
     {
         /// <summary>The unit uses the rcj (set by the calculation).</summary>
         public bool IsUse { get; set; }
@@ -34,7 +34,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal HsJqj { get; set; }
         public string JqjJgly { get; set; }
         public string Bz { get; set; }
+        /// <summary>The unit's quantities (set by the calculation): all, in bill items, in measures, and those adjusted (调差); used in bill items / measures; the adjust mode (调整方式).</summary>
         public decimal Sl { get; set; }
+        public decimal FbfxSl { get; set; }
+        public decimal CsxmSl { get; set; }
+        public decimal TcSl { get; set; }
+        public decimal FbfxTcSl { get; set; }
+        public decimal CsxmTcSl { get; set; }
+        public bool IsFbfxUse { get; set; }
+        public bool IsCsxmUse { get; set; }
+        public byte Tzfs { get; set; }
         /// <summary>Period (分期) prices by period number, from 1.</summary>
         public Dictionary<int, RcjFqCommon> DicFqData { get; set; } = new Dictionary<int, RcjFqCommon>();
 
@@ -89,7 +98,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     }
 
     /// <summary>The settlement price of one period (分期).</summary>
-    public class RcjFqCommon
+    public class RcjFqCommon : Interfaces.IJsshRcjSl
     {
         /// <summary>计算价 (tax excluded, tax included), its coefficient and price source.</summary>
         public decimal Jsj { get; set; }
@@ -106,6 +115,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal TcSl { get; set; }
         public decimal FbfxTcSl { get; set; }
         public decimal CsxmTcSl { get; set; }
+        /// <summary>The unit price difference (价差) and the rise (涨跌幅, %), set by the price adjustment.</summary>
+        public decimal Jc { get; set; }
+        public decimal Zdf { get; set; }
     }
 
     /// <summary>The settlement values of one project rcj, per unit project GId.</summary>
@@ -153,6 +165,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     /// <summary>Where a project rcj keeps its settlement values ("Js").</summary>
     public class RcjJsExpand : ExpandBase.AbsJsshRcjExpand<XmRcjJsCommon>
     {
+        /// <summary>The settlement values of the rcj set by SetBaseData.</summary>
+        public XmRcjJsCommon GetJsCommon() => Extension.RcjJsshExtension.GetJsCommon(CurRcj);
+
         /// <summary>The settlement values become the audited values.</summary>
         public void ShDataSetJs(ZaoJia_GcBase gc, ZaoJia_Rcj rcj)
         {

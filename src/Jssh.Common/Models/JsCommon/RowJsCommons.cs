@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
 {
     /// <summary>The settlement (or contract) values of a bill item, quota or measure.</summary>
@@ -25,6 +26,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public string GlQdMc { get; set; }
         public int GlQdId { get; set; }
         public int GlQdFlag { get; set; }
+        /// <summary>The quantity per period (分期工程量) and how it is given: 1 by quantity, 2 by share (%).</summary>
+        public List<FqGcl> LstFqGcl { get; set; }
+        public byte Fqfs { get; set; }
 
         /// <summary>No quantity, price or total.</summary>
         [Newtonsoft.Json.JsonIgnore]
@@ -85,6 +89,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     /// <summary>The settlement (or contract) values of a unit-summary row.</summary>
     public class DwhzJsCommon
     {
+
         public string Jsgs { get; set; }
         public string Jsyj { get; set; }
         public decimal Jsjs { get; set; }
@@ -102,5 +107,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         /// <summary>No quantity or content.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public bool IsEmptyData => Sl == 0 && Hl == 0;
+    }
+
+    /// <summary>A row's quantity in one period: the quantity (FqResult) or the share (FqBl, %).</summary>
+    public class FqGcl
+    {
+        public int Fq { get; set; }
+        public decimal FqResult { get; set; }
+        public decimal FqBl { get; set; }
     }
 }

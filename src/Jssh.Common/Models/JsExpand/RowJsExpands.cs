@@ -12,6 +12,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         /// <summary>The row is inside the contract (合同内).</summary>
         public bool IsHtn { get; set; }
 
+        /// <summary>The row is priced by a special rule (特殊项, kept out of the ordinary price roll-up).</summary>
+        public bool IsSpecial { get; set; }
+
         public ZhysJsCommon GetJsCommon() => GetCommon("Js");
 
         /// <summary>The settlement values start as the budget values.</summary>
@@ -145,6 +148,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     /// <summary>Where a unit-summary row keeps its settlement values ("Js").</summary>
     public class DwhzJsExpand : JsshExpandBase<DwhzJsCommon>, IJsshSetYsData<ZaoJia_GC_Dwhz>, IJsshSetShData<ZaoJia_GC_Dwhz>
     {
+        /// <summary>Which total with rcj adjustments the line carries (DwhzJsshDataTypeEnum), when it adjusts prices.</summary>
+        public byte DataType { get; set; }
+
         public DwhzJsCommon GetJsCommon() => GetCommon("Js");
 
         /// <summary>The settlement values start as the budget values.</summary>

@@ -18,6 +18,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
         /// <summary>The Ids of the submitted rcj paired with this audited one.</summary>
         public List<int> LstDbShSsId { get; set; } = new List<int>();
 
+        /// <summary>The rcj is used by the audited / the submitted compositions of the unit (set by the calculation).</summary>
+        public bool IsShxmUse { get; set; }
+        public bool IsSsxmUse { get; set; }
+
         public EnumDbShState GetCurrentDbShState() => DbShState;
 
         public void SetCurrentDbShState(EnumDbShState state) => DbShState = state;

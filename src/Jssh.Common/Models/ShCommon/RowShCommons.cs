@@ -5,6 +5,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
     /// <summary>The audited (or submitted) values of a bill item, quota or measure: the settlement values and the pairing of the compare audit.</summary>
     public class ZhysShCommon : ZhysJsCommon
     {
+        /// <summary>The audited code, name or description (项目特征) differs from the submitted one (不匹配).</summary>
+        public bool IsNotPpBh { get; set; }
+        public bool IsNotPpMc { get; set; }
+        public bool IsNotPpQdtz { get; set; }
         /// <summary>The Id of the submitted row this audited row is paired with.</summary>
         public int DbShSsId { get; set; }
     }

@@ -11,6 +11,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     /// <summary>Where a bill item, quota or measure keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
     public class ZhysShExpand : JsshExpandBase<ZhysShCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>
     {
+        /// <summary>The row is inside the contract (合同内), and priced by a special rule (特殊项).</summary>
+        public bool IsHtn { get; set; }
+        public bool IsSpecial { get; set; }
+
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
         [Newtonsoft.Json.JsonIgnore]
@@ -221,6 +225,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     /// <summary>Where a unit-summary row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
     public class DwhzShExpand : JsshExpandBase<DwhzShCommon>, IJsshSetJsData<ZaoJia_GC_Dwhz>
     {
+        /// <summary>Which total with rcj adjustments the line carries (DwhzJsshDataTypeEnum), when it adjusts prices.</summary>
+        public byte DataType { get; set; }
+
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
         [Newtonsoft.Json.JsonIgnore]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Calculate;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;

@@ -37,6 +37,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate
 
         protected abstract void CalDeJjcxHj(CalcCache cache, ZaoJia_GC_Zhys de);
 
+        protected static Dictionary<int, T> List2Dic<T>(IEnumerable<T> list) where T : ZaoJia_Zbcl => list.ToDictionary(o => o.Id);
+
         protected YsshCalculateOverride(YsshCalConfig config) : base(config)
         {
         }
