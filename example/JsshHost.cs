@@ -6,6 +6,7 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.DbSh;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.GcFunctions.Js;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.IO;
 
 namespace Jssh.Example
@@ -23,6 +24,8 @@ namespace Jssh.Example
             SingletonHelper.Register(typeof(CommonHelpers).Assembly);
             // The host hands the module's compare-audit set-up to its save service.
             SingletonHelper.GetSingle<IJsshSave>().SetCreateDbShDataSetHelpersFunc((xmMc, ss, sh) => new DbShDataSetHelpers(xmMc, ss, sh));
+            // The module's start-up: its settlement and audit nodes get its own gc functions.
+            JsGcFunctions.Register();
         }
 
         /// <summary>Opens a project file and makes its kind (GcState 1 settlement, 2 audit) the one services resolve for.</summary>

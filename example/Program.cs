@@ -45,8 +45,10 @@ namespace Jssh.Example
                     return CompareCommand.Run(args);
                 case "replace":
                     return ReplaceCommand.Run(args);
+                case "calc":
+                    return CalcCommand.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> … | replace zlje|zygczgj|jrg|zcbfwf|spxcqz|qtxm|qd|qdzj|de|samede <audit.json> <contract.json> <out.json> [bh [bh]]");
+                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> … | replace zlje|zygczgj|jrg|zcbfwf|spxcqz|qtxm|qd|qdzj|de|samede <audit.json> <contract.json> <out.json> [bh [bh]] | calc <project.json> <out.json> [ys]");
                     return 2;
             }
         }

@@ -41,7 +41,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
         public decimal CalQfblFormula(string formula)
         {
             if (string.IsNullOrWhiteSpace(formula)) return 0m;
-            string expression = Regex.Replace(formula, @"[^\d.+\-*/()\s]+", m => BlValues.TryGetValue(m.Value, out decimal v) ? v.ToString(CultureInfo.InvariantCulture) : "0");
+            string expression = Regex.Replace(formula, @"[^\d.+\-*/()\s][^+\-*/()\s]*", m => BlValues.TryGetValue(m.Value, out decimal v) ? v.ToString(CultureInfo.InvariantCulture) : "0");
             return Convert.ToDecimal(new DataTable().Compute(expression, null), CultureInfo.InvariantCulture);
         }
     }

@@ -44,7 +44,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             foreach (ZaoJia_GC_Zhys row in zhys != null ? new[] { zhys } : gc.GetFbfxList().Concat(gc.GetCsxmList()))
             {
                 var sh = row.GetShCommon();
-                var ss = row.GetBackup().Get("Ss");
+                var ss = row.GetBackup().DataDictionary.ContainsKey("Ss") ? row.GetBackup().Get("Ss") : null;
                 sh.IsNotPpBh = ss != null && ss.Bh != row.Bh;
                 sh.IsNotPpMc = ss != null && ss.Mc != row.Mc;
                 sh.IsNotPpQdtz = ss != null && ss.Qdtz != row.Qdtz;

@@ -129,12 +129,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
             return data;
         }
 
-        /// <summary>The copy under a key, made empty on first use.</summary>
+        /// <summary>The copy under a key, made empty on first use (a copy kept as the row's own class is taken over).</summary>
         public TData Get(string key)
         {
             if (!(DataDictionary.TryGetValue(key, out object data) && data is TData result))
             {
                 DataDictionary[key] = result = new TData();
+                if (data != null) result.SetData(null, data);
             }
             return result;
         }

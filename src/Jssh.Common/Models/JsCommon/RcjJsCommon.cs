@@ -154,6 +154,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
 
         protected RcjJsCommon Init(RcjJsCommon common, ZaoJia_GcBase gc)
         {
+            common.CurRcj = CurRcj;
+            common.CurXmRcjCommon = this;
             common.Jqj = CurRcj.Xxj;
             common.HsJqj = CurRcj.HsXxj;
             common.JqjJgly = CurRcj.Jgly;

@@ -32,6 +32,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model, JsDataToShOptions options)
         {
             ZhysJsCommon js = model.GetJsCommon();
+            (IsHtn, IsSpecial) = (model.GetJsExpand().IsHtn, model.GetJsExpand().IsSpecial);
             if (options.IsSs)
             {
                 var ss = CommonCopy.To<ZhysShCommon>(js);
