@@ -5,7 +5,7 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 
 namespace Alvorio.ZaoJia.NetCore.CommonAPI
 {
-    public class CommonFunctions
+    public class CommonFunctions : ICommonFunctions
     {
         private static readonly CommonFunctions Instance = new CommonFunctions();
 

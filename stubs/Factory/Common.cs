@@ -54,11 +54,33 @@ namespace Alvorio.NetCore.Factory
     /// <summary>The host's global services.</summary>
     public static class GlobalData
     {
-        public static ChangeFactory ChangeFactory { get; } = new ChangeFactory();
+        public static IEpGcChange ChangeFactory { get; } = new EpGcChange();
+
+        /// <summary>The host's formula evaluator.</summary>
+        public static CalcEngine CalcEngine { get; } = new CalcEngine();
+    }
+
+    /// <summary>Evaluates a formula of numbers, + - * / and brackets.</summary>
+    public class CalcEngine
+    {
+        public object Evaluate(string expression)
+            => string.IsNullOrWhiteSpace(expression) ? 0m : Convert.ToDecimal(new System.Data.DataTable().Compute(expression, null), System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>A grid cell's text back to a number.</summary>
+    public static class Validator
+    {
+        public static bool ConvertBack(string text, out decimal value)
+            => decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out value);
     }
 
     /// <summary>Records a property change into the open undo batch of its root.</summary>
-    public class ChangeFactory
+    public interface IEpGcChange
+    {
+        void OnChanging(object root, object target, string propertyName, object oldValue, object newValue, object root2 = null, int index = 0);
+    }
+
+    public class EpGcChange : IEpGcChange
     {
         public void OnChanging(object root, object target, string propertyName, object oldValue, object newValue, object root2 = null, int index = 0)
             => UndoService.Record(new PropertyChange(target, propertyName, oldValue, newValue));

@@ -26,4 +26,37 @@ namespace Alvorio.NetCore.Factory.Helpers
 
         public XElement XElement(string name) => _doc.Root.Name == name ? _doc.Root : _doc.Root.Element(name);
     }
+
+    /// <summary>The host's log services, as three of its older entry points reach them.</summary>
+    public static class Container
+    {
+        public static T Resolve<T>() => typeof(T) == typeof(IEpLog) ? (T)(object)new EpLog(nameof(Container)) : Singleton.SingletonHelper.GetSingle<T>();
+    }
+
+    public static class FunCommon
+    {
+        public static FunFactory Factory { get; } = new FunFactory();
+
+        public class FunFactory
+        {
+            public IEpLog EpLog { get; } = new EpLog(nameof(FunCommon));
+        }
+    }
+
+    public static class EpGlobal
+    {
+        public static LogManageFactory GetLogManageFactory() => new LogManageFactory();
+
+        public class LogManageFactory
+        {
+            public IEpLog GetLog(object owner) => new EpLog(owner.GetType());
+        }
+    }
+
+    public static class StringExtension
+    {
+        /// <summary>A formula uses a variable (a whole token between operators).</summary>
+        public static bool ContainBl(this string gs, string bl)
+            => !string.IsNullOrEmpty(gs) && !string.IsNullOrEmpty(bl) && System.Linq.Enumerable.Contains(System.Text.RegularExpressions.Regex.Split(gs, @"[+\-*/()\s]+"), bl);
+    }
 }

@@ -27,6 +27,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public static T DeepCopyWithSerialize<T>(this T value) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(value);
 
+        /// <summary>A deep copy of a row (its expand data too).</summary>
+        public static T DeepCopyObj<T>(this T value) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(value);
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (T item in items.ToList()) action(item);
@@ -51,7 +54,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public enum GcCzztEnum : byte { 招标 = 1, 投标 = 2, 结算 = 3, 审核 = 4 }
 
-    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb }
+    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb, 结算 }
 
     /// <summary>The node kinds (ZaoJia_GcBase.Lb) that the rcj views tell apart.</summary>
     public enum EnumHierarchy : byte { UNIT = 1, SH_PROJ = 2, JS = 3, SH_UNIT_COMP = 3 }
@@ -374,6 +377,8 @@ namespace Alvorio.ZaoJia.NetCore.Model
     public static class EntityHelper
     {
         /// <summary>A deep copy through serialization (back references marked JsonIgnore are left unset).</summary>
+        public static T DeepCopyObj<T>(T value) => DeepCopyWithSerialize(value);
+
         public static T DeepCopyWithSerialize<T>(T value)
             => (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(value, typeof(object), IOFunctions_STD.JsonSettings), typeof(object), IOFunctions_STD.JsonSettings);
     }

@@ -1,5 +1,7 @@
 // Stand-ins for the host platform's module interfaces (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface).
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
 {
@@ -19,5 +21,35 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
         bool IsCalThisDezc(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Dezc dezc);
 
         bool AutoCalCgjx(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys);
+    }
+
+    /// <summary>The frame's other-items service: whether a formula is one the grid accepts.</summary>
+    public interface IQtxmService
+    {
+        /// <summary>Checks a formula of numbers, + - * / and brackets, and the unit's fee variables (by code or name): whether its numbers,
+        /// its syntax and its variables are sound, and whether it is accepted.</summary>
+        bool DetermineByJsgs(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, string jsgs, short qfid, out bool isNumberOk, out bool isFormulaOk, out bool isVariableOk);
+    }
+
+    public class QtxmService : IQtxmService
+    {
+        public bool DetermineByJsgs(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, string jsgs, short qfid, out bool isNumberOk, out bool isFormulaOk, out bool isVariableOk)
+        {
+            var tokens = System.Text.RegularExpressions.Regex.Split(jsgs ?? "", @"[+\-*/()\s]+").Where(t => t.Length > 0).ToList();
+            var qfbls = ((IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Qfbl>)gc.GcData(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qfbl)).ToList();
+            isNumberOk = tokens.Where(t => char.IsDigit(t[0]) || t[0] == '.').All(t => decimal.TryParse(t, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out _));
+            isVariableOk = tokens.Where(t => !char.IsDigit(t[0]) && t[0] != '.').All(t => qfbls.Any(q => q.FyBh == t || q.Mc == t));
+            try
+            {
+                string probe = System.Text.RegularExpressions.Regex.Replace(jsgs ?? "", @"[^\d.+\-*/()\s][^+\-*/()\s]*", "1");
+                new System.Data.DataTable().Compute(probe, null);
+                isFormulaOk = true;
+            }
+            catch (Exception)
+            {
+                isFormulaOk = false;
+            }
+            return isNumberOk && isFormulaOk && isVariableOk;
+        }
     }
 }

@@ -93,6 +93,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         /// <summary>The quota the composition was first made for, and whether its quantity is fixed by hand.</summary>
         public int Ysid_Base { get; set; }
         public bool IsLockSl_De { get; set; }
+        /// <summary>The content (含量) as the grid shows it, a number written as text.</summary>
+        public string Sl_Jss { get; set; } = "0";
         private decimal _sl;
 
         /// <summary>The redirect in use on the row (a module's values), if any: the quantity then reads and writes it.</summary>

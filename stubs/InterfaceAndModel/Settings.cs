@@ -9,6 +9,30 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
     {
         public SoftInfo SoftInfo { get; } = new SoftInfo();
         public UISettings UI { get; } = new UISettings();
+        public ZtbSettings Ztb { get; } = new ZtbSettings();
+    }
+
+    /// <summary>The tender (招投标) settings: the other-items markers of each pricing method (计价方法).</summary>
+    public class ZtbSettings
+    {
+        public QtxmBjDictionary QtxmBj { get; } = new QtxmBjDictionary();
+    }
+
+    /// <summary>Markers by pricing method; a method without markers has none.</summary>
+    public class QtxmBjDictionary : System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<QtxmFlag>>
+    {
+        public new System.Collections.Generic.List<QtxmFlag> this[string key]
+        {
+            get => key != null && TryGetValue(key, out var list) ? list : new System.Collections.Generic.List<QtxmFlag>();
+            set => base[key] = value;
+        }
+    }
+
+    /// <summary>An other-items marker (其他项目标记): its name and the Xmlb it marks.</summary>
+    public class QtxmFlag
+    {
+        public string Name { get; set; }
+        public string Markup { get; set; }
     }
 
     public class SoftInfo
@@ -76,5 +100,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
         public string Markup { get; set; }
         public string Hzzd { get; set; }
         public bool DefaultItem { get; set; }
+    }
+
+    /// <summary>A grid column of a view: its name and whether it is set (read-only) for the node.</summary>
+    public class ColSet
+    {
+        public string ColName { get; set; }
+        public bool IsSet { get; set; }
     }
 }

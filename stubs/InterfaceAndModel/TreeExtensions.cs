@@ -15,6 +15,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public static class GcTableExtension
     {
+        /// <summary>The pricing method (计价方法) of the node's project: project info XMGK/JJFF, else the node's mode.</summary>
+        public static string GetJjff(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "JJFF") ?? gc.GcMode.ToString();
+
         public static ListEx<ZaoJia_GC_Zhys> GetFbfxList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Zhys);
         public static ListEx<ZaoJia_GC_Zhys> GetCsxmList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm);
         /// <summary>The measure rows priced by unit (单价措施, Cslb 1).</summary>

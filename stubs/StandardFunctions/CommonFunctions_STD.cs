@@ -19,6 +19,11 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public GcFunctions.IGcFunctions_STD GetGcFunctions(ZaoJia_GcBase gc) => GcFunctions.GcFunctions_STD.GcFunctionsCreateCheckHelper.Create(gc);
 
+        /// <summary>The project is an electronic tender table (电子标, project info XMGK/ISDZB).</summary>
+        public bool GetDianZiBiao(string projectGuid) => GlobalZaoJia.ZaoJiaData[projectGuid].Project.GetValue("XMGK", "ISDZB") == "true";
+
+        public void SetPropertyValue<T>(T obj, string propertyName, object value) => SetPropertyValue((object)obj, propertyName, value);
+
         /// <summary>The open node of a GcGuid.</summary>
         public ZaoJia_GcBase Gc(string gcGuid) => GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).First(g => g.GcGuid == gcGuid);
 
@@ -60,5 +65,15 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public int GetRcjDjPrecision(ZaoJia_GcBase gc, ZaoJia_Rcj rcj, bool isJs) => gc.GetPrecision("PreClDj");
 
         public decimal RoundRcjXxj(ZaoJia_GcBase gc, ZaoJia_Rcj rcj, decimal value) => value.Round(gc.GetPrecision("PreClDj"));
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.Container
+{
+    /// <summary>What a module may change in the host's views: the columns of a view for a node.</summary>
+    public interface ICommonExtension
+    {
+        System.Collections.Generic.List<InterfaceAndModel.Settings.ColSet> DoUserDefList(ZaoJia_GcBase curGc, System.Collections.Generic.List<InterfaceAndModel.Settings.ColSet> userDefListSxzbl,
+            string jsfs, System.Collections.Generic.Dictionary<string, object> dic);
     }
 }

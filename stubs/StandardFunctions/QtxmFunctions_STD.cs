@@ -20,6 +20,40 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         /// <summary>多取费合并: the unit merges the other items of several fee sets (XMGK/IsDuoQuFei "1").</summary>
         public bool IsDqfHb() => _gc.GetValue("XMGK", "IsDuoQuFei") == "1";
 
+        /// <summary>An amount from a formula cell: a number, or a formula of numbers with + - * / and brackets; anything else is 0.</summary>
+        public decimal GetJe(string jsgs)
+        {
+            if (string.IsNullOrWhiteSpace(jsgs)) return 0m;
+            try
+            {
+                return System.Convert.ToDecimal(new System.Data.DataTable().Compute(jsgs, null), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (System.Exception)
+            {
+                return 0m;
+            }
+        }
+
+        /// <summary>The fee variables the formulas use are among the unit's fee lines (by code or name).</summary>
+        public bool QfblAvailable(System.Collections.Generic.List<string> jsgsValues, short qfid, System.Collections.Generic.IList<ZaoJia_GC_Qfbl> qfbls)
+            => jsgsValues.Where(o => !string.IsNullOrEmpty(o))
+                .SelectMany(o => System.Text.RegularExpressions.Regex.Split(o, @"[+\-*/()\s]+"))
+                .Where(t => t.Length > 0 && !char.IsDigit(t[0]) && t[0] != '.')
+                .All(t => qfbls != null && qfbls.Any(q => q.FyBh == t || q.Mc == t));
+
+        /// <summary>The host's own fields of a template row brought into the unit; the model here has none to set.</summary>
+        public void SetQtxmOtherPropertyInfo(string gcGuid, object row)
+        {
+        }
+
+        /// <summary>A day-work row's class (1 labour, 2 material, 3 machinery) from its Xmlb; the classes rows may be added to.</summary>
+        public short GetXmlb(short xmlb) => xmlb;
+
+        public System.Collections.Generic.List<short> GetJrgXmlb() => new System.Collections.Generic.List<short> { 1, 2, 3 };
+
+        /// <summary>A blank day-work row of a class.</summary>
+        public ZaoJia_GC_Jrg GetDefaultJrg(short xmlb, bool isDqfHb) => new ZaoJia_GC_Jrg { Xmlb = xmlb, Cch = 1 };
+
         /// <summary>A fixed row of an other-items table: a top-level (header) row, which a user cannot delete.</summary>
         public bool IsFixedRow(object row, bool isDqfHb) => row is ParentAndChildren node && node.ParentId == 0;
     }

@@ -20,6 +20,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         /// <summary>A copy of an rcj, not yet in any list.</summary>
         ZaoJia_Rcj Clone(ZaoJia_Rcj rcj);
+
+        /// <summary>Records a change of a row of the node into the open undo step.</summary>
+        void OnChanging(object target, string propertyName, object oldValue, object newValue);
     }
 
     public interface IRcjFunctions_STD
@@ -112,6 +115,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         }
 
         public ZaoJia_Rcj Clone(ZaoJia_Rcj rcj) => rcj.DeepCopyWithSerialize();
+
+        public void OnChanging(object target, string propertyName, object oldValue, object newValue)
+            => GlobalData.ChangeFactory.OnChanging(CurrentGc, target, propertyName, oldValue, newValue);
 
         public ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh)
         {

@@ -2,7 +2,6 @@
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.NetCore.Factory.Helpers.UiHelper;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
@@ -11,7 +10,6 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.Helpers;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;

@@ -1,3 +1,4 @@
+using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
@@ -316,5 +317,21 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Dezc model) => model.GetShExpand().ClearData("Sh");
+    }
+
+    /// <summary>Whether a row lies inside the contract (合同内): it keeps a contract copy ("Ht"; in an audit also the submitted contract copy "SsHt").</summary>
+    public static class RowHtnExtension
+    {
+        private static bool HasBackup(InterfaceAndModel.Model.Expand.IExpandModel row, params string[] keys)
+            => row.ExpandModel.Values.OfType<JsshBackupBase>().Any(b => keys.Any(b.DataDictionary.ContainsKey));
+
+        public static bool IsJsHtn(this InterfaceAndModel.Model.Expand.IExpandModel row) => HasBackup(row, "Ht");
+
+        public static bool IsShHtn(this InterfaceAndModel.Model.Expand.IExpandModel row) => HasBackup(row, "Ht", "SsHt");
+
+        /// <summary>The row has no submitted values (its audit expand keeps no "Ss" copy).</summary>
+        public static bool IsHasNoSsData(this ZaoJia_GC_Qtxm row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
+
+        public static bool IsHasNoSsData(this ZaoJia_GC_Jrg row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
     }
 }

@@ -1,22 +1,17 @@
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces._01JsshQtxm;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ListAdapters;
 using Castle.Core.Internal;
-using Alvorio.ZaoJia.NetCore.WPF.Enumerates;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using MonitoredUndo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvorio.NetCore.Factory.Interfaces;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm;

@@ -1,4 +1,4 @@
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using System;

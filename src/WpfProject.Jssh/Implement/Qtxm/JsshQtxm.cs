@@ -3,7 +3,6 @@ using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings;
-using Alvorio.ZaoJia.NetCore.Model.Execuators;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;

@@ -10,7 +10,7 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 
-namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Common
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement
 {
     public class JsshCommon : IJsshCommon, ICommonExtension, IMethodCallbackRefresh
     {
