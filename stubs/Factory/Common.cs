@@ -1,6 +1,8 @@
 // Stand-ins for the host platform's Alvorio.NetCore.Factory basics: data kinds, rounding, undo views, change recording.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Collections.Generic;
 using MonitoredUndo;
 
 namespace Alvorio.NetCore.Factory
@@ -22,11 +24,13 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Jrg = 23, JRG = 23, XmJrgLeafs = 23, ShGcjrg = 23, MaterialZcf3 = 23, ZaoJia_Gc_Jrg = 23, GcJrg = 23, Jrg = 23, eJrg = 23, GC_Jrg = 23,
         ZaoJia_GC_Zcbfwf = 24, DbShZcbfwf = 24, 工程_政策处理措施 = 24, ShGczcbfwf = 24, MaterialZcf4 = 24, GcZcbfwf = 24, Zcbfwf = 24, EpGc_Zcbfwf = 24, GC_zcbfwf = 24,
         ZaoJia_GC_Spxcqz = 25, ShGcspxcqz = 25, MaterialZcf5 = 25, GcSpxcqz = 25, Spxcqz = 25, GC_Spxcqz = 25, 现场签证 = 25,
-        ZaoJia_GC_Dwhz = 30, DBShDWHZ = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
+        ZaoJia_GC_Dwhz = 30, Gchz = 30, DBShDWHZ = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
         ZaoJia_GC_Qfbl = 40, Zgk = 40, Qfbl = 40, EpGc_Qfbl = 40, 工程_费用比例 = 40,
         ZaoJia_GC_Zbcl = 50, GcZbcl = 50,
         ZaoJia_GC_Cecl = 51, GcCecl = 51,
         XmZbcl = 52, XmCecl = 53,
+        ZaoJia_GC_Jjcx = 54, Jjcx = 54,
+        ZaoJia_GC_Cfybl = 55, Cfybl = 55,
     }
 
     /// <summary>A row of a tree table: its Id and level (层次).</summary>
@@ -63,6 +67,19 @@ namespace Alvorio.NetCore.Factory
     /// <summary>Evaluates a formula of numbers, + - * / and brackets.</summary>
     public class CalcEngine
     {
+        private Dictionary<string, object> _dwhzBl = new Dictionary<string, object>();
+
+        /// <summary>The operands of a formula (variables and numbers), upper-cased.</summary>
+        public List<string> BlFromExpression(string expression)
+            => System.Text.RegularExpressions.Regex.Split(expression ?? "", @"[+\-*/()\s]+").Where(t => t.Length > 0).Select(t => t.ToUpper()).ToList();
+
+        /// <summary>The variable values (or replacements) the next ReplaceExpressionBlForDwhz applies.</summary>
+        public void ReSetBlValueForDwhz(Dictionary<string, object> values) => _dwhzBl = values;
+
+        /// <summary>A formula with its variables replaced by the values set (whole operands only).</summary>
+        public string ReplaceExpressionBlForDwhz(string expression, bool isKeepUnknown)
+            => System.Text.RegularExpressions.Regex.Replace(expression ?? "", @"[^+\-*/()\s]+", m => _dwhzBl.TryGetValue(m.Value, out object v) ? v?.ToString() : isKeepUnknown ? m.Value : "0");
+
         public object Evaluate(string expression)
             => string.IsNullOrWhiteSpace(expression) ? 0m : Convert.ToDecimal(new System.Data.DataTable().Compute(expression, null), System.Globalization.CultureInfo.InvariantCulture);
     }

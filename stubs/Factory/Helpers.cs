@@ -55,6 +55,10 @@ namespace Alvorio.NetCore.Factory.Helpers
 
     public static class StringExtension
     {
+        /// <summary>The first / last characters of a text (all of it when shorter).</summary>
+        public static string Left(this string text, int length) => text.Length <= length ? text : text.Substring(0, length);
+        public static string Right(this string text, int length) => text.Length <= length ? text : text.Substring(text.Length - length);
+
         /// <summary>A formula uses a variable (a whole token between operators).</summary>
         public static bool ContainBl(this string gs, string bl)
             => !string.IsNullOrEmpty(gs) && !string.IsNullOrEmpty(bl) && System.Linq.Enumerable.Contains(System.Text.RegularExpressions.Regex.Split(gs, @"[+\-*/()\s]+"), bl);

@@ -104,9 +104,18 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public decimal Qz_B { get; set; }
     }
 
-    /// <summary>A pricing-program (计价程序) line.</summary>
+    /// <summary>A pricing program (计价程序) of a unit: its fee set (Qfid) and whether it is the default one (默认取费).</summary>
     public class ZaoJia_GC_Jjcx
     {
+        public short Qfid { get; set; }
+        public bool IsMrqf { get; set; }
+    }
+
+    /// <summary>A fee line of a pricing program: its code and rate.</summary>
+    public class ZaoJia_GC_JjcxMx
+    {
+        public string FyBh { get; set; }
+        public decimal Fl { get; set; }
     }
 }
 

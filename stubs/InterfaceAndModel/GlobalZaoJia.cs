@@ -23,6 +23,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 
         public List<ZaoJia_GcBase> LstXmTree { get; set; } = new List<ZaoJia_GcBase>();
 
+        /// <summary>The project prices several fee sets (多取费, XMGK/IsDuoQuFei).</summary>
+        public bool IsDuoQuFei => Project.GetValue("XMGK", "IsDuoQuFei") == "true";
+
         /// <summary>The project's indicator (指标) and difference/control-price (差额/招审) materials, kept in the project node's tables.</summary>
         public List<ZaoJia_Zbcl> LstXmZbcl => (ListEx<ZaoJia_Zbcl>)Project.GcData(Alvorio.NetCore.Factory.EpDataType.XmZbcl);
         public List<ZaoJia_Cecl> LstXmCecl => (ListEx<ZaoJia_Cecl>)Project.GcData(Alvorio.NetCore.Factory.EpDataType.XmCecl);

@@ -30,6 +30,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         /// <summary>A deep copy of a row (its expand data too).</summary>
         public static T DeepCopyObj<T>(this T value) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(value);
 
+        public static void InsertRange<T>(this IList<T> list, int index, IEnumerable<T> items)
+        {
+            foreach (T item in items.Reverse()) list.Insert(index, item);
+        }
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (T item in items.ToList()) action(item);
@@ -60,6 +65,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public enum EnumHierarchy : byte { UNIT = 1, SH_PROJ = 2, JS = 3, SH_UNIT_COMP = 3 }
 
     public enum EvDataChangingMode { RefreshRcj, CancelTc, IsRefrehRcj, IsRefrehFq, RcjWkLdFt, DoingEdits }
+
+    /// <summary>What a view is asked to do with a changed row.</summary>
+    public enum MyDataState : byte { RecalcHz = 1 }
 
     /// <summary>What changed, for the views to refresh.</summary>
     public class DataEventArgs : EventArgs
@@ -142,6 +150,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             [EpDataType.ZaoJia_GC_Cecl] = typeof(ZaoJia_GC_Cecl),
             [EpDataType.XmZbcl] = typeof(ZaoJia_Zbcl),
             [EpDataType.XmCecl] = typeof(ZaoJia_Cecl),
+            [EpDataType.ZaoJia_GC_Jjcx] = typeof(ZaoJia_GC_Jjcx),
         };
 
         public string GcGuid { get; set; }
@@ -184,6 +193,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             EpDataType.ZaoJia_GC_Dezc => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>>),
             EpDataType.ZaoJia_GC_Hsxx => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Hsxx>>),
             EpDataType.ZaoJia_GC_Gcljss => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_Gcljss>>),
+            EpDataType.ZaoJia_GC_Cfybl => typeof(DictionaryEx<int, ListEx<ZaoJia_GC_JjcxMx>>),
             _ => typeof(ListEx<>).MakeGenericType(RowTypes[type]),
         };
 

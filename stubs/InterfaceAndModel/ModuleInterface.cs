@@ -38,7 +38,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
             var tokens = System.Text.RegularExpressions.Regex.Split(jsgs ?? "", @"[+\-*/()\s]+").Where(t => t.Length > 0).ToList();
             var qfbls = ((IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Qfbl>)gc.GcData(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qfbl)).ToList();
             isNumberOk = tokens.Where(t => char.IsDigit(t[0]) || t[0] == '.').All(t => decimal.TryParse(t, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out _));
-            isVariableOk = tokens.Where(t => !char.IsDigit(t[0]) && t[0] != '.').All(t => qfbls.Any(q => q.FyBh == t || q.Mc == t));
+            isVariableOk = tokens.Where(t => !char.IsDigit(t[0]) && t[0] != '.').All(t => qfbls.Any(q => q.FyBh == t || q.FyMc == t));
             try
             {
                 string probe = System.Text.RegularExpressions.Regex.Replace(jsgs ?? "", @"[^\d.+\-*/()\s][^+\-*/()\s]*", "1");

@@ -207,7 +207,15 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public class ZaoJia_GC_Dwhz : ParentAndChildren, IExpandModel, IData
     {
         /// <summary>计算序号.</summary>
-        public int Xh { get; set; }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Tells the views a value changed.</summary>
+        public void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+
+        public short Qfid { get; set; }
+        /// <summary>The shown number (序号, "1" or "一") and the calculation order (计算序号).</summary>
+        public string Xh { get; set; }
+        public short Jsxh { get; set; }
         public string Xmlb { get; set; }
         /// <summary>The fee code and name the line stands for.</summary>
         public string FyBh { get; set; }
@@ -252,7 +260,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public int Id { get; set; }
         public string FyBh { get; set; }
-        public string Mc { get; set; }
+        public string FyMc { get; set; }
         public decimal Bl { get; set; }
         /// <summary>The rate set by hand (比例设置).</summary>
         public decimal Blsz { get; set; }

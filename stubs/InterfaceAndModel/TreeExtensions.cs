@@ -15,6 +15,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public static class GcTableExtension
     {
+        /// <summary>Project settings of the pricing: 分部分项分开 (XMGK/FCBFS), the quota-pricing mode (XMGK/DejjMode) and whether
+        /// it prices by quota (定额计价, XMGK/IsDejj), the unit's multi-fee mode (DWGC/DuoQuFeiMode), the fee-set mark (XMGK/QFY).</summary>
+        public static string GetFcbfs(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "FCBFS") ?? "0";
+        public static string DejjMode(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "DejjMode") ?? "0";
+        public static bool IsDejj(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "IsDejj") == "true";
+        public static string DuoQuFeiMode(this ZaoJia_GcBase gc) => gc.GetValue("DWGC", "DuoQuFeiMode") ?? "0";
+        public static string GetQfyMark(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "QFY") ?? "0";
+
         /// <summary>The pricing method (计价方法) of the node's project: project info XMGK/JJFF, else the node's mode.</summary>
         public static string GetJjff(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "JJFF") ?? gc.GcMode.ToString();
 

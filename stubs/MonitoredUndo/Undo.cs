@@ -44,6 +44,9 @@ namespace MonitoredUndo
     /// <summary>One undo step: the changes recorded while it is open.</summary>
     public class UndoBatch : IDisposable
     {
+        public UndoBatch(object root, string description, string projectGuid, string gcGuid, Action<IEnumerable<IChange>, object> callback, EnumUndoRedoView view)
+            : this(root, description, callback, view) { }
+
         public UndoBatch(object root, string description, Action<IEnumerable<IChange>, object> callback = null, EnumUndoRedoView view = EnumUndoRedoView.All)
         {
             Root = root; Description = description; Callback = callback; View = view;

@@ -39,7 +39,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             => jsgsValues.Where(o => !string.IsNullOrEmpty(o))
                 .SelectMany(o => System.Text.RegularExpressions.Regex.Split(o, @"[+\-*/()\s]+"))
                 .Where(t => t.Length > 0 && !char.IsDigit(t[0]) && t[0] != '.')
-                .All(t => qfbls != null && qfbls.Any(q => q.FyBh == t || q.Mc == t));
+                .All(t => qfbls != null && qfbls.Any(q => q.FyBh == t || q.FyMc == t));
 
         /// <summary>The host's own fields of a template row brought into the unit; the model here has none to set.</summary>
         public void SetQtxmOtherPropertyInfo(string gcGuid, object row)

@@ -58,7 +58,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
 
         /// <summary>A fee-rate line from a configuration, at 100%.</summary>
         public virtual ZaoJia_GC_Qfbl CreateQfblb(QfblConfig config, ZaoJia_GcBase gc)
-            => new ZaoJia_GC_Qfbl { FyBh = config.FyBh, Mc = config.FyMc, Bl = 100 };
+            => new ZaoJia_GC_Qfbl { FyBh = config.FyBh, FyMc = config.FyMc, Bl = 100 };
     }
 }
 

@@ -108,6 +108,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
         /// <summary>Period (分期) counts of the settlement, submitted and audited quantities.</summary>
         public static int JsfqNum(this ZaoJia_GcBase gc) => Count(gc, "JSFQNUM");
 
+        /// <summary>The property injection of the node's kind: the budget fields sent to its settlement or audited values.</summary>
+        public static InterfaceAndModel.Helpers.PropertyInject.Interfaces.IPropertyConfig GetPropertyConfig(this ZaoJia_GcBase gc)
+        {
+            var helper = Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<Common.Helpers.PropertyHelper.PropertyInjectHelper>();
+            return gc.IsJs() ? helper.GetJsPropertyConfig() : helper.GetShPropertyConfig();
+        }
+
         /// <summary>The settlement is priced by periods (分期): more than one.</summary>
         public static bool IsJsfq(this ZaoJia_GcBase gc) => gc.JsfqNum() > 1;
 

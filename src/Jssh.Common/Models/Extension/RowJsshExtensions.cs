@@ -333,5 +333,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static bool IsHasNoSsData(this ZaoJia_GC_Qtxm row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
 
         public static bool IsHasNoSsData(this ZaoJia_GC_Jrg row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
+
+        public static bool IsHasNoSsData(this ZaoJia_GC_Dwhz row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
     }
 }

@@ -96,6 +96,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal Fl { get; set; }
         public decimal Hj { get; set; }
         public bool IsTc { get; set; }
+        /// <summary>How the row was edited in the audit (1 changed, 2 emptied), and that it holds no values of its own.</summary>
+        public int EditFlag { get; set; }
+        public bool IsEmptyData { get; set; }
     }
 
     /// <summary>The settlement (or contract) values of a quota composition.</summary>
