@@ -21,7 +21,7 @@ namespace Jssh.Example
     /// edit &lt;project&gt; &lt;out&gt; zlje|qtxm|jrg|zcbfwf|zygczgj|spxcqz &lt;row Id&gt; &lt;property&gt; &lt;value&gt;;
     /// template &lt;project&gt; &lt;out&gt; zlje|qtxm|jrg|zcbfwf|zygczgj|spxcqz &lt;template project&gt; &lt;qfid&gt;;
     /// jrgrcj &lt;project&gt; &lt;out&gt; insert|replace &lt;day-work row Id&gt; &lt;rcj Id&gt;; fz &lt;project&gt; &lt;out&gt; &lt;quota Id&gt; &lt;composition Id&gt; &lt;settlement quantity&gt;;
-    /// cols &lt;project&gt; &lt;out&gt;.</summary>
+    /// gchz &lt;project&gt; &lt;out&gt; edit &lt;row Id&gt; &lt;property&gt; &lt;value&gt; | delete &lt;row Id&gt;… | template &lt;template project&gt; &lt;qfid&gt; | tc true|false; cols &lt;project&gt; &lt;out&gt;.</summary>
     public static class EditCommand
     {
         private static readonly Dictionary<string, (Type Service, EpDataType Table, string Name)> Tables = new Dictionary<string, (Type, EpDataType, string)>
@@ -111,6 +111,47 @@ namespace Jssh.Example
                     decimal old = dezc.GetJsCommon().Sl, value = decimal.Parse(args[5], CultureInfo.InvariantCulture);
                     SingletonHelper.GetSingle<IJsshFz>().EditDezcJsSl(gc, de.GetJsCommon().Sl, dezc, gc.GetXmRcjDic()[dezc.RcjId], old, value);
                     Console.WriteLine($"composition Js Sl {dezc.GetJsCommon().Sl} content {dezc.Sl_Jss} Sl {dezc.Sl}");
+                    break;
+                }
+                case "gchz":
+                {
+                    var gchz = SingletonHelper.GetSingle<IJsshGchz>();
+                    var rows = gc.GetDwhzList();
+                    switch (args[3])
+                    {
+                        case "edit":
+                            var row = rows.First(o => o.Id == int.Parse(args[4]));
+                            var common = gc.IsJs() ? (object)row.GetJsCommon() : row.GetShCommon();
+                            var property = common.GetType().GetProperty(args[5]) ?? row.GetType().GetProperty(args[5]);
+                            var target = common.GetType().GetProperty(args[5]) != null ? common : row;
+                            object oldValue = property.GetValue(target);
+                            object newValue = property.PropertyType == typeof(string) ? args[6] : Convert.ChangeType(args[6], property.PropertyType, CultureInfo.InvariantCulture);
+                            property.SetValue(target, newValue);
+                            string message = gchz.JudgeCanEditEnd_Jsgs(gc, row, args[5], oldValue, newValue);
+                            if (!string.IsNullOrEmpty(message))
+                            {
+                                Console.WriteLine("refused: " + message);
+                                break;
+                            }
+                            gchz.CellEditEnding(gc, row, args[5], oldValue, newValue);
+                            break;
+                        case "delete":
+                            gchz.DeleteDwhz_Sh(gc, args.Skip(4).Select(int.Parse).ToList());
+                            break;
+                        case "template":
+                            ZaoJia_GcBase source = JsshHost.Open(args[4]).LstXmTree.First(g => g.Lb == 3);
+                            SingletonHelper.Keys = JsshHost.KeysFor(data.Project.GcState);
+                            gchz.ApplyDwhz(gc, source.GetDwhzList().ToList(), short.Parse(args[5]));
+                            break;
+                        case "tc":
+                            gchz.DealJcDwhz(gc, bool.Parse(args[4]));
+                            break;
+                    }
+                    foreach (ZaoJia_GC_Dwhz dwhz in gc.GetDwhzList())
+                    {
+                        var v = gc.IsJs() ? (Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon.DwhzJsCommon)dwhz.GetJsCommon() : dwhz.GetShCommon();
+                        Console.WriteLine($"  {dwhz.Id} {dwhz.Xmlb} {dwhz.FyBh} {dwhz.Mc}: Jsgs {v.Jsgs} Jsyj {v.Jsyj} Fl {v.Fl} tc {v.IsTc} {(gc.IsJs() ? "" : dwhz.GetShExpand().GetCurrentDbShState().ToString())}");
+                    }
                     break;
                 }
                 case "cols":

@@ -52,9 +52,10 @@ namespace Jssh.Example
                 case "jrgrcj":
                 case "fz":
                 case "cols":
+                case "gchz":
                     return EditCommand.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> … | replace zlje|zygczgj|jrg|zcbfwf|spxcqz|qtxm|qd|qdzj|de|samede <audit.json> <contract.json> <out.json> [bh [bh]] | calc <project.json> <out.json> [ys] | edit|template|jrgrcj|fz|cols <project.json> <out.json> …");
+                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> … | replace zlje|zygczgj|jrg|zcbfwf|spxcqz|qtxm|qd|qdzj|de|samede <audit.json> <contract.json> <out.json> [bh [bh]] | calc <project.json> <out.json> [ys] | edit|template|jrgrcj|fz|gchz|cols <project.json> <out.json> …");
                     return 2;
             }
         }

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Jssh.Example;
 using MonitoredUndo;
@@ -40,19 +41,11 @@ namespace Jssh.Tests
         [Fact]
         public void ContractRowsLockTheirBudgetColumnsAndBadFormulasAreRefused()
         {
-            var output = new StringWriter();
-            var stdout = System.Console.Out;
-            System.Console.SetOut(output);
-            try
+            string text = Output(() =>
             {
                 Run("edit", null, "zlje", "2", "Jsgs", "1000+ABC");
                 Run("edit", null, "zlje", "3", "Jsgs", "60");
-            }
-            finally
-            {
-                System.Console.SetOut(stdout);
-            }
-            string text = output.ToString();
+            });
             Assert.Contains("budget-bound Bz; settlement-bound Jsgs,Fl,Je", text);
             Assert.Contains("refused: 存在不正确的取费变量，请重新编辑\\OK", text);
             Assert.Contains("budget-bound Xh,Mc,Dw,Bz; settlement-bound Jsgs,Fl,Je", text);
@@ -87,21 +80,83 @@ namespace Jssh.Tests
         [Fact]
         public void ContractAmountColumnFollowsTheContractFlag()
         {
+            string outside = TestProjects.CopyExample("qtxm/settlement.json");
+            File.WriteAllText(outside, File.ReadAllText(outside).Replace("\"IsHtn\": true", "\"IsHtn\": false"));
+            string text = Output(() =>
+            {
+                Run("cols", null);
+                Run("cols", outside);
+            });
+            Assert.Equal(new[] { "Zjxx_Htje set True", "Zjxx_Htje set False" }, text.Split('\n').Where(l => l.StartsWith("Zjxx")).Select(l => l.Trim()));
+        }
+    
+        private static string Output(System.Action run)
+        {
             var output = new StringWriter();
             var stdout = System.Console.Out;
             System.Console.SetOut(output);
             try
             {
-                Run("cols", null);
-                string outside = TestProjects.CopyExample("qtxm/settlement.json");
-                File.WriteAllText(outside, File.ReadAllText(outside).Replace("\"IsHtn\": true", "\"IsHtn\": false"));
-                Run("cols", outside);
+                run();
             }
             finally
             {
                 System.Console.SetOut(stdout);
             }
-            Assert.Equal(new[] { "Zjxx_Htje set True", "Zjxx_Htje set False" }, output.ToString().Split('\n').Where(l => l.StartsWith("Zjxx")).Select(l => l.Trim()));
+            return output.ToString();
         }
-    }
+
+        [Fact]
+        public void SummaryFormulaEditsAreCheckedAndWriteTheSettlementValues()
+        {
+            int steps = UndoService.History.Count;
+            var gczj = Run("gchz", null, "edit", "3", "Jsgs", "A*2").GetDwhzList().Single(o => o.Id == 3).GetJsCommon();
+            Assert.Equal(("A*2", "分部分项工程*2"), (gczj.Jsgs, gczj.Jsyj));
+            Assert.Equal("编辑工程汇总", Assert.Single(UndoService.History.Skip(steps)).Description);
+
+            string text = Output(() =>
+            {
+                Run("gchz", null, "edit", "3", "Jsgs", "A+@");
+                Run("gchz", null, "edit", "3", "Jsgs", "A+X");
+                Run("gchz", null, "edit", "1", "Jsgs", "C");
+            });
+            Assert.Equal(new[] { "计算基数含有特殊字符!", "计算基数引用了不正确的变量!", "循环引用!" },
+                text.Split('\n').Where(l => l.StartsWith("refused: ")).Select(l => l.Substring(9).Trim()));
+        }
+
+        [Fact]
+        public void AuditSummaryEditsDeletesAndTemplatesKeepTheSubmittedRows()
+        {
+            string audit = Path.Combine(TestProjects.NewDir(), "audit.json");
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2sh", TestProjects.CopyExample("qtxm/settlement.json"), audit }));
+            var edited = Run("gchz", audit, "edit", "3", "Jsgs", "A*2").GetDwhzList().Single(o => o.Id == 3);
+            Assert.Equal(("A*2", "A+B"), (edited.GetShCommon().Jsgs, edited.GetSsCommon().Jsgs));
+
+            var deleted = Run("gchz", audit, "delete", "2").GetDwhzList();
+            Assert.Equal((3, ""), (deleted.Count, deleted.Single(o => o.Id == 2).GetShCommon().Jsgs));
+
+            var applied = Run("gchz", audit, "template", TestProjects.CopyExample("qtxm/template.json"), "0").GetDwhzList();
+            Assert.Equal(new[] { "分部分项工程", "规费", "工程造价", "其他项目" }, applied.Select(o => o.Mc));
+            Assert.Equal(applied.Count, applied.Select(o => o.Id).Distinct().Count());
+            Assert.Equal(EnumDbShState.Remove, applied.Last().GetShExpand().GetCurrentDbShState());
+        }
+
+        [Fact]
+        public void PriceAdjustmentRowIsAddedWhenTheUnitAdjusts()
+        {
+            var rows = Run("gchz", null, "tc", "true").GetDwhzList();
+            Assert.Equal(("JC", "人材机价差"), (rows.Last().Xmlb, rows.Last().Mc));
+        }
+
+        [Fact]
+        public void ACaughtErrorIsLoggedNotThrown()
+        {
+            GlobalZaoJia data = JsshHost.Open(TestProjects.CopyExample("qtxm/settlement.json"));
+            string gcGuid = data.LstXmTree.Single(g => g.Lb == 3).GcGuid;
+            int logged = Alvorio.NetCore.Factory.EpLog.Entries.Count;
+            var zlje = Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.IJsshZlje>();
+            Assert.Equal(string.Empty, zlje.JudgeMB_CellEditEnded_Zlje(gcGuid, 99, "Jsgs", "", "1"));
+            Assert.Equal(logged + 1, Alvorio.NetCore.Factory.EpLog.Entries.Count);
+        }
+}
 }

@@ -29,20 +29,22 @@ namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
 
         public void CalAll(ZaoJia_GcBase gc) => GlobalZaoJia.ZaoJiaData[gc.ProjectGcGuid].Project.Cal.CalAll(gc.GcGuid);
 
-        /// <summary>A template's rows take the place of the fee set's rows (copies, with new Ids).</summary>
+        /// <summary>A template's rows take the place of the fee set's rows (copies, with new Ids), and the node is recalculated.</summary>
         public void ApplyDwhz(string gcGuid, IList<ZaoJia_GC_Dwhz> gchz, short qfid)
         {
             ZaoJia_GcBase gc = GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).First(g => g.GcGuid == gcGuid);
             var rows = gc.GetDwhzList();
             int index = rows.FindIndex(o => o.Qfid == qfid);
             rows.RemoveAll(o => o.Qfid == qfid);
-            foreach (ZaoJia_GC_Dwhz row in gchz.Reverse())
+            if (index < 0) index = rows.Count;
+            foreach (ZaoJia_GC_Dwhz row in gchz)
             {
                 var copy = row.DeepCopyWithSerialize();
                 copy.Qfid = qfid;
                 gc.SetDataID(copy);
-                rows.Insert(index < 0 ? rows.Count : index, copy);
+                rows.Insert(index++, copy);
             }
+            CalAll(gc);
         }
 
         /// <summary>The fee code (费用编号) of the fee line a summary row's marker stands for: the marker itself.</summary>

@@ -225,14 +225,21 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ListEx<ZaoJia_Rcj> GetProjectRcj() => GetXmRcjList();
 
         /// <summary>Gives a new row the next free Id among the project's rows of its class.</summary>
+        /// <summary>Gives a row the next Id of its class in the project.</summary>
         public void SetDataID(object row)
         {
             var idProperty = row.GetType().GetProperty("Id");
             int max = GetProjectGcList().SelectMany(g => g.Datas.Values)
                 .SelectMany(t => t is IDictionary d ? d.Values.Cast<IEnumerable>().SelectMany(l => l.Cast<object>()) : t.Cast<object>())
                 .Where(o => o.GetType() == row.GetType() && o != row).Select(o => (int)idProperty.GetValue(o)).DefaultIfEmpty().Max();
-            idProperty.SetValue(row, max + 1);
+            var key = (ProjectGcGuid, row.GetType());
+            int id = Math.Max(max, LastIds.TryGetValue(key, out int last) ? last : 0) + 1;
+            LastIds[key] = id;
+            idProperty.SetValue(row, id);
         }
+
+        /// <summary>The last Id given per project and row class, so that rows not yet in a list get Ids of their own.</summary>
+        private static readonly Dictionary<(string, Type), int> LastIds = new Dictionary<(string, Type), int>();
 
         public List<ZaoJia_GcBase> GetProjectGcList() => GlobalZaoJia.ZaoJiaData[ProjectGcGuid].LstXmTree;
 

@@ -26,7 +26,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
         }
 
 
-        protected Alvorio.NetCore.Factory.IEpLog EpLog { get; }
+        protected Alvorio.NetCore.Factory.IEpLog EpLog { get; } = new Alvorio.NetCore.Factory.EpLog(typeof(JsshSpxcqz));
 
         public virtual SpxcqzJsCommon GetSpxcqzCommon(string gcGuid, ZaoJia_GC_Spxcqz spxcqz)
         {

@@ -22,7 +22,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
     /// </summary>
     public class JsshJrg : JsshQtxmBase, IJsshJrg
     {
-        protected IEpLog EpLog { get; }
+        protected IEpLog EpLog { get; } = new EpLog(typeof(JsshJrg));
         #region 内部方法
 
         protected virtual JrgJsCommon GetJrgCommon(ZaoJia_GC_Jrg jrg, string gcGuid = "")

@@ -19,7 +19,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
 {
     public class JsshZlje : JsshQtxmBase, IJsshZlje
     {
-        protected IEpLog EpLog { get; }
+        protected IEpLog EpLog { get; } = new EpLog(typeof(JsshZlje));
 
         #region 暂列金额
 
