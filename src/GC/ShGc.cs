@@ -47,7 +47,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 {
     [ServiceImplAttr(typeof(IGcStateFun), ImplType.Shj)]
     [ServiceImplAttr(typeof(IShFun), ImplType.Shj)]
-    public class ShGc : JsshGc, IShFun
+    public partial class ShGc : JsshGc, IShFun
     {
         private CommonDataJsToSh _jsToShHelpers;
         private IJsshRcj _jsshRcjApi;

@@ -357,7 +357,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             var result = new Dictionary<EpDataType, IEnumerable>();
             foreach (JProperty table in JObject.Load(reader).Properties())
             {
-                var type = Enum.Parse<EpDataType>(table.Name);
+                var type = System.Enum.Parse<EpDataType>(table.Name);
                 result[type] = (IEnumerable)table.Value.ToObject(ZaoJia_GcBase.TableType(type), serializer);
             }
             return result;

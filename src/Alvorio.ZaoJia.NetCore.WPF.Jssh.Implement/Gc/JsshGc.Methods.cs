@@ -1,4 +1,4 @@
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.DB;

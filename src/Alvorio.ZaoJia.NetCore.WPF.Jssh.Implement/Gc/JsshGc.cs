@@ -57,7 +57,6 @@ using Alvorio.ZaoJia.NetCore.WPF.EpFrame.Windows.Controls.StandardControls;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel.ViewModel;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel.Windows;
-using MongoDB.Driver;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.InjectBase.Ui.Window.Input_150w600;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 

@@ -1,5 +1,5 @@
 using Alvorio.NetCore.Factory;
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.Bizlogic.GlobalBizData;
 using Alvorio.ZaoJia.NetCore.Bizlogic.GlobalBizData.Contracts;

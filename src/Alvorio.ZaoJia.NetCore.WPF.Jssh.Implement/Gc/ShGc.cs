@@ -5,7 +5,7 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Enum;
+//TMPDEL using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Enum;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
@@ -23,7 +23,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 {
     [ServiceImplAttr(typeof(IGcStateFun), 2, false)]
     [ServiceImplAttr(typeof(IShFun), 2, false, false)]
-    public class ShGc : JsshGc, IShFun
+    public partial class ShGc : JsshGc, IShFun
     {
         public override bool DealCgJxSameZhys(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys)
         {

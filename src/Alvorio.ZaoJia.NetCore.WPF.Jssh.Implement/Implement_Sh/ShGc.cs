@@ -1,5 +1,5 @@
 using Alvorio.NetCore.Factory;
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;

@@ -106,3 +106,25 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
         decimal CsxmTcSl { get; set; }
     }
 }
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Enums
+{
+    /// <summary>Which materials a main-material setting (主要材料) takes.</summary>
+    public enum TypeEnum
+    {
+        全部 = 0,
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
+{
+    /// <summary>Helpers of the module's models (used with using static).</summary>
+    public static class GcModelHelper
+    {
+    }
+
+    /// <summary>Helpers of quantity kinds (工程量类别).</summary>
+    public static class GclbKindHelper
+    {
+    }
+}

@@ -36,3 +36,11 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
     {
     }
 }
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
+{
+    /// <summary>The budget-audit module's project-state service.</summary>
+    public interface IYsshGc
+    {
+    }
+}

@@ -7,7 +7,7 @@ using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Repository;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.GlobalZaoJia;
+using static Alvorio.ZaoJia.NetCore.InterfaceAndModel.GlobalZaoJia;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Helper;

@@ -16,7 +16,7 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.BaseInterface;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 
 using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.GcModelHelper;
-using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.GcModelExtensions;
+using static Alvorio.ZaoJia.NetCore.WPF.Jssh.GcModelExtensions;
 using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.GclbKindHelper;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc

@@ -1,4 +1,4 @@
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.NetCore.Factory.Model;
 using Alvorio.NetCore.Factory;

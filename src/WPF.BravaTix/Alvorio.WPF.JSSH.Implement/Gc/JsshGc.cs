@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml.Linq;
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Encrypt;
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Attribute;

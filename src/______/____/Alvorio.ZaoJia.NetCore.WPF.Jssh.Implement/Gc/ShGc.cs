@@ -1,4 +1,4 @@
-using Alvorio.NetCore.Factory.GlobalData;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.NetCore.Factory.Helpers.Collection;
 using Alvorio.NetCore.Factory.Helpers.Entity;

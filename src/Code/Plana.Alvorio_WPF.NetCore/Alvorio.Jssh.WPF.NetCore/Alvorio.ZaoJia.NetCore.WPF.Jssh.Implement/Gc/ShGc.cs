@@ -18,7 +18,6 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using MonitoredUndo;
-using MongoDB.Driver.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extension.GcJsFunc;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;

@@ -1,0 +1,178 @@
+// Stand-ins for the host platform's project-state types (Alvorio.ZaoJia.NetCore.InterfaceAndModel…, …WPF.Core…): the module
+// services the host resolves per project kind, the view models of its grids, and the rows of its auxiliary tables.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
+{
+    /// <summary>The audit module's rules (an IGcStateFun of audit nodes).</summary>
+    public interface IShFun : IGcStateFun
+    {
+    }
+
+    /// <summary>Whether a view is shown for a node when the user switches to it.</summary>
+    public interface ICheckViewVisibleWhenSwitchGc
+    {
+        bool IsShow(ZaoJia_GcBase gc, string viewName);
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ModuleAbsClass
+{
+    /// <summary>The base of a module's view checks: on a node of its kind (GcState) the module decides; on a node of another
+    /// kind only the views it lists for that kind are shown.</summary>
+    public abstract class AbsCheckViewVisibleWhenSwitchGc : Interface.ModuleInterface.ICheckViewVisibleWhenSwitchGc
+    {
+        protected abstract byte BelongGcType { get; }
+
+        protected abstract bool IsShowImplement(ZaoJia_GcBase gc, string viewTypeName);
+
+        protected virtual IList<System.Tuple<byte, string[]>> GetOtherGcTypeShowArray() => new List<System.Tuple<byte, string[]>>();
+
+        public bool IsShow(ZaoJia_GcBase gc, string viewName)
+            => gc.GcState == BelongGcType ? IsShowImplement(gc, viewName)
+                : System.Linq.Enumerable.Any(GetOtherGcTypeShowArray(), o => o.Item1 == gc.GcState && System.Array.IndexOf(o.Item2, viewName) >= 0);
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ServiceInterface
+{
+    /// <summary>The host's core service.</summary>
+    public interface ICoreService
+    {
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Communication
+{
+    /// <summary>The result of a module function the host calls by name: a code and a message.</summary>
+    public class ReturnInfo
+    {
+        public ReturnInfo(int code) => Code = code;
+
+        public int Code { get; set; }
+        public string Message { get; set; }
+    }
+
+    /// <summary>A record of the audit process (审核过程记录): who, what, when.</summary>
+    public class ShProcessRecordData
+    {
+        public string Person { get; set; }
+        public string Content { get; set; }
+        public string Time { get; set; }
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
+{
+    /// <summary>Row traits.</summary>
+    public interface IID { int Id { get; set; } }
+    public interface IJsgs { string Jsgs { get; set; } }
+    public interface IQfid { short Qfid { get; set; } }
+    public interface IQtxmJe { decimal Je { get; set; } }
+    public interface IXmZbcl { int Id { get; set; } }
+
+    /// <summary>A line of a quota's auxiliary pricing program (辅助计价程序).</summary>
+    public class FuZhu_Jjcx
+    {
+    }
+
+    /// <summary>A quantity link (工程量关联): a quota (GldeId) whose quantity follows a row (BaseId) by a factor.</summary>
+    public class ZaoJia_GC_GclGl
+    {
+        public int GldeId { get; set; }
+        public int BaseId { get; set; }
+        public decimal Xs { get; set; }
+    }
+
+    /// <summary>A fee quota's rule (安装费用).</summary>
+    public class ZaoJia_De_Azfy
+    {
+    }
+
+    /// <summary>A machinery-unit rule (单位估价).</summary>
+    public class ZaoJia_De_Dwgj
+    {
+    }
+
+    /// <summary>A variable of a quantity formula.</summary>
+    public class ZaoJia_GC_GcljssBl
+    {
+    }
+
+    /// <summary>A conversion (换算) applied to a quota.</summary>
+    public class ZaoJia_GC_HuanSuan
+    {
+        public List<ZaoJia_GC_HuanSuan> ListGlHs { get; set; }
+    }
+
+    /// <summary>A unit's rcj summary row.</summary>
+    public class ZaoJia_GC_Rcjhz
+    {
+    }
+
+    /// <summary>A material-statistics detail row (材料统计).</summary>
+    public class SclbMx
+    {
+    }
+
+    /// <summary>A bill item of the bill library (清单项目).</summary>
+    public class ZaoJia_Qd_Qdxm
+    {
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Core
+{
+    /// <summary>The host's observable list.</summary>
+    public class ObservableCollectionEx<T> : ObservableCollection<T>
+    {
+    }
+
+    /// <summary>A row of the quantity-source view (用表数据).</summary>
+    public class YbsjModel
+    {
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Core.Model
+{
+    /// <summary>The grids' view rows.</summary>
+    public class ZaoJia_GC_Zhys_View
+    {
+    }
+
+    public class ZaoJia_GC_Dezc_View
+    {
+    }
+
+    public class ZaoJia_GC_Rcjhz_View
+    {
+    }
+
+    public class ZaoJia_GC_XmRcjHz_View
+    {
+    }
+
+    /// <summary>A tab of the rcj tree (人材机类别).</summary>
+    public class RcjLeibie_View
+    {
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
+{
+    /// <summary>A row of the large-machinery view (大型机械).</summary>
+    public class DxjxViewItem
+    {
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
+{
+    /// <summary>The composition base functions of a node.</summary>
+    public interface IDezcBaseFunctions
+    {
+    }
+}
