@@ -5,5 +5,8 @@ namespace Alvorio.ZaoJia.NetCore.CommonAPI
     {
         /// <summary>True while the host applies (应用) project rcj to the units.</summary>
         public static bool IsYyXmRcjing { get; set; }
+
+        /// <summary>How the last copy is pasted: 0 as a link (same fee rates required), 1 as a copy.</summary>
+        public static int PasteType { get; set; } = 1;
     }
 }

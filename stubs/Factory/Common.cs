@@ -24,13 +24,15 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Jrg = 23, JRG = 23, XmJrgLeafs = 23, ShGcjrg = 23, MaterialZcf3 = 23, ZaoJia_Gc_Jrg = 23, GcJrg = 23, Jrg = 23, eJrg = 23, GC_Jrg = 23,
         ZaoJia_GC_Zcbfwf = 24, DbShZcbfwf = 24, 工程_政策处理措施 = 24, ShGczcbfwf = 24, MaterialZcf4 = 24, GcZcbfwf = 24, Zcbfwf = 24, EpGc_Zcbfwf = 24, GC_zcbfwf = 24,
         ZaoJia_GC_Spxcqz = 25, ShGcspxcqz = 25, MaterialZcf5 = 25, GcSpxcqz = 25, Spxcqz = 25, GC_Spxcqz = 25, 现场签证 = 25,
-        ZaoJia_GC_Dwhz = 30, Gchz = 30, DBShDWHZ = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
+        ZaoJia_GC_Dwhz = 30, Gchz = 30, 单位工程汇总 = 30, DBShDWHZ = 30, ShGcdwhz = 30, GcDwhz = 30, Dwhz = 30, DwHz = 30, GC_Dwhz = 30,
         ZaoJia_GC_Qfbl = 40, Zgk = 40, Qfbl = 40, EpGc_Qfbl = 40, 工程_费用比例 = 40,
         ZaoJia_GC_Zbcl = 50, GcZbcl = 50,
         ZaoJia_GC_Cecl = 51, GcCecl = 51,
         XmZbcl = 52, XmCecl = 53,
         ZaoJia_GC_Jjcx = 54, Jjcx = 54,
         ZaoJia_GC_Cfybl = 55, Cfybl = 55,
+        Rcjhz = 56, GcBaseRcjhz = 56, ZaoJia_GC_GclGl = 66, GclGl = 66,
+        Gc = 57, XmDwhz = 58, ZaoJia_GC_HisZhys = 59, 基础数据表 = 60, 日初阶_基本费 = 61, 暂估价预算 = 62, 机构成分 = 63, 机构成分明细 = 64, 机补差单位工程 = 65,
     }
 
     /// <summary>A row of a tree table: its Id and level (层次).</summary>
@@ -51,6 +53,30 @@ namespace Alvorio.NetCore.Factory
         /// <summary>A divisor that is never 0 (0 becomes 1).</summary>
         public static decimal TrimForDiv(this decimal value) => value == 0 ? 1 : value;
 
+        /// <summary>An amount in Chinese capitals (大写), e.g. 壹佰贰拾叁元肆角伍分.</summary>
+        public static string ConvertToChinese(string amount)
+        {
+            string[] digits = { "零", "壹", "贰", "叁", "肆", "伍", "陆", "柒", "捌", "玖" };
+            string[] units = { "", "拾", "佰", "仟", "万", "拾", "佰", "仟", "亿" };
+            decimal value = decimal.Parse(amount, System.Globalization.CultureInfo.InvariantCulture);
+            long yuan = (long)Math.Truncate(Math.Abs(value));
+            int fen = (int)Math.Round((Math.Abs(value) - yuan) * 100);
+            var text = new System.Text.StringBuilder(value < 0 ? "负" : "");
+            string integer = yuan.ToString();
+            for (int i = 0; i < integer.Length; i++)
+            {
+                int d = integer[i] - '0', u = integer.Length - 1 - i;
+                if (d != 0) text.Append(digits[d]).Append(units[u]);
+                else if (u == 4 || u == 8) text.Append(units[u]);
+                else if (i + 1 < integer.Length && integer[i + 1] != '0') text.Append(digits[0]);
+            }
+            text.Append("元");
+            if (fen == 0) return text.Append("整").ToString();
+            if (fen / 10 != 0) text.Append(digits[fen / 10]).Append("角");
+            if (fen % 10 != 0) text.Append(digits[fen % 10]).Append("分");
+            return text.ToString();
+        }
+
         public static decimal RoundWithoutEndZero(this decimal value) => value / 1.000000000000000000000000000000000m;
 
     }
@@ -59,6 +85,11 @@ namespace Alvorio.NetCore.Factory
     public static class GlobalData
     {
         public static IEpGcChange ChangeFactory { get; } = new EpGcChange();
+
+        /// <summary>Sends a message to a window of the host (no window here: the messages are kept).</summary>
+        public static List<(string Window, string Message, object Data)> Messages { get; } = new List<(string, string, object)>();
+
+        public static void SendMessage<T>(string window, string message, T data) => Messages.Add((window, message, data));
 
         /// <summary>The host's formula evaluator.</summary>
         public static CalcEngine CalcEngine { get; } = new CalcEngine();

@@ -49,10 +49,15 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Communication
     /// <summary>The result of a module function the host calls by name: a code and a message.</summary>
     public class ReturnInfo
     {
-        public ReturnInfo(int code) => Code = code;
+        public const int RightCode = 1;
+        public const int ErrorCode = 0;
 
-        public int Code { get; set; }
-        public string Message { get; set; }
+        public ReturnInfo(int statu) => Statu = statu;
+
+        public ReturnInfo(int statu, string msg) : this(statu) => Msg = msg;
+
+        public int Statu { get; set; }
+        public string Msg { get; set; }
     }
 
     /// <summary>A record of the audit process (审核过程记录): who, what, when.</summary>
@@ -61,6 +66,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Communication
         public string Person { get; set; }
         public string Content { get; set; }
         public string Time { get; set; }
+        public string Bz { get; set; }
     }
 }
 
@@ -120,6 +126,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A bill item of the bill library (清单项目).</summary>
     public class ZaoJia_Qd_Qdxm
     {
+        public string Bh { get; set; }
+        public string Mc { get; set; }
+        public string Dw { get; set; }
     }
 }
 
@@ -174,5 +183,57 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     /// <summary>The composition base functions of a node.</summary>
     public interface IDezcBaseFunctions
     {
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
+{
+    /// <summary>Row kinds (ZhysLb) and measure kinds (Cslb) by name.</summary>
+    public enum ZhysLbType : byte { 定额行 = 0, 清单行 = 1, 遍号行 = 4 }
+    public enum EnumZhysLb { 主材料 = 5, 主设备 = 6, 辅材料 = 7 }
+    public enum CslbType : byte { 工程措施 = 1 }
+    /// <summary>The purchase kind (采购类别, CgLb) of a quota.</summary>
+    public enum CgLbType : byte { 主材 = 1 }
+    public static class ZhysLb { public const byte 定额 = 0; public const byte DwgcSummary = 9; }
+    public enum ZhysLx : byte { Adjust = 6 }
+    public enum EnumZhMxLx : byte { YsGlzc = 1 }
+    public static class ZbJsType { public const byte 盲段 = 3; }
+
+    /// <summary>Node kinds (Lb) by name.</summary>
+    public enum GcType : byte { XmGc = 1, DxGc = 2, ZhyGc = 3 }
+    public enum EnumHtLb { Gc = 3, CustomVoucher = 5 }
+    public static class EnumGclb { public const byte 单位工程 = 3; }
+    public enum EpGsgcLb : byte { JzxxDwgc = 3 }
+    public enum EnumGcState { XmCreateMode, 采购商 }
+
+    /// <summary>Edit flags.</summary>
+    public static class GcEditFlagType { public const int ReadOnly = 1; }
+    public enum eEditFlag { 修改清单定额 = 1 }
+    public static class FlagType { public const int Cut = 3; }
+
+    /// <summary>An rcj's detail kind (RcjLbMx) of main materials and equipment; the supply mode (供货方式) of owner-supplied materials.</summary>
+    public static class RcjLbMx { public const byte Zcsb = 1; }
+    public enum GhfsEnum : byte { Jgcl = 1 }
+    public enum RcjHzShowModeEnum { Fbfxhcsxm, Fbfx, Csxm }
+    public enum EnumChangeType { Normal, UndoRedo }
+
+    /// <summary>Member names the module's change records use.</summary>
+    public static class ZaoJiaMember
+    {
+        public const string DwgcRcjDictionary = nameof(DwgcRcjDictionary);
+        public const string IsTc = nameof(IsTc);
+    }
+
+    /// <summary>Tables by their old names.</summary>
+    public static class ZaoJia_EpDataTypes
+    {
+        public const Alvorio.NetCore.Factory.EpDataType Qtxm = Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm;
+        public const Alvorio.NetCore.Factory.EpDataType Zlje = Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Zlje;
+        public const Alvorio.NetCore.Factory.EpDataType Zygczg = Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Zygczg;
+    }
+
+    public static class DataStruct
+    {
+        public const Alvorio.NetCore.Factory.EpDataType Gc_Qfbl = Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qfbl;
     }
 }

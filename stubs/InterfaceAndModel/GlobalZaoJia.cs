@@ -16,6 +16,33 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 
         public static GlobalSettings gSet { get; set; } = new GlobalSettings();
 
+        /// <summary>The node a copy was taken from.</summary>
+        public static string SourceGcGuid { get; set; }
+
+        /// <summary>The application state: isYL (the read-only preview mode, 预览).</summary>
+        public static AppVar g_AppVar { get; } = new AppVar();
+
+        public class AppVar
+        {
+            public bool isYL { get; set; }
+        }
+
+        /// <summary>The host's standard-function factory (per node).</summary>
+        public static StdFactoryFunctions StdFactory { get; } = new StdFactoryFunctions();
+
+        public class StdFactoryFunctions
+        {
+            public T GetInstance<T>(string gcGuid) => (T)System.Activator.CreateInstance(typeof(T), gcGuid);
+        }
+
+        /// <summary>The host's quota library (定额库): no library is installed here, so no quota is found.</summary>
+        public static DbEntranceFunctions DbEntrance { get; } = new DbEntranceFunctions();
+
+        public class DbEntranceFunctions
+        {
+            public Dictionary<string, object> GetCgde(string dekId) => null;
+        }
+
         /// <summary>The refresh requests sent to the views: (project, node, what changed).</summary>
         public static List<(string ProjectGuid, string GcGuid, DataEventArgs Args)> DoneData { get; } = new List<(string, string, DataEventArgs)>();
 

@@ -59,7 +59,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public enum GcCzztEnum : byte { 招标 = 1, 投标 = 2, 结算 = 3, 审核 = 4 }
 
-    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb, 结算 }
+    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb, 结算, 四算, 定额, 清单排序, 计算工作底表备份, 计算统筹表 }
 
     /// <summary>The node kinds (ZaoJia_GcBase.Lb) that the rcj views tell apart.</summary>
     public enum EnumHierarchy : byte { UNIT = 1, SH_PROJ = 2, JS = 3, SH_UNIT_COMP = 3 }
@@ -151,6 +151,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             [EpDataType.XmZbcl] = typeof(ZaoJia_Zbcl),
             [EpDataType.XmCecl] = typeof(ZaoJia_Cecl),
             [EpDataType.ZaoJia_GC_Jjcx] = typeof(ZaoJia_GC_Jjcx),
+            [EpDataType.ZaoJia_GC_GclGl] = typeof(ZaoJia_GC_GclGl),
         };
 
         public string GcGuid { get; set; }
@@ -320,6 +321,29 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public byte RcjLb { get; set; }
         public byte RcjLbMx { get; set; }
         public bool IsZg { get; set; }
+        /// <summary>Host fields: the kind of table entry (Db), its bill/fee/compare/single-price flags, the quota price (定额价), the locked content,
+        /// the material-statistics mark and factor (市场 标记/系数), the manual main-material flags per unit.</summary>
+        public byte Db { get; set; }
+        public byte Fbfx { get; set; }
+        public byte Gf { get; set; }
+        public byte Isbj { get; set; }
+        public byte Isdp { get; set; }
+        public decimal Dej { get; set; }
+        public bool IsLockHL { get; set; }
+        public int ScBj { get; set; }
+        public decimal Scxs { get; set; } = 1;
+        public Dictionary<string, bool> DicIsManualZycl { get; set; }
+
+        /// <summary>A copy of the rcj.</summary>
+        public object Clone() => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(this);
+
+        /// <summary>The same rcj: name, spec, unit and class (mode 10 also the code).</summary>
+        public bool IsEqual(ZaoJia_Rcj other, byte mode)
+            => other != null && Mc == other.Mc && Gg == other.Gg && Dw == other.Dw && RcjLb == other.RcjLb && (mode != 10 || Bh == other.Bh);
+
+        /// <summary>The same material for the indicator table: code, name, spec, unit (and the price when asked).</summary>
+        public bool IsEqualZbcl(ZaoJia_Rcj other, bool isMatchPrice, bool isMatchBh)
+            => other != null && Mc == other.Mc && Gg == other.Gg && Dw == other.Dw && (!isMatchBh || Bh == other.Bh) && (!isMatchPrice || Xxj == other.Xxj);
         public bool IsJg { get; set; }
         public bool IsJp { get; set; }
         public bool IsCetz { get; set; }

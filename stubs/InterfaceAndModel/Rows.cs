@@ -55,9 +55,45 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
         public object GetPropertyInject() => PropertyInject;
 
-        /// <summary>The row's own price and amount, whatever redirect is in use.</summary>
+        /// <summary>The row's own values, whatever redirect is in use; the setters write them the same way.</summary>
         public decimal GetZhdj() => _zhdj;
         public decimal GetZhhj() => _zhhj;
+        public decimal GetYssl() => _yssl;
+        public decimal GetCysl() => _cysl;
+        public string GetQ() => _q;
+        public void SetZhdj(decimal value) => _zhdj = value;
+        public void SetZhhj(decimal value) => _zhhj = value;
+        public void SetFl(decimal value) => _fl = value;
+        public void SetJsjc(string value) => _jsjc = value;
+
+        /// <summary>Drops the redirect in use; hands the same kind of redirect to another row.</summary>
+        public void ClearPropertyInjectConfig() => PropertyInject = null;
+        public void ClonePropertyInjectHelper(ZaoJia_GC_Zhys target) => target.PropertyInject = PropertyInject == null ? null : (IZhysPropertyInject)PropertyInject.GetType().GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(PropertyInject, null);
+
+        /// <summary>Host fields: purchase kind (采购类别), the quota library (DekID), the measure-fee mark, labour kind (用工类别), row kind (Zmlx),
+        /// the linked-quantity flag (关联), the deleted state of a view, the locked price state, the bill's real quantity.</summary>
+        public byte CgLb { get; set; }
+        public string DekID { get; set; }
+        public string CsfyBj { get; set; }
+        public byte YgLb { get; set; }
+        public byte Zmlx { get; set; }
+        public bool IsGl { get; set; }
+        [JsonIgnore]
+        public bool IsDelState { get; set; }
+        [JsonIgnore]
+        public bool? LockZhdjState { get; set; }
+        public decimal Sjgcl_Qd { get; set; }
+        public decimal Jsjs { get; set; }
+
+        /// <summary>The quota's price parts (人工, 材料, 机械 费; their base prices 基价; main material, equipment, auxiliary base prices).</summary>
+        public decimal Rgf { get; set; }
+        public decimal Clf { get; set; }
+        public decimal Jxf { get; set; }
+        public decimal Rgjj { get; set; }
+        public decimal Jxjj { get; set; }
+        public decimal Zcjj { get; set; }
+        public decimal Sbjj { get; set; }
+        public decimal Fcjj { get; set; }
 
         /// <summary>The quantity the row's price is worked on (实际工程量): its quantity.</summary>
         [JsonIgnore]

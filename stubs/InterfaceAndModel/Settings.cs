@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
 {
-    public enum EnumUI { Ys, Jssh, Yssh }
+    public enum EnumUI { Ys, Jssh, Yssh, YsSh, 结算 }
 
     public class GlobalSettings
     {

@@ -11,10 +11,23 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public enum EnumZhysType : byte { De = 0, Qd = 1, Cs = 2, Fyde = 3, Fb = 4, Zcsb = 5 }
 
     /// <summary>Where a new row goes.</summary>
-    public enum EnumInsertZhys { Insert, 新增在后 }
+    public enum EnumInsertZhys { Insert, 新增在后, SiblingNext, 同级行 }
 
     public static class GcTableExtension
     {
+        /// <summary>The bill and measure rows; the quantity links; the other items (all levels); the unit's rcj; the price lock (XMGK/LockZhdj); the node's ancestors.</summary>
+        public static List<ZaoJia_GC_Zhys> GetFbfxAndCsxmList(this ZaoJia_GcBase gc) => gc.GetFbfxList().Concat(gc.GetCsxmList()).ToList();
+        public static ListEx<ZaoJia_GC_GclGl> GetGclGlList(this ZaoJia_GcBase gc) => (ListEx<ZaoJia_GC_GclGl>)gc.GcData(EpDataType.ZaoJia_GC_GclGl);
+        public static ListEx<ZaoJia_GC_Qtxm> GetQtxmListAll(this ZaoJia_GcBase gc, bool isAll) => gc.GetQtxmList();
+        public static ListEx<ZaoJia_Rcj> GetDwgcRcjhzMxList(this ZaoJia_GcBase gc) => new ListEx<ZaoJia_Rcj>(gc.GetXmRcjList().Where(o => o.LstRefGId?.Contains(gc.GId) == true));
+        public static bool GetLockZhdj(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "LockZhdj") == "true";
+        public static List<ZaoJia_GcBase> GetParent(this ZaoJia_GcBase gc, IEnumerable<ZaoJia_GcBase> tree)
+        {
+            var result = new List<ZaoJia_GcBase>();
+            for (var parent = gc.Parent(tree); parent != null; parent = parent.Parent(tree)) result.Insert(0, parent);
+            return result;
+        }
+
         /// <summary>Project settings of the pricing: 分部分项分开 (XMGK/FCBFS), the quota-pricing mode (XMGK/DejjMode) and whether
         /// it prices by quota (定额计价, XMGK/IsDejj), the unit's multi-fee mode (DWGC/DuoQuFeiMode), the fee-set mark (XMGK/QFY).</summary>
         public static string GetFcbfs(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "FCBFS") ?? "0";

@@ -1,4 +1,5 @@
 // Stand-in for the host platform's budget-sheet functions (Alvorio.ZaoJia.NetCore.StandardFunctions).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
@@ -81,6 +82,207 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             de.Yssl = (qd.Yssl * de.Hl).Round(GetGuiFanGclWs_De(gc, de.Dw));
             de.Cysl = de.Yssl * de.Zhxs;
             de.Q = de.Cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private static IList<ZaoJia_GC_Zhys> Table(ZaoJia_GcBase gc, ZaoJia_GC_Zhys row) => row.Cslb == 0 ? gc.GetFbfxList() : gc.GetCsxmList();
+
+        private static ZaoJia_GC_Zhys Blank(ZaoJia_GcBase gc, byte cslb, int cch, IList<ZaoJia_GC_Zhys> list, int index)
+        {
+            var row = new ZaoJia_GC_Zhys { Cslb = cslb, Cch = cch, IsBlank = true, ZhysLb = (byte)EnumZhysType.Qd };
+            gc.SetDataID(row);
+            list.Insert(index < 0 || index > list.Count ? list.Count : index, row);
+            return row;
+        }
+
+        /// <summary>A blank row at the end of a table (of a measure kind), or after a row; before or after a row (isForward: before).</summary>
+        public ZaoJia_GC_Zhys AddBlankToWhere(ZaoJia_GcBase gc, byte cslb, IList<ZaoJia_GC_Zhys> list) => Blank(gc, cslb, 1, list, list.Count);
+        public ZaoJia_GC_Zhys AddBlankToWhere_Sp(ZaoJia_GcBase gc, ZaoJia_GC_Zhys sel, byte cslb, IList<ZaoJia_GC_Zhys> list) => Blank(gc, cslb, sel?.Cch ?? 1, list, list.IndexOf(sel) + 1);
+        public ZaoJia_GC_Zhys InsertBlankToWhere(ZaoJia_GcBase gc, ZaoJia_GC_Zhys sel, IList<ZaoJia_GC_Zhys> list, bool isForward)
+            => Blank(gc, sel?.Cslb ?? 0, sel?.Cch ?? 1, list, list.IndexOf(sel) + (isForward ? 0 : 1));
+        public ZaoJia_GC_Zhys InsertBlankCsToWhere(ZaoJia_GcBase gc, ZaoJia_GC_Zhys sel, IList<ZaoJia_GC_Zhys> list, object insertTarget)
+            => Blank(gc, sel?.Cslb ?? 2, sel?.Cch ?? 1, list, list.IndexOf(sel) + 1);
+
+        /// <summary>The rows of a node by kind: 0 bill items, 1 measures, otherwise all.</summary>
+        public ListEx<ZaoJia_GC_Zhys> GetItems(ZaoJia_GcBase gc, byte lb)
+            => lb == 0 ? gc.GetFbfxList() : lb == 1 ? gc.GetCsxmList() : new ListEx<ZaoJia_GC_Zhys>(gc.GetFbfxList().Concat(gc.GetCsxmList()));
+
+        /// <summary>The rows of the Ids, found (true when all are).</summary>
+        public bool CanCopyYss_Common(string gcGuid, List<int> ids, out List<ZaoJia_GC_Zhys> rows)
+        {
+            var all = GetItems(Gc(gcGuid), 3);
+            rows = all.Where(o => ids.Contains(o.Id)).ToList();
+            return rows.Count == ids.Count;
+        }
+
+        /// <summary>Rows may go without asking when none of them has rows under it.</summary>
+        public bool CanDeleteDirectly(string gcGuid, List<ZaoJia_GC_Zhys> rows) => rows.All(o => o.Children.Count == 0);
+
+        /// <summary>Deletes rows (and with isDelChild the rows under them) and their compositions; the row to select next.</summary>
+        public ZaoJia_GC_Zhys DeleteYss(string gcGuid, List<ZaoJia_GC_Zhys> rows, bool isDelChild, bool isNeedCheckDelete)
+        {
+            ZaoJia_GcBase gc = Gc(gcGuid);
+            ZaoJia_GC_Zhys next = null;
+            foreach (ZaoJia_GC_Zhys row in rows)
+            {
+                var table = Table(gc, row);
+                var gone = isDelChild ? row.Descendants<ZaoJia_GC_Zhys>(true) : new List<ZaoJia_GC_Zhys> { row };
+                int index = table.IndexOf(row);
+                foreach (ZaoJia_GC_Zhys item in gone)
+                {
+                    table.Remove(item);
+                    gc.GetDezcDic().Remove(item.Id);
+                    (item.Parent as ZaoJia_GC_Zhys)?.Children.Remove(item);
+                }
+                next = index >= 0 && index < table.Count ? table[index] : table.LastOrDefault();
+            }
+            return next;
+        }
+
+        /// <summary>Drops a row's quantity formula lines; the quantity-link rows of deleted quotas.</summary>
+        public void ClearJssOfZhys(string gcGuid, ZaoJia_GC_Zhys zhys) => Gc(gcGuid).GetGclJssDic().Remove(zhys.Id);
+        public void DeleteHntDe_Common(ZaoJia_GcBase gc, List<ZaoJia_GC_GclGl> links) => gc.GetGclGlList().RemoveAll(links.Contains);
+
+        /// <summary>A code edit: the library lookup of the new code is the host's; nothing here to look up.</summary>
+        public void EditBh(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, string oldBh)
+        {
+        }
+
+        /// <summary>A row's quantity (its counted quantity by the conversion factor, its formula the number).</summary>
+        public void EditYssSl(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, decimal sl, object editType, bool isRefresh, int mode, bool isUndo, bool isCal, object args)
+        {
+            zhys.Yssl = sl;
+            zhys.Cysl = sl * zhys.Zhxs;
+            zhys.Q = zhys.Cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A bill item's quantity as the sum of its quotas'.</summary>
+        public void HuiZongQdGclCommon(ZaoJia_GcBase gc, ZaoJia_GC_Zhys de, decimal sl)
+        {
+            if (de.Parent is ZaoJia_GC_Zhys qd) qd.Yssl = qd.Children.OfType<ZaoJia_GC_Zhys>().Where(o => o.ZhysLb == 0).Sum(o => o.Yssl);
+        }
+
+        /// <summary>A supplementary quota (补充定额) of a code, name and unit, under a bill item or in place of a quota.</summary>
+        public void InsertBcDeWhenSelectQd_ForCall(ZaoJia_GcBase gc, ZaoJia_GC_Zhys newDe, ZaoJia_GC_Zhys qd, string bh, string mc, string dw, bool isDlf, object dezcRcj)
+        {
+            (newDe.Bh, newDe.Mc, newDe.Dw, newDe.ZhysLb, newDe.Cch, newDe.Cslb) = (bh, mc, dw, (byte)0, qd.Cch + 1, qd.Cslb);
+            gc.SetDataID(newDe);
+            var table = Table(gc, qd);
+            table.Insert(table.IndexOf(qd) + 1 + qd.Descendants<ZaoJia_GC_Zhys>(false).Count, newDe);
+            qd.RebuildParentAndChildren(newDe);
+        }
+
+        public void InsertBcDeWhenSelectDe_ForCall(ZaoJia_GcBase gc, ZaoJia_GC_Zhys de, string bh, string mc, string dw, bool isDlf, object dezcRcj, string oldBh, bool isFromEditBh)
+            => (de.Bh, de.Mc, de.Dw) = (bh, mc, dw);
+
+        /// <summary>Brings back deleted rows (of the node's deleted-row table) after the selected row.</summary>
+        public List<ZaoJia_GC_Zhys> InsertDelQddeToYss(string gcGuid, List<int> ids, int selYssId, bool isFbfx)
+        {
+            ZaoJia_GcBase gc = Gc(gcGuid);
+            var deleted = (IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_HisZhys);
+            var table = isFbfx ? gc.GetFbfxList() : gc.GetCsxmList();
+            var rows = deleted.Where(o => ids.Contains(o.Id)).ToList();
+            int index = table.FindIndex(o => o.Id == selYssId) + 1;
+            foreach (ZaoJia_GC_Zhys row in rows)
+            {
+                deleted.Remove(row);
+                table.Insert(index++, row);
+            }
+            return rows;
+        }
+
+        /// <summary>A main-material/equipment row for a composition, after its quota.</summary>
+        public void InsertZcsbToYssCommon(string gcGuid, ZaoJia_GcBase gc, int ysid, ZaoJia_GC_Zhys de, int dezcId, Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> dezcRcj)
+        {
+            var row = new ZaoJia_GC_Zhys { ZhysLb = (byte)EnumZhysType.Zcsb, Cslb = de.Cslb, Cch = de.Cch + 1, Bh = dezcRcj.Item2.Bh, Mc = dezcRcj.Item2.Mc, Dw = dezcRcj.Item2.Dw };
+            gc.SetDataID(row);
+            var table = Table(gc, de);
+            table.Insert(table.IndexOf(de) + 1, row);
+            dezcRcj.Item1.GlzcsbId = row.Id;
+            SetZcsb_Gcl_Zhdj(gc, row, dezcRcj.Item1, dezcRcj.Item2, false);
+        }
+
+        public void SetZcsb_Gcl_Zhdj_Common(ZaoJia_GcBase gc, ZaoJia_GC_Zhys row, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, bool needCalSl_De) => SetZcsb_Gcl_Zhdj(gc, row, dezc, rcj, false);
+
+        /// <summary>A quota lies under a bill item that is among the rows.</summary>
+        public bool IsDeInQd(ZaoJia_GC_Zhys de, IList<ZaoJia_GC_Zhys> rows) => de.ZhysLb != 0 || rows.Contains(de.Parent as ZaoJia_GC_Zhys);
+
+        /// <summary>Rows read from an Excel sheet, put in at their places; no quota library is here to check their codes against.</summary>
+        public bool LoadExcel_Fbfx(ZaoJia_GcBase gc, bool isDelZc, List<Tuple<int, ZaoJia_GC_Zhys>> newRows, ListEx<ZaoJia_GC_Zhys> allFbfx, ListEx<ZaoJia_GC_Zhys> allCsxm,
+            List<ZaoJia_GC_Zhys> fbfx, List<ZaoJia_GC_Zhys> csxm, int fbfxIndex, int csxmIndex, out List<ZaoJia_GC_Zhys> unknownDe)
+        {
+            unknownDe = new List<ZaoJia_GC_Zhys>();
+            foreach (var (index, row) in newRows)
+            {
+                gc.SetDataID(row);
+                var table = row.Cslb == 0 ? allFbfx : allCsxm;
+                table.Insert(Math.Min(index, table.Count), row);
+            }
+            return true;
+        }
+
+        /// <summary>A batch price edit: each row takes its new price (综合单价) and amount.</summary>
+        public void PlEditZhdjCommon(List<ZaoJia_GC_Zhys> rows, List<decimal> prices, bool isGcl, bool isRcjHl, bool isGlfLr, bool isTzRg, bool isTzZc, bool isTzSb, bool isTzFc,
+            bool isTzJx, bool isTzGlf, bool isTzLr, bool isTzZg, bool isTzJg, bool isTzJp, bool isTzCe, bool isTzDwzs, bool isTzDlf, ZaoJia_GcBase gc, ZaoJia_GcBase tempGc)
+        {
+            for (int i = 0; i < rows.Count && i < prices.Count; i++)
+            {
+                rows[i].Zhdj = prices[i];
+                rows[i].Zhhj = (rows[i].Zhdj * rows[i].Yssl).Round(2);
+            }
+        }
+
+        /// <summary>A quota's quantity from its bill item's (times a unit factor); the same, as the host grid asks.</summary>
+        public void ResetDeQ(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Zhys qd, decimal dwHsxs) => EditYssSl(Gc(gcGuid), de, qd.Yssl * dwHsxs, null, false, 0, false, false, null);
+        public void SetDeQByQd_ForCall(string gcGuid, ZaoJia_GC_Zhys de)
+        {
+            if (de.Parent is ZaoJia_GC_Zhys qd) ResetDeQ(gcGuid, de, qd, de.Hl == 0 ? 1 : de.Hl);
+        }
+
+        /// <summary>A quota's quantity: Sl × Xs at the unit's decimals (the budget quantity, or with IsYssl false the counted one); the new quantity.</summary>
+        public decimal SetDeSl(ZaoJia_GcBase gc, ZaoJia_GC_Zhys de, decimal sl, decimal xs, bool isYssl = true, bool isChange = true)
+        {
+            decimal value = (sl * xs).Round(GetGuiFanGclWs_De(gc, de.Dw));
+            if (isYssl)
+            {
+                de.Yssl = value;
+                de.Cysl = value * de.Zhxs;
+            }
+            else
+            {
+                de.Cysl = value;
+                de.Yssl = de.Zhxs == 0 ? value : value / de.Zhxs;
+            }
+            de.Q = de.Cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
+            return value;
+        }
+
+        /// <summary>A row's pricing-program rate of a kind from another row: the rates are the host's pricing program, not kept on rows here.</summary>
+        public void SetJjcxFl_Zhys(ZaoJia_GC_Zhys target, ZaoJia_GC_Zhys source, object kind)
+        {
+        }
+
+        /// <summary>A pasted row's quantity, counted quantity and formula.</summary>
+        public void SetYssSlAndQ_ForPaste(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, decimal sl, decimal cysl, string jss) => (zhys.Yssl, zhys.Cysl, zhys.Q) = (sl, cysl, jss);
+
+        /// <summary>A row takes a library bill item's code, name and unit.</summary>
+        public void ThZhysUseQdxm(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZaoJia_Qd_Qdxm qdxm) => (zhys.Bh, zhys.Mc, zhys.Dw) = (qdxm.Bh, qdxm.Mc, qdxm.Dw);
+
+        /// <summary>A copied row takes the copied formula lines of its source.</summary>
+        public void YsInsertGclJss_ForCopy(Dictionary<int, IList<ZaoJia_GC_Gcljss>> jss, Dictionary<int, IList<ZaoJia_GC_GcljssBl>> jssBl, string gcGuid, ZaoJia_GC_Zhys zhys, ZaoJia_GC_Zhys source)
+        {
+            if (jss != null && jss.TryGetValue(source.Id, out var lines)) Gc(gcGuid).GetGclJssDic()[zhys.Id] = new ListEx<ZaoJia_GC_Gcljss>(lines.Select(o => o.DeepCopyWithSerialize()));
+        }
+
+        /// <summary>A budget price load (载价): each rcj in the list takes the loaded price (tax excluded / included) and its source (area and date).</summary>
+        public void ZjInfoToRcj(ZaoJia_GcBase gc, List<ZaoJia_Rcj> rcjList, Dictionary<int, Tuple<decimal, decimal, string, string, string, string, string, Tuple<bool>>> info,
+            Func<string, string> formatDateTime, Func<string, string> interceptDateTime, string description)
+        {
+            foreach (ZaoJia_Rcj rcj in rcjList)
+            {
+                if (!info.TryGetValue(rcj.Id, out var price)) continue;
+                (rcj.Xxj, rcj.HsXxj) = (price.Item1, price.Item2);
+                rcj.Jgly = price.Item5 + "(" + (interceptDateTime?.Invoke(price.Item7) ?? price.Item7) + ")";
+            }
         }
 
         private static void Renumber(IList<ZaoJia_GC_Zhys> rows)

@@ -19,6 +19,7 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;

@@ -95,6 +95,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
 {
+    /// <summary>What a bill row's settlement and audit expands share: inside the contract (合同内), priced by a special rule (特殊项).</summary>
+    public interface IZhysJsshExpand
+    {
+        bool IsHtn { get; set; }
+        bool IsSpecial { get; set; }
+    }
+
     /// <summary>The quantities an rcj gathers in a unit (or one period of it): all, of the bill and of the measures, and those that adjust prices.</summary>
     public interface IJsshRcjSl
     {
@@ -113,7 +120,18 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Enums
     public enum TypeEnum
     {
         全部 = 0,
+        前10 = 1,
+        辅材 = 2,
+        ZdSetZyx = 3,
     }
+
+    /// <summary>How a period (分期) edit runs: an ordinary edit, or the rcj summary's contract-internal details.</summary>
+    public enum EditFqEnum { NormalEdit, RcjshHtnMx }
+
+    /// <summary>The fee-rate kinds of a row's pricing program: labour, material, machinery, main material.</summary>
+    public enum EnumFlType { RG_FL, CL_FL, JX_FL, ZC_FL }
+
+
 }
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
@@ -127,4 +145,30 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
     public static class GclbKindHelper
     {
     }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
+{
+    /// <summary>Fixed names of the module.</summary>
+    public static class StaticVar
+    {
+        /// <summary>The property path of a grid row's bill values (its BaseData's settlement, or with isSh audit, copy).</summary>
+        public static string GetJsshFieldNameBefore_WithBaseData(bool isSh = false)
+            => isSh ? "BaseData.ExpandModel[ZhysShExpand].DataDictionary[Sh]." : "BaseData.ExpandModel[ZhysJsExpand].DataDictionary[Js].";
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models
+{
+    /// <summary>The settlement mode of a bill row (JsType) under a contracting model.</summary>
+    public enum JsTypeType : byte { 执行项目部 = 1, 承包模式下非执行项目部 = 2 }
+
+
+    /// <summary>The levels (Cch) of the other-items tables' fixed rows.</summary>
+    public static class EnuQtxmCch { public const int 其他项目 = 0; }
+    public static class EnuZygczgCch { public const int 合同内工程 = 0; }
+    public static class EnuZljeCch { public const int 现场签证 = 1; public const int 无量项目 = 2; }
+
+    /// <summary>Row kinds (ZhysLb) a move keeps apart: bill items, divisions, quotas.</summary>
+    public static class EnuZhysLb { public const byte Up = 1; public const byte Up2 = 4; public const byte Down = 0; }
 }

@@ -34,6 +34,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
     /// <summary>The module's budget-sheet editing service for settlement and audit.</summary>
     public interface IJsshYss
     {
+        bool CanEditSl_De(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys);
+        void EditFl(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, object oldValue, object newValue);
+        void EditFlForView(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, object oldValue, object newValue);
+        void EditJsSl(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, string propNameValue, object oldValue, object newValue, System.Collections.Generic.Dictionary<string, object> args = null, int fq = -1);
+        void EditJsjc(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, object oldValue, object newValue);
+        int GetZjcsMb(ZaoJia_GcBase curGc, System.Collections.Generic.IList<ZaoJia_GC_Zhys> lstZjcs, bool IsAppend);
+        void SetIsSpecialField(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys);
+        void SetYsField_ForPaste(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys);
     }
 }
 

@@ -6,7 +6,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models
         None, Original, Change, Passed, Add, Matched_success, Delete, Replace, Ss, Sh, Remove, New, Equal, Js,
         InsertFromSs, AutoPlace, Yrw, TcDel, ShTg, Redundant, IsNew, InAddNoCsData, DqfShAndResult, Deleted, D, init,
         YSD, Wsh, UseJsh, Update, UnCommitted, UnChange, ShZeng, ShRemove, Saved, Reduce, OriginalYs, Modify,
-        MatchedNotEqual, Match, LXTZ, Jssh_DbSn, Jhcx, InAdd, Ht, CGBC, BackDataResume, 清单部分, Insert, 签名,
+        MatchedNotEqual, Match, LXTZ, Jssh_DbSn, Jhcx, InAdd, Ht, CGBC, BackDataResume, 清单部分, Insert, 签名, 不参与对比, 取费项被删除, 合同内, 新增取费项, 正常, 项目经理审核,
     }
 }
 

@@ -115,6 +115,11 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
             return gc.IsJs() ? helper.GetJsPropertyConfig() : helper.GetShPropertyConfig();
         }
 
+        /// <summary>The rcj property a price load (载价) writes (JSSH/RCJZJPRONAME), and the periods it writes (JSSH/CURFQFW, e.g. "1" or "2-3").</summary>
+        public static string GetRcjZjProName(ZaoJia_GcBase gc) => gc.GetValue("JSSH", "RCJZJPRONAME");
+
+        public static string GetCurfqfw(ZaoJia_GcBase gc) => gc.GetValue("JSSH", "CURFQFW") ?? "1";
+
         /// <summary>The settlement is priced by periods (分期): more than one.</summary>
         public static bool IsJsfq(this ZaoJia_GcBase gc) => gc.JsfqNum() > 1;
 

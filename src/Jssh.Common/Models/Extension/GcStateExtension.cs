@@ -18,5 +18,20 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static GcShCommon GetShCommon(this ZaoJia_GcBase gc, bool isSs = false) => gc.GetShExpand().GetShCommon(isSs);
         public static GcShCommon GetSsCommon(this ZaoJia_GcBase gc, bool isHt = false) => gc.GetShExpand().GetSsCommon(isHt);
 
+        /// <summary>A settlement or an audit node; an audit node inside the contract; submitted / audited quantities by periods.</summary>
+        public static bool IsJsOrSh(this ZaoJia_GcBase gc) => gc.IsJs() || gc.IsSh();
+        public static bool IsJsSh(this ZaoJia_GcBase gc) => gc.IsJsOrSh();
+        public static bool IsShHt(this ZaoJia_GcBase gc) => gc.GetShExpand().IsHtn;
+        public static bool IsSsfq(this ZaoJia_GcBase gc) => gc.SsfqNum() > 1;
+        public static bool IsShfq(this ZaoJia_GcBase gc) => gc.ShfqNum() > 1;
+
+        /// <summary>The settlement / audit module's service, whatever kind of node is open.</summary>
+        public static T GetJsSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>((byte)1, Alvorio.NetCore.Factory.EnumServiceGlobalSetting.Js, "jssh");
+        public static T GetShSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>((byte)2, Alvorio.NetCore.Factory.EnumServiceGlobalSetting.Sh, "jssh");
+
+        /// <summary>The property path of an audit-process record's field on the node.</summary>
+        public static string GetShPropertyName(this ZaoJia_GcBase gc, InterfaceAndModel.Communication.ShProcessRecordData record, string propertyName)
+            => $"ExpandModel[GcShExpand].ShProcessRecords[{gc.GetShExpand().ShProcessRecords.IndexOf(record)}].{propertyName}";
+
     }
 }

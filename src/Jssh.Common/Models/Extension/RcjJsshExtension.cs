@@ -70,6 +70,17 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static XmRcjJsCommon GetJsshXmRcjCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc)
             => gc.IsJs() ? rcj.GetJsCommon() : rcj.GetShCommon();
 
+        /// <summary>The rcj's unit values of the node's kind (settlement or audited); the submitted ones; the contract backup of the unit;
+        /// a copy of the unit's settlement values.</summary>
+        public static RcjJsCommon GetCurRcjJsshCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => gc.IsJs() ? rcj.GetJsDwgcCommon(gc) : rcj.GetShDwgcCommon(gc);
+        public static RcjJsCommon GetCurRcjSsCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetSsCommon().GetRcjCommon(gc, true);
+        public static JsshRcjBackupData GetHtBackupByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetSsBackupByGc(gc, true);
+        public static RcjJsCommon GetJsDwgcCloneCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(rcj.GetJsDwgcCommon(gc));
+
+        /// <summary>The rcj module's copy of one unit's rcj values onto a clone.</summary>
+        public static void CloneRcjDataByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, ZaoJia_Rcj cloneRcj, ZaoJia_Rcj curRcj)
+            => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<Interfaces.IJsshRcj>().CloneRcjDataByGc(gc, cloneRcj, curRcj);
+
         public static RcjJsCommon GetJsDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetJsCommon().GetRcjCommon(gc, false);
 
         public static RcjJsCommon GetShDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetShCommon().GetRcjCommon(gc, false);
@@ -113,7 +124,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         }
 
         /// <summary>A period's price made from the rcj's price.</summary>
-        public static RcjFqCommon InitFqDataByRcj(ZaoJia_GcBase gc, ZaoJia_Rcj rcj)
+        public static RcjFqCommon InitFqDataByRcj(this ZaoJia_GcBase gc, ZaoJia_Rcj rcj)
             => new RcjFqCommon { Jsj = rcj.Xxj, HsJsj = rcj.HsXxj, JsjTzxs = rcj.Tzxs, JsjJgly = rcj.Jgly };
 
         /// <summary>The unit project's rcj: the project rcj that have settlement or audit values for it.</summary>

@@ -12,6 +12,41 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
     /// <summary>The module's values on a bill item, quota or measure.</summary>
     public static class ZhysJsshExtension
     {
+        /// <summary>The row's values of the node's kind: settlement (Js) or audited (Sh); their expand and property paths.</summary>
+        public static ZhysJsCommon GetJsshCommon(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => gc.IsJs() ? zhys.GetJsCommon() : zhys.GetShCommon();
+        public static Interfaces.IZhysJsshExpand GetJsshExpand(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => gc.IsJs() ? zhys.GetJsExpand() : zhys.GetShExpand();
+        public static string GetJsshExpandPropertyName(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => gc.IsJs() ? "ExpandModel[ZhysJsExpand]." : "ExpandModel[ZhysShExpand].";
+        public static string GetJsshPropertyName(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, string key = null)
+            => gc.IsJs() ? "ExpandModel[ZhysJsExpand].DataDictionary[Js]" : $"ExpandModel[ZhysShExpand].DataDictionary[{key ?? "Sh"}]";
+
+        /// <summary>The bill item a row belongs to (itself when it is one).</summary>
+        public static ZaoJia_GC_Zhys GetBelongQd(this ZaoJia_GC_Zhys zhys)
+        {
+            var row = zhys;
+            while (row != null && row.ZhysLb != 1) row = row.Parent as ZaoJia_GC_Zhys;
+            return row;
+        }
+
+        /// <summary>Inside the contract; a settlement-special row; a quota whose quantity follows a link (GldeId);
+        /// it carries contract values ("Ht"); it has no audit-deleted copy ("Sd"); its values came from a settlement; a change order (增加变更).</summary>
+        public static bool IsHtn(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => gc.IsJs() ? zhys.GetJsExpand().IsHtn : zhys.GetShExpand().IsHtn;
+        public static bool IsJsSpecial(this ZaoJia_GC_Zhys zhys) => zhys.GetJsExpand().IsSpecial;
+        public static bool IsGlde(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => zhys.GldeId > 0;
+        public static bool IsHasHtData(this ZaoJia_GC_Zhys zhys) => zhys.GetBackup().DataDictionary.ContainsKey("Ht");
+        public static bool IsHasNoSdData(this ZaoJia_GC_Zhys zhys) => !zhys.GetShExpand().DataDictionary.ContainsKey("Sd");
+        public static bool IsJsData(this ZaoJia_GC_Zhys zhys) => zhys.GetShExpand().IsJsData;
+        public static bool IsZjbg(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => !zhys.IsHtn(gc);
+
+        /// <summary>A fee quota placed by a rule (计取位置), not by hand.</summary>
+        public static bool IsJqZmFyDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 3 && zhys.Zmlx != 0;
+
+        /// <summary>The row's period quantities follow its quantity (no period split of its own).</summary>
+        public static bool IsFqSameZhys(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => !(zhys.GetJsshCommon(gc).LstFqGcl?.Count > 0);
+
+        /// <summary>The property path of one period's quantity of the row.</summary>
+        public static string GetJsshFqPropertyName(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, FqGcl fq, string name)
+            => $"{zhys.GetJsshPropertyName(gc)}.LstFqGcl[{zhys.GetJsshCommon(gc).LstFqGcl.IndexOf(fq)}].{name}";
+
         /// <summary>A bill item (ZhysLb 1), a quota (0), a measure priced as a whole (2).</summary>
         public static bool IsQd(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 1;
         public static bool IsDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 0;
@@ -285,6 +320,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
     /// <summary>The module's values on a quota composition.</summary>
     public static class DezcJsshExtension
     {
+        /// <summary>The property paths of a composition's module values, as its change records name them.</summary>
+        public static string GetJsCommonProperty(string name) => "ExpandModel[DezcJsExpand].DataDictionary[Js]." + name;
+        public static string GetShCommonProperty(string name) => "ExpandModel[DezcShExpand].DataDictionary[Sh]." + name;
+        public static string GetSsCommonProperty(string name) => "ExpandModel[DezcShExpand].DataDictionary[Ss]." + name;
+        public static string GetShExpandProperty(string name) => "ExpandModel[DezcShExpand]." + name;
+
         /// <summary>The composition's quantity per quota (Sl_De), apart from any redirect.</summary>
         public static decimal GetSlDe(this ZaoJia_GC_Dezc dezc) => dezc.Sl_De;
         public static void SetSlDe(this ZaoJia_GC_Dezc dezc, decimal slDe) => dezc.Sl_De = slDe;

@@ -64,8 +64,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
             }
         }
 
+        /// <summary>Same unit settings for merging rcj across units: the price (计取价, tax-included when asked), 调差 when asked, periods when asked.</summary>
+        public bool IsEqual(RcjJsCommon other, bool isMatchJqj, bool isMatchTc, bool isMatchFq, bool isMatchHsJqj)
+            => other != null && (!isMatchJqj || Jqj == other.Jqj) && (!isMatchHsJqj || HsJqj == other.HsJqj) && (!isMatchTc || IsTc == other.IsTc)
+               && (!isMatchFq || DicFqData.Count == other.DicFqData.Count && DicFqData.All(p => other.DicFqData.TryGetValue(p.Key, out var o) && p.Value.IsEqual(o, false)));
+
         /// <summary>Same settlement price settings: 计取价 (and its tax-included form when asked), 调差, supply, fee and periods.</summary>
-        public bool IsEquals(RcjJsCommon other, bool isMatchHsXxj)
+        public bool IsEquals(RcjJsCommon other, bool isMatchHsXxj = false)
             => Jqj == other.Jqj && (!isMatchHsXxj || HsJqj == other.HsJqj) && IsTc == other.IsTc && Ghfs == other.Ghfs
                && Qf == other.Qf && Fxfdfw == other.Fxfdfw && DicFqData.Count == other.DicFqData.Count
                && DicFqData.All(p => other.DicFqData.TryGetValue(p.Key, out var o) && p.Value.Jsj == o.Jsj && (!isMatchHsXxj || p.Value.HsJsj == o.HsJsj));
@@ -115,6 +120,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal TcSl { get; set; }
         public decimal FbfxTcSl { get; set; }
         public decimal CsxmTcSl { get; set; }
+        /// <summary>Same period price (and its tax-included form when asked).</summary>
+        public bool IsEqual(RcjFqCommon other, bool isMatchHsJsj) => other != null && Jsj == other.Jsj && (!isMatchHsJsj || HsJsj == other.HsJsj);
+
         /// <summary>The unit price difference (价差) and the rise (涨跌幅, %), set by the price adjustment.</summary>
         public decimal Jc { get; set; }
         public decimal Zdf { get; set; }

@@ -7,7 +7,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
 {
     /// <summary>Where a bill item, quota or measure keeps its settlement values ("Js").</summary>
-    public class ZhysJsExpand : JsshExpandBase<ZhysJsCommon>, IJsshSetYsData<ZaoJia_GC_Zhys>, IJsshSetShData<ZaoJia_GC_Zhys>
+    public class ZhysJsExpand : JsshExpandBase<ZhysJsCommon>, IJsshSetYsData<ZaoJia_GC_Zhys>, IJsshSetShData<ZaoJia_GC_Zhys>, Interfaces.IZhysJsshExpand
     {
         /// <summary>The row is inside the contract (合同内).</summary>
         public bool IsHtn { get; set; }

@@ -23,6 +23,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public GcShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
 
+        /// <summary>The audit process records (审核过程记录) of the node.</summary>
+        public System.Collections.Generic.List<InterfaceAndModel.Communication.ShProcessRecordData> ShProcessRecords { get; set; } = new System.Collections.Generic.List<InterfaceAndModel.Communication.ShProcessRecordData>();
+
         public GcShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values.</summary>

@@ -9,7 +9,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 {
     /// <summary>Where a bill item, quota or measure keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class ZhysShExpand : JsshExpandBase<ZhysShCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>
+    public class ZhysShExpand : JsshExpandBase<ZhysShCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>, Interfaces.IZhysJsshExpand
     {
         /// <summary>The row is inside the contract (合同内), and priced by a special rule (特殊项).</summary>
         public bool IsHtn { get; set; }
