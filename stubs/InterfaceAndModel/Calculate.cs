@@ -72,6 +72,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A project indicator material (指标材料): the rcj it stands for by code, name, spec and unit.</summary>
     public class ZaoJia_Zbcl
     {
+        /// <summary>The flag of the rcj it came from: provisional (暂估), owner-supplied (甲供), owner-named (甲评).</summary>
+        public bool IsZg { get; set; }
+        public bool IsJg { get; set; }
+        public bool IsJp { get; set; }
         public int Id { get; set; }
         public string Bh { get; set; }
         public string Mc { get; set; }
@@ -109,12 +113,16 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     {
         public short Qfid { get; set; }
         public bool IsMrqf { get; set; }
+        public string Mc { get; set; }
     }
 
-    /// <summary>A fee line of a pricing program: its code and rate.</summary>
+    /// <summary>A fee line of a pricing program: its code, name, formula and rate.</summary>
     public class ZaoJia_GC_JjcxMx
     {
+        public int Id { get; set; }
         public string FyBh { get; set; }
+        public string FyMc { get; set; }
+        public string Jsgs { get; set; }
         public decimal Fl { get; set; }
     }
 }

@@ -82,6 +82,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A line of a quota's auxiliary pricing program (辅助计价程序).</summary>
     public class FuZhu_Jjcx
     {
+        /// <summary>The program line it shows, its rate at first, its price and amount.</summary>
+        public ZaoJia_GC_JjcxMx Jjcx { get; set; }
+        public decimal InitFl { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
     }
 
     /// <summary>A quantity link (工程量关联): a quota (GldeId) whose quantity follows a row (BaseId) by a factor.</summary>
@@ -111,6 +116,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public class ZaoJia_GC_HuanSuan
     {
         public List<ZaoJia_GC_HuanSuan> ListGlHs { get; set; }
+        /// <summary>The kind of conversion (0 by hand), the property it changed and the value before.</summary>
+        public byte HsLb { get; set; }
+        public string BoundPropertyName { get; set; }
+        public string oldValue { get; set; }
     }
 
     /// <summary>A unit's rcj summary row.</summary>
@@ -119,8 +128,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A material-statistics detail row (材料统计).</summary>
-    public class SclbMx
+    public class SclbMx : Expand.IExpandModel
     {
+        public string Mc { get; set; }
+        public string Dw { get; set; }
+        public byte ScBj { get; set; }
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
     }
 
     /// <summary>A bill item of the bill library (清单项目).</summary>
@@ -142,6 +155,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Core
     /// <summary>A row of the quantity-source view (用表数据).</summary>
     public class YbsjModel
     {
+        /// <summary>The bill row it shows, its level and parent row, its quantity, price and amount.</summary>
+        public Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys BaseData { get; set; }
+        public int Level { get; set; }
+        public object Parent { get; set; }
+        public decimal Sl { get; set; }
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
     }
 }
 
@@ -150,23 +170,48 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Core.Model
     /// <summary>The grids' view rows.</summary>
     public class ZaoJia_GC_Zhys_View
     {
+        public ZaoJia_GC_Zhys BaseData { get; set; }
     }
 
     public class ZaoJia_GC_Dezc_View
     {
+        public ZaoJia_GC_Dezc BaseData { get; set; }
     }
 
     public class ZaoJia_GC_Rcjhz_View
     {
+        public ZaoJia_Rcj BaseData { get; set; }
+        public bool Visible { get; set; } = true;
+        public RcjHzShowModeEnum ShowMode { get; set; }
     }
 
     public class ZaoJia_GC_XmRcjHz_View
     {
+        public ZaoJia_Rcj BaseData { get; set; }
+        public bool Visible { get; set; } = true;
+        public decimal Sl { get; set; }
+        /// <summary>The unit rcj it gathers.</summary>
+        public List<ZaoJia_Rcj> SourceDataList { get; set; }
     }
 
-    /// <summary>A tab of the rcj tree (人材机类别).</summary>
+    /// <summary>A tab of the rcj tree (人材机类别): its setting, whether it is a period row, the periods selected.</summary>
     public class RcjLeibie_View
     {
+        public RcjLeibie BaseData { get; set; }
+        public bool IsFqRow { get; set; }
+        public RcjFqRange SelRcjFq { get; set; }
+    }
+
+    public class RcjLeibie
+    {
+        public string Leibie { get; set; }
+        public string Bm { get; set; }
+    }
+
+    public class RcjFqRange
+    {
+        public int StartQs { get; set; } = 1;
+        public int EndQs { get; set; } = 1;
     }
 }
 
@@ -175,6 +220,7 @@ namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
     /// <summary>A row of the large-machinery view (大型机械).</summary>
     public class DxjxViewItem
     {
+        public decimal SL { get; set; }
     }
 }
 
@@ -183,6 +229,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     /// <summary>The composition base functions of a node.</summary>
     public interface IDezcBaseFunctions
     {
+        InterfaceAndModel.Model.ZaoJia_GcBase CurrentGc { get; }
+
+        /// <summary>Deletes compositions of a quota by Id; the ones really deleted.</summary>
+        void DeleteListCommon(int ysId, int[] dezcIdList, ref List<InterfaceAndModel.Model.ZaoJia_GC_Dezc> realDeleteList);
     }
 }
 

@@ -50,6 +50,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 
         public List<ZaoJia_GcBase> LstXmTree { get; set; } = new List<ZaoJia_GcBase>();
 
+        /// <summary>The pricing programs and their lines of each node, by GcGuid (kept while the project is open).</summary>
+        public Dictionary<string, List<ZaoJia_GC_Jjcx>> DicJjcx { get; } = new Dictionary<string, List<ZaoJia_GC_Jjcx>>();
+        public Dictionary<string, Dictionary<int, ListEx<ZaoJia_GC_JjcxMx>>> DicJjcxMx { get; } = new Dictionary<string, Dictionary<int, ListEx<ZaoJia_GC_JjcxMx>>>();
+
         /// <summary>The project prices several fee sets (多取费, XMGK/IsDuoQuFei).</summary>
         public bool IsDuoQuFei => Project.GetValue("XMGK", "IsDuoQuFei") == "true";
 

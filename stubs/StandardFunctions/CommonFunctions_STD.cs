@@ -37,6 +37,52 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             return result;
         }
 
+        /// <summary>A property value by name (null when there is none).</summary>
+        public T GetPropertyValue<T>(object obj, string propertyName) => (T)obj?.GetType().GetProperty(propertyName)?.GetValue(obj);
+
+        /// <summary>An open project; an open node by GcGuid or by GId (null when not open).</summary>
+        public ZaoJia_Project Project(string projectGuid) => GlobalZaoJia.ZaoJiaData.TryGetValue(projectGuid ?? "", out var data) ? data.Project : null;
+        public ZaoJia_GcBase TryGetGc(string gcGuid) => GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).FirstOrDefault(g => g.GcGuid == gcGuid);
+        public ZaoJia_GcBase TryGetGcByGId(string gid) => GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).FirstOrDefault(g => g.GId == gid || g.GcGuid == gid);
+
+        /// <summary>A pricing method (计价方法) that prices by quota (定额计价, "2").</summary>
+        public bool IsDeJjff(string jjff) => jjff == "2";
+
+        /// <summary>The top (first-level) row above a row; the nearest division (分部) above it.</summary>
+        public ZaoJia_GC_Zhys GetFirstParent(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys)
+        {
+            var row = zhys;
+            while (row?.Parent is ZaoJia_GC_Zhys parent) row = parent;
+            return row;
+        }
+
+        public ZaoJia_GC_Zhys GetFirstFbParent(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys)
+        {
+            var row = zhys?.Parent as ZaoJia_GC_Zhys;
+            while (row != null && row.ZhysLb != (byte)EnumZhysType.Fb) row = row.Parent as ZaoJia_GC_Zhys;
+            return row;
+        }
+
+        /// <summary>The fee-quota rules (安装费用, 超高降效) of the quota library: no library is installed here, so there are none.</summary>
+        public string GetCgjxDekId(ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "DEKID");
+        public GcMemory GetGcMemory(ZaoJia_GcBase gc) => null;
+        public Dictionary<ZaoJia_GC_Zhys, ZaoJia_De_Azfy> GetFyDeDic_Azfy(ZaoJia_GcBase gc, IEnumerable<ZaoJia_GC_Zhys> rows) => new Dictionary<ZaoJia_GC_Zhys, ZaoJia_De_Azfy>();
+        public Dictionary<ZaoJia_GC_Zhys, Tuple<string, int>> GetFyDeDic_CgJx(ZaoJia_GcBase gc, IEnumerable<ZaoJia_GC_Zhys> rows) => new Dictionary<ZaoJia_GC_Zhys, Tuple<string, int>>();
+
+        /// <summary>The quotas a fee quota's place (计取位置) covers: its bill item's quotas, or the whole unit's.</summary>
+        public List<ZaoJia_GC_Zhys> GetDealFydeByJqwz(string jqwz, ZaoJia_GC_Zhys fyde, ZaoJia_GcBase gc)
+            => (fyde.Parent is ZaoJia_GC_Zhys qd && jqwz != "0" ? qd.Children.OfType<ZaoJia_GC_Zhys>() : gc.GetFbfxList().Concat(gc.GetCsxmList()))
+                .Where(o => o.ZhysLb == (byte)EnumZhysType.De && o != fyde).ToList();
+
+        public bool CanDealAzfyZhys(ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == (byte)EnumZhysType.De && !zhys.IsDel;
+
+        public bool JudgeAzfyRange(ZaoJia_De_Azfy azfy, IEnumerable<ZaoJia_GC_Zhys> rows) => rows.Any();
+
+        /// <summary>A fee quota's compositions from the rows it covers: nothing to add without the library's rule.</summary>
+        public void AppandAzfyRcjToZhysDezc(ZaoJia_GcBase gc, ZaoJia_GC_Zhys fyde, IEnumerable<ZaoJia_GC_Zhys> rows, ZaoJia_De_Azfy azfy)
+        {
+        }
+
         /// <summary>The open node of a GcGuid.</summary>
         public ZaoJia_GcBase Gc(string gcGuid) => GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).First(g => g.GcGuid == gcGuid);
 
@@ -122,6 +168,15 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
     /// <summary>A unit's pricing-program functions.</summary>
     public class JjcxFunctions_STD
     {
+        /// <summary>The summary marker (Xmlb) of a program line's code: the code itself.</summary>
+        public string GetXmlbFromJjcx(string fyBh) => fyBh;
+
+        /// <summary>A fee line's rate of one fee set of a unit: the unit's fee line of that code takes the new rate.</summary>
+        public void SetQfszFl_OneDwgc_ForCall(ZaoJia_GcBase gc, ZaoJia_GC_Qfbl item, short qfid, decimal oldFl, decimal newFl, bool isTongbuDjgc)
+        {
+            if (item != null) item.Bl = newFl;
+        }
+
         private JjcxFunctions_STD() { }
 
         public static JjcxFunctions_STD GetInstance(string gcGuid) => new JjcxFunctions_STD();
@@ -145,5 +200,14 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public static UndoRedoHelper Instance { get; } = new UndoRedoHelper();
 
         public T GetDataFromChange<T>(MonitoredUndo.IChange change) where T : class => (change as MonitoredUndo.PropertyChange)?.Target as T;
+    }
+}
+
+namespace Alvorio.ZaoJia.NetCore.StandardFunctions
+{
+    /// <summary>A node's remembered settings (fee quotas at division level, …).</summary>
+    public class GcMemory
+    {
+        public bool IsFbJq { get; set; }
     }
 }

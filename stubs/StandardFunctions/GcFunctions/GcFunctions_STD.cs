@@ -21,6 +21,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         /// <summary>A copy of an rcj, not yet in any list.</summary>
         ZaoJia_Rcj Clone(ZaoJia_Rcj rcj);
 
+        /// <summary>The node; its conversion (换算) functions.</summary>
+        ZaoJia_GcBase Gc { get; }
+        IHuanSuanFunctions_STD HuanSuan { get; }
+
         /// <summary>Records a change of a row of the node into the open undo step.</summary>
         void OnChanging(object target, string propertyName, object oldValue, object newValue);
     }
@@ -47,6 +51,28 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     public interface IDezcFunctions_STD
     {
         ZaoJia_GC_Dezc Clone(ZaoJia_GC_Dezc oldDezc);
+
+        /// <summary>All the compositions of the node.</summary>
+        List<ZaoJia_GC_Dezc> GcData();
+
+        /// <summary>A quota's compositions with their rcj.</summary>
+        List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> GetDezcAndRcjList(int ysId, out ListEx<ZaoJia_GC_Dezc> list, bool isAll);
+
+        /// <summary>Deletes compositions of a quota by Id; the ones deleted.</summary>
+        void DeleteList(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> deleted);
+
+        /// <summary>A composition edit's follow-up (the quota's price is the calculation's).</summary>
+        void EditEnded(Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> dezcRcj, string propertyName, object oldValue, object newValue);
+
+        /// <summary>Replaces compositions of a quota by new ones; the quota's number text.</summary>
+        string ReplaceDezcMx(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc);
+    }
+
+    /// <summary>A node's conversion (换算) functions.</summary>
+    public interface IHuanSuanFunctions_STD
+    {
+        /// <summary>Replaces a composition's rcj by another (an rcj conversion).</summary>
+        void RcjHs(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, object replaceBy, object args);
     }
 
     public class GcFunctions_STD : IGcFunctions_STD, IRcjFunctions_STD
@@ -70,6 +96,18 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         public ZaoJia_GcBase CurrentGc { get; }
 
         public IRcjFunctions_STD Rcj => this;
+
+        public ZaoJia_GcBase Gc => CurrentGc;
+
+        public IHuanSuanFunctions_STD HuanSuan => new HuanSuanFunctions_STD();
+
+        private class HuanSuanFunctions_STD : IHuanSuanFunctions_STD
+        {
+            public void RcjHs(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, object replaceBy, object args)
+            {
+                if (replaceBy is ZaoJia_Rcj other) dezc.RcjId = other.Id;
+            }
+        }
 
         private IZhysCommonFunctions_STD _zhys;
         private IDezcFunctions_STD _dezc;
@@ -171,8 +209,50 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     }
 
     /// <summary>A node's composition functions: a copy of a composition, not yet in any list.</summary>
-    public class DezcFunctions_STD : IDezcFunctions_STD
+    public class DezcFunctions_STD : IDezcFunctions_STD, IDezcBaseFunctions
     {
+        public List<ZaoJia_GC_Dezc> GcData() => CurrentGc.GetDezcDic().Values.SelectMany(o => o).ToList();
+
+        public List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> GetDezcAndRcjList(int ysId, out ListEx<ZaoJia_GC_Dezc> list, bool isAll)
+        {
+            list = CurrentGc.GetDezcDic().TryGetValue(ysId, out var found) ? found : new ListEx<ZaoJia_GC_Dezc>();
+            var rcj = CurrentGc.GetXmRcjDic();
+            return list.Select(o => Tuple.Create(o, rcj.TryGetValue(o.RcjId, out var r) ? r : null)).ToList();
+        }
+
+        public void DeleteList(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> deleted)
+        {
+            deleted = new List<ZaoJia_GC_Dezc>();
+            DeleteListCommon(ysId, dezcIdList, ref deleted);
+        }
+
+        public void DeleteListCommon(int ysId, int[] dezcIdList, ref List<ZaoJia_GC_Dezc> realDeleteList)
+        {
+            if (!CurrentGc.GetDezcDic().TryGetValue(ysId, out var list)) return;
+            foreach (var dezc in list.Where(o => dezcIdList.Contains(o.Id)).ToList())
+            {
+                list.Remove(dezc);
+                realDeleteList.Add(dezc);
+            }
+        }
+
+        public void EditEnded(Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> dezcRcj, string propertyName, object oldValue, object newValue)
+        {
+        }
+
+        public string ReplaceDezcMx(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc)
+        {
+            var deleted = new List<ZaoJia_GC_Dezc>();
+            DeleteListCommon(ysId, dezcIdList, ref deleted);
+            var list = CurrentGc.GetDezcDic().TryGetValue(ysId, out var found) ? found : CurrentGc.GetDezcDic()[ysId] = new ListEx<ZaoJia_GC_Dezc>();
+            foreach (var (dezc, rcj) in newDezc)
+            {
+                dezc.RcjId = rcj?.Id ?? dezc.RcjId;
+                list.Add(dezc);
+            }
+            return string.Empty;
+        }
+
         public DezcFunctions_STD(IGcFunctions_STD gcFunctions) => GcFunctions = gcFunctions;
 
         public IGcFunctions_STD GcFunctions { get; }
@@ -190,5 +270,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         public Dezc_Zhys_GlZcSb_Decorator(IDezcFunctions_STD inner) => _inner = inner;
 
         public ZaoJia_GC_Dezc Clone(ZaoJia_GC_Dezc oldDezc) => _inner.Clone(oldDezc);
+        public List<ZaoJia_GC_Dezc> GcData() => _inner.GcData();
+        public List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> GetDezcAndRcjList(int ysId, out ListEx<ZaoJia_GC_Dezc> list, bool isAll) => _inner.GetDezcAndRcjList(ysId, out list, isAll);
+        public void DeleteList(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> deleted) => _inner.DeleteList(ysId, dezcIdList, out deleted);
+        public void EditEnded(Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> dezcRcj, string propertyName, object oldValue, object newValue) => _inner.EditEnded(dezcRcj, propertyName, oldValue, newValue);
+        public string ReplaceDezcMx(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc) => _inner.ReplaceDezcMx(ysId, cslb, dezcId, dezcIdList, newDezc);
     }
 }

@@ -31,6 +31,20 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions
 
         public static RcjViewCommonFunctions GetInstance() => Instance;
 
+        /// <summary>A copy of an rcj; the compositions of a unit, of the whole project.</summary>
+        public ZaoJia_Rcj CloneRcj(ZaoJia_Rcj rcj) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(rcj);
+        public List<ZaoJia_GC_Dezc> GetGcDezcList(ZaoJia_GcBase gc) => System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(gc.GetDezcDic().Values, o => o));
+        public List<ZaoJia_GC_Dezc> GetProjectDezcList(ZaoJia_GcBase gc)
+            => System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(gc.GetProjectGcList(), g => System.Linq.Enumerable.SelectMany(g.GetDezcDic().Values, o => o)));
+
+        /// <summary>Applies a supplier's price (厂家资讯) to an rcj: tax-included and excluded price, source.</summary>
+        public void YyCjzsDataCore(ZaoJia_GcBase project, ZaoJia_Rcj rcj, decimal hsj, decimal csj, string jgly, string gys, string pp, int num, decimal dwHsxs, object args)
+        {
+            rcj.Xxj = csj * (dwHsxs == 0 ? 1 : dwHsxs);
+            rcj.HsXxj = hsj * (dwHsxs == 0 ? 1 : dwHsxs);
+            rcj.Jgly = jgly;
+        }
+
         /// <summary>Edits of a unit project's rcj summary.</summary>
         public RcjHzEditHelper RcjHzEdit { get; } = new RcjHzEditHelper();
 
