@@ -12,7 +12,6 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ZaoJia;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,7 @@
 // Stand-in for the host platform's project page (Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions): open projects
 // are closed here by dropping them from the open set (saving first when asked).
+using System.Collections.Generic;
+using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 
@@ -24,5 +26,12 @@ namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
         private static readonly XmPageView Instance = new XmPageView();
 
         public static XmPageView GetInstance() => Instance;
+
+        /// <summary>Drops nodes of an open project by their places in its tree.</summary>
+        public void DeleteGc(string projectGuid, List<int> indexes)
+        {
+            var tree = InterfaceAndModel.GlobalZaoJia.ZaoJiaData[projectGuid].LstXmTree;
+            foreach (int index in indexes.OrderByDescending(o => o)) tree.RemoveAt(index);
+        }
     }
 }

@@ -22,6 +22,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.EpFrame
         private static readonly Dictionary<Type, object> FrameServices = new Dictionary<Type, object>
         {
             [typeof(InterfaceAndModel.Interface.ModuleInterface.IQtxmService)] = new InterfaceAndModel.Interface.ModuleInterface.QtxmService(),
+            [typeof(InterfaceAndModel.Interface.ServiceInterface.ICoreService)] = new InterfaceAndModel.Interface.ServiceInterface.CoreService(),
         };
 
         public T GetSingle<T>() => FrameServices.TryGetValue(typeof(T), out object service) ? (T)service : SingletonHelper.GetSingle<T>();

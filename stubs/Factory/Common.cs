@@ -48,7 +48,7 @@ namespace Alvorio.NetCore.Factory
     public static class MathExtension
     {
         /// <summary>Rounds half away from zero to <paramref name="digits"/> places.</summary>
-        public static decimal Round(this decimal value, int digits) => Math.Round(value, digits, MidpointRounding.AwayFromZero);
+        public static decimal Round(this decimal value, int digits = 2) => Math.Round(value, digits, MidpointRounding.AwayFromZero);
 
         /// <summary>A divisor that is never 0 (0 becomes 1).</summary>
         public static decimal TrimForDiv(this decimal value) => value == 0 ? 1 : value;
@@ -78,6 +78,20 @@ namespace Alvorio.NetCore.Factory
         }
 
         public static decimal RoundWithoutEndZero(this decimal value) => value / 1.000000000000000000000000000000000m;
+    }
+
+    /// <summary>The host's list and object helpers.</summary>
+    public static class CollectionExtension
+    {
+        public static bool GetEnumByValue<T>(this string text, out T value) where T : struct, Enum => Enum.TryParse(text, out value);
+
+        public static void RemoveRange<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            foreach (T item in items.ToList()) list.Remove(item);
+        }
+
+        /// <summary>A property's value by name.</summary>
+        public static T GetPropertyValue<T>(this object obj, string propertyName) => (T)obj?.GetType().GetProperty(propertyName)?.GetValue(obj);
 
     }
 

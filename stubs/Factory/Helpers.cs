@@ -55,6 +55,8 @@ namespace Alvorio.NetCore.Factory.Helpers
 
     public static class StringExtension
     {
+        /// <summary>An enum value from its name or number.</summary>
+
         /// <summary>The first / last characters of a text (all of it when shorter).</summary>
         public static string Left(this string text, int length) => text.Length <= length ? text : text.Substring(0, length);
         public static string Right(this string text, int length) => text.Length <= length ? text : text.Substring(text.Length - length);

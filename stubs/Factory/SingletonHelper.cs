@@ -17,6 +17,15 @@ namespace Alvorio.NetCore.Factory.Helpers.Singleton
         /// <summary>The keys of the open project kind, most specific first ("jssh", the gc kind 1/2, "YsSh", …).</summary>
         public static object[] Keys { get; set; } = Array.Empty<object>();
 
+        /// <summary>The host's own services (those of other modules it stands in for) are there from the start.</summary>
+        static SingletonHelper()
+        {
+            foreach (Type type in typeof(SingletonHelper).Assembly.GetTypes())
+            {
+                foreach (ServiceImplAttr attr in type.GetCustomAttributes<ServiceImplAttr>()) Services.Add((attr, type));
+            }
+        }
+
         public static void Register(Assembly assembly)
         {
             foreach (Type type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))

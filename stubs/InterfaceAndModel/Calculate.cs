@@ -119,11 +119,15 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A fee line of a pricing program: its code, name, formula and rate.</summary>
     public class ZaoJia_GC_JjcxMx
     {
+        public short Qfid { get; set; }
         public int Id { get; set; }
         public string FyBh { get; set; }
         public string FyMc { get; set; }
         public string Jsgs { get; set; }
         public decimal Fl { get; set; }
+        /// <summary>The line's price and amount on a row (kept in a row's backup).</summary>
+        public decimal Dj { get; set; }
+        public decimal Hj { get; set; }
     }
 }
 

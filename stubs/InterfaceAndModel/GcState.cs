@@ -41,6 +41,13 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ServiceInterface
     /// <summary>The host's core service.</summary>
     public interface ICoreService
     {
+        /// <summary>Whether a ribbon button of a module is hidden (the ribbon's settings; none are hidden here).</summary>
+        bool InitRibbonHiddenByName(string buttonName, string module);
+    }
+
+    public class CoreService : ICoreService
+    {
+        public bool InitRibbonHiddenByName(string buttonName, string module) => false;
     }
 }
 
@@ -51,6 +58,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Communication
     {
         public const int RightCode = 1;
         public const int ErrorCode = 0;
+
+        public ReturnInfo()
+        {
+        }
 
         public ReturnInfo(int statu) => Statu = statu;
 
@@ -65,7 +76,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Communication
     {
         public string Person { get; set; }
         public string Content { get; set; }
-        public string Time { get; set; }
+        public System.DateTime? Time { get; set; }
         public string Bz { get; set; }
     }
 }
@@ -77,11 +88,25 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public interface IJsgs { string Jsgs { get; set; } }
     public interface IQfid { short Qfid { get; set; } }
     public interface IQtxmJe { decimal Je { get; set; } }
-    public interface IXmZbcl { int Id { get; set; } }
+    /// <summary>A figure of a rcj summary line by periods (分期).</summary>
+    public interface IRcjSl { decimal GetFqSl(); }
+
+    public static class QtxmJeExtension
+    {
+        /// <summary>The amount of an other-items row.</summary>
+        public static decimal GetQtxmJe(this IQtxmJe row) => row.Je;
+    }
+    public interface IXmZbcl
+    {
+        int Id { get; set; }
+        /// <summary>The project material (indicator or difference/control-price) the row stands for.</summary>
+        ZaoJia_Zbcl XmZbcl { get; }
+    }
 
     /// <summary>A line of a quota's auxiliary pricing program (辅助计价程序).</summary>
-    public class FuZhu_Jjcx
+    public class FuZhu_Jjcx : Expand.IExpandModel
     {
+        public ExpandModel ExpandModel { get; set; } = new ExpandModel();
         /// <summary>The program line it shows, its rate at first, its price and amount.</summary>
         public ZaoJia_GC_JjcxMx Jjcx { get; set; }
         public decimal InitFl { get; set; }
@@ -100,6 +125,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A fee quota's rule (安装费用).</summary>
     public class ZaoJia_De_Azfy
     {
+        /// <summary>The quota library of the rule and where its fee row goes (计取位置: 指定清单, 对应清单, 指定措施, …).</summary>
+        public string DekID { get; set; }
+        public string Jqwz { get; set; }
     }
 
     /// <summary>A machinery-unit rule (单位估价).</summary>
@@ -120,6 +148,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public byte HsLb { get; set; }
         public string BoundPropertyName { get; set; }
         public string oldValue { get; set; }
+        /// <summary>The text of the conversion as the quota shows it.</summary>
+        public string HuansuanSm { get; set; }
     }
 
     /// <summary>A unit's rcj summary row.</summary>
@@ -182,7 +212,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Core.Model
     {
         public ZaoJia_Rcj BaseData { get; set; }
         public bool Visible { get; set; } = true;
-        public RcjHzShowModeEnum ShowMode { get; set; }
+        public byte ShowMode { get; set; }
     }
 
     public class ZaoJia_GC_XmRcjHz_View

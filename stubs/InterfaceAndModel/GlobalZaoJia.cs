@@ -35,12 +35,22 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
             public T GetInstance<T>(string gcGuid) => (T)System.Activator.CreateInstance(typeof(T), gcGuid);
         }
 
-        /// <summary>The host's quota library (定额库): no library is installed here, so no quota is found.</summary>
+        /// <summary>The host's quota library (定额库): no library is installed here; the host may load the quotas it needs.</summary>
         public static DbEntranceFunctions DbEntrance { get; } = new DbEntranceFunctions();
 
         public class DbEntranceFunctions
         {
-            public Dictionary<string, object> GetCgde(string dekId) => null;
+            /// <summary>The height-surcharge quotas (超高降效) of each library, by labour kind (用工类别).</summary>
+            public Dictionary<string, Dictionary<int, LibraryDe>> Cgde { get; } = new Dictionary<string, Dictionary<int, LibraryDe>>();
+
+            public Dictionary<int, LibraryDe> GetCgde(string dekId) => dekId != null && Cgde.TryGetValue(dekId, out var found) ? found : null;
+        }
+
+        /// <summary>A quota of a library: its Id and its library.</summary>
+        public class LibraryDe
+        {
+            public int DeID { get; set; }
+            public string DekID { get; set; }
         }
 
         /// <summary>The refresh requests sent to the views: (project, node, what changed).</summary>

@@ -78,6 +78,18 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         }
 
         /// <summary>A change of a row (kind 1: the row was replaced).</summary>
+        public DataEventArgs(object data, EnumChangeType changeType) : this(data, EvDataChangingMode.RefreshRcj)
+        {
+        }
+
+        public DataEventArgs(object data) : this(data, EvDataChangingMode.RefreshRcj)
+        {
+        }
+
+        public DataEventArgs(object data, int kind, int index, int count) : this(data, kind)
+        {
+        }
+
         public DataEventArgs(object data, int kind) : this(data, EvDataChangingMode.RefreshRcj)
         {
         }
@@ -199,7 +211,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         };
 
         /// <summary>One of the node's tables, created empty on first use.</summary>
-        public IEnumerable GcData(EpDataType type, bool isLoad = true)
+        public IEnumerable GcData(EpDataType type, bool drop = true)
         {
             if (!Datas.TryGetValue(type, out IEnumerable list))
             {
@@ -207,6 +219,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             }
             return list;
         }
+
+        public IEnumerable GcData(int type, bool drop = true) => GcData((EpDataType)type, drop);
 
         /// <summary>The 换算 entries of the quotas, by quota Id.</summary>
         public DictionaryEx<int, ListEx<ZaoJia_GC_Hsxx>> GetHuanSuanDic() => (DictionaryEx<int, ListEx<ZaoJia_GC_Hsxx>>)GcData(EpDataType.ZaoJia_GC_Hsxx);
@@ -321,6 +335,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public byte RcjLb { get; set; }
         public byte RcjLbMx { get; set; }
         public bool IsZg { get; set; }
+        /// <summary>The rcj's quantity in the open view; whether it is a material, main material, equipment or other material (RcjLb 2).</summary>
+        [JsonIgnore]
+        public decimal Sl { get; set; }
+        public bool IsLx_Clf_Zcl_Sb_Wjcl() => RcjLb == 2;
         /// <summary>Host fields: the kind of table entry (Db), its bill/fee/compare/single-price flags, the quota price (定额价), the locked content,
         /// the material-statistics mark and factor (市场 标记/系数), the manual main-material flags per unit.</summary>
         public byte Db { get; set; }
@@ -330,7 +348,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public byte Isdp { get; set; }
         public decimal Dej { get; set; }
         public bool IsLockHL { get; set; }
-        public int ScBj { get; set; }
+        public byte ScBj { get; set; }
         public decimal Scxs { get; set; } = 1;
         public Dictionary<string, bool> DicIsManualZycl { get; set; }
 

@@ -151,7 +151,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>An other-items row (其他项目).</summary>
-    public class ZaoJia_GC_Qtxm : ParentAndChildren, IExpandModel, IData
+    public class ZaoJia_GC_Qtxm : ParentAndChildren, IExpandModel, IData, IQtxmJe
     {
         public short Qfid { get; set; }
         public string Xmlb { get; set; }
@@ -162,7 +162,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A provisional-sum row (暂列金额).</summary>
-    public class ZaoJia_GC_Zlje : ParentAndChildren, IExpandModel, IData
+    public class ZaoJia_GC_Zlje : ParentAndChildren, IExpandModel, IData, IQtxmJe
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
@@ -176,7 +176,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A specialist provisional-estimate row (专业工程暂估价).</summary>
-    public class ZaoJia_GC_Zygczg : ParentAndChildren, IExpandModel, IData
+    public class ZaoJia_GC_Zygczg : ParentAndChildren, IExpandModel, IData, IQtxmJe
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
@@ -209,7 +209,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     }
 
     /// <summary>A general-contractor service-fee row (总承包服务费).</summary>
-    public class ZaoJia_GC_Zcbfwf : ParentAndChildren, IExpandModel, IData
+    public class ZaoJia_GC_Zcbfwf : ParentAndChildren, IExpandModel, IData, IQtxmJe
     {
         public short Qfid { get; set; }
         public string Mc { get; set; }
@@ -294,6 +294,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A fee-rate row (取费比例).</summary>
     public class ZaoJia_GC_Qfbl : IData
     {
+        /// <summary>The kind of fee line (BlLb) and its fee set (Qfid, 0 for all).</summary>
+        public byte BlLb { get; set; }
+        public short Qfid { get; set; }
         public int Id { get; set; }
         public string FyBh { get; set; }
         public string FyMc { get; set; }

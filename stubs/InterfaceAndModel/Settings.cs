@@ -10,6 +10,32 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
         public SoftInfo SoftInfo { get; } = new SoftInfo();
         public UISettings UI { get; } = new UISettings();
         public ZtbSettings Ztb { get; } = new ZtbSettings();
+        public DeDataSettings DeData { get; } = new DeDataSettings();
+    }
+
+    /// <summary>The quota library's settings: fee codes of the pricing programs, material-statistics classes.</summary>
+    public class DeDataSettings
+    {
+        public System.Collections.Generic.List<JjcxFydm> JjcxFydmList { get; } = new System.Collections.Generic.List<JjcxFydm>();
+        public System.Collections.Generic.List<ScLb> ScLbList { get; } = new System.Collections.Generic.List<ScLb>();
+    }
+
+    /// <summary>A fee code (费用代码) of the pricing programs.</summary>
+    public class JjcxFydm
+    {
+        public string Bh { get; set; }
+        public string Mc { get; set; }
+        /// <summary>The bill row's property the code reads (e.g. Zhdj).</summary>
+        public string FyProperty { get; set; }
+    }
+
+    /// <summary>A material-statistics class (材料统计类别): its rcj marks (ExtraIds), name and unit.</summary>
+    public class ScLb
+    {
+        public int Id { get; set; }
+        public string Mc { get; set; }
+        public string Dw { get; set; }
+        public System.Collections.Generic.List<int> ExtraIds { get; set; } = new System.Collections.Generic.List<int>();
     }
 
     /// <summary>The tender (招投标) settings: the other-items markers of each pricing method (计价方法).</summary>
@@ -43,6 +69,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
 
     public class BasicInfo
     {
+        /// <summary>1: a new unit takes the measure-item template (单价措施模板) by itself.</summary>
+        public int IsGetSetDjcxMb { get; set; }
+
         /// <summary>Editing a coefficient keeps the tax-excluded price and recomputes the tax-included one.</summary>
         public bool XgClsl { get; set; }
 

@@ -112,6 +112,16 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             return result;
         }
 
+        public static List<ZaoJia_GC_Dezc> Descendants(this ZaoJia_GC_Dezc row, bool includeSelf) => row.Descendants<ZaoJia_GC_Dezc>(includeSelf);
+
+        /// <summary>The rows of a table under a row by ParentId, at every level (with the row itself when asked).</summary>
+        public static List<T> GetAllDescendants<T>(this T row, IEnumerable<T> list, bool includeSelf = false) where T : ParentAndChildren
+        {
+            var result = includeSelf ? new List<T> { row } : new List<T>();
+            foreach (T child in list.Where(o => o.ParentId == row.Id && o != row)) result.AddRange(child.GetAllDescendants(list, true));
+            return result;
+        }
+
         /// <summary>The rows under a row get their levels (Cch) from their parents, and their place in the table after it, in tree order.</summary>
         public static void RebuildLevelByZhysParent(this ZaoJia_GC_Zhys zhys, IList<ZaoJia_GC_Zhys> source)
         {

@@ -8,6 +8,9 @@ namespace MonitoredUndo
     public interface IChange
     {
         object Target { get; }
+
+        /// <summary>The table kind of the changed row (its class's).</summary>
+        Alvorio.NetCore.Factory.EpDataType TargetType => System.Linq.Enumerable.FirstOrDefault(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase.RowTypes, p => p.Value == Target?.GetType()).Key;
     }
 
     public interface ISupportsUndo

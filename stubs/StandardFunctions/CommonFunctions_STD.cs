@@ -19,6 +19,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public T CreateModelInstance<T>(EpDataType type) where T : new() => new T();
 
         public GcFunctions.IGcFunctions_STD GetGcFunctions(ZaoJia_GcBase gc) => GcFunctions.GcFunctions_STD.GcFunctionsCreateCheckHelper.Create(gc);
+        public GcFunctions.IGcFunctions_STD GetGcFunctions(string gcGuid) => GetGcFunctions(Gc(gcGuid));
 
         /// <summary>The project is an electronic tender table (电子标, project info XMGK/ISDZB).</summary>
         public bool GetDianZiBiao(string projectGuid) => GlobalZaoJia.ZaoJiaData[projectGuid].Project.GetValue("XMGK", "ISDZB") == "true";
@@ -76,10 +77,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public bool CanDealAzfyZhys(ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == (byte)EnumZhysType.De && !zhys.IsDel;
 
-        public bool JudgeAzfyRange(ZaoJia_De_Azfy azfy, IEnumerable<ZaoJia_GC_Zhys> rows) => rows.Any();
+        public bool JudgeAzfyRange(ZaoJia_De_Azfy azfy, ZaoJia_GC_Zhys row) => row != null;
 
         /// <summary>A fee quota's compositions from the rows it covers: nothing to add without the library's rule.</summary>
-        public void AppandAzfyRcjToZhysDezc(ZaoJia_GcBase gc, ZaoJia_GC_Zhys fyde, IEnumerable<ZaoJia_GC_Zhys> rows, ZaoJia_De_Azfy azfy)
+        public void AppandAzfyRcjToZhysDezc(ZaoJia_GcBase gc, ZaoJia_GC_Zhys fyde, ZaoJia_GC_Zhys row, ZaoJia_De_Azfy azfy)
         {
         }
 
@@ -172,9 +173,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public string GetXmlbFromJjcx(string fyBh) => fyBh;
 
         /// <summary>A fee line's rate of one fee set of a unit: the unit's fee line of that code takes the new rate.</summary>
-        public void SetQfszFl_OneDwgc_ForCall(ZaoJia_GcBase gc, ZaoJia_GC_Qfbl item, short qfid, decimal oldFl, decimal newFl, bool isTongbuDjgc)
+        public void SetQfszFl_OneDwgc_ForCall(ZaoJia_GcBase gc, object item, short qfid, decimal oldFl, decimal newFl, bool isTongbuDjgc)
         {
-            if (item != null) item.Bl = newFl;
+            if (item is ZaoJia_GC_Qfbl qfbl) qfbl.Bl = newFl;
         }
 
         private JjcxFunctions_STD() { }

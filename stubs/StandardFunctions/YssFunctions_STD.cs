@@ -28,7 +28,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             => (ListEx<ZaoJia_GC_Zhys>)Gc(gcGuid).GcData(lb == 0 ? EpDataType.ZaoJia_GC_Zhys : EpDataType.ZaoJia_GC_Csxm);
 
         /// <summary>Inserts a blank row of a kind into the bill (Cslb 0) or measure table, at an index (-1: at the end).</summary>
-        public ZaoJia_GC_Zhys InsertBlank(ZaoJia_GcBase gc, EnumInsertZhys mode, int index, byte cslb, byte zhysLb, int cch, bool isTop)
+        public ZaoJia_GC_Zhys InsertBlank(ZaoJia_GcBase gc, EnumInsertZhys mode, int index, byte cslb, byte zhysLb = 1, int cch = 1, bool isTop = false)
         {
             var rows = (ListEx<ZaoJia_GC_Zhys>)gc.GcData(cslb == 0 ? EpDataType.ZaoJia_GC_Zhys : EpDataType.ZaoJia_GC_Csxm);
             var row = new ZaoJia_GC_Zhys { Cslb = cslb, ZhysLb = zhysLb, Cch = cch, IsBlank = true };
@@ -106,6 +106,23 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public ListEx<ZaoJia_GC_Zhys> GetItems(ZaoJia_GcBase gc, byte lb)
             => lb == 0 ? gc.GetFbfxList() : lb == 1 ? gc.GetCsxmList() : new ListEx<ZaoJia_GC_Zhys>(gc.GetFbfxList().Concat(gc.GetCsxmList()));
 
+        /// <summary>A composition of a quota with its rcj.</summary>
+        public Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> GetDezcAndRcj_Tuple_SingleDe(string gcGuid, int ysId, int dezcId)
+            => CommonFunctions_STD.GetInstance().GetGcFunctions(Gc(gcGuid)).Dezc[ysId, dezcId];
+
+        /// <summary>Puts the main-material/equipment row (主材/设备) of a composition into the sheet, under its quota.</summary>
+        public void InsertZcsbForDezc(string gcGuid, int ysId, int dezcId, bool isRefresh)
+        {
+            var gc = Gc(gcGuid);
+            var dezcRcj = GetDezcAndRcj_Tuple_SingleDe(gcGuid, ysId, dezcId);
+            var de = GetItems(gc, 3).FirstOrDefault(o => o.Id == ysId);
+            if (dezcRcj != null && de != null) InsertZcsbToYssCommon(gcGuid, gc, ysId, de, dezcId, dezcRcj);
+        }
+
+        /// <summary>Deletes the main-material/equipment row (主材/设备) a composition brought into the sheet.</summary>
+        public void DeleteZcSbForDezc(ZaoJia_GcBase gc, int ysId, int glzcsbId)
+            => DeleteYss(gc.GcGuid, GetItems(gc, 3).Where(o => o.Id == glzcsbId).ToList(), true, false);
+
         /// <summary>The rows of the Ids, found (true when all are).</summary>
         public bool CanCopyYss_Common(string gcGuid, List<int> ids, out List<ZaoJia_GC_Zhys> rows)
         {
@@ -145,6 +162,13 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         /// <summary>A code edit: the library lookup of the new code is the host's; nothing here to look up.</summary>
         public void EditBh(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, string oldBh)
         {
+        }
+
+        /// <summary>A code check (0: the code may stand); the library lookup is the host's, so every code may stand here.</summary>
+        public byte EditBh(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, string oldBh, out string errorText)
+        {
+            errorText = string.Empty;
+            return 0;
         }
 
         /// <summary>A row's quantity (its counted quantity by the conversion factor, its formula the number).</summary>
@@ -208,9 +232,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         /// <summary>Rows read from an Excel sheet, put in at their places; no quota library is here to check their codes against.</summary>
         public bool LoadExcel_Fbfx(ZaoJia_GcBase gc, bool isDelZc, List<Tuple<int, ZaoJia_GC_Zhys>> newRows, ListEx<ZaoJia_GC_Zhys> allFbfx, ListEx<ZaoJia_GC_Zhys> allCsxm,
-            List<ZaoJia_GC_Zhys> fbfx, List<ZaoJia_GC_Zhys> csxm, int fbfxIndex, int csxmIndex, out List<ZaoJia_GC_Zhys> unknownDe)
+            List<ZaoJia_GC_Zhys> fbfx, List<ZaoJia_GC_Zhys> csxm, int fbfxIndex, int csxmIndex, out List<Tuple<int, ZaoJia_GC_Zhys>> unknownDe)
         {
-            unknownDe = new List<ZaoJia_GC_Zhys>();
+            unknownDe = new List<Tuple<int, ZaoJia_GC_Zhys>>();
             foreach (var (index, row) in newRows)
             {
                 gc.SetDataID(row);
@@ -221,7 +245,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         }
 
         /// <summary>A batch price edit: each row takes its new price (综合单价) and amount.</summary>
-        public void PlEditZhdjCommon(List<ZaoJia_GC_Zhys> rows, List<decimal> prices, bool isGcl, bool isRcjHl, bool isGlfLr, bool isTzRg, bool isTzZc, bool isTzSb, bool isTzFc,
+        public void PlEditZhdjCommon(IList<ZaoJia_GC_Zhys> rows, IList<decimal> prices, bool isGcl, bool isRcjHl, bool isGlfLr, bool isTzRg, bool isTzZc, bool isTzSb, bool isTzFc,
             bool isTzJx, bool isTzGlf, bool isTzLr, bool isTzZg, bool isTzJg, bool isTzJp, bool isTzCe, bool isTzDwzs, bool isTzDlf, ZaoJia_GcBase gc, ZaoJia_GcBase tempGc)
         {
             for (int i = 0; i < rows.Count && i < prices.Count; i++)
@@ -266,6 +290,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         /// <summary>A row takes a library bill item's code, name and unit.</summary>
         public void ThZhysUseQdxm(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZaoJia_Qd_Qdxm qdxm) => (zhys.Bh, zhys.Mc, zhys.Dw) = (qdxm.Bh, qdxm.Mc, qdxm.Dw);
+        public void ThZhysUseQdxm(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZaoJia_Qd_Qdxm qdxm, int mode, object changeTreeData) => ThZhysUseQdxm(gc, zhys, qdxm);
 
         /// <summary>A copied row takes the copied formula lines of its source.</summary>
         public void YsInsertGclJss_ForCopy(Dictionary<int, IList<ZaoJia_GC_Gcljss>> jss, Dictionary<int, IList<ZaoJia_GC_GcljssBl>> jssBl, string gcGuid, ZaoJia_GC_Zhys zhys, ZaoJia_GC_Zhys source)
@@ -274,8 +299,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         }
 
         /// <summary>A budget price load (载价): each rcj in the list takes the loaded price (tax excluded / included) and its source (area and date).</summary>
-        public void ZjInfoToRcj(ZaoJia_GcBase gc, List<ZaoJia_Rcj> rcjList, Dictionary<int, Tuple<decimal, decimal, string, string, string, string, string, Tuple<bool>>> info,
-            Func<string, string> formatDateTime, Func<string, string> interceptDateTime, string description)
+        public List<ZaoJia_Rcj> ZjInfoToRcj(ZaoJia_GcBase gc, List<ZaoJia_Rcj> rcjList, Dictionary<int, Tuple<decimal, decimal, string, string, string, string, string, Tuple<bool>>> info,
+            Func<string, string> formatDateTime, Func<string, string> interceptDateTime, string description = null)
         {
             foreach (ZaoJia_Rcj rcj in rcjList)
             {
@@ -283,6 +308,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
                 (rcj.Xxj, rcj.HsXxj) = (price.Item1, price.Item2);
                 rcj.Jgly = price.Item5 + "(" + (interceptDateTime?.Invoke(price.Item7) ?? price.Item7) + ")";
             }
+            return rcjList;
         }
 
         private static void Renumber(IList<ZaoJia_GC_Zhys> rows)

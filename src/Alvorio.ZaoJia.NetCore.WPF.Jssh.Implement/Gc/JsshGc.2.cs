@@ -1,13 +1,9 @@
 using Alvorio.NetCore.Factory;
 using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.DB;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.DictionaryEx;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Enum;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.ListEx;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions;

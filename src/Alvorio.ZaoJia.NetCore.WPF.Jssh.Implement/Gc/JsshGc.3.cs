@@ -7,7 +7,6 @@ using Castle.Core.Internal;
 using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.DataProvider;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;

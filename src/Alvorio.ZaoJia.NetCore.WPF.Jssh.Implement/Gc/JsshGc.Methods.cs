@@ -1,7 +1,6 @@
 using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.DB;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
@@ -235,6 +234,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 
             return htDealed;
         }
+
+        protected DwgcDataYsToJsHelpers YsToJsHelpers => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<DwgcDataYsToJsHelpers>();
 
         public virtual void InitFyDezcByBaseDe(ZaoJia_GcBase curGc, ZaoJia_GC_Dezc dezc, ZaoJia_GC_Zhys zhys)
         {

@@ -1,42 +1,24 @@
 using Alvorio.NetCore.Factory;
 using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.ZaoJia.NetCore.Bizlogic.GlobalBizData;
-using Alvorio.ZaoJia.NetCore.Bizlogic.GlobalBizData.Contracts;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Model;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Processing;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Request;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Response;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
-using Alvorio.ZaoJia.NetCore.WPF.Core.Businesses.Gcs.Contracts;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Model;
-using Alvorio.ZaoJia.NetCore.WPF.Core.ServiceBase;
-using Alvorio.ZaoJia.NetCore.WPF.EpFrame.MyMessageBox;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Contract;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ViewModels;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Windows;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ServiceException;
-using Alvorio.ZaoJia.NetCore.WPF.PrintModel.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using System.Windows.Forms;
 using System.Reflection;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.FunViewModel.Common;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 using Alvorio.NetCore.Factory.Helpers;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Forms;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Windows.Xmszjgview;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 {

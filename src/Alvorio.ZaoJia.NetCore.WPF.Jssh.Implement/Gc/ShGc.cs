@@ -5,7 +5,6 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-//TMPDEL using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Enum;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;

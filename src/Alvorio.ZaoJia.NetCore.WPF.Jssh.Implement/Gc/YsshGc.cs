@@ -1,12 +1,9 @@
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Modules;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.GlobalSetModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Properties;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Model;

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc;
 

@@ -19,6 +19,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         /// <summary>The module's quota-data configuration file (fee columns and the like).</summary>
         public virtual string GetJsshDedataConfigPath() => Path.Combine(DirHelper.DataDir, "Config", "JsshDedata.xml");
 
+        /// <summary>The views a budget audit shows (名 of each under ViewVisible).</summary>
+        public virtual string GetYsshViewConfigPath() => Path.Combine(DirHelper.DataDir, "Config", "YsshView.xml");
+
+        /// <summary>The file extensions of a settlement and of an audit project.</summary>
+        public virtual string GetJsXmFileExt() => ".EJS11";
+        public virtual string GetShXmFileExt() => ".ESH11";
+
         /// <summary>Whether a row was removed by the audit (审减): its compare-audit state is Remove or ShRemove.</summary>
         public virtual bool IsShRemoveData<T>(T item, Func<T, object> getExpandFunc, out EnumDbShState state)
         {

@@ -114,4 +114,23 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             return list != null;
         }
     }
+
+    /// <summary>Replaces an audited row by another row of the project (a quota within its unit; a bill item with its quotas, or its price only), as the contract replacement does.</summary>
+    public class DwgcHtDataSetHelpers
+    {
+        private readonly ZaoJia_GcBase _sourceGc;
+        private readonly ZaoJia_GcBase _targetGc;
+
+        public DwgcHtDataSetHelpers(ZaoJia_GcBase sourceGc, ZaoJia_GcBase targetGc)
+        {
+            _sourceGc = sourceGc;
+            _targetGc = targetGc;
+        }
+
+        private static Interfaces.ReplaceHt.IReplaceHtQdDe Replace => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<Interfaces.ReplaceHt.IReplaceHtQdDe>();
+
+        public void ReplaceDeForSameGc(ZaoJia_GC_Zhys from, ZaoJia_GC_Zhys to) => Replace.ReplaceDeForSameGc(_targetGc, from, to);
+
+        public void ReplaceQd(ZaoJia_GC_Zhys from, ZaoJia_GC_Zhys to, bool isOnlyReplaceZj) => Replace.ReplaceQd(_sourceGc, from, _targetGc, to, isOnlyReplaceZj);
+    }
 }

@@ -96,7 +96,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             if (options.IsSh) { rcj.GetShCommon().ClearDwgcData(gc); rcj.GetShCommon().GetRcjCommon(gc, false); }
         }
 
-        private static void CopyData<T, TCommon>(T from, Action<T> setData, T to, Func<T, JsshExpandBase<TCommon>> getShExpand, JsDataToShOptions options)
+        private static void CopyData<T, TCommon>(T from, Action<T> setData, T to, Func<T, AbsJsshExpandBase<TCommon>> getShExpand, JsDataToShOptions options)
             where TCommon : class, new()
         {
             var copy = EntityHelper.DeepCopyWithSerialize(from);

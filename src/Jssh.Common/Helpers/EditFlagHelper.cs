@@ -36,7 +36,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             {
                 var sh = zhys.GetShCommon();
                 decimal diff = sh.Hj - zhys.GetSsCommon().Hj;
-                sh.EditFlag = diff == 0 ? 0 : 1;
+                sh.EditFlag = (byte)(diff == 0 ? 0 : 1);
                 if (!sh.IsNoAutoASetZjsm)
                 {
                     sh.ZjSm = diff == 0 ? string.Empty : (diff > 0 ? "审增" : "审减") + System.Math.Abs(diff).ToString("0.##");

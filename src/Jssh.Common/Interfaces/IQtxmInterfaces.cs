@@ -11,6 +11,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
         string JudgeMB_CellEditEnded_Qtxm(string gcGuid, params object[] args);
         string CellEditEnded_Qtxm(string gcGuid, params object[] args);
         int ApplyQtxmFromOther(string gcGuid, IList<ZaoJia_GC_Qtxm> lstItems, short qfid);
+        Models.JsCommon.QtxmJsCommon GetQtxmCommon(string gcGuid, ZaoJia_GC_Qtxm qtxm);
     }
 
     /// <summary>The provisional-sum (暂列金额) grid.</summary>
@@ -39,6 +40,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
         int InsertRcjToJrg(string gcGuid, int selectedJrgId, List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> rcjmx);
         object ReplaceRcjToJrg(string gcGuid, int selectedJrgId, List<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> rcjmx);
         int ApplyJrgFromOther(string gcGuid, IList<ZaoJia_GC_Jrg> lstItems, short qfid, string YgzJsfs_wgc);
+        Models.JsCommon.JrgJsCommon GetJrgCommon(string gcGuid, ZaoJia_GC_Jrg jrg);
     }
 
     /// <summary>The general-contractor service fee (总承包服务费) grid.</summary>
@@ -48,6 +50,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
         string JudgeMB_CellEditEnded_Zcbfwf(string gcGuid, params object[] args);
         string CellEditEnded_Zcbfwf(string gcGuid, params object[] args);
         int ApplyZcbfwfFromOther(string gcGuid, IList<ZaoJia_GC_Zcbfwf> lstItems, short qfid);
+        Models.JsCommon.ZcbfwfJsCommon GetZcbfwfCommon(string gcGuid, ZaoJia_GC_Zcbfwf zcbfwf);
     }
 
     /// <summary>The claims and site-visa (索赔与现场签证) grid.</summary>

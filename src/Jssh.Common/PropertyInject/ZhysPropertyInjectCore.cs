@@ -36,6 +36,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject
         /// <summary>Re-reads the row's values after they were replaced.</summary>
         public virtual void RefreshCommon(ZaoJia_GC_Zhys zhys) => Common = IsSh ? zhys.GetShCommon() : zhys.GetJsCommon();
     }
+
+    /// <summary>A bill row's budget fields sent to the node's values (its settlement or audit values).</summary>
+    public class ZhysPropertyInject : ZhysPropertyInjectCore
+    {
+        public ZhysPropertyInject(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZhysJsCommon common, bool isSh = false) : base(gc, zhys, common, isSh) { }
+    }
 }
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
@@ -70,6 +76,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
         private readonly int _fq;
 
         public JsZhysFqPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common, int fq, bool isSh = false) : base(null, zhys, common, isSh) => _fq = fq;
+
+        /// <summary>The period the values are sent to.</summary>
+        public int Fq => _fq;
 
         private FqGcl Period => Common.LstFqGcl?.FirstOrDefault(o => o.Fq == _fq);
 

@@ -11,10 +11,8 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.ZaoJia_BaseData_Functions.ZaoJia_FuLu_Functions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase.RenewExpand.Default;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
@@ -26,8 +24,6 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.XmRt;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.YsCommon;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 {
@@ -173,7 +169,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                         if (JsshQtxmApi.GetQtxmCommon(currentGc.GcGuid, qtxm).IsBreakSameRelation) continue;
                         toRefresh.Add(qtxm.GetParentGc());
                         qtxm.Cch = 0;
-                        if (qtxm is ZaoJia_GC_Jrg jrg)
+                        if ((object)qtxm is ZaoJia_GC_Jrg jrg)
                             JsshJrgApi.GetJrgCommon(currentGc.GcGuid, jrg).Jsgs = string.Empty;
                     }
                 }
@@ -182,6 +178,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                     ProCalc.Instance.GcAll(gc.GcGuid);
                 }
             }
+        }
+
+        /// <summary>锁定/解锁工程：清单与其他项目</summary>
+        public virtual void LockGc(string gcGuid, bool isLock)
+        {
+            var gc = ComStd.Gc(gcGuid);
+            gc.LockQd = gc.LockQtxm = isLock;
         }
 
         public virtual decimal GetZljeFl(ZaoJia_GC_Zlje zlje)

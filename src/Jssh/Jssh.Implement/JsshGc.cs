@@ -1,15 +1,11 @@
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Com;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ControlFunctions.Rcj;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.DataFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using Alvorio.ZaoJia.NetCore.WPF.Core.Model;
-using Alvorio.ZaoJia.NetCore.WPF.EpFrame.WPFFramework.Services;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Enums;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;

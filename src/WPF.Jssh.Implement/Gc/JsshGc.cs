@@ -1,8 +1,6 @@
 using Alvorio.NetCore.Factory;
-using Alvorio.NetCore.Factory.Extensions;
 using System;
 using System.Collections.Generic;
-using Alvorio.ZaoJia.NetCore.Bizlogic.ViewFunctions.Zhys;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
@@ -11,7 +9,6 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.CommonFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;

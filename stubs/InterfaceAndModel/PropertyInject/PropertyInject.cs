@@ -22,12 +22,15 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         string Jsjc { get; set; }
         decimal Zjf { get; set; }
         decimal Zjfhj { get; set; }
+
+        /// <summary>The redirect is to one period (分期) of the values.</summary>
+        bool IsFqInject() => false;
     }
 
     public static class PropertyConfigExtension
     {
         /// <summary>A configuration with no redirect; callers set the redirects they need.</summary>
-        public static IPropertyConfig GetDefaultPropertyConfig(this ZaoJia_GcBase gc) => new DefaultPropertyInjectConfig();
+        public static DefaultPropertyInjectConfig GetDefaultPropertyConfig(this ZaoJia_GcBase gc) => new DefaultPropertyInjectConfig();
 
         public static IDisposable UsingPropertyInjectConfig(this ZaoJia_GcBase gc, IPropertyConfig config, Action after = null)
             => Helpers.PropertyInject.PropertyInjectHelpers.UsingPropertyInjectConfig(gc, config, after);

@@ -9,6 +9,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension
 {
     public static class GcExtension
     {
+        public static System.Collections.Generic.Dictionary<int, ZaoJia_Rcj> GetXmRcjDic(ZaoJia_GcBase gc) => GcTableExtension.GetXmRcjDic(gc);
+
+        public static System.Collections.Generic.HashSet<TKey> ToHashSet<T, TKey>(this System.Collections.Generic.IEnumerable<T> source, Func<T, TKey> key) => new System.Collections.Generic.HashSet<TKey>(source.Select(key));
+
         /// <summary>The project is a tender (招投标) / an electronic tender (电子投标), per project info XMGK/ISTB, XMGK/ISDZTB.</summary>
         public static bool IsTb(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "ISTB") == "true";
         public static bool IsDzTb(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "ISDZTB") == "true";

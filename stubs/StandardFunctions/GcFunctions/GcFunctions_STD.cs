@@ -11,8 +11,11 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 {
     /// <summary>The functions of one project node.</summary>
-    public interface IGcFunctions_STD
+    public interface IGcFunctions_STD : ZaoJia_GCFunctions
     {
+        /// <summary>Recalculates the node.</summary>
+        void CalDwgc();
+
         ZaoJia_GcBase CurrentGc { get; }
         IRcjFunctions_STD Rcj { get; }
         IZhysCommonFunctions_STD Zhys { get; }
@@ -31,6 +34,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
     public interface IRcjFunctions_STD
     {
+        /// <summary>Gives an rcj a code of its own in the project (its code with the next free suffix); returns it.</summary>
+        ZaoJia_Rcj SetNewRcjBh(ZaoJia_Rcj rcj, bool isRefresh);
+
         /// <summary>Adds an rcj to the project's rcj with a new Id; returns it.</summary>
         ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh);
 
@@ -66,13 +72,25 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         /// <summary>Replaces compositions of a quota by new ones; the quota's number text.</summary>
         string ReplaceDezcMx(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc);
+
+        /// <summary>A composition of a quota, with its rcj.</summary>
+        Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> this[int ysId, int dezcId] { get; }
     }
 
     /// <summary>A node's conversion (换算) functions.</summary>
     public interface IHuanSuanFunctions_STD
     {
-        /// <summary>Replaces a composition's rcj by another (an rcj conversion).</summary>
-        void RcjHs(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, object replaceBy, object args);
+        /// <summary>The conversion record (换算) of a composition's rcj replaced by another.</summary>
+        ZaoJia_GC_HuanSuan RcjHs(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, ZaoJia_GC_Dezc newDezc, ZaoJia_Rcj newRcj);
+
+        /// <summary>A new conversion record; one recording a composition's property edit (filled in, or new).</summary>
+        ZaoJia_GC_HuanSuan CreateModelInstance(bool isAdd);
+        void EditDezc(ZaoJia_GC_HuanSuan hs, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, string propertyName, object oldValue, object newValue);
+        ZaoJia_GC_HuanSuan EditDezc(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, string propertyName, object oldValue, object newValue);
+
+        /// <summary>Records a conversion on the composition it was made for; the title of an rcj in a record.</summary>
+        void AddDezc(ZaoJia_GC_HuanSuan hs, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj);
+        string GetHuanSuanRcjTitle(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj);
     }
 
     public class GcFunctions_STD : IGcFunctions_STD, IRcjFunctions_STD
@@ -103,10 +121,25 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         private class HuanSuanFunctions_STD : IHuanSuanFunctions_STD
         {
-            public void RcjHs(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, object replaceBy, object args)
+            public ZaoJia_GC_HuanSuan RcjHs(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, ZaoJia_GC_Dezc newDezc, ZaoJia_Rcj newRcj)
+                => EditDezc(dezc, rcj, nameof(ZaoJia_GC_Dezc.RcjId), rcj?.Id, newRcj?.Id);
+
+            public ZaoJia_GC_HuanSuan CreateModelInstance(bool isAdd) => new ZaoJia_GC_HuanSuan();
+
+            public void EditDezc(ZaoJia_GC_HuanSuan hs, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, string propertyName, object oldValue, object newValue)
+                => (hs.BoundPropertyName, hs.oldValue, hs.HuansuanSm) = (propertyName, oldValue?.ToString(), GetHuanSuanRcjTitle(dezc, rcj));
+
+            public ZaoJia_GC_HuanSuan EditDezc(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj, string propertyName, object oldValue, object newValue)
             {
-                if (replaceBy is ZaoJia_Rcj other) dezc.RcjId = other.Id;
+                var hs = CreateModelInstance(true);
+                EditDezc(hs, dezc, rcj, propertyName, oldValue, newValue);
+                return hs;
             }
+
+            /// <summary>The records feed the host's conversion screen, which is not here.</summary>
+            public void AddDezc(ZaoJia_GC_HuanSuan hs, ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj) { }
+
+            public string GetHuanSuanRcjTitle(ZaoJia_GC_Dezc dezc, ZaoJia_Rcj rcj) => rcj == null ? string.Empty : $"{rcj.Bh} {rcj.Mc}";
         }
 
         private IZhysCommonFunctions_STD _zhys;
@@ -117,6 +150,15 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         protected virtual IZhysCommonFunctions_STD InitZhysFunctions() => new ZhysCommonFunctions_STD(this);
         protected virtual IDezcFunctions_STD InitDezcFunctions() => new DezcFunctions_STD(this);
+
+        public ZaoJia_Rcj SetNewRcjBh(ZaoJia_Rcj rcj, bool isRefresh)
+        {
+            var codes = new HashSet<string>(CurrentGc.GetXmRcjList().Where(o => o != rcj).Select(o => o.Bh));
+            string bh = rcj.Bh;
+            for (int i = 1; codes.Contains(bh); i++) bh = rcj.Bh + "@" + i;
+            rcj.Bh = bh;
+            return rcj;
+        }
 
         public void AddOrDelZbcl(ZaoJia_Rcj rcj, string flag, bool isAdd)
         {
@@ -153,6 +195,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         }
 
         public ZaoJia_Rcj Clone(ZaoJia_Rcj rcj) => rcj.DeepCopyWithSerialize();
+
+        public void CalDwgc() => GlobalZaoJia.ZaoJiaData[CurrentGc.ProjectGcGuid].Project.Cal.CalAll(CurrentGc.GcGuid);
 
         public void OnChanging(object target, string propertyName, object oldValue, object newValue)
             => GlobalData.ChangeFactory.OnChanging(CurrentGc, target, propertyName, oldValue, newValue);
@@ -220,14 +264,17 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
             return list.Select(o => Tuple.Create(o, rcj.TryGetValue(o.RcjId, out var r) ? r : null)).ToList();
         }
 
-        public void DeleteList(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> deleted)
+        public void DeleteList(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> deleted) => DeleteListCommon(ysId, dezcIdList, out deleted);
+
+        void IDezcBaseFunctions.DeleteListCommon(int ysId, int[] dezcIdList, ref List<ZaoJia_GC_Dezc> realDeleteList)
         {
-            deleted = new List<ZaoJia_GC_Dezc>();
-            DeleteListCommon(ysId, dezcIdList, ref deleted);
+            DeleteListCommon(ysId, dezcIdList, out var deleted);
+            realDeleteList.AddRange(deleted);
         }
 
-        public void DeleteListCommon(int ysId, int[] dezcIdList, ref List<ZaoJia_GC_Dezc> realDeleteList)
+        public void DeleteListCommon(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> realDeleteList)
         {
+            realDeleteList = new List<ZaoJia_GC_Dezc>();
             if (!CurrentGc.GetDezcDic().TryGetValue(ysId, out var list)) return;
             foreach (var dezc in list.Where(o => dezcIdList.Contains(o.Id)).ToList())
             {
@@ -242,8 +289,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         public string ReplaceDezcMx(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc)
         {
-            var deleted = new List<ZaoJia_GC_Dezc>();
-            DeleteListCommon(ysId, dezcIdList, ref deleted);
+            DeleteListCommon(ysId, dezcIdList, out _);
             var list = CurrentGc.GetDezcDic().TryGetValue(ysId, out var found) ? found : CurrentGc.GetDezcDic()[ysId] = new ListEx<ZaoJia_GC_Dezc>();
             foreach (var (dezc, rcj) in newDezc)
             {
@@ -252,6 +298,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
             }
             return string.Empty;
         }
+
+        public Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> this[int ysId, int dezcId] => GetDezcAndRcjList(ysId, out _, true).FirstOrDefault(o => o.Item1.Id == dezcId);
 
         public DezcFunctions_STD(IGcFunctions_STD gcFunctions) => GcFunctions = gcFunctions;
 
@@ -275,5 +323,32 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         public void DeleteList(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> deleted) => _inner.DeleteList(ysId, dezcIdList, out deleted);
         public void EditEnded(Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> dezcRcj, string propertyName, object oldValue, object newValue) => _inner.EditEnded(dezcRcj, propertyName, oldValue, newValue);
         public string ReplaceDezcMx(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc) => _inner.ReplaceDezcMx(ysId, cslb, dezcId, dezcIdList, newDezc);
+        public Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> this[int ysId, int dezcId] => _inner[ysId, dezcId];
+    }
+
+    /// <summary>The composition functions with conversions (换算) kept in step: the replaced compositions keep their conversions.</summary>
+    public class Dezc_HuanSuan_Decorator : Dezc_Zhys_GlZcSb_Decorator, IDezcBaseFunctions
+    {
+        private readonly IDezcFunctions_STD _inner;
+
+        public Dezc_HuanSuan_Decorator(IDezcFunctions_STD inner) : base(inner) => _inner = inner;
+
+        public IGcFunctions_STD GcFunctions => (_inner as DezcFunctions_STD)?.GcFunctions;
+        public IHuanSuanFunctions_STD _hsFunc => GcFunctions?.HuanSuan;
+        public ZaoJia_GcBase CurrentGc => GcFunctions?.CurrentGc;
+
+        public string ReplaceDezcBase(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc)
+            => ReplaceDezcMx(ysId, cslb, dezcId, dezcIdList, newDezc);
+
+        public object ReplaceDezcMxCommon(int ysId, byte cslb, int dezcId, int[] dezcIdList, IList<Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj>> newDezc)
+            => ReplaceDezcMx(ysId, cslb, dezcId, dezcIdList, newDezc);
+
+        void IDezcBaseFunctions.DeleteListCommon(int ysId, int[] dezcIdList, ref List<ZaoJia_GC_Dezc> realDeleteList)
+        {
+            DeleteList(ysId, dezcIdList, out var deleted);
+            realDeleteList.AddRange(deleted);
+        }
+
+        public void DeleteListCommon(int ysId, int[] dezcIdList, out List<ZaoJia_GC_Dezc> realDeleteList) => DeleteList(ysId, dezcIdList, out realDeleteList);
     }
 }

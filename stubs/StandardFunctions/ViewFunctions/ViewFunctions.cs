@@ -38,11 +38,12 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions
             => System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(gc.GetProjectGcList(), g => System.Linq.Enumerable.SelectMany(g.GetDezcDic().Values, o => o)));
 
         /// <summary>Applies a supplier's price (厂家资讯) to an rcj: tax-included and excluded price, source.</summary>
-        public void YyCjzsDataCore(ZaoJia_GcBase project, ZaoJia_Rcj rcj, decimal hsj, decimal csj, string jgly, string gys, string pp, int num, decimal dwHsxs, object args)
+        public ZaoJia_Rcj YyCjzsDataCore(ZaoJia_GcBase project, ZaoJia_Rcj rcj, decimal hsj, decimal csj, string jgly, string gys, string pp, int num, decimal dwHsxs, object args = null)
         {
             rcj.Xxj = csj * (dwHsxs == 0 ? 1 : dwHsxs);
             rcj.HsXxj = hsj * (dwHsxs == 0 ? 1 : dwHsxs);
             rcj.Jgly = jgly;
+            return rcj;
         }
 
         /// <summary>Edits of a unit project's rcj summary.</summary>

@@ -6,7 +6,6 @@ using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Communication;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.DB;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ServiceInterface;

@@ -45,7 +45,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.RcjTcHelpers
             RcjFqCommon fq = rcjTc.FqCommon;
             fq.Zdf = basePrice == 0 ? 0 : ((fq.Jsj - basePrice) / basePrice * 100).Round(2);
             decimal fxfd = _fxfd ?? (decimal.TryParse(rcjTc.RcjCommon.Fxfdfw, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal f) ? Math.Abs(f) : 0m);
-            fq.Jc = Math.Abs(fq.Zdf) <= fxfd ? 0 : (fq.Jsj - basePrice * (1 + Math.Sign(fq.Zdf) * fxfd / 100)).Round(2);
+            fq.Dwjc = Math.Abs(fq.Zdf) <= fxfd ? 0 : (fq.Jsj - basePrice * (1 + Math.Sign(fq.Zdf) * fxfd / 100)).Round(2);
+            fq.JcHj = (fq.Dwjc * fq.TcSl).Round(2);
         }
 
         protected virtual decimal GetBasePrice(RcjTc rcjTc) => rcjTc.RcjCommon.Jqj;
@@ -53,7 +54,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.RcjTcHelpers
         /// <summary>No difference and no rise: the rcj does not adjust its price.</summary>
         public static void ClearJcAndZdf(ZaoJia_GcBase gc, RcjTc rcjTc)
         {
-            rcjTc.FqCommon.Jc = 0;
+            rcjTc.FqCommon.Dwjc = 0;
+            rcjTc.FqCommon.JcHj = 0;
             rcjTc.FqCommon.Zdf = 0;
         }
     }
@@ -67,9 +69,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.RcjTcHelpers
         public override void CalRcjTc(ZaoJia_GcBase gc, RcjTc rcjTc)
         {
             RcjFqCommon fq = rcjTc.FqCommon;
-            fq.Jc = (fq.Jsj - GetBasePrice(rcjTc)).Round(2);
+            fq.Dwjc = (fq.Jsj - GetBasePrice(rcjTc)).Round(2);
+            fq.JcHj = (fq.Dwjc * fq.TcSl).Round(2);
             decimal zzj = GetGcZzjFunc?.Invoke(gc) ?? 0m;
-            fq.Zdf = zzj == 0 ? 0 : (fq.Jc * fq.TcSl / zzj * 100).Round(2);
+            fq.Zdf = zzj == 0 ? 0 : (fq.Dwjc * fq.TcSl / zzj * 100).Round(2);
         }
 
         protected override decimal GetBasePrice(RcjTc rcjTc) => rcjTc.FqCommon.Xxj_Ft != 0 ? rcjTc.FqCommon.Xxj_Ft : rcjTc.RcjCommon.Jqj;
@@ -111,7 +114,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.RcjTcHelpers
             foreach (RcjJsCommon rcj in tcList ?? new List<RcjJsCommon>())
             {
                 RcjFqCommon fq = getFqData(rcj);
-                if (fq != null) _setBl(JcName(rcj.CurRcj), (fq.Jc * fq.TcSl).Round(_cache.preJe), true);
+                if (fq != null) _setBl(JcName(rcj.CurRcj), (fq.Dwjc * fq.TcSl).Round(_cache.preJe), true);
             }
         }
 
@@ -128,7 +131,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.RcjTcHelpers
         /// <summary>The whole price difference of the unit, all classes and periods.</summary>
         public void SumRcjBl(IList<RcjJsCommon> useList, IList<RcjJsCommon> tcList)
         {
-            decimal sum = (tcList ?? new List<RcjJsCommon>()).SelectMany(o => o.DicFqData.Values).Sum(o => (o.Jc * o.TcSl).Round(_cache.preJe));
+            decimal sum = (tcList ?? new List<RcjJsCommon>()).SelectMany(o => o.DicFqData.Values).Sum(o => (o.Dwjc * o.TcSl).Round(_cache.preJe));
             _setBl(RcjJc, sum, false);
         }
     }

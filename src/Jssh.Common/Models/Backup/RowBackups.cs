@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 
@@ -10,6 +11,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup
     public class JsshZhysBackupData : ZaoJia_GC_Zhys, IBackupData
     {
         public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+
+        /// <summary>The row's quantity formula lines and pricing-program lines as they were.</summary>
+        public List<ZaoJia_GC_Gcljss> GclJssList { get; set; }
+        public List<ZaoJia_GC_JjcxMx> JjcxList { get; set; }
     }
 
     /// <summary>Copies of a ZaoJia_GC_Qtxm's own fields, by key ("Ht" contract, "Ss" submitted, …).</summary>
@@ -100,5 +105,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup
     public class JsshRcjBackupData : ZaoJia_Rcj, IBackupData
     {
         public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
+
+        /// <summary>The copy follows a unit that got a new GId: its references and quantities by unit.</summary>
+        public void UpdateGid(string oldGid, string newGid)
+        {
+            if (LstRefGId != null && LstRefGId.Remove(oldGid)) LstRefGId.Add(newGid);
+            if (DicRefSl != null && DicRefSl.Remove(oldGid, out decimal sl)) DicRefSl[newGid] = sl;
+        }
     }
 }

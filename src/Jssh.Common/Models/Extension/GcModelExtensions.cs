@@ -120,8 +120,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
 
         public static string GetCurfqfw(ZaoJia_GcBase gc) => gc.GetValue("JSSH", "CURFQFW") ?? "1";
 
-        /// <summary>The settlement is priced by periods (分期): more than one.</summary>
+        /// <summary>The settlement (submitted, audited) quantities are split by periods (分期): more than one.</summary>
         public static bool IsJsfq(this ZaoJia_GcBase gc) => gc.JsfqNum() > 1;
+        public static bool IsSsfq(this ZaoJia_GcBase gc) => gc.SsfqNum() > 1;
+        public static bool IsShfq(this ZaoJia_GcBase gc) => gc.ShfqNum() > 1;
 
         /// <summary>The adjust mode of an rcj class (1 labour RGTC, 2 material CLTC, 3 machinery JXTC).</summary>
         public static Common.Enums.RcjTzfsEnum GetRcjTcFs(this ZaoJia_GcBase gc, int rcjLb)

@@ -94,8 +94,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
             => rcj.GetSsCommon().DwgcRcjDictionary.TryGetValue(gc.GId, out RcjJsCommon common) ? common as RcjShCommon : null;
 
         /// <summary>The unit's own copy of the rcj's submitted backup.</summary>
-        public static JsshRcjBackupData GetSsBackupByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, bool isHt)
+        public static JsshRcjBackupData GetSsBackupByGc(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, bool isHt = false)
             => rcj.GetBackup().Get(gc.GetDbShDwgcRcjBackupKey(isHt ? "SsHt" : "Ss"));
+
+        /// <summary>The key of a unit's own copy of a backup.</summary>
+        public static string GetDbShDwgcRcjBackupKey(ZaoJia_GcBase gc, string key) => gc.GetDbShDwgcRcjBackupKey(key);
+
+        /// <summary>The rcj has no submitted values in the unit.</summary>
+        public static bool IsHasNoSsData(this ZaoJia_Rcj rcj, string gid, bool isDbSh) => !rcj.GetSsCommon().DwgcRcjDictionary.ContainsKey(gid);
 
         /// <summary>The rcj's contract copy.</summary>
         public static JsshRcjBackupData GetHtBackup(this ZaoJia_Rcj rcj) => rcj.GetBackup().Get("Ht");

@@ -120,6 +120,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         public static JsshQtxmBackup GetBackup(this ZaoJia_GC_Qtxm model) => model.ExpandModel.Get<JsshQtxmBackup>();
         public static QtxmJsCommon GetJsCommon(this ZaoJia_GC_Qtxm model) => model.GetJsExpand().GetJsCommon();
+        public static bool IsJsHtn(this ZaoJia_GC_Qtxm model) => RowHtnExtension.IsJsHtn(model);
         public static QtxmShCommon GetShCommon(this ZaoJia_GC_Qtxm model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
         public static QtxmShCommon GetSsCommon(this ZaoJia_GC_Qtxm model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
@@ -135,6 +136,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Qtxm model) => model.GetShExpand().ClearData("Sh");
+        public static bool IsJsData(this ZaoJia_GC_Qtxm model) => model.GetShExpand().IsJsData;
     }
 
     /// <summary>The module's values on a provisional-sum row.</summary>
@@ -165,6 +167,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Zlje model) => model.GetShExpand().ClearData("Sh");
+        public static bool IsJsData(this ZaoJia_GC_Zlje model) => model.GetShExpand().IsJsData;
+        public static bool IsHasNoSsData(this ZaoJia_GC_Zlje model) => !model.GetShExpand().DataDictionary.ContainsKey("Ss");
     }
 
     /// <summary>The module's values on a specialist provisional-estimate row.</summary>
@@ -195,6 +199,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Zygczg model) => model.GetShExpand().ClearData("Sh");
+        public static bool IsJsData(this ZaoJia_GC_Zygczg model) => model.GetShExpand().IsJsData;
+        public static bool IsHasNoSsData(this ZaoJia_GC_Zygczg model) => !model.GetShExpand().DataDictionary.ContainsKey("Ss");
     }
 
     /// <summary>The module's values on a day-work row.</summary>
@@ -225,6 +231,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Jrg model) => model.GetShExpand().ClearData("Sh");
+        public static bool IsJsData(this ZaoJia_GC_Jrg model) => model.GetShExpand().IsJsData;
     }
 
     /// <summary>The module's values on a service-fee row.</summary>
@@ -255,6 +262,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Zcbfwf model) => model.GetShExpand().ClearData("Sh");
+        public static bool IsJsData(this ZaoJia_GC_Zcbfwf model) => model.GetShExpand().IsJsData;
+        public static bool IsHasNoSsData(this ZaoJia_GC_Zcbfwf model) => !model.GetShExpand().DataDictionary.ContainsKey("Ss");
     }
 
     /// <summary>The module's values on a claim/site-visa row.</summary>
@@ -285,6 +294,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         /// <summary>Drops the row's audited (审定) values.</summary>
         public static void ClearSdData(this ZaoJia_GC_Spxcqz model) => model.GetShExpand().ClearData("Sh");
+        public static bool IsJsData(this ZaoJia_GC_Spxcqz model) => model.GetShExpand().IsJsData;
+        public static bool IsHasNoSsData(this ZaoJia_GC_Spxcqz model) => !model.GetShExpand().DataDictionary.ContainsKey("Ss");
     }
 
     /// <summary>The module's values on a unit-summary row.</summary>
@@ -330,8 +341,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static decimal GetSlDe(this ZaoJia_GC_Dezc dezc) => dezc.Sl_De;
         public static void SetSlDe(this ZaoJia_GC_Dezc dezc, decimal slDe) => dezc.Sl_De = slDe;
 
-        /// <summary>The composition has no submitted values.</summary>
+        /// <summary>The composition has no submitted values; it keeps a contract copy.</summary>
         public static bool IsHasNoSsData(this ZaoJia_GC_Dezc dezc) => !dezc.GetShExpand().DataDictionary.ContainsKey("Ss");
+        public static bool HasHtData(this ZaoJia_GC_Dezc dezc) => dezc.GetBackup().DataDictionary.ContainsKey("Ht");
 
         public static DezcJsExpand GetJsExpand(this ZaoJia_GC_Dezc model) => model.ExpandModel.Get<DezcJsExpand>();
         public static DezcShExpand GetShExpand(this ZaoJia_GC_Dezc model)
@@ -376,5 +388,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static bool IsHasNoSsData(this ZaoJia_GC_Jrg row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
 
         public static bool IsHasNoSsData(this ZaoJia_GC_Dwhz row) => !row.GetShExpand().DataDictionary.ContainsKey("Ss");
+    }
+
+    /// <summary>The module's values on a unit-price breakdown line.</summary>
+    public static class FuZhuJjcxJsshExtension
+    {
+        public static FuZhuJjcxShExpand GetShExpand(this FuZhu_Jjcx model) => model.ExpandModel.Get<FuZhuJjcxShExpand>();
+        public static FuZhuJjcxShCommon GetSsCommon(this FuZhu_Jjcx model) => model.GetShExpand().GetSsCommon();
     }
 }

@@ -14,6 +14,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     {
         /// <summary>The unit uses the rcj (set by the calculation).</summary>
         public bool IsUse { get; set; }
+        /// <summary>The rcj's information price (信息价) in the unit.</summary>
+        public decimal Xxj { get; set; }
         /// <summary>The compare-audit state of the rcj in the unit.</summary>
         public EnumDbShState DbShState { get; set; }
         /// <summary>调差: the rcj's price difference is adjusted.</summary>
@@ -65,7 +67,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         }
 
         /// <summary>Same unit settings for merging rcj across units: the price (计取价, tax-included when asked), 调差 when asked, periods when asked.</summary>
-        public bool IsEqual(RcjJsCommon other, bool isMatchJqj, bool isMatchTc, bool isMatchFq, bool isMatchHsJqj)
+        public bool IsEqual(RcjJsCommon other, bool isMatchJqj = true, bool isMatchTc = true, bool isMatchFq = true, bool isMatchHsJqj = false)
             => other != null && (!isMatchJqj || Jqj == other.Jqj) && (!isMatchHsJqj || HsJqj == other.HsJqj) && (!isMatchTc || IsTc == other.IsTc)
                && (!isMatchFq || DicFqData.Count == other.DicFqData.Count && DicFqData.All(p => other.DicFqData.TryGetValue(p.Key, out var o) && p.Value.IsEqual(o, false)));
 
@@ -123,8 +125,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         /// <summary>Same period price (and its tax-included form when asked).</summary>
         public bool IsEqual(RcjFqCommon other, bool isMatchHsJsj) => other != null && Jsj == other.Jsj && (!isMatchHsJsj || HsJsj == other.HsJsj);
 
-        /// <summary>The unit price difference (价差) and the rise (涨跌幅, %), set by the price adjustment.</summary>
-        public decimal Jc { get; set; }
+        /// <summary>The unit price difference (单位价差), its total (价差合计) and the rise (涨跌幅, %), set by the price adjustment.</summary>
+        public decimal Dwjc { get; set; }
+        public decimal JcHj { get; set; }
         public decimal Zdf { get; set; }
     }
 
@@ -139,6 +142,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         [JsonIgnore]
         public ZaoJia_Rcj CurRcj { get; set; }
 
+        /// <summary>The unit's quantity of the rcj; the units that use it.</summary>
+        public decimal GetSl(ZaoJia_GcBase gc) => DwgcRcjDictionary.TryGetValue(gc.GId, out RcjJsCommon common) ? common.Sl : 0m;
+
+        [JsonIgnore]
+        public List<string> LstGid => DwgcRcjDictionary.Keys.ToList();
+
         /// <summary>No unit has values.</summary>
         public bool CheckIsEmptyData() => DwgcRcjDictionary.Count == 0;
 
@@ -146,7 +155,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public void ClearDwgcData(ZaoJia_GcBase gc) => DwgcRcjDictionary.Remove(gc.GId);
 
         /// <summary>The values of the unit project, made from the rcj's prices when it has none.</summary>
-        public RcjJsCommon GetRcjCommon(ZaoJia_GcBase gc, bool isSs)
+        public RcjJsCommon GetRcjCommon(ZaoJia_GcBase gc, bool isSs = false)
         {
             if (!DwgcRcjDictionary.TryGetValue(gc.GId, out RcjJsCommon common))
             {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
 {
     /// <summary>The settlement (or contract) values of a bill item, quota or measure.</summary>
-    public class ZhysJsCommon
+    public class ZhysJsCommon : InterfaceAndModel.Model.ModelBase
     {
         public decimal Sl { get; set; }
         public decimal Cysl { get; set; }
@@ -17,7 +17,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal ZjfHj { get; set; }
         public string YjFiles { get; set; }
         public string YjFileMd5 { get; set; }
-        public int EditFlag { get; set; }
+        public byte EditFlag { get; set; }
         public string ZjSm { get; set; }
         public bool IsNoAutoASetZjsm { get; set; }
         /// <summary>How the row is settled (结算方式): 0 by quantity and price.</summary>
@@ -28,6 +28,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public int GlQdFlag { get; set; }
         /// <summary>The quantity per period (分期工程量) and how it is given: 1 by quantity, 2 by share (%).</summary>
         public List<FqGcl> LstFqGcl { get; set; }
+        /// <summary>The row is recalculated (not kept by hand); the real quantity (实际工程量) the price is worked on.</summary>
+        public bool ActCal { get; set; } = true;
+        public decimal Sjgcl { get; set; }
         public byte Fqfs { get; set; }
 
         /// <summary>No quantity, price or total.</summary>
@@ -110,6 +113,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         /// <summary>No quantity or content.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public bool IsEmptyData => Sl == 0 && Hl == 0;
+
+        public bool CheckIsEmptyData() => IsEmptyData;
     }
 
     /// <summary>A row's quantity in one period: the quantity (FqResult) or the share (FqBl, %).</summary>

@@ -6,7 +6,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
 {
     /// <summary>Where a project node keeps its settlement values.</summary>
-    public class GcJsExpand : JsshExpandBase<GcJsCommon>
+    public class GcJsExpand : AbsJsshExpandBase<GcJsCommon>
     {
         /// <summary>The node is inside the contract (合同内).</summary>
         public bool IsHtn { get; set; }

@@ -7,7 +7,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
 {
     /// <summary>Where a bill item, quota or measure keeps its settlement values ("Js").</summary>
-    public class ZhysJsExpand : JsshExpandBase<ZhysJsCommon>, IJsshSetYsData<ZaoJia_GC_Zhys>, IJsshSetShData<ZaoJia_GC_Zhys>, Interfaces.IZhysJsshExpand
+    public class ZhysJsExpand : AbsJsshExpandBase<ZhysJsCommon>, IJsshSetYsData<ZaoJia_GC_Zhys>, IJsshSetShData<ZaoJia_GC_Zhys>, Interfaces.IZhysJsshExpand
     {
         /// <summary>The row is inside the contract (合同内).</summary>
         public bool IsHtn { get; set; }
@@ -37,7 +37,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a other-items row keeps its settlement values ("Js").</summary>
-    public class QtxmJsExpand : JsshExpandBase<QtxmJsCommon>, IJsshSetYsData<ZaoJia_GC_Qtxm>, IJsshSetShData<ZaoJia_GC_Qtxm>
+    public class QtxmJsExpand : AbsJsshExpandBase<QtxmJsCommon>, IJsshSetYsData<ZaoJia_GC_Qtxm>, IJsshSetShData<ZaoJia_GC_Qtxm>
     {
         public QtxmJsCommon GetJsCommon() => GetCommon("Js");
 
@@ -54,7 +54,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a provisional-sum row keeps its settlement values ("Js").</summary>
-    public class ZljeJsExpand : JsshExpandBase<ZljeJsCommon>, IJsshSetYsData<ZaoJia_GC_Zlje>, IJsshSetShData<ZaoJia_GC_Zlje>
+    public class ZljeJsExpand : AbsJsshExpandBase<ZljeJsCommon>, IJsshSetYsData<ZaoJia_GC_Zlje>, IJsshSetShData<ZaoJia_GC_Zlje>
     {
         public ZljeJsCommon GetJsCommon() => GetCommon("Js");
 
@@ -72,7 +72,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a specialist provisional-estimate row keeps its settlement values ("Js").</summary>
-    public class ZygczgjJsExpand : JsshExpandBase<ZygczgjJsCommon>, IJsshSetYsData<ZaoJia_GC_Zygczg>, IJsshSetShData<ZaoJia_GC_Zygczg>
+    public class ZygczgjJsExpand : AbsJsshExpandBase<ZygczgjJsCommon>, IJsshSetYsData<ZaoJia_GC_Zygczg>, IJsshSetShData<ZaoJia_GC_Zygczg>
     {
         public ZygczgjJsCommon GetJsCommon() => GetCommon("Js");
 
@@ -89,7 +89,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a day-work row keeps its settlement values ("Js").</summary>
-    public class JrgJsExpand : JsshExpandBase<JrgJsCommon>, IJsshSetYsData<ZaoJia_GC_Jrg>, IJsshSetShData<ZaoJia_GC_Jrg>
+    public class JrgJsExpand : AbsJsshExpandBase<JrgJsCommon>, IJsshSetYsData<ZaoJia_GC_Jrg>, IJsshSetShData<ZaoJia_GC_Jrg>
     {
         public JrgJsCommon GetJsCommon() => GetCommon("Js");
 
@@ -108,7 +108,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a service-fee row keeps its settlement values ("Js").</summary>
-    public class ZcbfwfJsExpand : JsshExpandBase<ZcbfwfJsCommon>, IJsshSetYsData<ZaoJia_GC_Zcbfwf>, IJsshSetShData<ZaoJia_GC_Zcbfwf>
+    public class ZcbfwfJsExpand : AbsJsshExpandBase<ZcbfwfJsCommon>, IJsshSetYsData<ZaoJia_GC_Zcbfwf>, IJsshSetShData<ZaoJia_GC_Zcbfwf>
     {
         public ZcbfwfJsCommon GetJsCommon() => GetCommon("Js");
 
@@ -128,7 +128,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a claim/site-visa row keeps its settlement values ("Js").</summary>
-    public class SpxcqzJsExpand : JsshExpandBase<SpxcqzJsCommon>, IJsshSetYsData<ZaoJia_GC_Spxcqz>, IJsshSetShData<ZaoJia_GC_Spxcqz>
+    public class SpxcqzJsExpand : AbsJsshExpandBase<SpxcqzJsCommon>, IJsshSetYsData<ZaoJia_GC_Spxcqz>, IJsshSetShData<ZaoJia_GC_Spxcqz>
     {
         public SpxcqzJsCommon GetJsCommon() => GetCommon("Js");
 
@@ -146,7 +146,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a unit-summary row keeps its settlement values ("Js").</summary>
-    public class DwhzJsExpand : JsshExpandBase<DwhzJsCommon>, IJsshSetYsData<ZaoJia_GC_Dwhz>, IJsshSetShData<ZaoJia_GC_Dwhz>
+    public class DwhzJsExpand : AbsJsshExpandBase<DwhzJsCommon>, IJsshSetYsData<ZaoJia_GC_Dwhz>, IJsshSetShData<ZaoJia_GC_Dwhz>
     {
         /// <summary>Which total with rcj adjustments the line carries (DwhzJsshDataTypeEnum), when it adjusts prices.</summary>
         public byte DataType { get; set; }
@@ -169,7 +169,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
     }
 
     /// <summary>Where a quota composition keeps its settlement values ("Js").</summary>
-    public class DezcJsExpand : JsshExpandBase<DezcJsCommon>, IJsshSetYsData<ZaoJia_GC_Dezc>, IJsshSetShData<ZaoJia_GC_Dezc>
+    public class DezcJsExpand : AbsJsshExpandBase<DezcJsCommon>, IJsshSetYsData<ZaoJia_GC_Dezc>, IJsshSetShData<ZaoJia_GC_Dezc>
     {
         public DezcJsCommon GetJsCommon() => GetCommon("Js");
 

@@ -8,7 +8,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 {
     /// <summary>Where a project node keeps its audited ("Sh") and submitted ("Ss") values.</summary>
-    public class GcShExpand : JsshExpandBase<GcShCommon>
+    public class GcShExpand : AbsJsshExpandBase<GcShCommon>
     {
         public int JsLx { get; set; }
         public bool IsHtn { get; set; }
@@ -36,5 +36,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
             if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<GcShCommon>(js);
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<GcShCommon>(js);
         }
+    }
+
+    /// <summary>The names of a row's module data: its submitted values ("Ss") and its backup.</summary>
+    public static class JsshGcExpand
+    {
+        public const string Ss = nameof(Ss);
+        public const string JsshZhysBackup = nameof(JsshZhysBackup);
     }
 }

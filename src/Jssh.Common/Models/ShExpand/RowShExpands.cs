@@ -9,7 +9,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 {
     /// <summary>Where a bill item, quota or measure keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class ZhysShExpand : JsshExpandBase<ZhysShCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>, Interfaces.IZhysJsshExpand
+    public class ZhysShExpand : AbsJsshExpandBase<ZhysShCommon>, IJsshSetJsData<ZaoJia_GC_Zhys>, Interfaces.IZhysJsshExpand
     {
         /// <summary>The row is inside the contract (合同内), and priced by a special rule (特殊项).</summary>
         public bool IsHtn { get; set; }
@@ -44,7 +44,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a other-items row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class QtxmShExpand : JsshExpandBase<QtxmShCommon>, IJsshSetJsData<ZaoJia_GC_Qtxm>
+    public class QtxmShExpand : AbsJsshExpandBase<QtxmShCommon>, IJsshSetJsData<ZaoJia_GC_Qtxm>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -74,7 +74,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a provisional-sum row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class ZljeShExpand : JsshExpandBase<ZljeShCommon>, IJsshSetJsData<ZaoJia_GC_Zlje>
+    public class ZljeShExpand : AbsJsshExpandBase<ZljeShCommon>, IJsshSetJsData<ZaoJia_GC_Zlje>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -104,7 +104,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a specialist provisional-estimate row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class ZygczgjShExpand : JsshExpandBase<ZygczgjShCommon>, IJsshSetJsData<ZaoJia_GC_Zygczg>
+    public class ZygczgjShExpand : AbsJsshExpandBase<ZygczgjShCommon>, IJsshSetJsData<ZaoJia_GC_Zygczg>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -134,7 +134,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a day-work row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class JrgShExpand : JsshExpandBase<JrgShCommon>, IJsshSetJsData<ZaoJia_GC_Jrg>
+    public class JrgShExpand : AbsJsshExpandBase<JrgShCommon>, IJsshSetJsData<ZaoJia_GC_Jrg>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -164,7 +164,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a service-fee row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class ZcbfwfShExpand : JsshExpandBase<ZcbfwfShCommon>, IJsshSetJsData<ZaoJia_GC_Zcbfwf>
+    public class ZcbfwfShExpand : AbsJsshExpandBase<ZcbfwfShCommon>, IJsshSetJsData<ZaoJia_GC_Zcbfwf>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -194,7 +194,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a claim/site-visa row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class SpxcqzShExpand : JsshExpandBase<SpxcqzShCommon>, IJsshSetJsData<ZaoJia_GC_Spxcqz>
+    public class SpxcqzShExpand : AbsJsshExpandBase<SpxcqzShCommon>, IJsshSetJsData<ZaoJia_GC_Spxcqz>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -224,7 +224,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a unit-summary row keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class DwhzShExpand : JsshExpandBase<DwhzShCommon>, IJsshSetJsData<ZaoJia_GC_Dwhz>
+    public class DwhzShExpand : AbsJsshExpandBase<DwhzShCommon>, IJsshSetJsData<ZaoJia_GC_Dwhz>
     {
         /// <summary>Which total with rcj adjustments the line carries (DwhzJsshDataTypeEnum), when it adjusts prices.</summary>
         public byte DataType { get; set; }
@@ -257,7 +257,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
     }
 
     /// <summary>Where a quota composition keeps its audited ("Sh"), submitted ("Ss"), contract ("SsHt") and round copies.</summary>
-    public class DezcShExpand : JsshExpandBase<DezcShCommon>, IJsshSetJsData<ZaoJia_GC_Dezc>
+    public class DezcShExpand : AbsJsshExpandBase<DezcShCommon>, IJsshSetJsData<ZaoJia_GC_Dezc>
     {
 
         /// <summary>The row these values belong to (set when the row hands them out).</summary>
@@ -284,5 +284,17 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<DezcShCommon>(js);
         }
+    }
+
+    /// <summary>Where a material-statistics line keeps its audited ("Sh") values.</summary>
+    public class SclbMxShExpand : AbsJsshExpandBase<SclbMxShCommon>
+    {
+        public SclbMxShExpand() => DataDictionary["Sh"] = new SclbMxShCommon();
+    }
+
+    /// <summary>Where a unit-price breakdown line keeps its submitted ("Ss") values and its compare-audit state.</summary>
+    public class FuZhuJjcxShExpand : AbsJsshExpandBase<FuZhuJjcxShCommon>
+    {
+        public FuZhuJjcxShCommon GetSsCommon() => GetCommon("Ss");
     }
 }

@@ -5,14 +5,9 @@ using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ViewInterface;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Enum;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.ControlHelper;
-using Alvorio.ZaoJia.NetCore.Bizlogic;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.BaseInterface;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 
 using static Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.GcModelHelper;

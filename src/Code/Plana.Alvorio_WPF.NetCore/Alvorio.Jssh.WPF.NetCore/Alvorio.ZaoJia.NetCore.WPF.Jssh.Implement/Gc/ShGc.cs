@@ -3,31 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extension.EnumExpand;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extension.FormulaExpand.ModelExpand;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.Model.Extension.ExpandModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.Model.Extension.Formula;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.Model.Extension.Formula.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Extension.ExpandModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Extension.Formula.Methods.XmRcj;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
+using static Alvorio.NetCore.Factory.GlobalData;
 using MonitoredUndo;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Extension.GcJsFunc;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
-using Alvorio.NetCore.Factory.Extensions;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions.ViewFunction_Fz;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.ClassJs.RcjPriceInfo;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.PropertyListExtension;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 {

@@ -9,7 +9,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 {
     /// <summary>The module's values and state on a project node.</summary>
-    public static class GcStateExtension
+    public static class GcJsshExtension
     {
         public static GcJsExpand GetJsExpand(this ZaoJia_GcBase gc) => gc.ExpandModel.Get<GcJsExpand>();
         public static GcShExpand GetShExpand(this ZaoJia_GcBase gc) => gc.ExpandModel.Get<GcShExpand>();
@@ -18,12 +18,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static GcShCommon GetShCommon(this ZaoJia_GcBase gc, bool isSs = false) => gc.GetShExpand().GetShCommon(isSs);
         public static GcShCommon GetSsCommon(this ZaoJia_GcBase gc, bool isHt = false) => gc.GetShExpand().GetSsCommon(isHt);
 
-        /// <summary>A settlement or an audit node; an audit node inside the contract; submitted / audited quantities by periods.</summary>
+        /// <summary>A settlement or an audit node; an audit node inside the contract.</summary>
         public static bool IsJsOrSh(this ZaoJia_GcBase gc) => gc.IsJs() || gc.IsSh();
         public static bool IsJsSh(this ZaoJia_GcBase gc) => gc.IsJsOrSh();
         public static bool IsShHt(this ZaoJia_GcBase gc) => gc.GetShExpand().IsHtn;
-        public static bool IsSsfq(this ZaoJia_GcBase gc) => gc.SsfqNum() > 1;
-        public static bool IsShfq(this ZaoJia_GcBase gc) => gc.ShfqNum() > 1;
 
         /// <summary>The settlement / audit module's service, whatever kind of node is open.</summary>
         public static T GetJsSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>((byte)1, Alvorio.NetCore.Factory.EnumServiceGlobalSetting.Js, "jssh");

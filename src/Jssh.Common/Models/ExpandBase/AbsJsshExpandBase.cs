@@ -12,7 +12,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.Backup;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 {
     /// <summary>A row's module values, kept by copy key: "Js" settlement, "Sh" audited, "Ss" submitted, "Ht" contract, and the audit rounds.</summary>
-    public abstract class JsshExpandBase<TCommon> : IExpandModelInfo, IJsshBackupCommonData, IJsshExpandData, IDbShState
+    public abstract class AbsJsshExpandBase<TCommon> : IExpandModelInfo, IJsshBackupCommonData, IJsshExpandData, IDbShState
         where TCommon : class, new()
     {
         public Dictionary<string, TCommon> DataDictionary { get; set; } = new Dictionary<string, TCommon>();
@@ -43,7 +43,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
         public void AddData(string key, TCommon common) => DataDictionary[key] = common;
 
         /// <summary>Takes a copy of another row's values under a key (none when it has none).</summary>
-        public void CopyDataFromKey(JsshExpandBase<TCommon> other, string key)
+        public void CopyDataFromKey(AbsJsshExpandBase<TCommon> other, string key)
         {
             if (other.DataDictionary.TryGetValue(key, out TCommon common)) SetCommon(key, common);
             else DataDictionary.Remove(key);
@@ -57,7 +57,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
     /// <summary>Copies of a row's own (budget) fields, kept by key.</summary>
     public abstract class JsshBackupBase : IExpandModelInfo, ISetBackup, ICopyBackup, IClearBackup
     {
-        public Dictionary<string, object> DataDictionary { get; set; } = new Dictionary<string, object>();
+        public BackupDictionary DataDictionary { get; set; } = new BackupDictionary();
 
         public void SetBackup(ZaoJia_GcBase gc, string key, object instance) => DataDictionary[key] = CreateData(gc, instance);
 
@@ -113,6 +113,16 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
         }
     }
 
+    /// <summary>The kept copies by key; a copy can be asked for as its class.</summary>
+    public class BackupDictionary : Dictionary<string, object>
+    {
+        public bool TryGetValue<T>(string key, out T value) where T : class
+        {
+            value = base.TryGetValue(key, out object data) ? data as T : null;
+            return value != null;
+        }
+    }
+
     /// <summary>A kept copy of a row's fields, filled from the row.</summary>
     public interface IBackupData
     {
@@ -145,7 +155,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 {
     /// <summary>A project rcj's module values; temp data is kept while a re-pairing is undone.</summary>
-    public abstract class AbsJsshRcjExpand<T> : JsshExpandBase<T>, IXmRcjExpand where T : class, new()
+    public abstract class AbsJsshRcjExpand<T> : AbsJsshExpandBase<T>, IXmRcjExpand where T : class, new()
     {
         [Newtonsoft.Json.JsonIgnore]
         public bool IsRemainTempData { get; set; }
