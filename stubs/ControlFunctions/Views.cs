@@ -1,9 +1,10 @@
 // Stand-in for the host platform's screen helpers (Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions): the bill sheet
 // (YssView), quantity formulas (GcljssView), compositions (DezcView), fee programs (JjcxView), the unit-price breakdown
 // (DjzcView), the project rcj sheet (XmRcjView) and the conversion detail (HuanSuanXxView). They work on the host's screens;
-// here they are plain: nothing is shown, edits report no change.
+// here they are plain: nothing is shown, edits report no change (a height-surcharge fee quota's compositions are made, DealSameCgjxZhys).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings;
@@ -14,7 +15,12 @@ namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
 {
     public abstract class AbsYssView
     {
-        public void DealSameCgjxZhys(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZaoJia_GC_Zhys cgZhys, string dekId, int deId) { }
+        /// <summary>A height-surcharge fee quota's compositions from a quota it covers: the library quota's rate of the quota's labour and machinery.</summary>
+        public void DealSameCgjxZhys(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZaoJia_GC_Zhys cgZhys, string dekId, int deId)
+        {
+            var de = GlobalZaoJia.DbEntrance.Cgde.Values.SelectMany(o => o.Values).FirstOrDefault(o => o.DekID == dekId && o.DeID == deId);
+            if (de != null) CommonFunctions_STD.GetInstance().AppendFyDezc(gc, cgZhys, zhys, de.Fl, 1, 3);
+        }
         public void EditYssLockZhdj_View(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys) { }
         public bool CsxmzyCommon(ZaoJia_GcBase gc, Dictionary<int, Tuple<int?, ZaoJia_Qd_Qdxm>> dic, bool isGroupSame, bool isSingle) => false;
         public bool CsxmhfCommon(ZaoJia_GcBase gc, Dictionary<int, int> dicHfRelation) => false;

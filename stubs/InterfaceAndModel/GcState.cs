@@ -128,6 +128,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         /// <summary>The quota library of the rule and where its fee row goes (计取位置: 指定清单, 对应清单, 指定措施, …).</summary>
         public string DekID { get; set; }
         public string Jqwz { get; set; }
+        /// <summary>The fee quota's code, the range of quota codes it covers (起始/终止定额, e.g. 4-1 to 4-99), and its rate (%) of their labour.</summary>
+        public string Bh { get; set; }
+        public string Qsbh { get; set; }
+        public string Jsbh { get; set; }
+        public decimal Fl { get; set; }
     }
 
     /// <summary>A machinery-unit rule (单位估价).</summary>

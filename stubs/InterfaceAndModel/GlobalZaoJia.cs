@@ -35,7 +35,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
             public T GetInstance<T>(string gcGuid) => (T)System.Activator.CreateInstance(typeof(T), gcGuid);
         }
 
-        /// <summary>The host's quota library (定额库): no library is installed here; the host may load the quotas it needs.</summary>
+        /// <summary>The host's quota library (定额库): no library is installed here; the host loads what a project file brings (its "Library").</summary>
         public static DbEntranceFunctions DbEntrance { get; } = new DbEntranceFunctions();
 
         public class DbEntranceFunctions
@@ -44,13 +44,18 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
             public Dictionary<string, Dictionary<int, LibraryDe>> Cgde { get; } = new Dictionary<string, Dictionary<int, LibraryDe>>();
 
             public Dictionary<int, LibraryDe> GetCgde(string dekId) => dekId != null && Cgde.TryGetValue(dekId, out var found) ? found : null;
+
+            /// <summary>The fee-quota rules (安装费用) of the libraries.</summary>
+            public List<ZaoJia_De_Azfy> Azfy { get; } = new List<ZaoJia_De_Azfy>();
         }
 
-        /// <summary>A quota of a library: its Id and its library.</summary>
+        /// <summary>A quota of a library: its Id and its library; a height-surcharge quota's place (计取位置) and rate (%) of the labour and machinery it covers.</summary>
         public class LibraryDe
         {
             public int DeID { get; set; }
             public string DekID { get; set; }
+            public string Jqwz { get; set; }
+            public decimal Fl { get; set; }
         }
 
         /// <summary>The refresh requests sent to the views: (project, node, what changed).</summary>

@@ -64,24 +64,59 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             return row;
         }
 
-        /// <summary>The fee-quota rules (安装费用, 超高降效) of the quota library: no library is installed here, so there are none.</summary>
+        /// <summary>The fee-quota rules (安装费用, 超高降效) of the quota library (GlobalZaoJia.DbEntrance, as the host loaded it):
+        /// a fee quota (ZhysLb 3) of a rule's library and code; a height-surcharge fee quota (Zmlx 7) of a labour kind (YgLb) the project's library has a quota for.</summary>
         public string GetCgjxDekId(ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "DEKID");
         public GcMemory GetGcMemory(ZaoJia_GcBase gc) => null;
-        public Dictionary<ZaoJia_GC_Zhys, ZaoJia_De_Azfy> GetFyDeDic_Azfy(ZaoJia_GcBase gc, IEnumerable<ZaoJia_GC_Zhys> rows) => new Dictionary<ZaoJia_GC_Zhys, ZaoJia_De_Azfy>();
-        public Dictionary<ZaoJia_GC_Zhys, Tuple<string, int>> GetFyDeDic_CgJx(ZaoJia_GcBase gc, IEnumerable<ZaoJia_GC_Zhys> rows) => new Dictionary<ZaoJia_GC_Zhys, Tuple<string, int>>();
+        public Dictionary<ZaoJia_GC_Zhys, ZaoJia_De_Azfy> GetFyDeDic_Azfy(ZaoJia_GcBase gc, IEnumerable<ZaoJia_GC_Zhys> rows)
+            => rows.Where(o => o.ZhysLb == (byte)EnumZhysType.Fyde && !o.IsDel)
+                .Select(o => (o, rule: GlobalZaoJia.DbEntrance.Azfy.FirstOrDefault(a => a.DekID == o.DekID && a.Bh == o.Bh))).Where(o => o.rule != null).ToDictionary(o => o.o, o => o.rule);
+        public Dictionary<ZaoJia_GC_Zhys, Tuple<string, int>> GetFyDeDic_CgJx(ZaoJia_GcBase gc, IEnumerable<ZaoJia_GC_Zhys> rows)
+        {
+            var cgde = GlobalZaoJia.DbEntrance.GetCgde(GetCgjxDekId(gc)) ?? new Dictionary<int, GlobalZaoJia.LibraryDe>();
+            return rows.Where(o => o.Zmlx == 7 && !o.IsDel && cgde.ContainsKey(o.YgLb)).ToDictionary(o => o, o => Tuple.Create(cgde[o.YgLb].Jqwz, (int)o.YgLb));
+        }
 
-        /// <summary>The quotas a fee quota's place (计取位置) covers: its bill item's quotas, or the whole unit's.</summary>
+        /// <summary>The quotas a fee quota's place (计取位置) covers: its bill item's quotas (对应清单), or the whole unit's.</summary>
         public List<ZaoJia_GC_Zhys> GetDealFydeByJqwz(string jqwz, ZaoJia_GC_Zhys fyde, ZaoJia_GcBase gc)
-            => (fyde.Parent is ZaoJia_GC_Zhys qd && jqwz != "0" ? qd.Children.OfType<ZaoJia_GC_Zhys>() : gc.GetFbfxList().Concat(gc.GetCsxmList()))
+            => (fyde.Parent is ZaoJia_GC_Zhys qd && jqwz == "对应清单" ? qd.Children.OfType<ZaoJia_GC_Zhys>() : gc.GetFbfxList().Concat(gc.GetCsxmList()))
                 .Where(o => o.ZhysLb == (byte)EnumZhysType.De && o != fyde).ToList();
 
         public bool CanDealAzfyZhys(ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == (byte)EnumZhysType.De && !zhys.IsDel;
 
-        public bool JudgeAzfyRange(ZaoJia_De_Azfy azfy, ZaoJia_GC_Zhys row) => row != null;
+        /// <summary>The quota's code lies in the rule's range (codes compared part by part, numbers as numbers: 4-2 before 4-10).</summary>
+        public bool JudgeAzfyRange(ZaoJia_De_Azfy azfy, ZaoJia_GC_Zhys row) => row != null && CompareBh(azfy.Qsbh, row.Bh) <= 0 && CompareBh(row.Bh, azfy.Jsbh) <= 0;
 
-        /// <summary>A fee quota's compositions from the rows it covers: nothing to add without the library's rule.</summary>
-        public void AppandAzfyRcjToZhysDezc(ZaoJia_GcBase gc, ZaoJia_GC_Zhys fyde, ZaoJia_GC_Zhys row, ZaoJia_De_Azfy azfy)
+        private static int CompareBh(string a, string b)
         {
+            string[] x = (a ?? "").Split('-'), y = (b ?? "").Split('-');
+            for (int i = 0; i < Math.Min(x.Length, y.Length); i++)
+            {
+                int c = int.TryParse(x[i], out int m) && int.TryParse(y[i], out int n) ? m.CompareTo(n) : string.CompareOrdinal(x[i], y[i]);
+                if (c != 0) return c;
+            }
+            return x.Length.CompareTo(y.Length);
+        }
+
+        /// <summary>A fee quota's compositions from a row it covers: the rule's rate of the row's labour.</summary>
+        public void AppandAzfyRcjToZhysDezc(ZaoJia_GcBase gc, ZaoJia_GC_Zhys fyde, ZaoJia_GC_Zhys row, ZaoJia_De_Azfy azfy) => AppendFyDezc(gc, fyde, row, azfy.Fl, 1);
+
+        /// <summary>Replaces a fee quota's compositions made from a row (Ysid_Base) by the rate (%) of the row's compositions of the rcj classes
+        /// given (their quantities, the row's whole amounts); the node's module sets its values of each new composition (InitFyDezcByBaseDe).</summary>
+        public void AppendFyDezc(ZaoJia_GcBase gc, ZaoJia_GC_Zhys fyde, ZaoJia_GC_Zhys row, decimal fl, params byte[] rcjLbs)
+        {
+            var dezcDic = gc.GetDezcDic();
+            if (!dezcDic.TryGetValue(fyde.Id, out var list)) dezcDic[fyde.Id] = list = new ListEx<ZaoJia_GC_Dezc>();
+            list.RemoveAll(o => o.Ysid_Base == row.Id);
+            if (!dezcDic.TryGetValue(row.Id, out var rowDezc)) return;
+            var rcjDic = gc.GetXmRcjDic();
+            foreach (ZaoJia_GC_Dezc from in rowDezc.Where(o => !o.IsDel && rcjDic.TryGetValue(o.RcjId, out var rcj) && rcjLbs.Contains(rcj.RcjLb)).ToList())
+            {
+                var dezc = new ZaoJia_GC_Dezc { RcjId = from.RcjId, Ysid = fyde.Id, Ysid_Base = row.Id, Sl = from.Sl * fl / 100, Cch = 1 };
+                gc.SetDataID(dezc);
+                list.Add(dezc);
+                GcFunctions.Extension.GcExtension.GetSingle<InterfaceAndModel.Interface.ModuleInterface.IGcStateFun>(gc).InitFyDezcByBaseDe(gc, dezc, row);
+            }
         }
 
         /// <summary>The open node of a GcGuid.</summary>

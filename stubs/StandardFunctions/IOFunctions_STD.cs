@@ -1,5 +1,6 @@
 // Stand-in for the host platform's file IO (Alvorio.ZaoJia.NetCore.StandardFunctions): projects are JSON files here,
-// {"Project": {...}, "Gcs": [...], "DicInfo": {...}}, so that inputs can be written by hand; an open project works in a
+// {"Project": {...}, "Gcs": [...], "DicInfo": {...}, "Library": {...}, "DeData": {...}}, so that inputs can be written by hand (Library, DeData:
+// quota-library data and settings loaded into GlobalZaoJia.DbEntrance and gSet.DeData); an open project works in a
 // cache folder of its own (DataDir/cache), as the host's does; column settings are read from XML.
 using System.Collections.Generic;
 using System.IO;
@@ -61,6 +62,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             public ZaoJia_Project Project { get; set; }
             public List<ZaoJia_GcBase> Gcs { get; set; } = new List<ZaoJia_GcBase>();
             public Dictionary<string, Dictionary<string, ListEx<InfoProperty>>> DicInfo { get; set; } = new Dictionary<string, Dictionary<string, ListEx<InfoProperty>>>();
+            /// <summary>Quota-library data the file brings for the host to load (fee rules, height-surcharge quotas); optional.</summary>
+            public GlobalZaoJia.DbEntranceFunctions Library { get; set; }
+            /// <summary>The quota library's settings the file brings (fee codes, material-statistics classes); optional.</summary>
+            public InterfaceAndModel.Settings.DeDataSettings DeData { get; set; }
         }
 
         /// <summary>Opens a project file into a cache folder of its own, with the companion files and folders that the
@@ -71,10 +76,33 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             path = Path.GetFullPath(path);
             var file = JsonConvert.DeserializeObject<ProjectFile>(File.ReadAllText(path), JsonSettings);
             ZaoJia_Project project = file.Project;
+            foreach (var cgde in file.Library?.Cgde ?? new Dictionary<string, Dictionary<int, GlobalZaoJia.LibraryDe>>()) GlobalZaoJia.DbEntrance.Cgde[cgde.Key] = cgde.Value;
+            foreach (var azfy in file.Library?.Azfy ?? new List<ZaoJia_De_Azfy>())
+            {
+                GlobalZaoJia.DbEntrance.Azfy.RemoveAll(o => o.DekID == azfy.DekID && o.Bh == azfy.Bh);
+                GlobalZaoJia.DbEntrance.Azfy.Add(azfy);
+            }
+            foreach (var fydm in file.DeData?.JjcxFydmList ?? new List<InterfaceAndModel.Settings.JjcxFydm>())
+            {
+                GlobalZaoJia.gSet.DeData.JjcxFydmList.RemoveAll(o => o.Bh == fydm.Bh);
+                GlobalZaoJia.gSet.DeData.JjcxFydmList.Add(fydm);
+            }
+            foreach (var scLb in file.DeData?.ScLbList ?? new List<InterfaceAndModel.Settings.ScLb>())
+            {
+                GlobalZaoJia.gSet.DeData.ScLbList.RemoveAll(o => o.Id == scLb.Id);
+                GlobalZaoJia.gSet.DeData.ScLbList.Add(scLb);
+            }
             isOpened = GlobalZaoJia.ZaoJiaData.ContainsKey(project.GcGuid);
             var data = new GlobalZaoJia { DicInfo = file.DicInfo };
             data.LstXmTree.Add(project);
             data.LstXmTree.AddRange(file.Gcs);
+            // a second copy of an open project is opened beside it: its nodes get guids of their own (GIds kept)
+            if (isOpened) foreach (ZaoJia_GcBase gc in data.LstXmTree)
+            {
+                string old = gc.GcGuid;
+                gc.GcGuid = Guid.NewGuid().ToString("N");
+                if (data.DicInfo.Remove(old, out var info)) data.DicInfo[gc.GcGuid] = info;
+            }
             foreach (ZaoJia_GcBase gc in data.LstXmTree)
             {
                 gc.ProjectGcGuid = project.GcGuid;

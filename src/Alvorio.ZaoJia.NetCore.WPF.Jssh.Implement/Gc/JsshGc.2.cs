@@ -281,7 +281,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                         var dezcRcj =
                             listDezcRcj.FirstOrDefault(o => o.Item1 == dezc && o.Item2.IsLx_Clf_Zcl_Sb_Wjcl());
 
-                        changeClf.EditDezcSdSl(gc, zhysZc.Sl, dezc, dezcRcj.Item2, dezc.GetShCommon().Sl,0);
+                        changeClf.EditDezcSdSl(gc, zhysZc.Sl, dezc, dezcRcj.Item2, dezc.GetShCommon().Sl,0m);
                     }
                     else
                     {

@@ -33,8 +33,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject
         public decimal Zjf { get => Common.Zjf; set => Common.Zjf = value; }
         public decimal Zjfhj { get => Common.ZjfHj; set => Common.ZjfHj = value; }
 
-        /// <summary>Re-reads the row's values after they were replaced.</summary>
-        public virtual void RefreshCommon(ZaoJia_GC_Zhys zhys) => Common = IsSh ? zhys.GetShCommon() : zhys.GetJsCommon();
+        /// <summary>Re-reads the row's values after they were replaced: those of the node's kind, else the audit ones when IsSh.</summary>
+        public virtual void RefreshCommon(ZaoJia_GC_Zhys zhys) => Common = Gc != null ? zhys.GetJsshCommon(Gc) : IsSh ? zhys.GetShCommon() : zhys.GetJsCommon();
     }
 
     /// <summary>A bill row's budget fields sent to the node's values (its settlement or audit values).</summary>

@@ -20,8 +20,11 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension
         /// <summary>How difference/control-price materials are adjusted (XMGK/CEZSTZFS): "0" by the reference price (参考价), else by the floating price.</summary>
         public static string GetCeZsTzfs(this ZaoJia_GcBase gc) => gc.Xm.GetValue("XMGK", "CEZSTZFS") ?? "0";
 
-        /// <summary>The module's service for the node's kind (GcState 0 budget, 1 settlement, 2 audit), else the current one.</summary>
-        public static T GetSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>(new object[] { gc.GcState }.Concat(Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.Keys).ToArray());
+        /// <summary>The module's service for the node's kind (GcState 0 budget, 1 settlement, 2 audit; "YsSh" first for an audit whose
+        /// project is marked JSSH/ISYSSH, a budget audit), else the current one.</summary>
+        public static T GetSingle<T>(this ZaoJia_GcBase gc) => Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<T>(
+            (gc.GcState == 2 && gc.Xm.GetValue("JSSH", "ISYSSH") == "true" ? new object[] { "YsSh", gc.GcState } : new object[] { gc.GcState })
+            .Concat(Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.Keys).ToArray());
 
         /// <summary>Runs an action on each row of one of the node's tables (the quota compositions: on each composition).</summary>
         public static void GcDataDoAction<T>(this ZaoJia_GcBase gc, EpDataType type, Action<ZaoJia_GcBase, T> action)

@@ -536,7 +536,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 
         public virtual string GetGczjXml(ZaoJia_GcBase curGc)
         {
-            return "Config\\Gczj.xml";
+            return System.IO.Path.Combine("Config", "Gczj.xml");
         }
 
         public virtual string GetDwhzZzjXmlb(ZaoJia_GcBase gc, ZaoJia_GC_Dwhz selDwhz)
