@@ -12,7 +12,7 @@ namespace Alvorio.ZaoJia.NetCore.CommonAPI
         public static CommonFunctions GetInstance() => Instance;
 
         /// <summary>Rebuilds Parent and Children of a table's rows from their ParentId.</summary>
-        public void ResetRelationShip<T>(IList<T> list, bool isRecursion) where T : ParentAndChildren
+        public void ResetRelationShip<T>(IList<T> list, bool isRecursion = false) where T : ParentAndChildren
         {
             var byId = list.GroupBy(o => o.Id).ToDictionary(g => g.Key, g => g.First());
             foreach (T row in list) row.Children = new List<ParentAndChildren>();

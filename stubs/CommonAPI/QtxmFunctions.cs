@@ -51,6 +51,6 @@ namespace Alvorio.ZaoJia.NetCore.CommonAPI
 
     public interface ICommonFunctions
     {
-        void ResetRelationShip<T>(IList<T> list, bool isRecursion) where T : ParentAndChildren;
+        void ResetRelationShip<T>(IList<T> list, bool isRecursion = false) where T : ParentAndChildren;
     }
 }

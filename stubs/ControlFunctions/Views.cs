@@ -28,6 +28,9 @@ namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
             ZaoJia_GcBase gc, DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>> dicDezc, int nStart) { }
         public bool Deal2014QzsbAzfy(string gcGuid, ListEx<ZaoJia_GC_Zhys> lstMatchZhys, ZaoJia_De_Azfy azfy, object wz, bool isFenbu) => false;
 
+        /// <summary>The quantity-difference factor adjustment (工程量差系数调整) of bill items: the host's screen, plain here.</summary>
+        public void GclcXsTzCommon(string gcGuid, Dictionary<string, object> needCs, List<int> qds, out string msg) => msg = string.Empty;
+
         public bool Paste_YssCommon(string gcGuid, int selZhysId, bool isPasteQd, bool isCut, out List<ZaoJia_GC_Zhys> lstPaste)
         {
             lstPaste = new List<ZaoJia_GC_Zhys>();

@@ -27,6 +27,9 @@ namespace Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions
 
         public static XmPageView GetInstance() => Instance;
 
+        /// <summary>Drops the undo history of a node.</summary>
+        public void ClearGcUndoRedo(string gcGuid, bool isAll) => StandardFunctions.XmtreeFunctions_STD.GetInstance().ClearGcUndoRedo(gcGuid);
+
         /// <summary>Drops nodes of an open project by their places in its tree.</summary>
         public void DeleteGc(string projectGuid, List<int> indexes)
         {

@@ -26,5 +26,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.EpFrame
         };
 
         public T GetSingle<T>() => FrameServices.TryGetValue(typeof(T), out object service) ? (T)service : SingletonHelper.GetSingle<T>();
+
+        /// <summary>A module's service registered under a key.</summary>
+        public T GetSingleByKey<T>(object key) => SingletonHelper.GetSingle<T>(key);
     }
 }

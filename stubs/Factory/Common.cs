@@ -32,7 +32,7 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Jjcx = 54, Jjcx = 54,
         ZaoJia_GC_Cfybl = 55, Cfybl = 55,
         Rcjhz = 56, GcBaseRcjhz = 56, ZaoJia_GC_GclGl = 66, GclGl = 66,
-        Gc = 57, XmDwhz = 58, ZaoJia_GC_HisZhys = 59, 基础数据表 = 55, 日初阶_基本费 = 61, 暂估价预算 = 62, 机构成分 = 63, 机构成分明细 = 64, 机补差单位工程 = 65,
+        Gc = 57, 工程 = 57, EpDT_Jssh_YSS = 10, ZaoJia_GC_Zhys_FL = 10, EpDT_Jssh_ZCB = 11, ZaoJia_GC_Zhys_ZHTZ = 11, ZaoJia_GC_JjcxMx = 55, XmDwhz = 58, ZaoJia_GC_HisZhys = 59, 基础数据表 = 55, 日初阶_基本费 = 61, 暂估价预算 = 62, 机构成分 = 63, 机构成分明细 = 64, 机补差单位工程 = 65,
     }
 
     /// <summary>A row of a tree table: its Id and level (层次).</summary>

@@ -203,6 +203,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Core
 namespace Alvorio.ZaoJia.NetCore.WPF.Core.Model
 {
     /// <summary>The grids' view rows.</summary>
+    /// <summary>A row of the compare view (对比): a row and the row it is compared with, and whether it is chosen.</summary>
+    public class CompareZhysView
+    {
+        public ZaoJia_GC_Zhys BaseDataSource { get; set; }
+        public CompareZhysView TagetView { get; set; }
+        public bool State { get; set; }
+    }
+
     public class ZaoJia_GC_Zhys_View
     {
         public ZaoJia_GC_Zhys BaseData { get; set; }

@@ -11,6 +11,11 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
+namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
+{
+    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb, 结算, 四算, 定额, 清单排序, 计算工作底表备份, 计算统筹表, 清单, 全部人工费调增部分, 重算, 定额规则开始 }
+}
+
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 {
     public class ListEx<T> : List<T>
@@ -59,7 +64,6 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
     public enum GcCzztEnum : byte { 招标 = 1, 投标 = 2, 结算 = 3, 审核 = 4 }
 
-    public enum EnumCal { All, Both, CalAdjust, CalXm, Delete, Gczjs, JssJssh, JsshReplace, RefreshRcj, SelfAndUp, Update, Ymnrg, Zhys, Zj_And_Bfb, 结算, 四算, 定额, 清单排序, 计算工作底表备份, 计算统筹表 }
 
     /// <summary>The node kinds (ZaoJia_GcBase.Lb) that the rcj views tell apart.</summary>
     public enum EnumHierarchy : byte { UNIT = 1, SH_PROJ = 2, JS = 3, SH_UNIT_COMP = 3 }
@@ -138,6 +142,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// GcState 0 budget, 1 settlement, 2 audit.</summary>
     public class ZaoJia_GcBase : Expand.IExpandModel
     {
+        /// <summary>The node's Id in its tree; drops the node's cached data once it is saved (nothing is cached here).</summary>
+        public int Id { get; set; }
+        public void SaveAndClearData() { }
+
+        /// <summary>A bill or measure row by Id; all the quota compositions.</summary>
+        public bool TryGetZhysByYsId(int id, out ZaoJia_GC_Zhys zhys) => (zhys = this.GetFbfxAndCsxmList().FirstOrDefault(o => o.Id == id)) != null;
+        public List<ZaoJia_GC_Dezc> GetListDezc() => GetDezcDic().Values.SelectMany(o => o).ToList();
+
         /// <summary>The keys of the submitted copy and of the submitted contract copy.</summary>
         public const string Ss = nameof(Ss);
         public const string SsHt = nameof(SsHt);
@@ -325,6 +337,14 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A labour, material or machine resource (人材机) of the project.</summary>
     public class ZaoJia_Rcj : Expand.IExpandModel, IRcj
     {
+        /// <summary>Note, origin (产地), supplier (供应商) and the labour class (人工类别) of the rcj.</summary>
+        public string Bz { get; set; }
+        public string Cd { get; set; }
+        public string Gys { get; set; }
+        public byte PerLB { get; set; }
+        /// <summary>The rcj's packing kind (配比类别: 6 a mix made of other rcj).</summary>
+        public byte PbLb { get; set; }
+
         public int Id { get; set; }
         public string Bh { get; set; }
         public string Mc { get; set; }

@@ -28,6 +28,13 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
         /// <summary>A quota's compositions / its conversions (标准换算) cannot be edited.</summary>
         bool IsDezcReadOnly(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys);
         bool IsBzhsReadOnly(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys);
+
+        /// <summary>The fee quotas (installation fee, height surcharge) rebuilt from the quotas they cover; those dealt with.</summary>
+        HashSet<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> ReCalFyDe_Azfy(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, IList<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> rows, bool needResetDezc = false);
+        HashSet<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> ReCalFyDe_Cgjx(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, IList<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> rows);
+
+        /// <summary>A row replaced by the quota of the code typed; what the view shows next.</summary>
+        string ReplaceZhysByBh(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys, string oldBh);
     }
 
     /// <summary>The budget module's rules (gc kind 0), the host's own: a budget's quotas are open to edits.</summary>
@@ -39,6 +46,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface
         public void InitFyDezcByBaseDe(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Dezc dezc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys) { }
         public bool IsDezcReadOnly(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys) => false;
         public bool IsBzhsReadOnly(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys) => false;
+        public HashSet<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> ReCalFyDe_Azfy(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, IList<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> rows, bool needResetDezc = false) => new HashSet<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys>();
+        public HashSet<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> ReCalFyDe_Cgjx(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, IList<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> rows) => new HashSet<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys>();
+        public string ReplaceZhysByBh(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase gc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys zhys, string oldBh) => null;
     }
 
     /// <summary>The frame's other-items service: whether a formula is one the grid accepts.</summary>

@@ -10,14 +10,25 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     public interface IData
     {
         int Id { get; }
+
+        /// <summary>The table kind of the row (a node, a bill row, a measure row).</summary>
+        Alvorio.NetCore.Factory.EpDataType epType => this switch
+        {
+            ZaoJia_GC_Zhys zhys => zhys.Cslb == 0 ? Alvorio.NetCore.Factory.EpDataType.工程量清单 : Alvorio.NetCore.Factory.EpDataType.措施项目,
+            _ => Alvorio.NetCore.Factory.EpDataType.工程,
+        };
     }
 
     /// <summary>A row of a tree table: its parent by ParentId, its children rebuilt from the list.</summary>
     public class ParentAndChildren : Alvorio.NetCore.Factory.ICch
     {
+        /// <summary>The rows and the rows under them, each once.</summary>
+        public static List<T> Descendants<T>(List<T> rows, bool includeSelf) where T : ParentAndChildren => ZhysExtension.Descendants(rows, includeSelf);
+
         /// <summary>The key of the submitted copy and of the submitted contract copy (名 of the data keys).</summary>
         public const string Ss = nameof(Ss);
         public const string SsHt = nameof(SsHt);
+        public const string Ht = nameof(Ht);
 
         public int Id { get; set; }
         public int ParentId { get; set; }
@@ -34,6 +45,22 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A bill item, quota, measure or main-material row (综合预算): ZhysLb 0 quota, 1 bill item, 2 measure, 4 division, 5 main material/equipment.</summary>
     public class ZaoJia_GC_Zhys : ParentAndChildren, IExpandModel, IData
     {
+        /// <summary>The row's adjust mark ("锁": locked against batch edits), its note, the precision setting of amounts.</summary>
+        public string Tzbz { get; set; }
+        public string Bz { get; set; }
+        [JsonIgnore]
+        public int PreJe { get; set; }
+
+        public int CountChildren() => Children.Count;
+
+        /// <summary>Fee (费), estimate (估) and template (模) bill items, by the row's mark (Zmlb).</summary>
+        public bool IsFyQd() => ZhysLb == 1 && Zmlb == "费";
+        public bool IsGjQd() => ZhysLb == 1 && Zmlb == "估";
+        public bool IsMbQd() => ZhysLb == 1 && Zmlb == "模";
+
+        /// <summary>The same item: code, name and unit.</summary>
+        public bool IsSame(ZaoJia_GC_Zhys other) => other != null && Bh == other.Bh && Mc == other.Mc && Dw == other.Dw;
+
         public int Ysid { get; set; }
         public byte ZhysLb { get; set; }
         public byte Cslb { get; set; }
@@ -62,6 +89,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public decimal GetCysl() => _cysl;
         public string GetQ() => _q;
         public void SetZhdj(decimal value) => _zhdj = value;
+        public void SetYssl(decimal value) => _yssl = value;
+        public void SetCysl(decimal value) => _cysl = value;
+        public void SetQ(string value) => _q = value;
         public void SetZhhj(decimal value) => _zhhj = value;
         public void SetFl(decimal value) => _fl = value;
         public void SetJsjc(string value) => _jsjc = value;
@@ -126,6 +156,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A composition row of a quota (定额组成): an rcj and its quantity.</summary>
     public class ZaoJia_GC_Dezc : ParentAndChildren, IExpandModel, IData, IRcj
     {
+        /// <summary>Tells the views a value changed (no view here).</summary>
+        public void OnPropertyChanged(string propertyName) { }
+
         /// <summary>The quota the composition was first made for, and whether its quantity is fixed by hand.</summary>
         public int Ysid_Base { get; set; }
         public bool IsLockSl_De { get; set; }
@@ -276,6 +309,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A quantity-formula line (工程量计算式) of a row.</summary>
     public class ZaoJia_GC_Gcljss
     {
+        /// <summary>The part (部位), the count (系数数量) and whether the line is a deduction (扣减).</summary>
+        public string Wz { get; set; }
+        public decimal Xtsl { get; set; }
+        public bool IsZjj { get; set; }
         public int Id { get; set; }
         public string Bh { get; set; }
         public string Mc { get; set; }

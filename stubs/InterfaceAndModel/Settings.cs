@@ -11,6 +11,18 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
         public UISettings UI { get; } = new UISettings();
         public ZtbSettings Ztb { get; } = new ZtbSettings();
         public DeDataSettings DeData { get; } = new DeDataSettings();
+        public UserDefSettings UserDef { get; } = new UserDefSettings();
+    }
+
+    /// <summary>The user's own settings: a quota's sub-items (子目) are added automatically.</summary>
+    public class UserDefSettings
+    {
+        public BasicUserDef Basic { get; } = new BasicUserDef();
+
+        public class BasicUserDef
+        {
+            public bool IsZimuAuto { get; set; }
+        }
     }
 
     /// <summary>The quota library's settings: fee codes of the pricing programs, material-statistics classes.</summary>

@@ -114,6 +114,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
         public static List<ZaoJia_GC_Dezc> Descendants(this ZaoJia_GC_Dezc row, bool includeSelf) => row.Descendants<ZaoJia_GC_Dezc>(includeSelf);
 
+        /// <summary>The rows and the rows under them, each once.</summary>
+        public static List<T> Descendants<T>(this IEnumerable<T> rows, bool includeSelf) where T : ParentAndChildren
+            => rows.SelectMany(o => o.Descendants<T>(includeSelf)).Distinct().ToList();
+
         /// <summary>The rows of a table under a row by ParentId, at every level (with the row itself when asked).</summary>
         public static List<T> GetAllDescendants<T>(this T row, IEnumerable<T> list, bool includeSelf = false) where T : ParentAndChildren
         {

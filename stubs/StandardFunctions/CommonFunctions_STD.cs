@@ -19,6 +19,17 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public T CreateModelInstance<T>(EpDataType type) where T : new() => new T();
 
         public GcFunctions.IGcFunctions_STD GetGcFunctions(ZaoJia_GcBase gc) => GcFunctions.GcFunctions_STD.GcFunctionsCreateCheckHelper.Create(gc);
+        /// <summary>A page of a node's table (from index, count rows; all when count is -1).</summary>
+        public IList<T> GetSubData<T>(string gcGuid, EpDataType type, int index, int count)
+        {
+            var rows = ((IEnumerable<T>)Gc(gcGuid).GcData(type)).Skip(index);
+            return (count < 0 ? rows : rows.Take(count)).ToList();
+        }
+
+        /// <summary>The node's installation-fee quotas rebuilt by the module that owns the node.</summary>
+        public void ReCalFyDe_Azfy(ZaoJia_GcBase gc)
+            => GcFunctions.Extension.GcExtension.GetSingle<InterfaceAndModel.Interface.ModuleInterface.IGcStateFun>(gc).ReCalFyDe_Azfy(gc, gc.GetFbfxAndCsxmList());
+
         public GcFunctions.IGcFunctions_STD GetGcFunctions(string gcGuid) => GetGcFunctions(Gc(gcGuid));
 
         /// <summary>The project is an electronic tender table (电子标, project info XMGK/ISDZB).</summary>
@@ -236,6 +247,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public static UndoRedoHelper Instance { get; } = new UndoRedoHelper();
 
         public T GetDataFromChange<T>(MonitoredUndo.IChange change) where T : class => (change as MonitoredUndo.PropertyChange)?.Target as T;
+
+        /// <summary>The rows of a kind that a batch of changes was made on.</summary>
+        public List<T> GetDataFromChanges<T>(IEnumerable<MonitoredUndo.IChange> changes) where T : class
+            => changes.Select(GetDataFromChange<T>).Where(o => o != null).Distinct().ToList();
     }
 }
 

@@ -45,6 +45,26 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         }
     }
 
+    /// <summary>The project tree's functions: the undo history of a node, of all the units of a project.</summary>
+    public class XmtreeFunctions_STD
+    {
+        private static readonly XmtreeFunctions_STD Instance = new XmtreeFunctions_STD();
+
+        public static XmtreeFunctions_STD GetInstance() => Instance;
+
+        public void ClearGcUndoRedo(string gcGuid)
+            => MonitoredUndo.UndoService.History.RemoveAll(o => (o.Root as ZaoJia_GcBase)?.GcGuid == gcGuid);
+
+        public void ClearAllDwgcUndoRedo(string projectGuid)
+            => MonitoredUndo.UndoService.History.RemoveAll(o => (o.Root as ZaoJia_GcBase)?.ProjectGcGuid == projectGuid);
+    }
+
+    /// <summary>The open node of a GcGuid.</summary>
+    public static class CommonStd
+    {
+        public static ZaoJia_GcBase Gc(string gcGuid) => CommonFunctions_STD.GetInstance().Gc(gcGuid);
+    }
+
     /// <summary>The project calculation.</summary>
     public class ProCalc
     {

@@ -24,8 +24,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public void SetCsxhAll(string gcGuid) => Renumber(Gc(gcGuid).GcData(EpDataType.ZaoJia_GC_Csxm) as IList<ZaoJia_GC_Zhys>);
 
         /// <summary>The bill rows (lb 0) or measure rows (lb 1) of a unit project.</summary>
-        public ListEx<ZaoJia_GC_Zhys> GetYssItems(string gcGuid, int lb)
-            => (ListEx<ZaoJia_GC_Zhys>)Gc(gcGuid).GcData(lb == 0 ? EpDataType.ZaoJia_GC_Zhys : EpDataType.ZaoJia_GC_Csxm);
+        public ListEx<ZaoJia_GC_Zhys> GetYssItems(string gcGuid, int lb = 3) => GetItems(Gc(gcGuid), (byte)lb);
 
         /// <summary>Inserts a blank row of a kind into the bill (Cslb 0) or measure table, at an index (-1: at the end).</summary>
         public ZaoJia_GC_Zhys InsertBlank(ZaoJia_GcBase gc, EnumInsertZhys mode, int index, byte cslb, byte zhysLb = 1, int cch = 1, bool isTop = false)
@@ -135,7 +134,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public bool CanDeleteDirectly(string gcGuid, List<ZaoJia_GC_Zhys> rows) => rows.All(o => o.Children.Count == 0);
 
         /// <summary>Deletes rows (and with isDelChild the rows under them) and their compositions; the row to select next.</summary>
-        public ZaoJia_GC_Zhys DeleteYss(string gcGuid, List<ZaoJia_GC_Zhys> rows, bool isDelChild, bool isNeedCheckDelete)
+        public ZaoJia_GC_Zhys DeleteYss(string gcGuid, List<ZaoJia_GC_Zhys> rows, bool isDelChild, bool isNeedCheckDelete = true)
         {
             ZaoJia_GcBase gc = Gc(gcGuid);
             ZaoJia_GC_Zhys next = null;
@@ -172,11 +171,75 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         }
 
         /// <summary>A row's quantity (its counted quantity by the conversion factor, its formula the number).</summary>
-        public void EditYssSl(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, decimal sl, object editType, bool isRefresh, int mode, bool isUndo, bool isCal, object args)
+        public void EditYssSl(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, decimal sl, object editType, bool isRefresh, int mode, bool isUndo = false, bool isCal = false, object args = null)
         {
             zhys.Yssl = sl;
             zhys.Cysl = sl * zhys.Zhxs;
             zhys.Q = zhys.Cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A quantity formula (计算式) typed: the row's counted quantity is its value, the quantity that by the conversion factor.</summary>
+        public void EditQ(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, string oldQ, string newQ, int isBreakGl = 0)
+        {
+            zhys.Q = newQ;
+            if (!decimal.TryParse(Convert.ToString(GlobalData.CalcEngine.Evaluate(newQ), System.Globalization.CultureInfo.InvariantCulture),
+                    System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal cysl)) return;
+            zhys.Cysl = cysl;
+            zhys.Yssl = zhys.Zhxs == 0 ? cysl : cysl / zhys.Zhxs;
+        }
+
+        /// <summary>A price edit (综合单价 or its parts): the row's price takes the value, its total the price by the quantity.</summary>
+        public void EditZhdj(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, string propName, object oldValue, object newValue)
+        {
+            zhys.Zhdj = Convert.ToDecimal(newValue, System.Globalization.CultureInfo.InvariantCulture);
+            zhys.Zhhj = (zhys.Zhdj * zhys.Yssl).Round(2);
+        }
+
+        /// <summary>A unit edit (its conversion to the counted unit is the library's: none here).</summary>
+        public void EditDw(string gcGuid, ZaoJia_GC_Zhys zhys, string propName, string oldDw, int mode) { }
+
+        /// <summary>A quantity rounded to the decimals its unit takes.</summary>
+        public decimal GetGuiFanGcl(ZaoJia_GcBase gc, decimal sl, string dw) => sl.Round(GetGuiFanGclWs_De(gc, dw));
+
+        /// <summary>A main-material row's price follows to its composition (the composition's price is the rcj's here).</summary>
+        public void TongBuDezc_ForYssZcsb(string gcGuid, ZaoJia_GC_Zhys zhys, string propName) { }
+
+        /// <summary>Deletes rows as the sheet's delete does; 1 when deleted.</summary>
+        public int DeleteYss_MainWindow(ZaoJia_GcBase gc, List<ZaoJia_GC_Zhys> rows, bool isAsk)
+        {
+            DeleteYss(gc.GcGuid, rows, true, false);
+            return 1;
+        }
+
+        /// <summary>The rows copied (Copy), put in after a place of a node (Paste); the new rows.</summary>
+        private static List<ZaoJia_GC_Zhys> _copied = new List<ZaoJia_GC_Zhys>();
+
+        public void Copy_Yss(string gcGuid, List<int> ids, bool isCut, bool isCopyChildren)
+        {
+            var rows = GetItems(Gc(gcGuid), 3).Where(o => ids.Contains(o.Id)).ToList();
+            _copied = rows.Concat(isCopyChildren ? rows.SelectMany(o => o.Descendants<ZaoJia_GC_Zhys>(false)) : Enumerable.Empty<ZaoJia_GC_Zhys>())
+                .Distinct().Select(o => o.DeepCopyWithSerialize()).ToList();
+        }
+
+        public List<ZaoJia_GC_Zhys> PasteInsertRow(string sourceGcGuid, string targetGcGuid, int index, byte cslb, bool isCut, bool a, bool b, bool c, int mode)
+        {
+            ZaoJia_GcBase gc = Gc(targetGcGuid);
+            var table = cslb == 0 ? gc.GetFbfxList() : gc.GetCsxmList();
+            var ids = new Dictionary<int, int>();
+            var rows = new List<ZaoJia_GC_Zhys>();
+            foreach (ZaoJia_GC_Zhys copy in _copied)
+            {
+                var row = copy.DeepCopyWithSerialize();
+                int oldId = row.Id;
+                row.Cslb = cslb;
+                gc.SetDataID(row);
+                ids[oldId] = row.Id;
+                row.ParentId = ids.TryGetValue(row.ParentId, out int parent) ? parent : 0;
+                table.Insert(Math.Min(index++, table.Count), row);
+                rows.Add(row);
+            }
+            CommonAPI.CommonFunctions.GetInstance().ResetRelationShip(table);
+            return rows;
         }
 
         /// <summary>A bill item's quantity as the sum of its quotas'.</summary>

@@ -13,11 +13,9 @@ using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.Container;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces.ModuleInterface.Save;
 using Alvorio.ZaoJia.NetCore.WPF.EpFrame;
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
-using ZaoJiaBase.Models.Helper;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.DwgcDataShToSs;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using System.IO;
@@ -29,9 +27,9 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup;
 using System.Text.RegularExpressions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
+using CommonHelpers = Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.ModelExtension.CommonHelpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.DbSh;
-using ZaoJiaSoftwares.Calculate.Interfaces;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
 {

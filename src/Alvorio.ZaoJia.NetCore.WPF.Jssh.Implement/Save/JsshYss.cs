@@ -6,7 +6,6 @@ using System.Linq;
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Integration;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.Container;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;

@@ -29,6 +29,18 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             sh.Zjsm = diff == 0 ? string.Empty : (diff > 0 ? "审增" : "审减") + System.Math.Abs(diff).ToString("0.##");
         }
 
+        /// <summary>Clears the edit flags and the change notes of a unit's audited bill and measure rows (recorded for undo).</summary>
+        public virtual void DelEditFlagAndZjSm(ZaoJia_GcBase gc)
+        {
+            foreach (ZaoJia_GC_Zhys zhys in ((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Zhys)).Concat((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm)))
+            {
+                var sh = zhys.GetShCommon();
+                GlobalData.ChangeFactory.OnChanging(gc, zhys, zhys.GetJsshPropertyName(gc) + ".ZjSm", sh.ZjSm, string.Empty);
+                GlobalData.ChangeFactory.OnChanging(gc, zhys, zhys.GetJsshPropertyName(gc) + ".EditFlag", sh.EditFlag, (byte)0);
+                (sh.ZjSm, sh.EditFlag) = (string.Empty, 0);
+            }
+        }
+
         public virtual void UpdateEditFlagAndZjSm(ZaoJia_GcBase gc, IList<ZaoJia_GC_Zhys> rows, bool flag)
         {
             rows ??= ((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Zhys)).Concat((IList<ZaoJia_GC_Zhys>)gc.GcData(EpDataType.ZaoJia_GC_Csxm)).ToList();

@@ -51,4 +51,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces
     public interface IYsshGc
     {
     }
+
+    /// <summary>The budget-audit module's budget-sheet editing service.</summary>
+    public interface IYsshYss
+    {
+    }
 }

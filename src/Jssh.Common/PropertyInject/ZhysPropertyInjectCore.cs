@@ -80,7 +80,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
         /// <summary>The period the values are sent to.</summary>
         public int Fq => _fq;
 
-        private FqGcl Period => Common.LstFqGcl?.FirstOrDefault(o => o.Fq == _fq);
+        private ZhysFqGclJsCommon Period => Common.LstFqGcl?.FirstOrDefault(o => o.Fq == _fq);
 
         public override decimal Yssl
         {

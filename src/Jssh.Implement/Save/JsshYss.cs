@@ -14,25 +14,16 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Collections;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Sql;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Wcf;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using MonitoredUndo;
 using System.IO;
 using System.Xml.Serialization;
 using Alvorio.ZaoJia.NetCore.ControlFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.XmHzh;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.EnumExtensions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.BaseData;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.BaseData.Jszb;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.DengJiData;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.CommonAnnotation;
-using Alvorio.ZaoJia.NetCore.WPF.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface.Yss;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.Container;
 
@@ -60,19 +51,19 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
 				System.Collections.Generic.IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> selectedQd = from o in selectQd
 				where o.Cslb == 0
 				select o;
-				Alvorio.ZaoJia.NetCore.InterfaceAndModel.ListEx<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> targetList;
+				Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ListEx<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> targetList;
 				byte cslb;
 				if (selectedQd == null || !selectedQd.Any())
 				{
 					selectedQd = from o in selectQd
 					where o.Cslb == 2
 					select o;
-					targetList = (curGc.GcData(Alvorio.NetCore.Factory.EpDataType.EpDT_Jssh_ZCB) as Alvorio.ZaoJia.NetCore.InterfaceAndModel.ListEx<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys>);
+					targetList = (curGc.GcData(Alvorio.NetCore.Factory.EpDataType.EpDT_Jssh_ZCB) as Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ListEx<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys>);
 					cslb = 2;
 				}
 				else
 				{
-					targetList = (curGc.GcData(Alvorio.NetCore.Factory.EpDataType.EpDT_Jssh_YSS) as Alvorio.ZaoJia.NetCore.InterfaceAndModel.ListEx<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys>);
+					targetList = (curGc.GcData(Alvorio.NetCore.Factory.EpDataType.EpDT_Jssh_YSS) as Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ListEx<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys>);
 					cslb = 0;
 				}
 				if (selectedQd != null)

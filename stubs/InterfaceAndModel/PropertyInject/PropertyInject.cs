@@ -25,6 +25,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 
         /// <summary>The redirect is to one period (分期) of the values.</summary>
         bool IsFqInject() => false;
+
+        /// <summary>Re-reads the module's values after they were replaced.</summary>
+        void RefreshCommon(ZaoJia_GC_Zhys zhys) { }
     }
 
     public static class PropertyConfigExtension

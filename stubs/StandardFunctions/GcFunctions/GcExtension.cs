@@ -10,6 +10,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension
     public static class GcExtension
     {
         public static System.Collections.Generic.Dictionary<int, ZaoJia_Rcj> GetXmRcjDic(ZaoJia_GcBase gc) => GcTableExtension.GetXmRcjDic(gc);
+        public static DictionaryEx<int, ListEx<ZaoJia_GC_Dezc>> GetDezcDic(ZaoJia_GcBase gc) => gc.GetDezcDic();
 
         public static System.Collections.Generic.HashSet<TKey> ToHashSet<T, TKey>(this System.Collections.Generic.IEnumerable<T> source, Func<T, TKey> key) => new System.Collections.Generic.HashSet<TKey>(source.Select(key));
 

@@ -39,6 +39,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         /// <summary>Adds an rcj to the project's rcj with a new Id; returns it.</summary>
         ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh);
+        ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isReSetBh, bool isEditBh, bool isMatchHsXxj, ZaoJia_GcBase gc, object args, bool isRefresh);
+
+        /// <summary>Compositions whose key rcj passes a test (by the project's rcj).</summary>
+        List<ZaoJia_GC_Dezc> FilterDezc(IEnumerable<ZaoJia_GC_Dezc> dezcs, Func<ZaoJia_GC_Dezc, int> rcjId, Func<ZaoJia_Rcj, bool> test);
 
         /// <summary>Adds (isAdd) the indicator material row of an rcj whose flag (IsZg, IsJg, IsJp) is set, or removes it.</summary>
         void AddOrDelZbcl(ZaoJia_Rcj rcj, string flag, bool isAdd);
@@ -51,6 +55,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     public interface IZhysCommonFunctions_STD
     {
         void SumQdDezc(ZaoJia_GC_Zhys qd);
+
+        /// <summary>A bill or measure row by Id.</summary>
+        ZaoJia_GC_Zhys GetZhys(int id);
     }
 
     /// <summary>A node's composition functions.</summary>
@@ -75,6 +82,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         /// <summary>A composition of a quota, with its rcj.</summary>
         Tuple<ZaoJia_GC_Dezc, ZaoJia_Rcj> this[int ysId, int dezcId] { get; }
+
+        /// <summary>An edit of this property of a composition reaches the quota's other compositions (同步修改): none here.</summary>
+        bool IsTbXgDezc(string propertyName) => false;
     }
 
     /// <summary>A node's conversion (换算) functions.</summary>
@@ -201,6 +211,15 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
         public void OnChanging(object target, string propertyName, object oldValue, object newValue)
             => GlobalData.ChangeFactory.OnChanging(CurrentGc, target, propertyName, oldValue, newValue);
 
+        public ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isReSetBh, bool isEditBh, bool isMatchHsXxj, ZaoJia_GcBase gc, object args, bool isRefresh)
+            => InsertCloneRcjIntoList(isReSetBh ? SetNewRcjBh(rcj, false) : rcj, false, isRefresh);
+
+        public List<ZaoJia_GC_Dezc> FilterDezc(IEnumerable<ZaoJia_GC_Dezc> dezcs, Func<ZaoJia_GC_Dezc, int> rcjId, Func<ZaoJia_Rcj, bool> test)
+        {
+            var rcj = CurrentGc.GetXmRcjDic();
+            return dezcs.Where(o => rcj.TryGetValue(rcjId(o), out var r) && test(r)).ToList();
+        }
+
         public ZaoJia_Rcj InsertCloneRcjIntoList(ZaoJia_Rcj rcj, bool isCheckSame, bool isRefresh)
         {
             var list = CurrentGc.GetXmRcjList();
@@ -219,6 +238,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
 
         public IGcFunctions_STD GcFunctions { get; }
         public ZaoJia_GcBase CurrentGc => GcFunctions.CurrentGc;
+
+        public ZaoJia_GC_Zhys GetZhys(int id) => CurrentGc.GetFbfxAndCsxmList().FirstOrDefault(o => o.Id == id);
 
         public void SumQdDezc(ZaoJia_GC_Zhys qd)
         {

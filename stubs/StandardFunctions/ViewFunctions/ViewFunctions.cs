@@ -31,6 +31,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions
 
         public static RcjViewCommonFunctions GetInstance() => Instance;
 
+        /// <summary>An indicator material (暂估, 甲供, 甲评).</summary>
+        public bool IsZbcl(ZaoJia_Rcj rcj) => rcj.IsZg || rcj.IsJg || rcj.IsJp;
+
         /// <summary>A copy of an rcj; the compositions of a unit, of the whole project.</summary>
         public ZaoJia_Rcj CloneRcj(ZaoJia_Rcj rcj) => Alvorio.ZaoJia.NetCore.Model.EntityHelper.DeepCopyWithSerialize(rcj);
         public List<ZaoJia_GC_Dezc> GetGcDezcList(ZaoJia_GcBase gc) => System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(gc.GetDezcDic().Values, o => o));
@@ -67,9 +70,18 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions
         }
     }
 
-    public class GcFunctionsRef
+    /// <summary>The function set of the node a grid edits, with the project's.</summary>
+    public class GcFunctionsRef : GcFunctions.GcFunctions_STD
     {
-        public ZaoJia_GcBase Gc { get; set; }
+        public GcFunctionsRef(ZaoJia_GcBase gc) : base(gc) { }
+
+        public ProjectFunctions Project { get; } = new ProjectFunctions();
+
+        public class ProjectFunctions
+        {
+            /// <summary>The labour price (人工信息价) adjustment of an rcj: the host's rule, no labour rules here.</summary>
+            public void YgzXxjCalTz(ZaoJia_Rcj rcj) { }
+        }
     }
 }
 

@@ -2,7 +2,6 @@ using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface.Yss;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.XmtreeCommon;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
@@ -10,7 +9,6 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand;
-using AbsXmTreeModelSelectionChangedFunctionEvent = Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.AbsXmTreeModelSelectionChangedFunctionEvent;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Yss
 {

@@ -86,6 +86,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Backup
     /// <summary>One kept copy of a ZaoJia_GC_Dezc's own fields.</summary>
     public class JsshDezcBackupData : ZaoJia_GC_Dezc, IBackupData
     {
+        /// <summary>The composition's content (含量) when it was kept.</summary>
+        public decimal Hl { get; set; }
+
         public void SetData(ZaoJia_GcBase gc, object row) => JsshBackupBase.CopyFieldsInto(row, this);
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
@@ -107,6 +108,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
 
         /// <summary>Period (分期) counts of the settlement, submitted and audited quantities.</summary>
         public static int JsfqNum(this ZaoJia_GcBase gc) => Count(gc, "JSFQNUM");
+
+        /// <summary>The period count of the node's kind: settlement, else audit.</summary>
+        public static int JsshfqNum(ZaoJia_GcBase gc) => gc.IsJs() ? gc.JsfqNum() : gc.ShfqNum();
 
         /// <summary>The property injection of the node's kind: the budget fields sent to its settlement or audited values.</summary>
         public static InterfaceAndModel.Helpers.PropertyInject.Interfaces.IPropertyConfig GetPropertyConfig(this ZaoJia_GcBase gc)

@@ -1,4 +1,5 @@
 using System.Linq;
+using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.Expand;
 using Alvorio.ZaoJia.NetCore.Model;

@@ -31,6 +31,25 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         /// it carries contract values ("Ht"); it has no audit-deleted copy ("Sd"); its values came from a settlement; a change order (增加变更).</summary>
         public static bool IsHtn(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => gc.IsJs() ? zhys.GetJsExpand().IsHtn : zhys.GetShExpand().IsHtn;
         public static bool IsJsSpecial(this ZaoJia_GC_Zhys zhys) => zhys.GetJsExpand().IsSpecial;
+        public static bool IsShSpecial(this ZaoJia_GC_Zhys zhys) => zhys.GetShExpand().IsSpecial;
+        public static bool IsJsSpecialQd(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 1 && zhys.IsJsSpecial();
+        public static bool IsJsSpecialDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 0 && zhys.IsJsSpecial();
+
+        /// <summary>A special row (特殊项: its values are not its quotas'), of the node's kind; a special bill item.</summary>
+        public static bool IsSpecial(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => zhys.GetJsshExpand(gc).IsSpecial;
+        public static void SetIsSpecial(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, bool value) => zhys.GetJsshExpand(gc).IsSpecial = value;
+        public static bool IsSpecialQd(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => zhys.ZhysLb == 1 && zhys.IsSpecial(gc);
+        public static void SetIsHtn(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, bool value) => zhys.GetJsshExpand(gc).IsHtn = value;
+
+        /// <summary>A quota whose quantity follows a row outside its bill item.</summary>
+        public static bool IsGlOtherde(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc)
+            => gc.GetGclGlList().Any(o => o.GldeId == zhys.Id && !(zhys.Parent?.Children.Any(c => c.Id == o.BaseId) ?? false));
+
+        /// <summary>The row's settlement values (isJs), else its audit values.</summary>
+        public static ZhysJsCommon GetJsshCommon(this ZaoJia_GC_Zhys zhys, bool isJs) => isJs ? zhys.GetJsCommon() : zhys.GetShCommon();
+
+        /// <summary>The property path of an audit-expand field of a row.</summary>
+        public static string GetShExpandProperty(string name) => "ExpandModel[ZhysShExpand]." + name;
         public static bool IsGlde(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => zhys.GldeId > 0;
         public static bool IsHasHtData(this ZaoJia_GC_Zhys zhys) => zhys.GetBackup().DataDictionary.ContainsKey("Ht");
         public static bool IsHasNoSdData(this ZaoJia_GC_Zhys zhys) => !zhys.GetShExpand().DataDictionary.ContainsKey("Sd");
@@ -44,7 +63,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static bool IsFqSameZhys(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => !(zhys.GetJsshCommon(gc).LstFqGcl?.Count > 0);
 
         /// <summary>The property path of one period's quantity of the row.</summary>
-        public static string GetJsshFqPropertyName(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, FqGcl fq, string name)
+        public static string GetJsshFqPropertyName(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, ZhysFqGclJsCommon fq, string name)
             => $"{zhys.GetJsshPropertyName(gc)}.LstFqGcl[{zhys.GetJsshCommon(gc).LstFqGcl.IndexOf(fq)}].{name}";
 
         /// <summary>A bill item (ZhysLb 1), a quota (0), a measure priced as a whole (2).</summary>
@@ -359,6 +378,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static DezcShCommon GetSsCommon(this ZaoJia_GC_Dezc model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
         public static JsshDezcBackupData GetSsBackup(this ZaoJia_GC_Dezc model) => model.GetBackup().Get("Ss");
+        public static JsshDezcBackupData GetSsHtBackup(this ZaoJia_GC_Dezc model) => model.GetBackup().Get("SsHt");
         public static JsshDezcBackupData GetHtBackup(this ZaoJia_GC_Dezc model) => model.GetBackup().Get("Ht");
         /// <summary>Drops the row's contract copies (its "Ht"/"SsHt" backups and values).</summary>
         public static void ClearHtData(this ZaoJia_GC_Dezc model)

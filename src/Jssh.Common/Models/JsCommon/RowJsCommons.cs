@@ -1,12 +1,17 @@
 using System.Collections.Generic;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
 {
-    /// <summary>The settlement (or contract) values of a bill item, quota or measure.</summary>
-    public class ZhysJsCommon : InterfaceAndModel.Model.ModelBase
+    /// <summary>The quantity and its formula of a row's settlement (or audit) values.</summary>
+    public abstract class JsCommonBase : InterfaceAndModel.Model.ModelBase
     {
         public decimal Sl { get; set; }
-        public decimal Cysl { get; set; }
         public string Jss { get; set; }
+    }
+
+    /// <summary>The settlement (or contract) values of a bill item, quota or measure.</summary>
+    public class ZhysJsCommon : JsCommonBase
+    {
+        public decimal Cysl { get; set; }
         public decimal Dj { get; set; }
         public decimal Hj { get; set; }
         public decimal MemoryHj { get; set; }
@@ -27,15 +32,35 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public int GlQdId { get; set; }
         public int GlQdFlag { get; set; }
         /// <summary>The quantity per period (分期工程量) and how it is given: 1 by quantity, 2 by share (%).</summary>
-        public List<FqGcl> LstFqGcl { get; set; }
+        public List<ZhysFqGclJsCommon> LstFqGcl { get; set; }
         /// <summary>The row is recalculated (not kept by hand); the real quantity (实际工程量) the price is worked on.</summary>
         public bool ActCal { get; set; } = true;
         public decimal Sjgcl { get; set; }
         public byte Fqfs { get; set; }
 
+        /// <summary>The quantity difference to the budget (量差) and its share (%); the quantity and counted quantity as typed.</summary>
+        public decimal Lc { get; set; }
+        public decimal Lcbl { get; set; }
+        public string StrSl { get; set; }
+        public string StrCysl { get; set; }
+        /// <summary>The counted quantity kept while the measure is priced by its base (计算基础).</summary>
+        public decimal SjFsSlBak { get; set; }
+        /// <summary>The contract bill item the row is linked to: its path "single/unit/code" and (unit GId, row Id).</summary>
+        public string HtQdBh { get; set; }
+        public System.Tuple<string, int> DicHtQdId { get; set; }
+
         /// <summary>No quantity, price or total.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public bool IsEmptyData => Sl == 0 && Dj == 0 && Hj == 0 && string.IsNullOrEmpty(Jss);
+
+        public bool CheckIsEmptyData() => IsEmptyData;
+    }
+
+    /// <summary>Whether a row's copy of values holds nothing (none at all when it is missing).</summary>
+    public static class UseEmptyDataExtensions
+    {
+        public static bool CheckIsEmptyData(ZhysJsCommon common) => common == null || common.IsEmptyData;
+        public static bool CheckIsEmptyData(DezcJsCommon common) => common == null || common.IsEmptyData;
     }
 
     /// <summary>The settlement (or contract) values of a other-items row.</summary>
@@ -118,10 +143,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
     }
 
     /// <summary>A row's quantity in one period: the quantity (FqResult) or the share (FqBl, %).</summary>
-    public class FqGcl
+    public class ZhysFqGclJsCommon
     {
         public int Fq { get; set; }
         public decimal FqResult { get; set; }
         public decimal FqBl { get; set; }
+        /// <summary>The period's note.</summary>
+        public string FqBz { get; set; }
     }
 }

@@ -2,14 +2,9 @@ using Alvorio.NetCore.Factory;
 
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.GcFunctions;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.YssFunctions;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Name;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.YssFunctions.Helpers;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.YssFunctions.Name;
-using Alvorio.ZaoJia.NetCore.IDataBaseProvider;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Enum;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface.Yss;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
@@ -26,9 +21,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
-using Alvorio.ZaoJia.NetCore.WPF.EpFrame.Jc.UndoExtension;
 using MonitoredUndo;
-using Alvorio.ZaoJia.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 
@@ -202,7 +195,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
                     Dictionary<string, object> temp = new Dictionary<string, object>();
                     temp.Add("IsBreakGl", 0);
                     this.EditJsSl(curGc, selZhys, "Cysl", sl, selZhys.Cysl,temp,-1);
-                    foreach (var item in selZhys.Children)
+                    foreach (ZaoJia_GC_Zhys item in selZhys.Children)
                     {
                         decimal child_sl = item.GetJsshCommon(curGc).Cysl;
                         this.EditJsSl(curGc, item, "Cysl", child_sl, item.Cysl, temp, -1);

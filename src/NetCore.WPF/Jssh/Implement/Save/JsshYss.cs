@@ -1,7 +1,6 @@
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save;
 
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Ab;
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;

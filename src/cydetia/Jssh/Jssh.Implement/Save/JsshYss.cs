@@ -3,31 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
-using Alvorio.ZaoJia.NetCore.Common.Py;
-using Alvorio.ZaoJia.NetCore.CommonAPI.ViewFunctions;
-using Alvorio.ZaoJia.NetCore.CommonAPI.Xlxx;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions.Sheet;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface.Yss;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.ResxLocal;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.XlxxMatch;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.CalFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.Container;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions.Extension;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.Help;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions;
-using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.Extension;
 using Alvorio.ZaoJia.NetCore.StandardFunctions.ViewFunctions.MethodCallBack;
-using Alvorio.ZaoJia.NetCore.WPF.EpFrame.CommonFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
-using Alvorio.ZaoJia.NetCore.WPF.PrintModel.ModuleInterface.IUI;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.XyfqJs;
 using MonitoredUndo;
 using static Alvorio.NetCore.Factory.GlobalData;
 
@@ -36,7 +24,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save;
 [ServiceImplAttr(typeof(IYss), "jssh", true)]
 public partial class JsshYss : YssService, IJsshYss, IYsExtension, IMethodCallbackRefresh
 {
-    protected IJsshRcjViewHelpers JsshRcjViewHelpers => GetViewHelpers<IJsshRcjViewHelpers>();
 
     public bool GetZhysIsHtn(ZaoJia_GC_Zhys zaoJia_GC_Zhys)
     {

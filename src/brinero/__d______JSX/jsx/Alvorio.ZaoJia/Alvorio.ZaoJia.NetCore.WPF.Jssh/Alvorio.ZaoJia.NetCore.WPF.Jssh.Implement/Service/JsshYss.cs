@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
-using Alvorio.ZaoJia.NetCore.CommonAPI.ApiObject;
-using Alvorio.ZaoJia.NetCore.CommonAPI.GlobalData;
 using Alvorio.ZaoJia.NetCore.ControlFunctions.ViewFunctions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;

@@ -2,31 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
-using Alvorio.NetCore.Factory.GlobalData;
-using Alvorio.NetCore.Factory.GlobalData.WorkDatas;
+using static Alvorio.NetCore.Factory.GlobalData;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
-using Alvorio.NetCore.Factory.Ioc;
-using Alvorio.NetCore.Factory.Ioc.ServiceInstance;
-using Alvorio.NetCore.Factory.Ioc.ServiceInstance.Attributes;
-using Alvorio.NetCore.Factory.Mapping;
-using Alvorio.ZaoJia.NetCore.Bizlogic.Application;
-using Alvorio.ZaoJia.NetCore.Bizlogic.Extenxion;
 using Alvorio.ZaoJia.NetCore.Bizlogic.Service.Yss;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.AutoComputedFilter;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.FilterProperty;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.GetWinObject;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.ImportAndExportControl;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.ImportAndExportControl.Excel.DynamicReport;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Interfaces;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.LogProcess;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Other;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.SelectWinBase;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.SelectWinBase.Model;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.TipAndFindDataTable;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.ZhXz;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.ExListHelper;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models;
@@ -40,20 +20,17 @@ using Alvorio.ZaoJia.NetCore.WPF.EpFrame;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.DwgcDataShToSs;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.JsName;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject;
-using Alvorio.ZaoJia.NetCore.WPF.PrintModel.Common.Interface;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using MonitoredUndo;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.FormulaViews;
 
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
 {
     [ServiceImplAttr(typeof(IYss), "jssh", true)]
-    public class JsshYss : YssService, IJsshYss, IYsExtension, IMethodCallbackRefresh
+    public partial class JsshYss : YssService, IJsshYss, IYsExtension, IMethodCallbackRefresh
     {
 
         #region 字段
