@@ -14,14 +14,14 @@ namespace Alvorio.ZaoJia.NetCore.CommonAPI
         /// <summary>Numbers the bill items of a list from start + 1.</summary>
         public void SetQdxh(int start, IList<ZaoJia_GC_Zhys> rows)
         {
-            foreach (ZaoJia_GC_Zhys qd in rows.Where(o => o.ZhysLb == (byte)EnumZhysType.Qd)) qd.Xh = ++start;
+            foreach (ZaoJia_GC_Zhys qd in rows.Where(o => o.ZhysLb == (byte)EnumZhysType.Qd)) qd.Xh = (++start).ToString();
         }
 
         /// <summary>Numbers the measure items of a list.</summary>
         public void SetCsxh_13(IList<ZaoJia_GC_Zhys> rows)
         {
             int xh = 0;
-            foreach (ZaoJia_GC_Zhys cs in rows.Where(o => o.ZhysLb != (byte)EnumZhysType.De)) cs.Xh = ++xh;
+            foreach (ZaoJia_GC_Zhys cs in rows.Where(o => o.ZhysLb != (byte)EnumZhysType.De)) cs.Xh = (++xh).ToString();
         }
     }
 }

@@ -33,6 +33,16 @@ namespace Alvorio.NetCore.Factory
         ZaoJia_GC_Cfybl = 55, Cfybl = 55,
         Rcjhz = 56, GcBaseRcjhz = 56, ZaoJia_GC_GclGl = 66, GclGl = 66,
         Gc = 57, 工程 = 57, EpDT_Jssh_YSS = 10, ZaoJia_GC_Zhys_FL = 10, EpDT_Jssh_ZCB = 11, ZaoJia_GC_Zhys_ZHTZ = 11, ZaoJia_GC_JjcxMx = 55, XmDwhz = 58, ZaoJia_GC_HisZhys = 59, 基础数据表 = 55, 日初阶_基本费 = 61, 暂估价预算 = 62, 机构成分 = 63, 机构成分明细 = 64, 机补差单位工程 = 65,
+        // The names the report-data classes cache and read the same tables under.
+        GC_ZHYS_QD = 10, 标准图集目录 = 10, t_ZaoJia_Gc_Zhys = 10, _Zhys = 10, HXDX_ZHYSB = 10, 工程清单 = 10, ljgczhys = 10, 标段分析 = 10, Zhxmtzb = 10,
+        定额节临安子集项 = 11, gcbase_zhys = 11, GczjZhys = 11, ljgccsxm = 11, 测算项目 = 11, ZhxmtzbSb = 11, 工程措施 = 11, ZaoJia_GC_LQJZ = 11,
+        GC_JSXMJF = 15, Gcf = 15, ljgcgclgl = 15,
+        GC_JSQTXM = 20, GcBaseQTxm = 20, QtxmMx = 20,
+        GC_JSZYGJ = 22, ZYGCZG = 22,
+        GC_RCGCL_DATA = 23, 单位工程级_计算后的人材机汇总数据 = 23, Jrgb = 23,
+        GC_JSZCBFWF = 24, GC_JSSPGNFY = 25, t_ZaoJia_Gc_Spxcqz = 25,
+        GC_JSQTJGXM = 30, t_ZaoJia_Gc_Dwhz = 30, _Dwhz = 30, DWGC_DWHZB = 30, GCZZJ = 30, 工程_单位换算 = 30,
+        GCQFBLB = 40, gc501Rcj = 1, RCJZC = 1, ShGcRcj = 1, GC_CLKZ = 56, GcRcjBt = 56,
     }
 
     /// <summary>A row of a tree table: its Id and level (层次).</summary>

@@ -160,6 +160,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
     /// <summary>A unit's rcj summary row.</summary>
     public class ZaoJia_GC_Rcjhz
     {
+        /// <summary>The project rcj and its quantity in the unit.</summary>
+        public int RcjId { get; set; }
+        public decimal Sl { get; set; }
     }
 
     /// <summary>A material-statistics detail row (材料统计).</summary>

@@ -30,6 +30,12 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
         /// <summary>The host's standard-function factory (per node).</summary>
         public static StdFactoryFunctions StdFactory { get; } = new StdFactoryFunctions();
 
+        /// <summary>The host's file functions: names stored in rows (Mc2) are read through its Decrypt (stored plain here).</summary>
+        public static StandardFunctions.IOFunctions_STD IOFunc => StandardFunctions.IOFunctions_STD.GetInstance();
+
+        /// <summary>Drops a unit's tables that were loaded for a moment (CacheDwgc); the tables are always in memory here, so nothing is dropped.</summary>
+        public void ClearGcData(string gcGuid) { }
+
         public class StdFactoryFunctions
         {
             public T GetInstance<T>(string gcGuid) => (T)System.Activator.CreateInstance(typeof(T), gcGuid);
@@ -63,7 +69,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 
         public static void AddDoneData(string projectGuid, string gcGuid, DataEventArgs args) => DoneData.Add((projectGuid, gcGuid, args));
 
-        public List<ZaoJia_GcBase> LstXmTree { get; set; } = new List<ZaoJia_GcBase>();
+        public ListEx<ZaoJia_GcBase> LstXmTree { get; set; } = new ListEx<ZaoJia_GcBase>();
 
         /// <summary>The pricing programs and their lines of each node, by GcGuid (kept while the project is open).</summary>
         public Dictionary<string, List<ZaoJia_GC_Jjcx>> DicJjcx { get; } = new Dictionary<string, List<ZaoJia_GC_Jjcx>>();

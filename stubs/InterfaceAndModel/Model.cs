@@ -176,6 +176,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             [EpDataType.XmCecl] = typeof(ZaoJia_Cecl),
             [EpDataType.ZaoJia_GC_Jjcx] = typeof(ZaoJia_GC_Jjcx),
             [EpDataType.ZaoJia_GC_GclGl] = typeof(ZaoJia_GC_GclGl),
+            [EpDataType.Rcjhz] = typeof(ZaoJia_GC_Rcjhz),
         };
 
         public string GcGuid { get; set; }
@@ -206,6 +207,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public decimal SjHj { get; set; }
         public decimal Glf { get; set; }
         public decimal Lr { get; set; }
+        /// <summary>The node's area (项目面积), its fee totals by fee code, and whether it is deleted.</summary>
+        public decimal Xmmj { get; set; }
+        public Dictionary<string, decimal> DicFy { get; set; }
+        public bool IsDel { get; set; }
 
         public void SetGcMc(string mc) => Mc = mc;
 
@@ -409,6 +414,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         /// <summary>Main material flag per unit project GId.</summary>
         public Dictionary<string, bool> DicIsZycl { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+        /// <summary>Whether the rcj is printed (打印).</summary>
+        public bool IsPrint { get; set; }
     }
 
     /// <summary>Reads a node's tables by kind: {"RCJ": [ {...}, ... ]}.</summary>

@@ -64,8 +64,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public int Ysid { get; set; }
         public byte ZhysLb { get; set; }
         public byte Cslb { get; set; }
-        /// <summary>序号 of a bill item.</summary>
-        public int Xh { get; set; }
+        /// <summary>序号 of a bill item (text, as the report data reads it).</summary>
+        public string Xh { get; set; }
         public string Bh { get; set; }
         public string Mc { get; set; }
         public string Dw { get; set; }
@@ -151,6 +151,17 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public string Zmlb { get; set; }
         public decimal Hl { get; set; }
         public ExpandModel ExpandModel { get; set; } = new ExpandModel();
+        /// <summary>The row's fee parts (管理费, 利润, 风险费, 规费, 税金, 安全文明施工费), provisional-material total (暂估合价), control price (控制价);
+        /// a main bill item (主要清单).</summary>
+        public decimal Glf { get; set; }
+        public decimal Lr { get; set; }
+        public decimal Fxf { get; set; }
+        public decimal Gf { get; set; }
+        public decimal Sj { get; set; }
+        public decimal Aqwmsgf { get; set; }
+        public decimal Zghj { get; set; }
+        public decimal Kzj { get; set; }
+        public bool IsZyqd { get; set; }
     }
 
     /// <summary>A composition row of a quota (定额组成): an rcj and its quantity.</summary>
@@ -319,6 +330,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public string Jss { get; set; }
         public decimal Sl { get; set; }
         public bool IsDel { get; set; }
+        /// <summary>The line's level.</summary>
+        public int Cch { get; set; }
     }
 
     /// <summary>A report page (成果表) of a node; State tells which module's report it is.</summary>

@@ -29,6 +29,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings
     public class DeDataSettings
     {
         public System.Collections.Generic.List<JjcxFydm> JjcxFydmList { get; } = new System.Collections.Generic.List<JjcxFydm>();
+        /// <summary>The fee sets (区分) of each pricing method (计价方法).</summary>
+        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Model.Jjcx>> DicJjcx { get; } = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Model.Jjcx>>();
         public System.Collections.Generic.List<ScLb> ScLbList { get; } = new System.Collections.Generic.List<ScLb>();
     }
 

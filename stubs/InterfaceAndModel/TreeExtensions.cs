@@ -8,7 +8,7 @@ using Alvorio.NetCore.Factory;
 namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
 {
     /// <summary>Kinds of bill rows (ZhysLb): 0 quota, 1 bill item, 2 measure item, 4 division (分部), 5 main material/equipment.</summary>
-    public enum EnumZhysType : byte { De = 0, Qd = 1, Cs = 2, Fyde = 3, Fb = 4, Zcsb = 5 }
+    public enum EnumZhysType : byte { De = 0, Qd = 1, Cs = 2, Fyde = 3, Fb = 4, Zcsb = 5, 定额子目 = 1 }
 
     /// <summary>Where a new row goes.</summary>
     public enum EnumInsertZhys { Insert, 新增在后, SiblingNext, 同级行 }

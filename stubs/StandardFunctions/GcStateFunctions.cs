@@ -188,15 +188,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.PrintModel.ReportInfoModel
     }
 }
 
-namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
-{
-    /// <summary>The host's cipher of stored names (Mc2): names are stored plain here.</summary>
-    public static class IOFunc
-    {
-        public static string Decrypt(string text) => text;
-    }
-}
-
 namespace Alvorio.ZaoJia.NetCore.WPF.EpFrame.Windows.Controls.StandardControls
 {
     /// <summary>The progress window, as the views reach it.</summary>

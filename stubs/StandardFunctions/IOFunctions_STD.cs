@@ -33,6 +33,10 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         /// <summary>Names are stored in plain text in these project files.</summary>
         public string Decrypt(string text) => text;
 
+        /// <summary>Loads a unit's tables for a moment if they are not loaded; true when it loaded them (the caller drops them after).
+        /// A project's tables are always in memory here: nothing is loaded.</summary>
+        public bool CacheDwgc(GlobalZaoJia data, ZaoJia_GcBase gc, string path) => false;
+
         /// <summary>The report page templates per node kind (Lb).</summary>
         public static Dictionary<byte, ListEx<ZaoJia_GC_Report>> ReportMbList { get; } = new Dictionary<byte, ListEx<ZaoJia_GC_Report>>();
 

@@ -377,7 +377,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         private static void Renumber(IList<ZaoJia_GC_Zhys> rows)
         {
             int xh = 0;
-            foreach (ZaoJia_GC_Zhys qd in rows.Where(o => o.ZhysLb == 1)) qd.Xh = ++xh;
+            foreach (ZaoJia_GC_Zhys qd in rows.Where(o => o.ZhysLb == 1)) qd.Xh = (++xh).ToString();
         }
     }
 }

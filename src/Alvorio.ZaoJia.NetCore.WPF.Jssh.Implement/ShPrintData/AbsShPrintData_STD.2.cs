@@ -17,13 +17,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
     /// <summary>
     /// 实现预结算打印数据的数据转换.
     /// </summary>
-    public abstract class AbsShPrintData_STD
+    public abstract partial class AbsShPrintData_STD
     {
-        /// <summary>
-        /// 工程存储.
-        /// </summary>
-        public ZaoJia_GcBase _Gc;
-
         /// <summary>
         /// 根据指定的过滤方式获取单位汇总表打印结果.
         /// </summary>

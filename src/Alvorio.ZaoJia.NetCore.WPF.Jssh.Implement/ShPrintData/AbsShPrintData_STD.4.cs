@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
-using Alvorio.ZaoJia.NetCore.Bizlogic;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Enum;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Settings;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
@@ -17,6 +15,7 @@ using Alvorio.NetCore.Factory;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 {
+    using Qtxm = Alvorio.ZaoJia.NetCore.WPF.PrintModel.Qtxm;
     /// <summary>
     /// 实现造价打印数据层抽象类
     /// <para>抽象类，具体实现留至子类，可继承扩展</para>

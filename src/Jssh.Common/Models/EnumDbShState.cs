@@ -8,6 +8,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models
         YSD, Wsh, UseJsh, Update, UnCommitted, UnChange, ShZeng, ShRemove, Saved, Reduce, OriginalYs, Modify,
         MatchedNotEqual, Match, LXTZ, Jssh_DbSn, Jhcx, InAdd, Ht, CGBC, BackDataResume, 清单部分, Insert, 签名, 不参与对比, 取费项被删除, 合同内, 新增取费项, 正常, 项目经理审核,
         删除, 修改, 待对比, 允许修改, 管理员不存在显示, 独有, 材料单价表团体标准表独有,
+        定额组价, 无需审核, 双不变, 单审核不变,
     }
 }
 
@@ -27,10 +28,4 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Enum
 {
     /// <summary>The submitted and the audited copy of a row's values.</summary>
     public enum EnumSsOrSh { Ss, Sh }
-}
-
-namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Enums.Yss
-{
-    /// <summary>How an audited row was edited: changed, emptied, given by an attached table (见附表).</summary>
-    public enum EnumEditFlag { 修改 = 1, 清空 = 2, 见附表 = 3 }
 }

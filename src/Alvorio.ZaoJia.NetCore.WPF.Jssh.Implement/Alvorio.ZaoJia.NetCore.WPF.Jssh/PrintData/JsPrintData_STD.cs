@@ -12,6 +12,7 @@ using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
 {
+    using Qtxm = Alvorio.ZaoJia.NetCore.WPF.PrintModel.Qtxm;
     public partial class JsPrintData_STD
     {
         #region 公用方法

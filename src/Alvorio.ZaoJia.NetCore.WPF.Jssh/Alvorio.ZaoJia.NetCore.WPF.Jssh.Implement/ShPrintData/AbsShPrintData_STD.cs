@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
-using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ProjectModels;
 using Alvorio.ZaoJia.NetCore.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
-using Alvorio.ZaoJia.NetCore.Bizlogic;
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 {
     public abstract partial class AbsShPrintData_STD

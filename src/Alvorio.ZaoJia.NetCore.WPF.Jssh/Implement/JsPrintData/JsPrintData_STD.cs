@@ -2,8 +2,6 @@ using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
-using Alvorio.ZaoJia.NetCore.WPF.EpFrame.ExpViewModel;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.DataService;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;

@@ -3,17 +3,13 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
-using Alvorio.NetCore.Factory.Helpers.ObjectHelpers;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Common;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Enum;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon;
-using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.WinForm;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 
@@ -56,7 +52,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 
 		public virtual object GetData(object[] args)
 		{
-			if (args.Count() > 3)
+			if (args.Count() > 4)
 			{
 				_Gc = args[0] as ZaoJia_GcBase;
 				DataName = args[1] as string;

@@ -84,7 +84,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
 
         public static RcjJsCommon GetJsDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetJsCommon().GetRcjCommon(gc, false);
 
-        public static RcjJsCommon GetShDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => rcj.GetShCommon().GetRcjCommon(gc, false);
+        public static RcjShCommon GetShDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc) => (RcjShCommon)rcj.GetShCommon().GetRcjCommon(gc, false);
 
         /// <summary>The unit's settlement or audit values as the node's kind has them; <paramref name="key"/> names another copy ("Ss").</summary>
         public static RcjJsCommon GetJsshDwgcCommon(this ZaoJia_Rcj rcj, ZaoJia_GcBase gc, string key = null)

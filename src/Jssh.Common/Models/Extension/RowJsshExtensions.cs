@@ -28,7 +28,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         }
 
         /// <summary>Inside the contract; a settlement-special row; a quota whose quantity follows a link (GldeId);
-        /// it carries contract values ("Ht"); it has no audit-deleted copy ("Sd"); its values came from a settlement; a change order (增加变更).</summary>
+        /// it carries contract values ("Ht"); it has no audited (审定, "Sh") values; its values came from a settlement; a change order (增加变更).</summary>
         public static bool IsHtn(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => gc.IsJs() ? zhys.GetJsExpand().IsHtn : zhys.GetShExpand().IsHtn;
         public static bool IsJsSpecial(this ZaoJia_GC_Zhys zhys) => zhys.GetJsExpand().IsSpecial;
         public static bool IsShSpecial(this ZaoJia_GC_Zhys zhys) => zhys.GetShExpand().IsSpecial;
@@ -52,7 +52,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static string GetShExpandProperty(string name) => "ExpandModel[ZhysShExpand]." + name;
         public static bool IsGlde(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => zhys.GldeId > 0;
         public static bool IsHasHtData(this ZaoJia_GC_Zhys zhys) => zhys.GetBackup().DataDictionary.ContainsKey("Ht");
-        public static bool IsHasNoSdData(this ZaoJia_GC_Zhys zhys) => !zhys.GetShExpand().DataDictionary.ContainsKey("Sd");
+        public static bool IsHasNoSdData(this ZaoJia_GC_Zhys zhys) => !zhys.GetShExpand().DataDictionary.ContainsKey("Sh");
         public static bool IsJsData(this ZaoJia_GC_Zhys zhys) => zhys.GetShExpand().IsJsData;
         public static bool IsZjbg(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => !zhys.IsHtn(gc);
 

@@ -47,6 +47,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public bool IsFbfxUse { get; set; }
         public bool IsCsxmUse { get; set; }
         public byte Tzfs { get; set; }
+        /// <summary>The rcj's weight (权重 B) in the unit's price adjustment by formula.</summary>
+        public decimal Qz_B { get; set; }
         /// <summary>Period (分期) prices by period number, from 1.</summary>
         public Dictionary<int, RcjFqCommon> DicFqData { get; set; } = new Dictionary<int, RcjFqCommon>();
 
@@ -130,6 +132,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         public decimal Dwjc { get; set; }
         public decimal JcHj { get; set; }
         public decimal Zdf { get; set; }
+        /// <summary>The risk range (风险幅度, %) the period's difference was worked with.</summary>
+        public decimal Fd { get; set; }
     }
 
     /// <summary>The settlement values of one project rcj, per unit project GId.</summary>

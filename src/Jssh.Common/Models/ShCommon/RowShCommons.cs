@@ -13,6 +13,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
         public bool IsNotPpQdtz { get; set; }
         /// <summary>The Id of the submitted row this audited row is paired with.</summary>
         public int DbShSsId { get; set; }
+        /// <summary>The quantity difference against the contract in % (量差比例).</summary>
+        public decimal Lcbl { get; set; }
     }
 
     /// <summary>The audited (or submitted) values of a other-items row: the settlement values and the pairing of the compare audit.</summary>
@@ -20,6 +22,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
     {
         /// <summary>The Id of the submitted row this audited row is paired with.</summary>
         public int DbShSsId { get; set; }
+        /// <summary>The note on the change (增减说明).</summary>
+        public string ZjSm { get; set; }
     }
 
     /// <summary>The audited (or submitted) values of a provisional-sum row: the settlement values and the pairing of the compare audit.</summary>
@@ -41,6 +45,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
     {
         /// <summary>The Id of the submitted row this audited row is paired with.</summary>
         public int DbShSsId { get; set; }
+        /// <summary>The note on the change (增减说明).</summary>
+        public string ZjSm { get; set; }
     }
 
     /// <summary>The audited (or submitted) values of a service-fee row: the settlement values and the pairing of the compare audit.</summary>

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Interface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
-using Alvorio.ZaoJia.NetCore.Model.ZaoJia_ZBGC;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
 {

@@ -33,7 +33,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
 
         public virtual object GetData(params object[] args)
         {
-            if (args.Count() > 3)
+            if (args.Count() > 4)
             {
                 _Gc = args[0] as ZaoJia_GcBase;
                 DataName = args[1] as string;

@@ -206,7 +206,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                                 switch (data.DataName)
                                 {
                                     case "DeZycl": //主要材料
-                                        yssl_item.DeZycl = GetData(_Gc, "DeZycl", filter, ListReportSources, obj);
+                                        yssl_item.DeZycl = GetYsData(_Gc, "DeZycl", filter, o);
                                         break;
                                 }
                             }

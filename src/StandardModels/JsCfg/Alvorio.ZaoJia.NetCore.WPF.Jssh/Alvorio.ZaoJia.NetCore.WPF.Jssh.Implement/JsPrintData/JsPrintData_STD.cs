@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvorio.ZaoJia.NetCore.WPF.EpFrame.StaticHelper;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.CommonAPI;
-using Alvorio.ZaoJia.NetCore.Bizlogic;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement;
 using System.Transactions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.NetCore.Factory;
-using Alvorio.ZaoJia.NetCore.ControlFunctions.Func;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData

@@ -13,6 +13,7 @@ using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 
 namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
 {
+    using Rcj = Alvorio.ZaoJia.NetCore.WPF.PrintModel.Rcj;
     public partial class JsPrintData_STD 
     {
 
