@@ -50,7 +50,7 @@ namespace Jssh.Example
                     break;
                 case "samercj":
                     var source = JsshHost.Open(args[5]).LstXmTree.Single(g => g.GId == args[6]);
-                    JsshHost.Open(args[1]);
+                    SingletonHelper.Keys = JsshHost.KeysFor(data.Project.GcState);
                     GlobalZaoJia.SourceGcGuid = source.GcGuid;
                     var needDeal = new Dictionary<ZaoJia_GC_Dezc, byte>();
                     foreach (ZaoJia_Rcj rcj in source.GetXmRcjList().ToList())

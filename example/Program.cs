@@ -51,6 +51,8 @@ namespace Jssh.Example
                     return GcCommand.Run(args);
                 case "print":
                     return PrintCommand.Run(args);
+                case "yss":
+                    return YssCommand.Run(args);
                 case "edit":
                 case "template":
                 case "jrgrcj":
@@ -59,7 +61,7 @@ namespace Jssh.Example
                 case "gchz":
                     return EditCommand.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> … | replace zlje|zygczgj|jrg|zcbfwf|spxcqz|qtxm|qd|qdzj|de|samede <audit.json> <contract.json> <out.json> [bh [bh]] | calc <project.json> <out.json> [ys] | gc <project.json> <out.json> <job> <unit GId> … | print <project.json> <data-set> [filters…] | edit|template|jrgrcj|fz|gchz|cols <project.json> <out.json> …");
+                    Console.Error.WriteLine("usage: io <project.json> | config | rcj <project.json> <unit GId> tab|edit|fq|canceltc … | convert <kind> <in.json> <out.json> | compare project|unit|pair|dezc <ss.json> <sh.json> <out.json> … | replace zlje|zygczgj|jrg|zcbfwf|spxcqz|qtxm|qd|qdzj|de|samede <audit.json> <contract.json> <out.json> [bh [bh]] | calc <project.json> <out.json> [ys] | gc <project.json> <out.json> <job> <unit GId> … | print <project.json> <data-set> [filters…] | yss <project.json> <out.json> <job> <unit GId> … | edit|template|jrgrcj|fz|gchz|cols <project.json> <out.json> …");
                     return 2;
             }
         }

@@ -110,8 +110,9 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public bool IsGl { get; set; }
         [JsonIgnore]
         public bool IsDelState { get; set; }
+        /// <summary>The price lock as the sheet's check box sets it: a value locks or unlocks the row (LockZhdj).</summary>
         [JsonIgnore]
-        public bool? LockZhdjState { get; set; }
+        public bool? LockZhdjState { get => LockZhdj; set { if (value.HasValue) LockZhdj = value.Value; } }
         public decimal Sjgcl_Qd { get; set; }
         public decimal Jsjs { get; set; }
 

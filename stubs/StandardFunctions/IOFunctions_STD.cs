@@ -154,7 +154,8 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             byte state = data.Project.GcState;
             if (state != 1 && state != 2) return;
             var io = SingletonHelper.GetSingle<IIOService>(state);
-            foreach (string file in io.FilePath_Expand(data).Where(f => Path.GetDirectoryName(f) != toDir && f != data.Project.FilePath))
+            // the project's own cache file is not a companion of it (an opened js.EJS11 keeps its name there)
+            foreach (string file in io.FilePath_Expand(data).Where(f => Path.GetDirectoryName(f) != toDir && f != data.Project.FilePath && f != data.Project.CachePath))
             {
                 File.Copy(file, Path.Combine(toDir, Path.GetFileName(file)), true);
             }

@@ -170,15 +170,18 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             return 0;
         }
 
-        /// <summary>A row's quantity (its counted quantity by the conversion factor, its formula the number).</summary>
-        public void EditYssSl(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, decimal sl, object editType, bool isRefresh, int mode, bool isUndo = false, bool isCal = false, object args = null)
+        /// <summary>A row's counted quantity (常规工程量) edited from an old to a new value: the row takes the new one, its quantity
+        /// that by the conversion factor, its formula the number.</summary>
+        public void EditYssSl(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, decimal oldCysl, object newCysl, bool isRefresh, int mode, bool isUndo = false, bool isCal = false, object args = null)
         {
-            zhys.Yssl = sl;
-            zhys.Cysl = sl * zhys.Zhxs;
-            zhys.Q = zhys.Cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
+            decimal cysl = Convert.ToDecimal(newCysl, System.Globalization.CultureInfo.InvariantCulture);
+            zhys.Cysl = cysl;
+            zhys.Yssl = zhys.Zhxs == 0 ? cysl : cysl / zhys.Zhxs;
+            zhys.Q = cysl.ToString("G0", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        /// <summary>A quantity formula (计算式) typed: the row's counted quantity is its value, the quantity that by the conversion factor.</summary>
+        /// <summary>A quantity formula (计算式) typed: the row's counted quantity is its value, the quantity that by the conversion factor;
+        /// the quotas under a bill item whose quantity follows it by content (含量) follow.</summary>
         public void EditQ(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, string oldQ, string newQ, int isBreakGl = 0)
         {
             zhys.Q = newQ;
@@ -186,6 +189,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
                     System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal cysl)) return;
             zhys.Cysl = cysl;
             zhys.Yssl = zhys.Zhxs == 0 ? cysl : cysl / zhys.Zhxs;
+            if (zhys.ZhysLb == 1) foreach (ZaoJia_GC_Zhys de in zhys.Children.OfType<ZaoJia_GC_Zhys>().Where(o => o.ZhysLb == 0).ToList()) EditSl_Glde(gc, de, false);
         }
 
         /// <summary>A price edit (综合单价 or its parts): the row's price takes the value, its total the price by the quantity.</summary>

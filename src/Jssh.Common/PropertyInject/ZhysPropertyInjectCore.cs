@@ -25,7 +25,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.PropertyInject
 
         public virtual decimal Yssl { get => Common.Sl; set => Common.Sl = value; }
         public decimal Cysl { get => Common.Cysl; set => Common.Cysl = value; }
-        public string Q { get => Common.Jss; set => Common.Jss = value; }
+        public virtual string Q { get => Common.Jss; set => Common.Jss = value; }
         public decimal Zhdj { get => Common.Dj; set => Common.Dj = value; }
         public decimal Zhhj { get => Common.Hj; set => Common.Hj = value; }
         public decimal Fl { get => Common.Fl; set => Common.Fl = value; }
@@ -86,6 +86,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
         {
             get => Period?.FqResult ?? Common.Sl;
             set { if (Period != null) Period.FqResult = value; else Common.Sl = value; }
+        }
+
+        /// <summary>A period has no formula of its own: its quantity stands for it, and the row's formula is left alone.</summary>
+        public override string Q
+        {
+            get => Period?.FqResult.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? Common.Jss;
+            set { if (Period == null) Common.Jss = value; }
         }
     }
 

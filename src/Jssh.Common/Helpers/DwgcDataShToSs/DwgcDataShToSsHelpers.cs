@@ -19,8 +19,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.DwgcDataShToSs
             return ssGc != null;
         }
 
-        /// <summary>The audited rows' values go to their rows in the submitted copy (the settlement values there, by the row each
-        /// was paired with) and the copy is saved; msg tells how many rows were written, or why none.</summary>
+        /// <summary>The audited rows' values become their submitted values: in the submitted copy (the settlement values of the row
+        /// each was paired with, found as the audit finds it: by the pairing in a compare audit, else by Id) and in the audit's own
+        /// submitted values of the row; rows without submitted data are left out. The copy is saved; msg tells how many rows were
+        /// written, or why none.</summary>
         public virtual void SetQdList(ZaoJia_GcBase gc, System.Collections.Generic.List<ZaoJia_GC_Zhys> rows, ref string msg)
         {
             if (!TryOpenAndSearchSsGc(gc, out ZaoJia_GcBase ssGc))
@@ -31,10 +33,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.DwgcDataShToSs
             int count = 0;
             foreach (ZaoJia_GC_Zhys row in rows)
             {
-                if (!ssGc.TryGetZhysByYsId(row.GetSsCommon().DbShSsId, out ZaoJia_GC_Zhys ssRow)) continue;
+                if (row.IsHasNoSsData() || !ssGc.TryGetZhysByYsId(gc.IsDbSh() ? row.GetSsCommon().DbShSsId : row.Id, out ZaoJia_GC_Zhys ssRow)) continue;
                 var sh = row.GetShCommon();
                 var js = ssRow.GetJsCommon();
+                var ss = row.GetSsCommon();
                 (js.Sl, js.Cysl, js.Jss, js.Dj, js.Hj) = (sh.Sl, sh.Cysl, sh.Jss, sh.Dj, sh.Hj);
+                (ss.Sl, ss.Cysl, ss.Jss, ss.Dj, ss.Hj) = (sh.Sl, sh.Cysl, sh.Jss, sh.Dj, sh.Hj);
                 count++;
             }
             var project = GlobalZaoJia.ZaoJiaData[ssGc.ProjectGcGuid].Project;

@@ -59,8 +59,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         /// <summary>A fee quota placed by a rule (计取位置), not by hand.</summary>
         public static bool IsJqZmFyDe(this ZaoJia_GC_Zhys zhys) => zhys.ZhysLb == 3 && zhys.Zmlx != 0;
 
-        /// <summary>The row's period quantities follow its quantity (no period split of its own).</summary>
-        public static bool IsFqSameZhys(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => !(zhys.GetJsshCommon(gc).LstFqGcl?.Count > 0);
+        /// <summary>The row takes its whole quantity in every period (a special row: not split by period).</summary>
+        public static bool IsFqSameZhys(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc) => zhys.IsSpecial(gc);
 
         /// <summary>The property path of one period's quantity of the row.</summary>
         public static string GetJsshFqPropertyName(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc, ZhysFqGclJsCommon fq, string name)

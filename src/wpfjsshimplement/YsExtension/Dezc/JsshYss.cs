@@ -123,7 +123,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
         public void EditJsjc(ZaoJia_GcBase curGc, ZaoJia_GC_Zhys selZhys, object oldValue, object newValue)
         {
             if (newValue == null) return;
-            var shCommon = selZhys.GetShCommon(false);
+            var shCommon = selZhys.GetJsshCommon(curGc);
             shCommon.Jsjc = newValue.ToString();
 
             IEpGcChange changeFactory = GlobalData.ChangeFactory;
