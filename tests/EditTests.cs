@@ -41,7 +41,7 @@ namespace Jssh.Tests
         [Fact]
         public void ContractRowsLockTheirBudgetColumnsAndBadFormulasAreRefused()
         {
-            string text = Output(() =>
+            string text = TestProjects.Output(() =>
             {
                 Run("edit", null, "zlje", "2", "Jsgs", "1000+ABC");
                 Run("edit", null, "zlje", "3", "Jsgs", "60");
@@ -82,28 +82,12 @@ namespace Jssh.Tests
         {
             string outside = TestProjects.CopyExample("qtxm/settlement.json");
             File.WriteAllText(outside, File.ReadAllText(outside).Replace("\"IsHtn\": true", "\"IsHtn\": false"));
-            string text = Output(() =>
+            string text = TestProjects.Output(() =>
             {
                 Run("cols", null);
                 Run("cols", outside);
             });
             Assert.Equal(new[] { "Zjxx_Htje set True", "Zjxx_Htje set False" }, text.Split('\n').Where(l => l.StartsWith("Zjxx")).Select(l => l.Trim()));
-        }
-    
-        private static string Output(System.Action run)
-        {
-            var output = new StringWriter();
-            var stdout = System.Console.Out;
-            System.Console.SetOut(output);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                System.Console.SetOut(stdout);
-            }
-            return output.ToString();
         }
 
         [Fact]
@@ -114,7 +98,7 @@ namespace Jssh.Tests
             Assert.Equal(("A*2", "分部分项工程*2"), (gczj.Jsgs, gczj.Jsyj));
             Assert.Equal("编辑工程汇总", Assert.Single(UndoService.History.Skip(steps)).Description);
 
-            string text = Output(() =>
+            string text = TestProjects.Output(() =>
             {
                 Run("gchz", null, "edit", "3", "Jsgs", "A+@");
                 Run("gchz", null, "edit", "3", "Jsgs", "A+X");

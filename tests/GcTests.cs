@@ -18,19 +18,9 @@ namespace Jssh.Tests
         {
             string input = Path.IsPathRooted(file) ? file : TestProjects.CopyExample("gc/" + file);
             string output = Path.Combine(TestProjects.NewDir(), "out.json");
-            var printed = new StringWriter();
-            var stdout = Console.Out;
-            Console.SetOut(printed);
-            try
-            {
-                Assert.Equal(0, GcCommand.Run(new[] { "gc", input, output, job, unit }.Concat(args).ToArray()));
-            }
-            finally
-            {
-                Console.SetOut(stdout);
-            }
+            string printed = TestProjects.Output(() => Assert.Equal(0, GcCommand.Run(new[] { "gc", input, output, job, unit }.Concat(args).ToArray())));
             var saved = JsshHost.Open(output).LstXmTree;
-            return (printed.ToString().Trim().Split(Environment.NewLine).Skip(1).ToArray(), saved.FirstOrDefault(g => g.GId == unit) ?? saved[0], output);
+            return (printed.Trim().Split(Environment.NewLine).Skip(1).ToArray(), saved.FirstOrDefault(g => g.GId == unit) ?? saved[0], output);
         }
 
         private static string Line(string file, string job, string unit, params string[] args) => Assert.Single(Gc(file, job, unit, args).Lines);

@@ -26,6 +26,23 @@ namespace Jssh.Tests
             return path;
         }
 
+        /// <summary>What an action prints.</summary>
+        public static string Output(Action run)
+        {
+            var output = new StringWriter();
+            var stdout = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+            return output.ToString();
+        }
+
         public static string Write(string dir, string json)
         {
             string path = Path.Combine(dir, "project.json");

@@ -19,18 +19,8 @@ namespace Jssh.Tests
         {
             string input = Path.IsPathRooted(file) ? file : TestProjects.CopyExample("yss/" + file);
             string output = Path.Combine(TestProjects.NewDir(), "out.json");
-            var printed = new StringWriter();
-            var stdout = Console.Out;
-            Console.SetOut(printed);
-            try
-            {
-                Assert.Equal(0, YssCommand.Run(new[] { "yss", input, output, job, unit }.Concat(args).ToArray()));
-            }
-            finally
-            {
-                Console.SetOut(stdout);
-            }
-            return (printed.ToString().Trim().Split(Environment.NewLine).Skip(1).ToArray(), output);
+            string printed = TestProjects.Output(() => Assert.Equal(0, YssCommand.Run(new[] { "yss", input, output, job, unit }.Concat(args).ToArray())));
+            return (printed.Trim().Split(Environment.NewLine).Skip(1).ToArray(), output);
         }
 
         private static string Row(string[] lines, string start) => lines.Single(o => o.StartsWith(start));

@@ -81,21 +81,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             var file = JsonConvert.DeserializeObject<ProjectFile>(File.ReadAllText(path), JsonSettings);
             ZaoJia_Project project = file.Project;
             foreach (var cgde in file.Library?.Cgde ?? new Dictionary<string, Dictionary<int, GlobalZaoJia.LibraryDe>>()) GlobalZaoJia.DbEntrance.Cgde[cgde.Key] = cgde.Value;
-            foreach (var azfy in file.Library?.Azfy ?? new List<ZaoJia_De_Azfy>())
-            {
-                GlobalZaoJia.DbEntrance.Azfy.RemoveAll(o => o.DekID == azfy.DekID && o.Bh == azfy.Bh);
-                GlobalZaoJia.DbEntrance.Azfy.Add(azfy);
-            }
-            foreach (var fydm in file.DeData?.JjcxFydmList ?? new List<InterfaceAndModel.Settings.JjcxFydm>())
-            {
-                GlobalZaoJia.gSet.DeData.JjcxFydmList.RemoveAll(o => o.Bh == fydm.Bh);
-                GlobalZaoJia.gSet.DeData.JjcxFydmList.Add(fydm);
-            }
-            foreach (var scLb in file.DeData?.ScLbList ?? new List<InterfaceAndModel.Settings.ScLb>())
-            {
-                GlobalZaoJia.gSet.DeData.ScLbList.RemoveAll(o => o.Id == scLb.Id);
-                GlobalZaoJia.gSet.DeData.ScLbList.Add(scLb);
-            }
+            Load(GlobalZaoJia.DbEntrance.Azfy, file.Library?.Azfy, o => (o.DekID, o.Bh));
+            Load(GlobalZaoJia.gSet.DeData.JjcxFydmList, file.DeData?.JjcxFydmList, o => o.Bh);
+            Load(GlobalZaoJia.gSet.DeData.ScLbList, file.DeData?.ScLbList, o => o.Id);
             isOpened = GlobalZaoJia.ZaoJiaData.ContainsKey(project.GcGuid);
             var data = new GlobalZaoJia { DicInfo = file.DicInfo };
             data.LstXmTree.Add(project);
@@ -120,6 +108,16 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             project.CachePath = Path.Combine(cacheDir, Path.GetFileName(path));
             File.Copy(path, project.CachePath, true);
             return new List<string> { project.GcGuid };
+        }
+
+        /// <summary>Library data a file brings takes the place of the loaded entries of the same key.</summary>
+        private static void Load<T, TKey>(List<T> loaded, List<T> brought, Func<T, TKey> key)
+        {
+            foreach (T item in brought ?? new List<T>())
+            {
+                loaded.RemoveAll(o => Equals(key(o), key(item)));
+                loaded.Add(item);
+            }
         }
 
         /// <summary>Rebuilds the tree links of a node's tables (Parent/Children from ParentId; compositions within their quota).</summary>

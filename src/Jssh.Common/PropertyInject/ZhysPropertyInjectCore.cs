@@ -73,14 +73,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
     /// <summary>A bill row's budget fields sent to one period (分期) of its settlement values: the quantity is the period's.</summary>
     public class JsZhysFqPropertyInject : Common.PropertyInject.ZhysPropertyInjectCore
     {
-        private readonly int _fq;
-
-        public JsZhysFqPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common, int fq, bool isSh = false) : base(null, zhys, common, isSh) => _fq = fq;
+        public JsZhysFqPropertyInject(ZaoJia_GC_Zhys zhys, ZhysJsCommon common, int fq, bool isSh = false) : base(null, zhys, common, isSh) => Fq = fq;
 
         /// <summary>The period the values are sent to.</summary>
-        public int Fq => _fq;
+        public int Fq { get; }
 
-        private ZhysFqGclJsCommon Period => Common.LstFqGcl?.FirstOrDefault(o => o.Fq == _fq);
+        private ZhysFqGclJsCommon Period => Common.LstFqGcl?.FirstOrDefault(o => o.Fq == Fq);
 
         public override decimal Yssl
         {

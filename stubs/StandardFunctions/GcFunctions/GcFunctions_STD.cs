@@ -334,7 +334,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     /// <summary>The composition functions with the main-material/equipment rows (主材/设备) kept in step: a clone is a plain clone.</summary>
     public class Dezc_Zhys_GlZcSb_Decorator : IDezcFunctions_STD
     {
-        private readonly IDezcFunctions_STD _inner;
+        protected readonly IDezcFunctions_STD _inner;
 
         public Dezc_Zhys_GlZcSb_Decorator(IDezcFunctions_STD inner) => _inner = inner;
 
@@ -350,9 +350,7 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions.GcFunctions
     /// <summary>The composition functions with conversions (换算) kept in step: the replaced compositions keep their conversions.</summary>
     public class Dezc_HuanSuan_Decorator : Dezc_Zhys_GlZcSb_Decorator, IDezcBaseFunctions
     {
-        private readonly IDezcFunctions_STD _inner;
-
-        public Dezc_HuanSuan_Decorator(IDezcFunctions_STD inner) : base(inner) => _inner = inner;
+        public Dezc_HuanSuan_Decorator(IDezcFunctions_STD inner) : base(inner) { }
 
         public IGcFunctions_STD GcFunctions => (_inner as DezcFunctions_STD)?.GcFunctions;
         public IHuanSuanFunctions_STD _hsFunc => GcFunctions?.HuanSuan;
