@@ -14,29 +14,22 @@ namespace Jssh.Tests
 {
     public class IOTests
     {
-        private const string ShOptions = "\"ExpandModel\": { \"ShProjectOptions\": { \"$type\": \"Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand.Options.ShProjectOptions, Alvorio.ZaoJia.NetCore.WPF.Jssh.Common\", \"SaveAsDjSh\": { \"Count\": 3 } } }";
-
-        private static (GlobalZaoJia, IIOService) Open(string dir, byte gcState, string extra = "")
+        private static (GlobalZaoJia, IIOService) Open(string path)
         {
-            string path = TestProjects.Write(dir, $"{{ \"Project\": {{ \"GcGuid\": \"p{gcState}\", \"Lb\": 1, \"GcState\": {gcState} {extra} }} }}");
             GlobalZaoJia data = JsshHost.Open(path);
             return (data, SingletonHelper.GetSingle<IIOService>(data.Project.GcState));
         }
 
         [Fact]
-        public void CompanionFilesAreListedBesideTheProjectAndTheAuditCountsItsRounds()
+        public void CompanionFilesPackedInTheProjectAreListedAndTheAuditCountsItsRounds()
         {
-            string dir = TestProjects.NewDir();
-            File.WriteAllText(Path.Combine(dir, "ht.EYS11"), "");
-            File.WriteAllText(Path.Combine(dir, "js.EJS11"), "");
-            Directory.CreateDirectory(Path.Combine(dir, "依据文件"));
-            var (sh, shIo) = Open(dir, 2, "," + ShOptions);
-
+            var (sh, shIo) = Open(TestProjects.CopyExample("sh/audit.json"));
             Assert.Equal(new[] { "ht.EYS11", "js.EJS11" }, shIo.FilePath_Expand(sh).Select(Path.GetFileName));
+            Assert.Equal("contract\n", File.ReadAllText(shIo.FilePath_Expand(sh)[0]));
             Assert.Equal("依据文件", Path.GetFileName(Assert.Single(shIo.DirPath_Expand(sh))));
-            Assert.Equal(3, shIo.ShLevel(sh));
+            Assert.Equal(2, shIo.ShLevel(sh));
 
-            var (js, jsIo) = Open(TestProjects.NewDir(), 1);
+            var (js, jsIo) = Open(TestProjects.CopyExample("js/settlement.json"));
             Assert.Empty(jsIo.FilePath_Expand(js));
             Assert.Empty(jsIo.DirPath_Expand(js));
             Assert.Equal(0, jsIo.ShLevel(js));

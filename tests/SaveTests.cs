@@ -5,6 +5,7 @@ using Alvorio.NetCore.Factory;
 using Alvorio.NetCore.Factory.Helpers.Singleton;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
+using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Interfaces;
@@ -46,6 +47,13 @@ namespace Jssh.Tests
         }
 
         [Fact]
+        public void ContractUnitsRowsAreInsideTheContract()
+        {
+            string printed = TestProjects.Output(() => YssCommand.Run(new[] { "yss", Settlement(), Path.Combine(TestProjects.NewDir(), "out.json"), "canedit", "3", "1" }));
+            Assert.Contains("budget [Bz] settlement [Jss, Sl, Cysl, JsType]", printed);
+        }
+
+        [Fact]
         public void ImportedBudgetKeepsItsColourMarks()
         {
             string path = TestProjects.CopyExample("ys/budget.json");
@@ -65,7 +73,7 @@ namespace Jssh.Tests
             Assert.True(sh.Project.IsSh());
             Assert.Contains("Ss", Node(sh, "3").GetBackup().DataDictionary.Keys);
             Assert.Equal((10m, 10m), (Q1(sh).GetShCommon().Sl, Q1(sh).GetSsCommon().Sl));
-            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(shPath), "js.EJS11")));
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(sh.Project.CachePath), "js.EJS11")));
 
             GlobalZaoJia dx = JsshHost.Open(Convert("ysdx2shdx", TestProjects.CopyExample("ys/budget.json")));
             Assert.Equal(new byte[] { 0, 2, 0 }, dx.LstXmTree.Select(g => g.GcState));
@@ -85,6 +93,15 @@ namespace Jssh.Tests
             Assert.DoesNotContain(rows, o => o.Bh == "010101002001");
             Assert.Equal((8m, 6m), (Q1(js).GetJsCommon().Sl, Q1(js).GetJsCommon().Dj));
             Assert.True(js.Project.IsJs());
+        }
+
+        [Fact]
+        public void UnitTheCompareInsertedAsRemovedLosesItsMarkAndRows()
+        {
+            string compared = Path.Combine(TestProjects.NewDir(), "compared.json");
+            CompareCommand.Run(new[] { "compare", "project", TestProjects.CopyExample("dbsh/ss.json"), TestProjects.CopyExample("dbsh/sh.json"), compared });
+            ZaoJia_GcBase az = JsshHost.Open(Convert("sh2js", compared)).LstXmTree.Single(g => g.Mc.StartsWith("安装"));
+            Assert.Equal(("安装", 0), (az.Mc, az.GetFbfxList().Count));
         }
 
         [Fact]
@@ -122,6 +139,26 @@ namespace Jssh.Tests
             var sh = Q1(next).GetShExpand().DataDictionary;
             Assert.Equal((8m, 8m, 10m), (sh["Ss"].Sl, sh["Js1"].Sl, sh["Js"].Sl));
             Assert.Equal(2, next.Project.GetShProjectOptions().SaveAsDjSh.Count);
+        }
+
+        [Fact]
+        public void NextAuditRoundSubmitsTheAuditedMeasures()
+        {
+            string path = TestProjects.CopyExample("sh/removed.json");
+            GlobalZaoJia before = JsshHost.Open(path);
+            var measure = new ZaoJia_GC_Zhys { Id = 99, ZhysLb = 1, Bh = "011702001001" };
+            measure.GetShCommon().Hj = 450;
+            ((IList<ZaoJia_GC_Zhys>)Node(before, "3").GcData(EpDataType.ZaoJia_GC_Csxm)).Add(measure);
+            IOFunctions_STD.GetInstance().SaveFile(before.Project.GcGuid, path, false);
+            var next = ((IList<ZaoJia_GC_Zhys>)Node(JsshHost.Open(Convert("djsh", path)), "3").GcData(EpDataType.ZaoJia_GC_Csxm)).Single();
+            Assert.Equal(450m, next.GetSsCommon().Hj);
+        }
+
+        [Fact]
+        public void NextAuditRoundKeepsTheSubmittedCopy()
+        {
+            string next = Convert("djsh", Convert("js2sh", Settlement()));
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "ss2js", next, Path.Combine(TestProjects.NewDir(), "js.json") }));
         }
 
         [Fact]

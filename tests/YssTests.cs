@@ -81,18 +81,12 @@ namespace Jssh.Tests
         [Fact]
         public void SubmitToAuditAndDeleteZeroRows()
         {
-            static string WithSubmitted()
-            {
-                string audit = TestProjects.CopyExample("yss/submit/audit.json");
-                File.Move(TestProjects.CopyExample("yss/submit/js.EJS11"), Path.Combine(Path.GetDirectoryName(audit), "js.EJS11"));
-                return audit;
-            }
             // "0": the audited rows take their submitted values back; the audit-added row (no submitted data) goes
-            var back = Yss(WithSubmitted(), "submit", "3", "0").Lines;
+            var back = Yss("submit/audit.json", "submit", "3", "0").Lines;
             Assert.Equal(new[] { "1 010101001001 Yssl 10 | Sl 10 Dj 5 Hj 50", "2 1-1 Yssl 10 | Sl 10 Dj 5 Hj 50" }, back.SkipLast(1).Select(o => o.Substring(0, o.IndexOf(" Fl"))));
-            // "1": the audited values go to the submitted copy (js.EJS11) beside the project
-            string written = Yss(WithSubmitted(), "submit", "3", "1").Output;
-            var submitted = JsshHost.Open(Path.Combine(Path.GetDirectoryName(written), "js.EJS11")).LstXmTree.Single(g => g.Lb == 3).GetFbfxList();
+            // "1": the audited values go to the submitted copy (js.EJS11) packed in the project
+            string cache = Path.GetDirectoryName(JsshHost.Open(Yss("submit/audit.json", "submit", "3", "1").Output).Project.CachePath);
+            var submitted = JsshHost.Open(Path.Combine(cache, "js.EJS11")).LstXmTree.Single(g => g.Lb == 3).GetFbfxList();
             Assert.Equal(new[] { 8m, 8m }, submitted.Select(o => o.GetJsCommon().Sl));
             // outside the contract the bill rows of quantity 0 go, with their quotas
             var kept = Yss("delete.json", "delzero", "4").Lines;

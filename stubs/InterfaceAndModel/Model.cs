@@ -160,7 +160,6 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             [EpDataType.RCJ] = typeof(ZaoJia_Rcj),
             [EpDataType.ZaoJia_GC_Zhys] = typeof(ZaoJia_GC_Zhys),
             [EpDataType.ZaoJia_GC_Csxm] = typeof(ZaoJia_GC_Zhys),
-            [EpDataType.ZaoJia_GC_Gljd] = typeof(ZaoJia_GC_Zhys),
             [EpDataType.ZaoJia_GC_Report] = typeof(ZaoJia_GC_Report),
             [EpDataType.ZaoJia_GC_Qtxm] = typeof(ZaoJia_GC_Qtxm),
             [EpDataType.ZaoJia_GC_Zlje] = typeof(ZaoJia_GC_Zlje),

@@ -1,7 +1,8 @@
 // Stand-in for the host platform's file IO (Alvorio.ZaoJia.NetCore.StandardFunctions): projects are JSON files here,
 // {"Project": {...}, "Gcs": [...], "DicInfo": {...}, "Library": {...}, "DeData": {...}}, so that inputs can be written by hand (Library, DeData:
 // quota-library data and settings loaded into GlobalZaoJia.DbEntrance and gSet.DeData); an open project works in a
-// cache folder of its own (DataDir/cache), as the host's does; column settings are read from XML.
+// cache folder of its own (DataDir/cache), as the host's does; like the host's packed project file, the file holds the
+// project's companion files ("Files"), unpacked into that folder on open; column settings are read from XML.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -70,10 +71,13 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             public GlobalZaoJia.DbEntranceFunctions Library { get; set; }
             /// <summary>The quota library's settings the file brings (fee codes, material-statistics classes); optional.</summary>
             public InterfaceAndModel.Settings.DeDataSettings DeData { get; set; }
+            /// <summary>The companion files and folders packed into the project file (ht.EYS11, js.EJS11, 依据文件/…), by path
+            /// relative to the project ("name/" a folder); optional.</summary>
+            public Dictionary<string, byte[]> Files { get; set; }
         }
 
-        /// <summary>Opens a project file into a cache folder of its own, with the companion files and folders that the
-        /// module lists for it (IIOService); returns the guids of the projects read.</summary>
+        /// <summary>Opens a project file into a cache folder of its own, with the companion files and folders packed in
+        /// it; returns the guids of the projects read.</summary>
         public List<string> ReadFile(string path, out bool isOpened, out bool isNeedPassword)
         {
             isNeedPassword = false;
@@ -104,7 +108,12 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             project.FilePath = project.CachePath = path;
             string cacheDir = Path.Combine(DirHelper.DataDir, "cache", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(cacheDir);
-            CopyCompanions(data, cacheDir);
+            foreach (var packed in file.Files ?? new Dictionary<string, byte[]>())
+            {
+                string target = Path.Combine(cacheDir, packed.Key);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                if (!packed.Key.EndsWith("/")) File.WriteAllBytes(target, packed.Value);
+            }
             project.CachePath = Path.Combine(cacheDir, Path.GetFileName(path));
             File.Copy(path, project.CachePath, true);
             return new List<string> { project.GcGuid };
@@ -134,36 +143,35 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
             }
         }
 
-        /// <summary>Writes an open project to a file, with its companion files and folders beside it.</summary>
+        /// <summary>Writes an open project to a file, with its companion files and folders packed in it.</summary>
         public bool SaveFile(string gcGuid, string path, bool isSaveAs)
         {
             GlobalZaoJia data = GlobalZaoJia.ZaoJiaData[gcGuid];
-            var file = new ProjectFile { Project = data.Project, Gcs = data.LstXmTree.Skip(1).ToList(), DicInfo = data.DicInfo };
+            var file = new ProjectFile { Project = data.Project, Gcs = data.LstXmTree.Skip(1).ToList(), DicInfo = data.DicInfo, Files = Pack(data) };
             path = Path.GetFullPath(path);
             File.WriteAllText(path, JsonConvert.SerializeObject(file, JsonSettings));
             if (!isSaveAs) data.Project.FilePath = path;
-            CopyCompanions(data, Path.GetDirectoryName(path));
             return true;
         }
 
-        /// <summary>Copies the companions that the module lists beside the project's cache file into a folder.</summary>
-        private static void CopyCompanions(GlobalZaoJia data, string toDir)
+        /// <summary>The companions that the module lists beside the project's cache file (IIOService), by relative path.</summary>
+        private static Dictionary<string, byte[]> Pack(GlobalZaoJia data)
         {
             byte state = data.Project.GcState;
-            if (state != 1 && state != 2) return;
+            if (state != 1 && state != 2) return null;
             var io = SingletonHelper.GetSingle<IIOService>(state);
+            var files = new Dictionary<string, byte[]>();
             // the project's own cache file is not a companion of it (an opened js.EJS11 keeps its name there)
-            foreach (string file in io.FilePath_Expand(data).Where(f => Path.GetDirectoryName(f) != toDir && f != data.Project.FilePath && f != data.Project.CachePath))
+            foreach (string file in io.FilePath_Expand(data).Where(f => f != data.Project.CachePath))
             {
-                File.Copy(file, Path.Combine(toDir, Path.GetFileName(file)), true);
+                files[Path.GetFileName(file)] = File.ReadAllBytes(file);
             }
             foreach (string dir in io.DirPath_Expand(data))
             {
-                string target = Path.Combine(toDir, Path.GetFileName(dir));
-                if (target == dir) continue;
-                Directory.CreateDirectory(target);
-                foreach (string file in Directory.GetFiles(dir)) File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+                files[Path.GetFileName(dir) + "/"] = Array.Empty<byte>();
+                foreach (string file in Directory.GetFiles(dir)) files[Path.GetFileName(dir) + "/" + Path.GetFileName(file)] = File.ReadAllBytes(file);
             }
+            return files.Count == 0 ? null : files;
         }
 
         /// <summary>Reads the hidden columns of the named grids from the node <paramref name="nodeName"/>: one element a grid,

@@ -26,11 +26,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         public virtual string GetJsXmFileExt() => ".EJS11";
         public virtual string GetShXmFileExt() => ".ESH11";
 
-        /// <summary>Whether a row was removed by the audit (审减): its compare-audit state is Remove or ShRemove.</summary>
+        /// <summary>Whether a row was removed by the audit (审减): its compare-audit state is Remove or ShRemove, or UseJsh,
+        /// which the compare audit gives a submitted-only unit it inserts as "…(审减)" and its rows.</summary>
         public virtual bool IsShRemoveData<T>(T item, Func<T, object> getExpandFunc, out EnumDbShState state)
         {
             state = (getExpandFunc(item) as IDbShState)?.GetCurrentDbShState() ?? EnumDbShState.None;
-            return state == EnumDbShState.Remove || state == EnumDbShState.ShRemove;
+            return state == EnumDbShState.Remove || state == EnumDbShState.ShRemove || state == EnumDbShState.UseJsh;
         }
 
         /// <summary>Audit-removed rows are dropped (isClear), or kept with their submitted values as the audited ones

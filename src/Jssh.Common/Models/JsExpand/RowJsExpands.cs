@@ -17,9 +17,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
 
         public ZhysJsCommon GetJsCommon() => GetCommon("Js");
 
-        /// <summary>The settlement values start as the budget values.</summary>
+        /// <summary>The settlement values start as the budget values; a row of a contract unit is inside the contract.</summary>
         public void SetYsData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model)
         {
+            IsHtn = gc.IsHt();
             ZhysJsCommon common = GetJsCommon();
             common.Sl = model.Yssl;
             common.Cysl = model.Cysl;
