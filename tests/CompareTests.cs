@@ -49,16 +49,23 @@ namespace Jssh.Tests
             GlobalZaoJia none = JsshHost.Open(Compare("project", ss, null));
             Assert.All(new[] { "土建", "装饰" }, mc => Assert.Equal(EnumDbShState.CGBC, Unit(none, mc).GetShExpand().GetCurrentDbShState()));
             Assert.All(new[] { "园林(审减)", "电气(审减)" }, mc => Assert.Equal(EnumDbShState.UseJsh, Unit(none, mc).GetShExpand().GetCurrentDbShState()));
+            ZaoJia_GcBase removed = Unit(none, "园林(审减)");
+            var rcj = removed.GetXmRcjDic();
+            Assert.Equal(new[] { "综合工日", "水" }, removed.GetDezcDic()[Row(removed, "1-1").Id].Select(o => rcj[o.RcjId].Mc));
         }
 
         [Fact]
         public void OneUnitEndsMatchedAddedOrJoinedByARemovedRow()
         {
-            ZaoJia_GcBase tj = Unit(JsshHost.Open(Compare("unit", null, null, "3", "3")), "土建");
+            string sh = TestProjects.CopyExample("dbsh/sh.json");
+            File.WriteAllText(sh, File.ReadAllText(sh).Replace("\"ZaoJia_GC_Zlje\": []", "\"ZaoJia_GC_Zlje\": [{\"Id\": 1, \"Mc\": \"暂列金额\"}, {\"Id\": 2, \"ParentId\": 1, \"Cch\": 1, \"Mc\": \"暂列金额C\"}]"));
+            ZaoJia_GcBase tj = Unit(JsshHost.Open(Compare("unit", null, sh, "3", "3")), "土建");
             Assert.Equal(EnumShGcState.MatchFinish, tj.GetShExpand().ShGcState);
             Assert.Equal((EnumDbShState.Update, 10m), (Row(tj, "1-1").GetShExpand().GetCurrentDbShState(), Row(tj, "1-1").GetSsCommon().Sl));
             Assert.Equal((EnumDbShState.Remove, 20m, 0m), (Row(tj, "010101002001").GetShExpand().GetCurrentDbShState(), Row(tj, "010101002001").GetSsCommon().Sl, Row(tj, "010101002001").GetShCommon().Sl));
+            Assert.Equal(0.08m, Assert.Single(tj.GetDezcDic()[Row(tj, "1-2").Id]).GetSsCommon().Sl);
             Assert.Equal(EnumDbShState.Add, Row(tj, "010101003001").GetShExpand().GetCurrentDbShState());
+            Assert.Equal(EnumDbShState.Add, tj.GetZljeList().Single(o => o.Mc == "暂列金额C").GetShExpand().GetCurrentDbShState());
         }
 
         [Fact]
@@ -70,6 +77,7 @@ namespace Jssh.Tests
             Assert.Equal(20m, Row(tj, "010101001001").GetSsCommon().Sl);
             ZaoJia_GC_Zhys oldPartner = Row(tj, "010101001001", 1);
             Assert.Equal((EnumDbShState.InsertFromSs, 10m), (oldPartner.GetShExpand().GetCurrentDbShState(), oldPartner.GetSsCommon().Sl));
+            Assert.Equal(Row(tj, "010101001001").Id, Row(tj, "1-2").ParentId);
             Assert.Equal("对比匹配替换", Assert.Single(UndoService.History.Skip(steps)).Description);
         }
 
@@ -93,6 +101,12 @@ namespace Jssh.Tests
             ZaoJia_GC_Zhys zc = Assert.Single(tj.GetFbfxList(), o => o.ZhysLb == 5);
             Assert.Equal(("C101", "主", "t"), (zc.Bh, zc.Zmlb, zc.Dw));
             Assert.Equal(Row(tj, "1-1").Id, zc.ParentId);
+
+            string ss = TestProjects.CopyExample("dbsh/ss.json");
+            File.WriteAllText(ss, File.ReadAllText(ss).Replace("\"RcjLb\": 2,\n     \"RcjLbMx\": 0", "\"RcjLb\": 2,\n     \"RcjLbMx\": 1"));
+            ZaoJia_GcBase compared = Unit(JsshHost.Open(Compare("zcsb", ss, Compare("unit", ss, null, "3", "3"), "3", "3", "1-1")), "土建");
+            ZaoJia_GC_Zhys water = compared.GetFbfxList().Single(o => o.ZhysLb == 5 && o.Bh == "C001");
+            Assert.Equal((0.3m, 5m), (water.GetSsCommon().Sl, water.GetSsCommon().Dj));
         }
     }
 }

@@ -63,7 +63,10 @@ namespace Jssh.Tests
             Assert.Equal((EnumDbShState.Update, 10m), (Row(onlyZj, "1-1").GetShExpand().GetCurrentDbShState(), Row(onlyZj, "1-1").GetShCommon().Sl));
             Assert.Equal(0.06m, onlyZj.GetDezcDic()[Row(onlyZj, "1-1").Id].Single().Sl);
 
-            ZaoJia_GcBase whole = Replace(null, "qd", "010101001001");
+            string contract = TestProjects.CopyExample("ht/contract.json");
+            File.WriteAllText(contract, File.ReadAllText(contract).Replace("\"Hl\": 1\n     }", "\"Hl\": 1\n     }, {\"Id\": 3, \"ParentId\": 1, \"ZhysLb\": 0, \"Bh\": \"1-12\", \"Yssl\": 5, \"Cch\": 2, \"Hl\": 1}"));
+            ZaoJia_GcBase whole = Replace(contract, "qd", "010101001001");
+            Assert.Equal(new[] { "010101001001", "1-1", "1-12" }, whole.GetFbfxList().Take(3).Select(o => o.Bh));
             Assert.Equal((5m, 10m), (Row(whole, "010101001001").GetShCommon().Sl, Row(whole, "010101001001").GetSsCommon().Sl));
             Assert.Equal(5m, Row(whole, "1-1").GetShCommon().Sl);
         }

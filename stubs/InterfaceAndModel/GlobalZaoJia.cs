@@ -69,7 +69,21 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 
         public static void AddDoneData(string projectGuid, string gcGuid, DataEventArgs args) => DoneData.Add((projectGuid, gcGuid, args));
 
-        public ListEx<ZaoJia_GcBase> LstXmTree { get; set; } = new ListEx<ZaoJia_GcBase>();
+        public ListEx<ZaoJia_GcBase> LstXmTree { get; set; } = new XmTree();
+
+        /// <summary>A project's tree. A node of another project inserted into it (through IList, as the compare audit inserts a
+        /// submitted unit) becomes this project's node: its ProjectGcGuid, and its information rows with it.</summary>
+        public class XmTree : ListEx<ZaoJia_GcBase>, IList<ZaoJia_GcBase>
+        {
+            void IList<ZaoJia_GcBase>.Insert(int index, ZaoJia_GcBase gc)
+            {
+                string project = this[0].ProjectGcGuid;
+                if (gc.ProjectGcGuid != project && ZaoJiaData.TryGetValue(gc.ProjectGcGuid, out var from) && from.DicInfo.Remove(gc.GcGuid, out var info))
+                    ZaoJiaData[project].DicInfo[gc.GcGuid] = info;
+                gc.ProjectGcGuid = project;
+                Insert(index, gc);
+            }
+        }
 
         /// <summary>The pricing programs and their lines of each node, by GcGuid (kept while the project is open).</summary>
         public Dictionary<string, List<ZaoJia_GC_Jjcx>> DicJjcx { get; } = new Dictionary<string, List<ZaoJia_GC_Jjcx>>();

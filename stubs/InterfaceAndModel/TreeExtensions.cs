@@ -126,7 +126,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             return result;
         }
 
-        /// <summary>The rows under a row get their levels (Cch) from their parents, and their place in the table after it, in tree order.</summary>
+        /// <summary>The rows under a row get their levels (Cch) from their parents; their places in the table stay as they are.</summary>
         public static void RebuildLevelByZhysParent(this ZaoJia_GC_Zhys zhys, IList<ZaoJia_GC_Zhys> source)
         {
             void Level(ParentAndChildren parent)
@@ -138,10 +138,6 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
                 }
             }
             Level(zhys);
-            var rows = zhys.Descendants<ZaoJia_GC_Zhys>(false);
-            foreach (ZaoJia_GC_Zhys row in rows) source.Remove(row);
-            int index = source.IndexOf(zhys) + 1;
-            for (int i = 0; i < rows.Count; i++) source.Insert(index + i, rows[i]);
         }
 
         public static int CountDescendants(this ParentAndChildren row) => row.Descendants<ParentAndChildren>(false).Count;
@@ -149,14 +145,10 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         /// <summary>Compares tree levels (Cch): null on the same level, true when the row lies above the other, false when deeper.</summary>
         public static bool? CompareLevel(this ParentAndChildren row, ParentAndChildren other) => row.Cch == other.Cch ? (bool?)null : row.Cch < other.Cch;
 
-        /// <summary>Links rows that were copied together (the first is the parent of the others by ParentId).</summary>
+        /// <summary>The row adopts as its children the rows handed to it that lie deeper (Cch) than it; rows of its level are left as they are.</summary>
         public static void RebuildParentAndChildren<T>(this ParentAndChildren row, IEnumerable<T> rows) where T : ParentAndChildren
         {
-            foreach (T child in rows.Where(o => o.ParentId == row.Id && !row.Children.Contains(o)))
-            {
-                child.Parent = row;
-                row.Children.Add(child);
-            }
+            foreach (T child in rows.Where(o => row.CompareLevel(o) == true)) row.RebuildParentAndChildren(child);
         }
 
         public static void RebuildParentAndChildren(this ParentAndChildren row, ParentAndChildren child)
@@ -166,16 +158,11 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
             if (!row.Children.Contains(child)) row.Children.Add(child);
         }
 
-        /// <summary>Gives a copied row (and the rows under it) new Ids in the node, keeping their links.</summary>
+        /// <summary>Gives a copied row a new Id in the node (the rows under it keep theirs).</summary>
         public static void ResetZhysId(this ZaoJia_GC_Zhys zhys, ZaoJia_GcBase gc)
         {
             zhys.ParentId = zhys.Parent?.Id ?? zhys.ParentId;
             gc.SetDataID(zhys);
-            foreach (ParentAndChildren child in zhys.Children)
-            {
-                child.ParentId = zhys.Id;
-                if (child is ZaoJia_GC_Zhys z) z.ResetZhysId(gc);
-            }
         }
     }
 }

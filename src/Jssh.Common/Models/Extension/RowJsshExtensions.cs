@@ -110,7 +110,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension
         public static JsshZhysBackup GetBackup(this ZaoJia_GC_Zhys model) => model.ExpandModel.Get<JsshZhysBackup>();
         public static ZhysJsCommon GetJsCommon(this ZaoJia_GC_Zhys model) => model.GetJsExpand().GetJsCommon();
         public static ZhysShCommon GetShCommon(this ZaoJia_GC_Zhys model, bool isSs = false) => model.GetShExpand().GetShCommon(isSs);
-        public static ZhysShCommon GetSsCommon(this ZaoJia_GC_Zhys model, bool isHt = false) => model.GetShExpand().GetSsCommon(isHt);
+        public static ZhysShCommon GetSsCommon(this ZaoJia_GC_Zhys model, bool isCreate = false) => model.GetShExpand().GetSsCommon(isCreate);
         /// <summary>The backup of the row's submitted ("Ss") and contract ("Ht") fields.</summary>
         public static JsshZhysBackupData GetSsBackup(this ZaoJia_GC_Zhys model) => model.GetBackup().Get("Ss");
         public static JsshZhysBackupData GetHtBackup(this ZaoJia_GC_Zhys model) => model.GetBackup().Get("Ht");

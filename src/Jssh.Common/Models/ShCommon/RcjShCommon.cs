@@ -44,7 +44,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
     /// <summary>The audit ("Sh") or submitted ("Ss") values of one project rcj, per unit project GId.</summary>
     public class XmRcjShCommon : XmRcjJsCommon
     {
-        public override RcjJsCommon CreateDwgcRcjJsCommon(ZaoJia_GcBase gc) => Init(new RcjShCommon(), gc);
+        public override RcjJsCommon CreateDwgcRcjJsCommon(ZaoJia_GcBase gc) => Init(new RcjShCommon { Xxj = CurRcj.Xxj }, gc);
     }
 
     /// <summary>Where a project rcj keeps its audit ("Sh") and submitted ("Ss") values.</summary>
@@ -62,7 +62,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShCommon
                 var copy = new XmRcjShCommon();
                 foreach (var dwgc in js.DwgcRcjDictionary)
                 {
-                    copy.DwgcRcjDictionary[dwgc.Key] = RcjShCommon.From(dwgc.Value);
+                    var common = RcjShCommon.From(dwgc.Value);
+                    common.Xxj = rcj.Xxj;
+                    copy.DwgcRcjDictionary[dwgc.Key] = common;
                 }
                 DataDictionary[key] = copy;
             }

@@ -26,7 +26,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public ZhysShCommon GetShCommon(bool isSs = false) => GetCommon(isSs ? "Ss" : "Sh");
 
-        public ZhysShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
+        /// <summary>The submitted values, made when missing (<paramref name="isCreate"/>: they always are).</summary>
+        public ZhysShCommon GetSsCommon(bool isCreate = false) => GetCommon("Ss");
 
         /// <summary>The submitted and/or audited values start as the settlement values; the submitted copy records the row it came from.</summary>
         public void SetJsData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys model, JsDataToShOptions options)
@@ -40,6 +41,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZhysShCommon>(js);
+            // audited values without submitted ones: the row stands unmatched until a compare finds its submitted row
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -70,6 +73,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<QtxmShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -100,6 +104,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZljeShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -130,6 +135,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZygczgjShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -160,6 +166,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<JrgShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -190,6 +197,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<ZcbfwfShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -220,6 +228,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<SpxcqzShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
@@ -253,6 +262,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
                 DataDictionary["Ss"] = ss;
             }
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<DwhzShCommon>(js);
+            if (!options.IsSs) DbShState = EnumDbShState.Redundant;
         }
     }
 
