@@ -72,10 +72,13 @@ namespace Jssh.Example
                     var bound = new object[] { gc.GcGuid, row, null, null };
                     canEdit.Invoke(SingletonHelper.GetSingle(service, SingletonHelper.Keys), bound);
                     Console.WriteLine($"budget-bound {string.Join(",", (string[])bound[2])}; settlement-bound {string.Join(",", (string[])bound[3])}");
+                    // the grid writes the cell into the row, then asks the check; a refused edit leaves the old value
+                    property.SetValue(common, newValue);
                     var check = service.GetMethod("JudgeMB_CellEditEnded_" + canEdit.Name.Substring(8).Replace("Zygczg", "Zygczgj"));
                     string message = (string)check?.Invoke(SingletonHelper.GetSingle(service, SingletonHelper.Keys), new object[] { gc.GcGuid, new[] { ((IData)row).Id, prop, oldValue, newValue } });
                     if (!string.IsNullOrEmpty(message))
                     {
+                        property.SetValue(common, oldValue);
                         Console.WriteLine("refused: " + message);
                         break;
                     }
@@ -93,7 +96,7 @@ namespace Jssh.Example
                     rows.ForEach(o => list.Add(o));
                     var apply = service.GetMethods().First(m => m.Name.StartsWith("Apply"));
                     var applyArgs = new List<object> { gc.GcGuid, list, short.Parse(args[5]) };
-                    if (apply.GetParameters().Length == 4) applyArgs.Add(gc.Xm.GetValue("XMGK", "JSFS"));
+                    if (apply.GetParameters().Length == 4) applyArgs.Add(source.Xm.GetValue("XMGK", "JSFS"));
                     Console.WriteLine("result: " + apply.Invoke(SingletonHelper.GetSingle(service, SingletonHelper.Keys), applyArgs.ToArray()));
                     break;
                 }

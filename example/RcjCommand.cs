@@ -15,6 +15,8 @@ namespace Jssh.Example
         public static int Run(string[] args)
         {
             GlobalZaoJia data = JsshHost.Open(args[1]);
+            var cal = new CalculateRecorder();
+            data.Project.Cal = cal;
             ZaoJia_GcBase unit = data.LstXmTree.Single(g => g.GId == args[2]);
             var rules = SingletonHelper.GetSingle<IJsshRcj>();
             var edits = SingletonHelper.GetSingle<IJsshRcjViewHelpers>();
@@ -22,8 +24,10 @@ namespace Jssh.Example
             switch (args[3])
             {
                 case "tab":
-                    var filter = rules.GetRcjFilterFunc(unit, args[4]);
-                    foreach (ZaoJia_Rcj rcj in unit.GetJsshDwgcRcjhzMxList().Where(filter)) Console.WriteLine($"{rcj.Id} {rcj.Mc}");
+                    // the tree's base filter: the rcj of the unit's summary
+                    var rows = unit.GetJsshDwgcRcjhzMxList();
+                    var filter = rules.GetRcjFilterFunc(unit, args[4], rows.Contains);
+                    foreach (ZaoJia_Rcj rcj in rows.Where(filter)) Console.WriteLine($"{rcj.Id} {rcj.Mc}");
                     return 0;
                 case "edit":
                     ZaoJia_Rcj edited = Rcj(args[4]);
@@ -45,6 +49,7 @@ namespace Jssh.Example
                 Console.WriteLine($"{rcj.Id} {rcj.Mc}: Jqj {c.Jqj} HsJqj {c.HsJqj} {c.JqjJgly} IsTc {c.IsTc} periods "
                     + string.Join(" ", c.DicFqData.Select(p => $"{p.Key}:{p.Value.Jsj}/{p.Value.HsJsj}")));
             }
+            Console.WriteLine($"calculations {cal.Requests.Count}");
             IOFunctions_STD.GetInstance().SaveFile(data.Project.GcGuid, data.Project.FilePath, false);
             return 0;
         }

@@ -52,11 +52,46 @@ namespace Jssh.Tests
         }
 
         [Fact]
+        public void FeeVariablesInFormulasTakeTheUnitsFeeTotals()
+        {
+            string project = TestProjects.CopyExample("qtxm/settlement.json");
+            File.WriteAllText(project, File.ReadAllText(project).Replace("\"Mc\": \"土建\",", "\"Mc\": \"土建\", \"DicFy\": {\"FBFX\": 20000},"));
+            Assert.Equal(2000m, Run("edit", project, "zygczgj", "1", "Jsgs", "FBFX*0.1").GetZygczgList().Single().GetJsCommon().Je);
+            Assert.Equal(200m, Run("edit", project, "zlje", "2", "Jsgs", "分部分项工程费*0.1").GetZljeList().Single(o => o.Id == 2).GetJsCommon().Je);
+        }
+
+        [Fact]
+        public void AFormulaIsCheckedAfterTheGridWritesIt()
+        {
+            // a row 专业工程暂估价 whose formula refers to 暂列金额 (row 2)
+            string json = File.ReadAllText(TestProjects.CopyExample("qtxm/settlement.json")).Replace("\"ZaoJia_GC_Qtxm\": [", "\"ZaoJia_GC_Qtxm\": [{\"Id\": 3, \"ParentId\": 1, \"Cch\": 1, \"Xmlb\": \"2\", \"Mc\": \"专业工程暂估价\", \"ExpandModel\": {\"QtxmJsExpand\": "
+                + "{\"$type\": \"Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand.QtxmJsExpand, Alvorio.ZaoJia.NetCore.WPF.Jssh.Common\", \"DataDictionary\": {\"Js\": {\"Jsjc\": \"暂列金额\"}}}}},");
+            string text = TestProjects.Output(() => Assert.Equal("", Run("edit", TestProjects.Write(TestProjects.NewDir(), json), "qtxm", "2", "Jsjc", "专业工程暂估价")
+                .GetQtxmList().Single(o => o.Id == 2).GetJsCommon().Jsjc));
+            Assert.Contains("refused: 循环引用!", text);
+
+            string circular = TestProjects.Write(TestProjects.NewDir(), json.Replace("\"Jsjc\": \"\"", "\"Jsjc\": \"专业工程暂估价\""));
+            Assert.Equal(1200m, Run("edit", circular, "qtxm", "2", "Jsjc", "1000+200").GetQtxmList().Single(o => o.Id == 2).GetJsCommon().Je);
+        }
+
+        [Fact]
         public void TemplateRowsReplaceTheFeeGroupsRows()
         {
             ZaoJia_GcBase gc = Run("template", null, "zlje", TestProjects.CopyExample("qtxm/template.json"), "0");
             Assert.Equal(new[] { "暂列金额", "暂列金额(模板)" }, gc.GetZljeList().Select(o => o.Mc));
             Assert.Equal(500m, gc.GetZljeList()[1].GetJsCommon().Je);
+        }
+
+        [Fact]
+        public void ADayWorkTemplateOfTheOtherTaxModeIsConverted()
+        {
+            string Jsfs(string guid, string value) => $"\"DicInfo\": {{\"{guid}\": {{\"XMGK\": [{{\"Lb\": \"XMGK\", \"Bm\": \"JSFS\", \"Value\": \"{value}\"}}]}}}}";
+            string project = TestProjects.CopyExample("qtxm/settlement.json"), template = TestProjects.CopyExample("qtxm/template.json");
+            File.WriteAllText(project, File.ReadAllText(project).Replace("\"DicInfo\": {}", Jsfs("qt-1", "2")));
+            File.WriteAllText(template, File.ReadAllText(template).Replace("\"DicInfo\": {}", Jsfs("tp-1", "1"))
+                .Replace("\"ZaoJia_GC_Zlje\": [", "\"ZaoJia_GC_Jrg\": [{\"Id\": 1, \"Cch\": 1, \"Xmlb\": 1, \"Mc\": \"钢筋工\", \"Sl\": 8, \"Dj\": 310, \"HsXxj\": 350}], \"ZaoJia_GC_Zlje\": ["));
+            var jrg = Run("template", project, "jrg", template, "0").GetJrgList().Single().GetJsCommon();
+            Assert.Equal((350m, 2800m), (jrg.Dj, jrg.Hj));
         }
 
         [Fact]
@@ -67,6 +102,15 @@ namespace Jssh.Tests
             Assert.Equal(500m, inserted[1].GetJsCommon().Dj);
             var replaced = Run("jrgrcj", null, "replace", "2", "1").GetJrgList();
             Assert.Equal(("水泥 P42.5", 500m), (replaced[1].Mc, replaced[1].GetJsCommon().Dj));
+        }
+
+        [Fact]
+        public void ARcjPickedOnADayWorkHeaderGoesRightAfterItInItsClass()
+        {
+            string project = TestProjects.CopyExample("qtxm/settlement.json");
+            File.WriteAllText(project, File.ReadAllText(project).Replace("\"Mc\": \"人工\"", "\"Mc\": \"材料\"").Replace("\"Xmlb\": 4", "\"Xmlb\": 5"));
+            var rows = Run("jrgrcj", project, "insert", "1", "1").GetJrgList();
+            Assert.Equal(new[] { ("材料", (short)5), ("水泥 P42.5", (short)2), ("木工", (short)1) }, rows.Select(o => (o.Mc, o.Xmlb)));
         }
 
         [Fact]
@@ -118,6 +162,7 @@ namespace Jssh.Tests
 
             var deleted = Run("gchz", audit, "delete", "2").GetDwhzList();
             Assert.Equal((3, ""), (deleted.Count, deleted.Single(o => o.Id == 2).GetShCommon().Jsgs));
+            Assert.Equal(("A+B", "A+0"), (deleted.Single(o => o.Id == 3).Jsgs, deleted.Single(o => o.Id == 3).GetShCommon().Jsgs));
 
             var applied = Run("gchz", audit, "template", TestProjects.CopyExample("qtxm/template.json"), "0").GetDwhzList();
             Assert.Equal(new[] { "分部分项工程", "规费", "工程造价", "其他项目" }, applied.Select(o => o.Mc));
@@ -128,8 +173,16 @@ namespace Jssh.Tests
         [Fact]
         public void PriceAdjustmentRowIsAddedWhenTheUnitAdjusts()
         {
-            var rows = Run("gchz", null, "tc", "true").GetDwhzList();
-            Assert.Equal(("JC", "人材机价差"), (rows.Last().Xmlb, rows.Last().Mc));
+            string added = Path.Combine(TestProjects.NewDir(), "tc.json");
+            Assert.Equal(0, EditCommand.Run(new[] { "gchz", TestProjects.CopyExample("qtxm/settlement.json"), added, "tc", "true" }));
+            var row = JsshHost.Open(added).LstXmTree.Single(g => g.Lb == 3).GetDwhzList().Last();
+            Assert.Equal(("JC", "人材机价差", true), (row.Xmlb, row.Mc, row.GetJsCommon().IsTc));
+            Assert.DoesNotContain(Run("gchz", added, "tc", "false").GetDwhzList(), o => o.Xmlb == "JC");
+
+            string audit = Path.Combine(TestProjects.NewDir(), "audit.json");
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2sh", TestProjects.CopyExample("qtxm/settlement.json"), audit }));
+            var sh = Run("gchz", audit, "tc", "true").GetDwhzList().Last().GetShCommon();
+            Assert.Equal(("人工价差+材料价差+暂估材料价差+机械价差", true), (sh.Jsgs, sh.IsTc));
         }
 
         [Fact]

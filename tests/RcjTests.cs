@@ -41,6 +41,19 @@ namespace Jssh.Tests
         }
 
         [Fact]
+        public void TabsKeepTheTreesRowsAndEditsRequestARecalculation()
+        {
+            string project = TestProjects.CopyExample("rcj/settlement.json");
+            string text = TestProjects.Output(() =>
+            {
+                Assert.Equal(0, RcjCommand.Run(new[] { "rcj", project, "3", "tab", "ZGCL" }));
+                Assert.Equal(0, RcjCommand.Run(new[] { "rcj", project, "3", "canceltc", "2" }));
+            });
+            Assert.StartsWith("3 石材(暂估)", text);
+            Assert.Contains("calculations 1", text);
+        }
+
+        [Fact]
         public void FieldEditsConvertPricesByTaxModeInOneUndoStep()
         {
             var edits = SingletonHelper.GetSingle<IJsshRcjViewHelpers>();

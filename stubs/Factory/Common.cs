@@ -119,7 +119,8 @@ namespace Alvorio.NetCore.Factory
         public static CalcEngine CalcEngine { get; } = new CalcEngine();
     }
 
-    /// <summary>Evaluates a formula of numbers, + - * / and brackets.</summary>
+    /// <summary>Evaluates a formula of numbers, + - * / and brackets, and the fee variables and summary codes of the unit whose
+    /// other items are worked on (QtxmFunctions_STD.GetInstance) at their current amounts.</summary>
     public class CalcEngine
     {
         private Dictionary<string, object> _dwhzBl = new Dictionary<string, object>();
@@ -135,8 +136,15 @@ namespace Alvorio.NetCore.Factory
         public string ReplaceExpressionBlForDwhz(string expression, bool isKeepUnknown)
             => System.Text.RegularExpressions.Regex.Replace(expression ?? "", @"[^+\-*/()\s]+", m => _dwhzBl.TryGetValue(m.Value, out object v) ? v?.ToString() : isKeepUnknown ? m.Value : "0");
 
-        public object Evaluate(string expression)
-            => string.IsNullOrWhiteSpace(expression) ? 0m : Convert.ToDecimal(new System.Data.DataTable().Compute(expression, null), System.Globalization.CultureInfo.InvariantCulture);
+        /// <summary>The current amounts of the variables of the unit being worked on (null for a name that is none of them).</summary>
+        internal Func<string, decimal?> Variables { get; set; }
+
+        public object Evaluate(string expression) => Evaluate(expression, Variables);
+
+        /// <summary>A formula's value, its variables (operands that are not numbers) at the amounts given; an unknown variable fails.</summary>
+        internal object Evaluate(string expression, Func<string, decimal?> variables)
+            => string.IsNullOrWhiteSpace(expression) ? 0m : Convert.ToDecimal(new System.Data.DataTable().Compute(System.Text.RegularExpressions.Regex.Replace(expression, @"[^\d.+\-*/()\s][^+\-*/()\s]*",
+                m => variables?.Invoke(m.Value) is decimal v ? "(" + v.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")" : m.Value), null), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>A grid cell's text back to a number.</summary>

@@ -302,7 +302,13 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public string FyBh { get; set; }
         public string FyMc { get; set; }
         public string Mc { get; set; }
-        public string Jsgs { get; set; }
+        private string _jsgs;
+
+        /// <summary>The redirect in use on the row (a module's values), if any: the formula then reads and writes it.</summary>
+        [JsonIgnore]
+        public Helpers.PropertyInject.Interfaces.IDwhzPropertyInject PropertyInject { get; set; }
+
+        public string Jsgs { get => PropertyInject != null ? PropertyInject.Jsgs : _jsgs; set { if (PropertyInject != null) PropertyInject.Jsgs = value; else _jsgs = value; } }
         public string Jsyj { get; set; }
         public decimal Jsjs { get; set; }
         public decimal Fl { get; set; }

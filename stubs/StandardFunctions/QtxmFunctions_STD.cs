@@ -14,24 +14,38 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         public static QtxmFunctions_STD GetInstance(string gcGuid)
         {
             ZaoJia_GcBase gc = GlobalZaoJia.ZaoJiaData.Values.SelectMany(d => d.LstXmTree).FirstOrDefault(g => g.GcGuid == gcGuid);
-            return gc == null ? null : new QtxmFunctions_STD(gc);
+            if (gc == null) return null;
+            var functions = new QtxmFunctions_STD(gc);
+            // the formula engine evaluates in the unit whose other items are worked on
+            Alvorio.NetCore.Factory.GlobalData.CalcEngine.Variables = functions.Variable;
+            return functions;
         }
 
         /// <summary>多取费合并: the unit merges the other items of several fee sets (XMGK/IsDuoQuFei "1").</summary>
         public bool IsDqfHb() => _gc.GetValue("XMGK", "IsDuoQuFei") == "1";
 
-        /// <summary>An amount from a formula cell: a number, or a formula of numbers with + - * / and brackets; anything else is 0.</summary>
+        /// <summary>An amount from a formula cell: a number, or a formula of numbers and the unit's fee variables and summary codes
+        /// with + - * / and brackets; anything else is 0.</summary>
         public decimal GetJe(string jsgs)
         {
             if (string.IsNullOrWhiteSpace(jsgs)) return 0m;
             try
             {
-                return System.Convert.ToDecimal(new System.Data.DataTable().Compute(jsgs, null), System.Globalization.CultureInfo.InvariantCulture);
+                return System.Convert.ToDecimal(Alvorio.NetCore.Factory.GlobalData.CalcEngine.Evaluate(jsgs, Variable), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (System.Exception)
             {
                 return 0m;
             }
+        }
+
+        /// <summary>A variable's current amount in the unit: a fee variable (its fee line's code or name) at the unit's fee total of
+        /// that code (DicFy), a summary row's code at the row's amount; null for any other name.</summary>
+        private decimal? Variable(string name)
+        {
+            var qfbl = ((System.Collections.Generic.IEnumerable<ZaoJia_GC_Qfbl>)_gc.GcData(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qfbl)).FirstOrDefault(q => q.FyBh == name || q.FyMc == name);
+            if (qfbl != null) return _gc.DicFy != null && _gc.DicFy.TryGetValue(qfbl.FyBh, out decimal amount) ? amount : 0m;
+            return _gc.GetDwhzList().FirstOrDefault(o => !string.IsNullOrEmpty(o.FyBh) && o.FyBh == name)?.Je;
         }
 
         /// <summary>The fee variables the formulas use are among the unit's fee lines (by code or name).</summary>
@@ -46,8 +60,9 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
         {
         }
 
-        /// <summary>A day-work row's class (1 labour, 2 material, 3 machinery) from its Xmlb; the classes rows may be added to.</summary>
-        public short GetXmlb(short xmlb) => xmlb;
+        /// <summary>A day-work row's class (1 labour, 2 material, 3 machinery) from its Xmlb, a header row (4, 5, 6) standing for its
+        /// class; the classes rows may be added to.</summary>
+        public short GetXmlb(short xmlb) => xmlb >= 4 && xmlb <= 6 ? (short)(xmlb - 3) : xmlb;
 
         public System.Collections.Generic.List<short> GetJrgXmlb() => new System.Collections.Generic.List<short> { 1, 2, 3 };
 

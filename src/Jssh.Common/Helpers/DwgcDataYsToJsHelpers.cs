@@ -36,7 +36,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
         /// <summary>A row's settlement values start as its budget values.</summary>
         public virtual void SetData(ZaoJia_GcBase gc, ZaoJia_GC_Zhys zhys, ZhysJsExpand expand) => expand.SetYsData(gc, zhys);
 
-        /// <summary>Adds the unit summary's price-difference line (人材机价差), summing the price-difference fee lines.</summary>
+        /// <summary>Adds the unit summary's price-difference line (人材机价差), summing the price-difference fee lines: a price-adjustment
+        /// row (IsTc) of the unit's values, its settlement values or, on an audit, its audited values.</summary>
         public virtual void DwhzAddJsshData(ZaoJia_GcBase gc)
         {
             var rows = (IList<ZaoJia_GC_Dwhz>)gc.GcData(EpDataType.ZaoJia_GC_Dwhz);
@@ -51,6 +52,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers
             };
             rows.Add(dwhz);
             dwhz.GetJsExpand().SetYsData(gc, dwhz);
+            dwhz.GetJsCommon().IsTc = true;
+            if (!gc.IsJs()) dwhz.GetShExpand().SetJsData(gc, dwhz, JsDataToShOptions.ShOnly);
         }
 
         /// <summary>The Xmlb of the unit summary's price-difference line.</summary>

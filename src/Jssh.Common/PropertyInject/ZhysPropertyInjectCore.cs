@@ -117,4 +117,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
 
     /// <summary>The property-injection configuration of an audit calculation.</summary>
     public class ShPropertyInjectConfig : Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models.DefaultPropertyInjectConfig { }
+
+    /// <summary>A summary row's formula sent to its settlement or audit values.</summary>
+    public class DwhzPropertyInject : IDwhzPropertyInject
+    {
+        private readonly DwhzJsCommon _common;
+
+        public DwhzPropertyInject(DwhzJsCommon common) => _common = common;
+
+        public string Jsgs { get => _common.Jsgs; set => _common.Jsgs = value; }
+    }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host platform's property injection (Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject):
-// while a module's configuration is in use on a node, the budget fields of its bill rows and compositions are read and
-// written through the redirect the configuration makes for each row (the module's settlement or audit values).
+// while a module's configuration is in use on a node, the budget fields of its bill rows and compositions, and its summary
+// rows' formulas, are read and written through the redirect the configuration makes for each row (the module's settlement
+// or audit values).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,11 +50,18 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interf
         void RefreshCommon(ZaoJia_GC_Dezc dezc);
     }
 
+    /// <summary>The redirect of a summary row's formula.</summary>
+    public interface IDwhzPropertyInject
+    {
+        string Jsgs { get; set; }
+    }
+
     /// <summary>How a node's rows are redirected while a configuration is in use.</summary>
     public interface IPropertyConfig
     {
         Func<ZaoJia_GC_Zhys, IZhysPropertyInject> CreateZhysPropertyChangeFunc { get; set; }
         Func<ZaoJia_GC_Dezc, IDezcPropertyInject> CreateDezcPropertyChangeFunc { get; set; }
+        Func<ZaoJia_GC_Dwhz, IDwhzPropertyInject> CreateDwhzPropertyChangeFunc { get; set; }
     }
 }
 
@@ -63,6 +71,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Models
     {
         public Func<ZaoJia_GC_Zhys, IZhysPropertyInject> CreateZhysPropertyChangeFunc { get; set; }
         public Func<ZaoJia_GC_Dezc, IDezcPropertyInject> CreateDezcPropertyChangeFunc { get; set; }
+        public Func<ZaoJia_GC_Dwhz, IDwhzPropertyInject> CreateDwhzPropertyChangeFunc { get; set; }
     }
 }
 
@@ -70,7 +79,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject
 {
     public static class PropertyInjectHelpers
     {
-        /// <summary>Puts a configuration in use on a node's bill rows and compositions until the result is disposed,
+        /// <summary>Puts a configuration in use on a node's bill rows, compositions and summary rows until the result is disposed,
         /// when the previous redirects come back and <paramref name="after"/> runs.</summary>
         public static IDisposable UsingPropertyInjectConfig(ZaoJia_GcBase gc, IPropertyConfig config, Action after = null)
         {
@@ -78,12 +87,16 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject
             var dezcRows = gc.GetDezcDic().Values.SelectMany(l => l).ToList();
             var oldZhys = zhysRows.Select(o => o.PropertyInject).ToList();
             var oldDezc = dezcRows.Select(o => o.PropertyInject).ToList();
+            var dwhzRows = gc.GetDwhzList().ToList();
+            var oldDwhz = dwhzRows.Select(o => o.PropertyInject).ToList();
             foreach (ZaoJia_GC_Zhys zhys in zhysRows) zhys.PropertyInject = config.CreateZhysPropertyChangeFunc?.Invoke(zhys);
             foreach (ZaoJia_GC_Dezc dezc in dezcRows) dezc.PropertyInject = config.CreateDezcPropertyChangeFunc?.Invoke(dezc);
+            foreach (ZaoJia_GC_Dwhz dwhz in dwhzRows) dwhz.PropertyInject = config.CreateDwhzPropertyChangeFunc?.Invoke(dwhz);
             return new Scope(() =>
             {
                 for (int i = 0; i < zhysRows.Count; i++) zhysRows[i].PropertyInject = oldZhys[i];
                 for (int i = 0; i < dezcRows.Count; i++) dezcRows[i].PropertyInject = oldDezc[i];
+                for (int i = 0; i < dwhzRows.Count; i++) dwhzRows[i].PropertyInject = oldDwhz[i];
                 after?.Invoke();
             });
         }

@@ -112,11 +112,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
         /// <summary>The period count of the node's kind: settlement, else audit.</summary>
         public static int JsshfqNum(ZaoJia_GcBase gc) => gc.IsJs() ? gc.JsfqNum() : gc.ShfqNum();
 
-        /// <summary>The property injection of the node's kind: the budget fields sent to its settlement or audited values.</summary>
+        /// <summary>The property injection of the node's kind: the budget fields, and the summary rows' formulas, sent to its settlement or audited values.</summary>
         public static InterfaceAndModel.Helpers.PropertyInject.Interfaces.IPropertyConfig GetPropertyConfig(this ZaoJia_GcBase gc)
         {
             var helper = Alvorio.NetCore.Factory.Helpers.Singleton.SingletonHelper.GetSingle<Common.Helpers.PropertyHelper.PropertyInjectHelper>();
-            return gc.IsJs() ? helper.GetJsPropertyConfig() : helper.GetShPropertyConfig();
+            var config = gc.IsJs() ? helper.GetJsPropertyConfig() : helper.GetShPropertyConfig();
+            config.CreateDwhzPropertyChangeFunc = dwhz => new Common.Helpers.PropertyInject.DwhzPropertyInject(gc.IsJs() ? dwhz.GetJsCommon() : dwhz.GetShCommon());
+            return config;
         }
 
         /// <summary>The rcj property a price load (载价) writes (JSSH/RCJZJPRONAME), and the periods it writes (JSSH/CURFQFW, e.g. "1" or "2-3").</summary>
