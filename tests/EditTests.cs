@@ -180,7 +180,7 @@ namespace Jssh.Tests
             Assert.DoesNotContain(Run("gchz", added, "tc", "false").GetDwhzList(), o => o.Xmlb == "JC");
 
             string audit = Path.Combine(TestProjects.NewDir(), "audit.json");
-            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2sh", TestProjects.CopyExample("qtxm/settlement.json"), audit }));
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2shonly", TestProjects.CopyExample("qtxm/settlement.json"), audit }));
             var sh = Run("gchz", audit, "tc", "true").GetDwhzList().Last().GetShCommon();
             Assert.Equal(("人工价差+材料价差+暂估材料价差+机械价差", true), (sh.Jsgs, sh.IsTc));
         }
