@@ -7,6 +7,7 @@ using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate;
 
 namespace Jssh.Example
@@ -21,12 +22,21 @@ namespace Jssh.Example
         public static ZaoJia_Rcj Rcj(ZaoJia_GcBase gc, IRcj item)
             => item as ZaoJia_Rcj ?? (gc.GetXmRcjDic().TryGetValue(((ZaoJia_GC_Dezc)item).RcjId, out var rcj) ? rcj : null);
 
-        /// <summary>A quota's price: its compositions' quantities per quota unit at their rcj's price; a quota without compositions keeps its price.</summary>
-        public static void QuotaPrice<T>(ZaoJia_GcBase gc, ZaoJia_GC_Zhys de, IList<T> dezcs, int preJe) where T : ParentAndChildren
+        /// <summary>A quota's price: its compositions, each priced by the engine's hook (<paramref name="price"/>, which adds what it
+        /// brings to <paramref name="caldata"/>); a quota without compositions keeps its price.</summary>
+        public static void QuotaPrice<T>(ZaoJia_GC_Zhys de, IList<T> dezcs, CalcData_Dezc caldata, int preJe, Action<ZaoJia_GC_Dezc> price) where T : ParentAndChildren
         {
             var list = dezcs.OfType<ZaoJia_GC_Dezc>().Where(o => !o.IsDel).ToList();
-            if (list.Count > 0) de.Zhdj = list.Sum(o => o.Sl / de.Yssl.TrimForDiv() * (Rcj(gc, o)?.Xxj ?? 0)).Round(preJe);
-            de.Zhhj = (de.Zhdj * de.Yssl).Round(preJe);
+            list.ForEach(price);
+            if (list.Count > 0) de.Zhdj = caldata.Dj.Round(preJe);
+        }
+
+        /// <summary>A composition's amount per quota unit: its content (含量) at its rcj's price, added to the quota's price.</summary>
+        public static void CompositionPrice(ZaoJia_GcBase gc, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, int preJe)
+        {
+            decimal je = dezc.Sl * (Rcj(gc, dezc)?.Xxj ?? 0);
+            dezc.xhj = je.Round(preJe);
+            caldata.Dj += je;
         }
 
         /// <summary>A bill item's amount: its quotas' amounts (else its price times its quantity), and its price from that.</summary>
@@ -37,14 +47,15 @@ namespace Jssh.Example
             if (children.Count > 0) qd.Zhdj = (qd.Zhhj / qd.Yssl.TrimForDiv()).Round(preJe);
         }
 
-        /// <summary>The fee variables the lists give: 分部分项工程费 (the bill items), 单价/总价措施项目费 and 措施项目费 (the measures), 其他项目费.</summary>
+        /// <summary>The fee variables the lists give: 分部分项工程费 (the bill items), 单价/总价措施项目费 and 措施项目费 (the measures), 其他项目费
+        /// (the other items' settlement or audited amounts, by the node's kind).</summary>
         public static Dictionary<string, Func<CalcCache, decimal>> FeeRules() => new Dictionary<string, Func<CalcCache, decimal>>
         {
             ["分部分项工程费"] = c => c.lstFbfx.Where(o => o.ZhysLb == (byte)EnumZhysType.Qd).Sum(o => o.Zhhj),
             ["单价措施项目费"] = c => c.lstCsxm.Where(o => o.Cslb == 1 && o.ZhysLb == (byte)EnumZhysType.Qd).Sum(o => o.Zhhj),
             ["总价措施项目费"] = c => c.lstCsxm.Where(o => o.Cslb == 2 && o.ZhysLb != (byte)EnumZhysType.Fb && o.ZhysLb != (byte)EnumZhysType.De).Sum(o => o.Zhhj),
             ["措施项目费"] = c => c.BlValues.GetValueOrDefault("单价措施项目费") + c.BlValues.GetValueOrDefault("总价措施项目费"),
-            ["其他项目费"] = c => c.Gc.GetQtxmList().Where(o => o.Cch == 1).Sum(o => o.Je),
+            ["其他项目费"] = c => c.Gc.GetQtxmList().Where(o => o.Cch == 1).Sum(o => c.Gc.IsJs() ? o.GetJsCommon().Je : o.GetShCommon().Je),
             ["人工价差"] = c => 0m,
             ["材料价差"] = c => 0m,
             ["机械价差"] = c => 0m,
@@ -66,13 +77,22 @@ namespace Jssh.Example
             return (all.Where(o => o.ZhysLb == (byte)EnumZhysType.De).ToList(), all.Where(o => o.ZhysLb != (byte)EnumZhysType.De).ToList());
         }
 
-        /// <summary>The steps of a unit's calculation, calling the module's hooks where the host engine does.</summary>
+        /// <summary>The steps of a unit's calculation, calling the module's hooks where the host engine does: a quota's price and amount
+        /// (its compositions priced one by one), the bill items, the divisions (the top ones apart), the fees, the measures, rcj, summary.</summary>
         public static bool Run<T>(JsshCalculateOverride engine, CalcCache cache, List<T> delist, List<T> qdlist) where T : ZaoJia_GC_Zhys
         {
             string gcGuid = cache.Gc.GcGuid;
-            foreach (T de in delist) engine.CalDeDezc(gcGuid, de, cache.gDicDezc.GetValueOrDefault(de.Id) ?? new List<ZaoJia_GC_Dezc>(), new CalcData_Dezc(), 1, de.Yssl);
+            foreach (T de in delist)
+            {
+                engine.CalDeJjcxDjOverride(gcGuid, cache, de);
+                engine.CalDeJjcxHjOverride(cache, de);
+            }
             foreach (T qd in qdlist.Where(o => o.ZhysLb == (byte)EnumZhysType.Qd)) engine.CalQingD_Single(gcGuid, qd);
-            foreach (T fb in qdlist.Where(o => o.ZhysLb == (byte)EnumZhysType.Fb).OrderByDescending(o => o.Cch)) engine.CalFbSingleOverride(cache, fb);
+            foreach (T fb in qdlist.Where(o => o.ZhysLb == (byte)EnumZhysType.Fb).OrderByDescending(o => o.Cch))
+            {
+                if (fb.Cch == 1) engine.CalTopSingleOverride(cache, fb);
+                else engine.CalFbSingleOverride(cache, fb);
+            }
             SetFees(engine, cache);
             foreach (T zjcs in qdlist.Where(o => o.Cslb == 2 && o.ZhysLb != (byte)EnumZhysType.Fb)) engine.CalZjcsByJsjcOverride(gcGuid, zjcs);
             SetFees(engine, cache);
@@ -121,13 +141,17 @@ namespace Jssh.Example
         protected override ZaoJia_Rcj GetRcj<T>(T item) => PlainCalc.Rcj(zaoJiaData.Project, item);
 
         protected override void CalSingleDezc(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de)
-            => dezc.xhj = (dezc.Sl * (GetRcj(dezc)?.Xxj ?? 0)).Round(GetCalcCache(gcGuid).preJe);
+            => PlainCalc.CompositionPrice(zaoJiaData.Project, dezc, caldata, GetCalcCache(gcGuid).preJe);
 
         protected override void CalSingleDezc_Per(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de, HashSet<int> listper)
             => CalSingleDezc(gcGuid, de, dezc, caldata, sl_de);
 
         public override void CalDeDezc<T>(string gcGuid, ZaoJia_GC_Zhys de, IList<T> listdezc, CalcData_Dezc caldata, byte cch, decimal slDe, HashSet<int> listper = null)
-            => PlainCalc.QuotaPrice(PlainCalc.Gc(gcGuid), de, listdezc, GetCalcCache(gcGuid).preJe);
+            => PlainCalc.QuotaPrice(de, listdezc, caldata, GetCalcCache(gcGuid).preJe, dezc =>
+            {
+                if (listper == null) CalSingleDezcOverride(gcGuid, de, dezc, caldata, slDe);
+                else CalSingleDezc_PerOverride(gcGuid, de, dezc, caldata, slDe, listper);
+            });
 
         public override void CalDeJjcxDj(string gcGuid, CalcCache cache, ZaoJia_GC_Zhys de, bool needCalDj)
         {
@@ -219,11 +243,15 @@ namespace Jssh.Example
             => cache.BlValues[key] = (bAddUp ? cache.BlValues.GetValueOrDefault(key) : 0m) + value;
         protected override ZaoJia_Rcj GetRcj<T>(T item) => PlainCalc.Rcj(zaoJiaData.Project, item);
         protected override void CalSingleDezc(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de)
-            => dezc.xhj = (dezc.Sl * (GetRcj(dezc)?.Xxj ?? 0)).Round(GetCalcCache(gcGuid).preJe);
+            => PlainCalc.CompositionPrice(zaoJiaData.Project, dezc, caldata, GetCalcCache(gcGuid).preJe);
         protected override void CalSingleDezc_Per(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de, HashSet<int> listper)
             => CalSingleDezc(gcGuid, de, dezc, caldata, sl_de);
         public override void CalDeDezc<T>(string gcGuid, ZaoJia_GC_Zhys de, IList<T> listdezc, CalcData_Dezc caldata, byte cch, decimal slDe, HashSet<int> listper = null)
-            => PlainCalc.QuotaPrice(PlainCalc.Gc(gcGuid), de, listdezc, GetCalcCache(gcGuid).preJe);
+            => PlainCalc.QuotaPrice(de, listdezc, caldata, GetCalcCache(gcGuid).preJe, dezc =>
+            {
+                if (listper == null) CalSingleDezcOverride(gcGuid, de, dezc, caldata, slDe);
+                else CalSingleDezc_PerOverride(gcGuid, de, dezc, caldata, slDe, listper);
+            });
         public override void CalDeJjcxDj(string gcGuid, CalcCache cache, ZaoJia_GC_Zhys de, bool needCalDj)
         {
             if (needCalDj) CalDeDezc(gcGuid, de, cache.gDicDezc.GetValueOrDefault(de.Id) ?? new List<ZaoJia_GC_Dezc>(), new CalcData_Dezc(), 1, de.Yssl);
@@ -284,7 +312,12 @@ namespace Jssh.Example
         public override bool Calc<T>(string gcGuid, List<T> delist, List<T> qdlist, EnumCal ecal, bool needCheck = false)
         {
             var cache = _caches[gcGuid] = new CalcCache(PlainCalc.Gc(gcGuid));
-            foreach (T de in delist) PlainCalc.QuotaPrice(cache.Gc, de, cache.gDicDezc.GetValueOrDefault(de.Id) ?? new List<ZaoJia_GC_Dezc>(), cache.preJe);
+            foreach (T de in delist)
+            {
+                var caldata = new CalcData_Dezc();
+                PlainCalc.QuotaPrice(de, cache.gDicDezc.GetValueOrDefault(de.Id) ?? new List<ZaoJia_GC_Dezc>(), caldata, cache.preJe, dezc => CalSingleDezcOverride(gcGuid, de, dezc, caldata, de.Yssl));
+                de.Zhhj = (de.Zhdj * de.Yssl).Round(cache.preJe);
+            }
             foreach (T qd in qdlist.Where(o => o.ZhysLb == (byte)EnumZhysType.Qd)) PlainCalc.BillPrice(qd, cache.preJe);
             CalFenBu_ListOverride(gcGuid, qdlist.Where(o => o.ZhysLb == (byte)EnumZhysType.Fb).OrderByDescending(o => o.Cch).ToList());
             return CalAllQtxmOverride(gcGuid);
@@ -293,7 +326,7 @@ namespace Jssh.Example
         public override CalcCache GetCalcCache(string gcGuid) => _caches.TryGetValue(gcGuid, out var cache) ? cache : _caches[gcGuid] = new CalcCache(PlainCalc.Gc(gcGuid));
 
         protected override void CalSingleDezc(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de)
-            => dezc.xhj = (dezc.Sl * (PlainCalc.Rcj(PlainCalc.Gc(gcGuid), dezc)?.Xxj ?? 0)).Round(GetCalcCache(gcGuid).preJe);
+            => PlainCalc.CompositionPrice(PlainCalc.Gc(gcGuid), dezc, caldata, GetCalcCache(gcGuid).preJe);
 
         protected override void CalSingleDezc_Per(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de, HashSet<int> listper)
             => CalSingleDezc(gcGuid, de, dezc, caldata, sl_de);

@@ -5,6 +5,8 @@ using Alvorio.NetCore.Factory;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
 using Alvorio.ZaoJia.NetCore.StandardFunctions;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh;
+using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.Extension;
 using Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.GcFunctions.Js;
 using Jssh.Example;
@@ -13,7 +15,7 @@ using Xunit;
 namespace Jssh.Tests
 {
     /// <summary>The calculation as the example's calc command runs it on calc/settlement.json: unit 土建 with bill 010101001001
-    /// (Js Sl 10, periods 4 and 6) over quota 1-1 (Sl 5, composition 综合工日 Sl 2 at 100), a contract-external bill 010101002001
+    /// (Js Sl 10, periods 4 and 6) over quota 1-1 (Sl 5, composition 综合工日 Sl 2, content 0.4, at 100), a contract-external bill 010101002001
     /// over 1-2 (Sl 1, composition Sl 1), a measure item on base 10000 at 10%, summary rows FBFX, CSXM, GCZJ = F1+F2 and
     /// GCZJTCH = F3; unit 安装 with a GCZJ/GCZJTCH row of 1234.</summary>
     public class CalcTests
@@ -57,7 +59,7 @@ namespace Jssh.Tests
             ZaoJia_GcBase tj = Unit(data, "土建");
             Assert.Equal((1000m, 200m), (Row(tj, "安全文明施工费").GetShCommon().Hj, Row(tj, "010101001001").GetShCommon().Hj));
             Assert.Equal((1300m, 2534m), (tj.GetShCommon().Zzj, data.Project.GetShCommon().Zzj));
-            Assert.Equal(1m, tj.GetDezcDic()[Row(tj, "010101001001").Id].Single().GetShCommon().Hl);
+            Assert.Equal(0.2m, tj.GetDezcDic()[Row(tj, "010101001001").Id].Single().GetShCommon().Hl);
         }
 
         [Fact]
@@ -87,7 +89,45 @@ namespace Jssh.Tests
             ZaoJia_GcBase tj = Unit(data, "土建");
             Assert.IsType<JsGcFunctions>(CommonFunctions_STD.GetInstance().GetGcFunctions(tj));
             var qdDezc = tj.GetDezcDic()[Row(tj, "010101001001").Id].Single();
-            Assert.Equal((1m, 1m), (qdDezc.GetJsCommon().Hl, qdDezc.Sl));
+            Assert.Equal((0.2m, 0.2m), (qdDezc.GetJsCommon().Hl, qdDezc.Sl));
+        }
+
+        [Fact]
+        public void QuotasInPeriodsGiveTheirCompositionsPeriodQuantitiesByContent()
+        {
+            string project = TestProjects.CopyExample("calc/settlement.json");
+            File.WriteAllText(project, File.ReadAllText(project).Replace("\"Sl\": 5", "\"Sl\": 5, \"LstFqGcl\": [{ \"Fq\": 1, \"FqResult\": 1 }, { \"Fq\": 2, \"FqResult\": 4 }]"));
+            ZaoJia_GcBase tj = Unit(Calc(project), "土建");
+            var rcj = tj.GetXmRcjList().Single().GetJsDwgcCommon(tj);
+            Assert.Equal((3m, 1.4m, 1.6m), (rcj.Sl, rcj.DicFqData[1].Sl, rcj.DicFqData[2].Sl));
+        }
+
+        [Fact]
+        public void AuditOfASettlementKeepsTheUnitsContractAndPeriods()
+        {
+            string settlement = TestProjects.CopyExample("calc/settlement.json"), audit = Path.Combine(TestProjects.NewDir(), "audit.json");
+            File.WriteAllText(settlement, File.ReadAllText(settlement).Replace("\"Jsjc\": \"10000\",", "\"Jsjc\": \"10000\", \"JsType\": 1,")
+                .Replace("\"Mc\": \"安全文明施工费\",", "\"Mc\": \"安全文明施工费\", \"Zhdj\": 300, \"Zhhj\": 300,"));
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2sh", settlement, audit }));
+            ZaoJia_GcBase tj = Unit(Calc(audit), "土建");
+            Assert.Equal((300m, 2, 2), (Row(tj, "安全文明施工费").GetShCommon().Hj, tj.SsfqNum(), tj.ShfqNum()));
+        }
+
+        [Fact]
+        public void AuditPricesTheCompositionsItsRulesLetItAndTakesTheAuditedOtherItems()
+        {
+            string audit = Path.Combine(TestProjects.NewDir(), "audit.json");
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2sh", TestProjects.CopyExample("calc/settlement.json"), audit }));
+            GlobalZaoJia data = JsshHost.Open(audit);
+            ZaoJia_GcBase tj = Unit(data, "土建");
+            tj.GetDezcDic()[Row(tj, "1-1").Id].Single().GetShExpand().DbShState = EnumDbShState.合同内;
+            var qtxm = new ZaoJia_GC_Qtxm { Id = 1, Cch = 1, Je = 100 };
+            qtxm.GetShCommon().Je = 500;
+            tj.GetQtxmList().Add(qtxm);
+            Row(tj, "安全文明施工费").GetShCommon().Jsjc = "其他项目费";
+            IOFunctions_STD.GetInstance().SaveFile(data.Project.GcGuid, audit, true);
+            tj = Unit(Calc(audit), "土建");
+            Assert.Equal((0m, 50m), (Row(tj, "1-1").GetShCommon().Dj, Row(tj, "安全文明施工费").GetShCommon().Hj));
         }
     }
 }

@@ -22,6 +22,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
             lstCsxm = gc.GetCsxmList().ToList();
             dicZhys = lstFbfx.Concat(lstCsxm).ToDictionary(o => o.Id);
             gDicDezc = gc.GetDezcDic().ToDictionary(o => o.Key, o => (IList<ZaoJia_GC_Dezc>)o.Value);
+            GcStateFun = StandardFunctions.GcFunctions.Extension.GcExtension.GetSingle<IGcStateFun>(gc);
         }
 
         public ZaoJia_GcBase Gc { get; }
@@ -33,6 +34,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
         public int preJe = 2;
         public int preZCSl = 6;
         public int preQzB = 4;
+        /// <summary>The module's rules for the node's kind (which compositions the calculation prices).</summary>
         public IGcStateFun GcStateFun;
         /// <summary>The fee variables by name (分部分项工程费, 人工价差, …).</summary>
         public Dictionary<string, decimal> BlValues { get; } = new Dictionary<string, decimal>();
@@ -49,6 +51,8 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
     /// <summary>The prices a quota gathers from its compositions while it is calculated.</summary>
     public class CalcData_Dezc
     {
+        /// <summary>The quota's price gathered so far: its priced compositions' amounts per quota unit.</summary>
+        public decimal Dj { get; set; }
     }
 }
 

@@ -65,7 +65,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
 
         public JsDezcPropertyInject(ZaoJia_GC_Dezc dezc, DezcJsCommon common) => _common = common;
 
-        public decimal Sl { get => _common.Sl; set => _common.Sl = value; }
+        public decimal Sl { get => _common.Hl; set => _common.Hl = value; }
 
         public void RefreshCommon(ZaoJia_GC_Dezc dezc) => _common = dezc.GetJsCommon();
     }
@@ -107,7 +107,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Helpers.PropertyInject
 
         public ShDezcPropertyInject(ZaoJia_GC_Dezc dezc, DezcJsCommon common) => _common = common;
 
-        public decimal Sl { get => _common.Sl; set => _common.Sl = value; }
+        public decimal Sl { get => _common.Hl; set => _common.Hl = value; }
 
         public void RefreshCommon(ZaoJia_GC_Dezc dezc) => _common = dezc.GetShCommon();
     }

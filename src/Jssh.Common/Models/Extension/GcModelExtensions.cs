@@ -50,12 +50,12 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh
         /// <summary>A node inside the contract (合同内): it came from the budget, not added for changes.</summary>
         public static bool IsHt(this ZaoJia_GcBase gc) => gc.GetJsExpand().IsHtn;
 
-        /// <summary>A unit's settlement settings: installments off, and the rcj-tree tabs' settings.</summary>
+        /// <summary>A unit's settlement settings: installments off where the unit has no settings of its own, and the rcj-tree tabs' settings.</summary>
         public static void SetGcxx(this ZaoJia_GcBase gc)
         {
-            gc.AddValue("JSSH", "ISJSFQ", "False", "结算是否分期");
-            gc.AddValue("JSSH", "JSFQFS", "0", "结算分期方式");
-            gc.AddValue("JSSH", "JSFQNUM", "0", "结算分期数");
+            if (gc.GetValue("JSSH", "ISJSFQ") == null) gc.AddValue("JSSH", "ISJSFQ", "False", "结算是否分期");
+            if (gc.GetValue("JSSH", "JSFQFS") == null) gc.AddValue("JSSH", "JSFQFS", "0", "结算分期方式");
+            if (gc.GetValue("JSSH", "JSFQNUM") == null) gc.AddValue("JSSH", "JSFQNUM", "0", "结算分期数");
             SingletonHelper.GetSingle<IJsshRcj>().InitRcjTreegcxx(gc);
         }
 

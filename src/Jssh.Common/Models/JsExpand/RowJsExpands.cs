@@ -178,6 +178,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand
         {
             DezcJsCommon common = GetJsCommon();
             common.Sl = model.Sl;
+            common.Hl = model.Sl;
         }
 
         /// <summary>The settlement values become the audited values.</summary>

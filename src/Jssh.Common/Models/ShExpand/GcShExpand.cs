@@ -28,10 +28,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ShExpand
 
         public GcShCommon GetSsCommon(bool isHt = false) => GetCommon(isHt ? "SsHt" : "Ss");
 
-        /// <summary>The submitted and/or audited values start as the settlement values.</summary>
+        /// <summary>The submitted and/or audited values start as the settlement values, with the node's contract settings.</summary>
         public void SetJsData(ZaoJia_GcBase gc, JsDataToShOptions options)
         {
-            JsLx = gc.GetJsExpand().JsLx;
+            (JsLx, IsHtn, Cytc) = (gc.GetJsExpand().JsLx, gc.GetJsExpand().IsHtn, gc.GetJsExpand().Cytc);
             GcJsCommon js = gc.GetJsCommon();
             if (options.IsSs) DataDictionary["Ss"] = CommonCopy.To<GcShCommon>(js);
             if (options.IsSh) DataDictionary["Sh"] = CommonCopy.To<GcShCommon>(js);
