@@ -31,6 +31,14 @@ namespace Jssh.Example
             if (list.Count > 0) de.Zhdj = caldata.Dj.Round(preJe);
         }
 
+        /// <summary>A composition priced through the module's hook: the periods' one when periods are given.</summary>
+        public static Action<ZaoJia_GC_Dezc> CompositionHook(JsshCalculateOverride engine, string gcGuid, ZaoJia_GC_Zhys de, CalcData_Dezc caldata, decimal slDe, HashSet<int> listper)
+            => dezc =>
+            {
+                if (listper == null) engine.CalSingleDezcOverride(gcGuid, de, dezc, caldata, slDe);
+                else engine.CalSingleDezc_PerOverride(gcGuid, de, dezc, caldata, slDe, listper);
+            };
+
         /// <summary>A composition's amount per quota unit: its content (含量) at its rcj's price, added to the quota's price.</summary>
         public static void CompositionPrice(ZaoJia_GcBase gc, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, int preJe)
         {
@@ -147,11 +155,7 @@ namespace Jssh.Example
             => CalSingleDezc(gcGuid, de, dezc, caldata, sl_de);
 
         public override void CalDeDezc<T>(string gcGuid, ZaoJia_GC_Zhys de, IList<T> listdezc, CalcData_Dezc caldata, byte cch, decimal slDe, HashSet<int> listper = null)
-            => PlainCalc.QuotaPrice(de, listdezc, caldata, GetCalcCache(gcGuid).preJe, dezc =>
-            {
-                if (listper == null) CalSingleDezcOverride(gcGuid, de, dezc, caldata, slDe);
-                else CalSingleDezc_PerOverride(gcGuid, de, dezc, caldata, slDe, listper);
-            });
+            => PlainCalc.QuotaPrice(de, listdezc, caldata, GetCalcCache(gcGuid).preJe, PlainCalc.CompositionHook(this, gcGuid, de, caldata, slDe, listper));
 
         public override void CalDeJjcxDj(string gcGuid, CalcCache cache, ZaoJia_GC_Zhys de, bool needCalDj)
         {
@@ -247,11 +251,7 @@ namespace Jssh.Example
         protected override void CalSingleDezc_Per(string gcGuid, ZaoJia_GC_Zhys de, ZaoJia_GC_Dezc dezc, CalcData_Dezc caldata, decimal sl_de, HashSet<int> listper)
             => CalSingleDezc(gcGuid, de, dezc, caldata, sl_de);
         public override void CalDeDezc<T>(string gcGuid, ZaoJia_GC_Zhys de, IList<T> listdezc, CalcData_Dezc caldata, byte cch, decimal slDe, HashSet<int> listper = null)
-            => PlainCalc.QuotaPrice(de, listdezc, caldata, GetCalcCache(gcGuid).preJe, dezc =>
-            {
-                if (listper == null) CalSingleDezcOverride(gcGuid, de, dezc, caldata, slDe);
-                else CalSingleDezc_PerOverride(gcGuid, de, dezc, caldata, slDe, listper);
-            });
+            => PlainCalc.QuotaPrice(de, listdezc, caldata, GetCalcCache(gcGuid).preJe, PlainCalc.CompositionHook(this, gcGuid, de, caldata, slDe, listper));
         public override void CalDeJjcxDj(string gcGuid, CalcCache cache, ZaoJia_GC_Zhys de, bool needCalDj)
         {
             if (needCalDj) CalDeDezc(gcGuid, de, cache.gDicDezc.GetValueOrDefault(de.Id) ?? new List<ZaoJia_GC_Dezc>(), new CalcData_Dezc(), 1, de.Yssl);

@@ -2,10 +2,8 @@
 // unit project while it calculates it, the budget-side calculation configuration, and the indicator/difference material rows.
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Helpers.PropertyInject.Interfaces;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Interface.ModuleInterface;
 using Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model;
@@ -41,11 +39,7 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel
 
         /// <summary>A formula of fee variables and numbers (+ - * / and brackets), e.g. "分部分项工程费*0.1".</summary>
         public decimal CalQfblFormula(string formula)
-        {
-            if (string.IsNullOrWhiteSpace(formula)) return 0m;
-            string expression = Regex.Replace(formula, @"[^\d.+\-*/()\s][^+\-*/()\s]*", m => BlValues.TryGetValue(m.Value, out decimal v) ? v.ToString(CultureInfo.InvariantCulture) : "0");
-            return Convert.ToDecimal(new DataTable().Compute(expression, null), CultureInfo.InvariantCulture);
-        }
+            => Convert.ToDecimal(Alvorio.NetCore.Factory.GlobalData.CalcEngine.Evaluate(formula, name => BlValues.TryGetValue(name, out decimal v) ? v : 0m), CultureInfo.InvariantCulture);
     }
 
     /// <summary>The prices a quota gathers from its compositions while it is calculated.</summary>
