@@ -105,6 +105,15 @@ namespace Jssh.Tests
         }
 
         [Fact]
+        public void EachDayWorkRowInsertedFromAnRcjGetsAnIdOfItsOwn()
+        {
+            string first = Path.Combine(TestProjects.NewDir(), "first.json");
+            Assert.Equal(0, EditCommand.Run(new[] { "jrgrcj", TestProjects.CopyExample("qtxm/settlement.json"), first, "insert", "2", "1" }));
+            var rows = Run("jrgrcj", first, "insert", "2", "1").GetJrgList();
+            Assert.Equal(new[] { 1, 3, 4, 2 }, rows.Select(o => o.Id));
+        }
+
+        [Fact]
         public void ARcjPickedOnADayWorkHeaderGoesRightAfterItInItsClass()
         {
             string project = TestProjects.CopyExample("qtxm/settlement.json");

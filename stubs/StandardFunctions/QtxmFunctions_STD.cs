@@ -66,8 +66,13 @@ namespace Alvorio.ZaoJia.NetCore.StandardFunctions
 
         public System.Collections.Generic.List<short> GetJrgXmlb() => new System.Collections.Generic.List<short> { 1, 2, 3 };
 
-        /// <summary>A blank day-work row of a class.</summary>
-        public ZaoJia_GC_Jrg GetDefaultJrg(short xmlb, bool isDqfHb) => new ZaoJia_GC_Jrg { Xmlb = xmlb, Cch = 1 };
+        /// <summary>A blank day-work row of a class, with the next free Id.</summary>
+        public ZaoJia_GC_Jrg GetDefaultJrg(short xmlb, bool isDqfHb)
+        {
+            var row = new ZaoJia_GC_Jrg { Xmlb = xmlb, Cch = 1 };
+            _gc.SetDataID(row);
+            return row;
+        }
 
         /// <summary>A fixed row of an other-items table: a top-level (header) row, which a user cannot delete.</summary>
         public bool IsFixedRow(object row, bool isDqfHb) => row is ParentAndChildren node && node.ParentId == 0;
