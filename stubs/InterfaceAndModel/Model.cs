@@ -256,7 +256,6 @@ namespace Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model
         public ListEx<ZaoJia_Rcj> GetProjectRcj() => GetXmRcjList();
 
         /// <summary>Gives a new row the next free Id among the project's rows of its class.</summary>
-        /// <summary>Gives a row the next Id of its class in the project.</summary>
         public void SetDataID(object row)
         {
             var idProperty = row.GetType().GetProperty("Id");
