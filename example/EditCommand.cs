@@ -133,6 +133,7 @@ namespace Jssh.Example
                             string message = gchz.JudgeCanEditEnd_Jsgs(gc, row, args[5], oldValue, newValue);
                             if (!string.IsNullOrEmpty(message))
                             {
+                                property.SetValue(target, oldValue);
                                 Console.WriteLine("refused: " + message);
                                 break;
                             }
