@@ -231,7 +231,7 @@ namespace Jssh.Example
         public override List<ZaoJia_Cecl> DyCeZsCl(Dictionary<int, ZaoJia_GC_Cecl> dicGcCeZscl, Dictionary<int, ZaoJia_Cecl> dicXmCeZscl)
             => dicGcCeZscl.Keys.Where(k => dicXmCeZscl?.ContainsKey(k) == true).Select(k => dicXmCeZscl[k]).ToList();
 
-        protected override void CalTopSingle<T>(CalcCache cache, T fenbu) => fenbu.Zhhj = fenbu.Children.OfType<ZaoJia_GC_Zhys>().Sum(o => o.Zhhj).Round(cache.preJe);
+        protected override void CalTopSingle<T>(CalcCache cache, T fenbu) => fenbu.Zhhj = fenbu.Children.OfType<ZaoJia_GC_Zhys>().Where(o => !o.IsDel).Sum(o => o.Zhhj).Round(cache.preJe);
         protected override void CalDeJjcxHj(CalcCache cache, ZaoJia_GC_Zhys de) => de.Zhhj = (de.Zhdj * de.Yssl).Round(cache.preJe);
 
         public override Func<CalcCache, ZaoJia_GC_Zhys, decimal> SetQdDeSjgcl { get; set; }
