@@ -37,14 +37,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                 if (filtersId != null) {
                     if (filtersId.Contains("1") && filtersId.Contains("3"))
                     {
-                        qdinfo = (DicGcSource[EpDataType.标准图集目录] as IList<ZaoJia_GC_Zhys>).Where(o => { return o.ZhysLb == 1 && (o.IsZyqd || o.Bh.ToLower().Contains("b")) && !o.IsDel; }).ToList();
-                        dejlazjx = (DicGcSource[EpDataType.定额节临安子集项] as IList<ZaoJia_GC_Zhys>).Where(o => { return o.ZhysLb == 1 && (o.IsZyqd || o.Bh.ToLower().Contains("b")) && !o.IsDel; }).ToList();
+                        qdinfo = qdinfo.Where(o => { return o.ZhysLb == 1 && (o.IsZyqd || o.Bh.ToLower().Contains("b")) && !o.IsDel; }).ToList();
+                        dejlazjx = dejlazjx.Where(o => { return o.ZhysLb == 1 && (o.IsZyqd || o.Bh.ToLower().Contains("b")) && !o.IsDel; }).ToList();
                     } else if (filtersId.Contains("1")) {
-                        qdinfo = (DicGcSource[EpDataType.标准图集目录] as IList<ZaoJia_GC_Zhys>).Where(o => { return o.ZhysLb == 1 && o.IsZyqd && !o.IsDel; }).ToList();
-                        dejlazjx = (DicGcSource[EpDataType.定额节临安子集项] as IList<ZaoJia_GC_Zhys>).Where(o => { return o.ZhysLb == 1 && o.IsZyqd && !o.IsDel; }).ToList();
+                        qdinfo = qdinfo.Where(o => { return o.ZhysLb == 1 && o.IsZyqd && !o.IsDel; }).ToList();
+                        dejlazjx = dejlazjx.Where(o => { return o.ZhysLb == 1 && o.IsZyqd && !o.IsDel; }).ToList();
                     } else if (filtersId.Contains("3")) {
-                        qdinfo = (DicGcSource[EpDataType.标准图集目录] as IList<ZaoJia_GC_Zhys>).Where(o => { return o.ZhysLb == 1 && o.Bh.ToLower().Contains("b") && !o.IsDel; }).ToList();
-                        dejlazjx = (DicGcSource[EpDataType.定额节临安子集项] as IList<ZaoJia_GC_Zhys>).Where(o => { return o.ZhysLb == 1 && o.Bh.ToLower().Contains("b") && !o.IsDel; }).ToList();
+                        qdinfo = qdinfo.Where(o => { return o.ZhysLb == 1 && o.Bh.ToLower().Contains("b") && !o.IsDel; }).ToList();
+                        dejlazjx = dejlazjx.Where(o => { return o.ZhysLb == 1 && o.Bh.ToLower().Contains("b") && !o.IsDel; }).ToList();
                     }
                 }
                 #endregion
