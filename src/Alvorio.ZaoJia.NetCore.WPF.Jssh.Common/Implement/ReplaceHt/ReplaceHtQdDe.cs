@@ -510,7 +510,8 @@ public class ReplaceHtQdDe : IReplaceHtQdDe
         var deSl = 0M;
         if (ReferenceEquals(oldRcj, newRcj))
         {
-            deSl = dezc.Sl_De;
+            newRcj.DicRefSl.TryGetValue(curGc.GId, out deSl);
+            deSl += dezc.Sl_De;
 
             YsToShHelpers.SetData(curGc, newRcj, JsDataToShOptions.ShOnly);
             newRcj.GetCurRcjShCommon(curGc).DbShState = DbShState.Delete;
