@@ -75,6 +75,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Fz
                 //修改原始定额项中的数量（Dezc:定额组成）
                 gcFun.OnChanging(zaoJia_GC_Dezc, "ExpandModel[DezcJsExpand].DataDictionary[Js].Sl", oldjssl, newcellvalue);
                 gcFun.OnChanging(zaoJia_GC_Dezc, "Sl", oldSlJss, decimal.Parse(zaoJia_GC_Dezc.Sl_Jss));
+                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl_Jss", oldSlJss.ToString(), zaoJia_GC_Dezc.Sl_Jss);
 
                 ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalAll(curGc.GcGuid, EnumCal.结算, false);
             }
