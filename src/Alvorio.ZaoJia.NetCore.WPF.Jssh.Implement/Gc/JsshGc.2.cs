@@ -157,9 +157,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                                                             nameof(outZhysFq.FqResult)), oldValue, outZhysFq.FqResult);
 
                                                     var oldBl = outZhysFq.FqBl;
-                                                    outZhysFq.FqBl = (newResult == 0
+                                                    outZhysFq.FqBl = (ownCommon.Sl == 0
                                                                          ? 0
-                                                                         : (outZhysFq.FqResult / newResult)) * 100;
+                                                                         : (outZhysFq.FqResult / ownCommon.Sl)) * 100;
                                                     ChangeFactory.OnChanging(gc, zhys,
                                                         zhys.GetJsshFqPropertyName(gc, outZhysFq,
                                                             nameof(outZhysFq.FqBl)), oldBl, outZhysFq.FqBl);
@@ -274,7 +274,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                     return;
                 }
 
-                foreach (var dezc in lstDezc.Where(o => dezcIdList.Contains(o.Id)))
+                foreach (var dezc in lstDezc.Where(o => dezcIdList.Contains(o.Id)).ToList())
                 {
                     if (!dezc.GetSsCommon().CheckIsEmptyData())
                     {
@@ -285,7 +285,11 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                     }
                     else
                     {
-                        deFn.DeleteList(selZhys.Id, dezcIdList, out realDeleteList);
+                        deFn.DeleteList(selZhys.Id, new[] { dezc.Id }, out var deletedItems);
+                        if (deletedItems != null)
+                        {
+                            realDeleteList.AddRange(deletedItems);
+                        }
                     }
                 }
             }
