@@ -332,7 +332,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                                         //如果当前的人材机是父节点的：修改父节点为自动汇总
                                         RcjEditParams param2 = new RcjEditParams()
                                         {
-                                            Obj = dwgcCommon,
+                                            Obj = parentRcj.GetJsshDwgcCommon(gc),
                                             OldValue = "",
                                             NewValue = "自动汇总",
                                             PropName = csProp,
