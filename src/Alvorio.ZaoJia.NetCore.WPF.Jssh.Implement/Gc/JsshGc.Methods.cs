@@ -60,7 +60,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                     deleteCount = lstDezc.RemoveAll(o => CanDeleteDezc(o));
                 }
 
-                lstDezc.ForEach(o =>
+                lstDezc?.ForEach(o =>
                 {
                     if (o.Ysid_Base != 0 && !htDezcBaseId.Contains(o.Ysid_Base))
                     {
@@ -164,7 +164,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                     deleteCount = lstDezc.RemoveAll(o => CanDeleteDezc(o));
                 }
 
-                lstDezc.ForEach(o =>
+                lstDezc?.ForEach(o =>
                 {
                     if (o.Ysid_Base != 0 && !htDezcBaseId.Contains(o.Ysid_Base))
                     {
