@@ -39,7 +39,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                 using (gc.UsingPropertyInjectConfig(defaultProperty))
                 {
                     // 处理暂估与采购时 清单同步数量时将其他类型修改暂估却不改数量问题
-                    if (zhys.Yssl != 1 && (zhys.Dw?.IndexOf("%") != -1 || zhys.Dw == "项" || zhys.Dw == "元"))
+                    if (zhys.Yssl != 1 && ((zhys.Dw?.IndexOf("%") ?? -1) != -1 || zhys.Dw == "项" || zhys.Dw == "元"))
                     {
                         var oriQ = zhys.Q;
                         var oriYssl = zhys.Yssl;
