@@ -233,7 +233,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 						}
 						hjrcj.DicIsZycl[gc.GId] = true;
 					}
-					if (isZcsb && hjrcj.RcjLb == 2 && hjrcj.RcjLbMx != RcjLbMx.Zcsb)
+					if (isZcsb && hjrcj.RcjLb == 2 && hjrcj.RcjLbMx == RcjLbMx.Zcsb)
 					{
 						if (hjrcj.DicIsZycl == null)
 						{
