@@ -505,7 +505,7 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
             switch (propNameValue)
             {
                 case "Jsgs":
-                    jsCommon.Jsgs = newValue.ToString();
+                    jsCommon.Jsgs = newValue?.ToString();
                     break;
                 case "Fl":
                     jsCommon.Fl = (Convert.ToDecimal(newValue)).Round(gc.GetPrecision("PreFl"));
@@ -522,7 +522,7 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
             switch (propNameValue)
             {
                 case "Jsgs":
-                    gcjssh.Jsgs = newValue.ToString();
+                    gcjssh.Jsgs = newValue?.ToString();
                     break;
                 case "Fl":
                     if (newValue is decimal dec)
@@ -691,7 +691,7 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
                     var num = fl != null ? Convert.ToDecimal(fl) : (decimal?)null;
                     foreach (var item in selDwhzRows)
                     {
-                        SetDwhzValue(gc, item, propNameValue, newValue);
+                        SetDwhzValue(gc, item, propNameValue, fl);
                         item.OnPropertyChanged(nameof(item.Fl));
                     }
                     break;
@@ -910,7 +910,7 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
 
     public bool IsJsgsCircularRef(ZaoJia_GcBase gc, ZaoJia_GC_Dwhz sourceDwhz, ZaoJia_GC_Dwhz targetDwhz)
     {
-        var strGs = GetDwhzValue(gc, sourceDwhz, "Jsgs") as string;
+        var strGs = targetDwhz == null ? null : GetDwhzValue(gc, targetDwhz, "Jsgs") as string;
         //下一级不存在了，那必然不再循环
         if (targetDwhz == null || string.IsNullOrEmpty(strGs)) return true;
 
@@ -935,7 +935,7 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
                 }
 
                 //在判断下一级和当前源数据不同的情况下
-                if ((targetDwhz != item) && (sourceDwhz != targetDwhz) && !IsJsgsCircularRef(gc, sourceDwhz, item))
+                if ((targetDwhz != item) && !IsJsgsCircularRef(gc, sourceDwhz, item))
                 {
                     return false;
                 }
@@ -1006,7 +1006,7 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
     private void ChangeJsxhWithParents<T>(T selDwhz, IList<T> lstGchz, ZaoJia_GcBase gc) where T : ZaoJia_GC_Dwhz
     {
         var xiugai = GetDwhzValue(gc, selDwhz, "Jsgs") as string;
-        var comp = lstGchz.Where(o => GlobalData.CalcEngine.BlFromExpression(xiugai).Contains(selDwhz.FyBh?.ToUpper())).ToList();
+        var comp = lstGchz.Where(o => GlobalData.CalcEngine.BlFromExpression(GetDwhzValue(gc, o, "Jsgs") as string).Contains(selDwhz.FyBh?.ToUpper())).ToList();
         if (comp.Count == 0) return;
 
         short minJsxh = comp.Min(o => o.Jsxh);
