@@ -304,7 +304,7 @@ public partial class ShGc : JsshGc, IShFun
                 if (item.IsHasNoSsData())
                 {
                     listZhysDeZc.Remove(item);
-                    return;
+                    continue;
                 }
 
                 if (item.Parent == null)
