@@ -115,7 +115,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                             qffFy.FyMc = qfFyFy.Gclx;
                             qffFy.Xh = num_qfid.ToString();
                             qffFy.Jsyj = qfFyFy.Gclx;
-                            qffFy.Je = m_Lstdwhz.FirstOrDefault(o => o.Xmlb == "6" && o.Qfid == lstQfid[num_qfid]).Je;
+                            qffFy.Je = m_Lstdwhz.FirstOrDefault(o => o.Xmlb == "6" && o.Qfid == lstQfid[num_qfid])?.Je ?? qffFy.Je;
                             dw.Add(qffFy);
                             num_qfid++;
                             if (num_qfid >= lstQfid.Count())
@@ -376,7 +376,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
 
                 foreach (var item in dw)
                 {
-                    if (item.FyBh != null && lstDlfDwhz.Jsgs.Contains(item.FyBh))
+                    if (item.FyBh != null && lstDlfDwhz != null && lstDlfDwhz.Jsgs.Contains(item.FyBh))
                     {
                         xBuilder.Append(item.Xh);
                         xBuilder.Append("+");
