@@ -75,7 +75,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             jshj = zjrch.Where(o => o.Xmlb == 11 || o.Xmlb == 12).Sum(p => p.GetJsCommon().Hj);
             cl = new Jrg() { Xmlb = 11, Xh = "四", Mc = "四、企业管理费和利润", Hj = hj, Zdhj = hj, JsHj = jshj };
             jrgData.Add(cl);
-            cl.JrgHj = (DicGcSource[EpDataType.单位工程级_计算后的人材机汇总数据].GetData<IList<ZaoJia_GC_Jrg>>()).FirstOrDefault(o => o.Xmlb == 10).Hj;
+            cl.JrgHj = (DicGcSource[EpDataType.单位工程级_计算后的人材机汇总数据].GetData<IList<ZaoJia_GC_Jrg>>()).FirstOrDefault(o => o.Xmlb == 10)?.Hj ?? 0;
             return jrgData;
         }
         /// <summary>
