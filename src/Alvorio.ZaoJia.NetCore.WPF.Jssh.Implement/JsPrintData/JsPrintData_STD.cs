@@ -131,7 +131,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             {
                 lstXmChild = _Gc.ThisWithAllChildren(data.LstXmTree).Where(a => a.Lb == 3 || a.Lb == 2).ToList();
             }
-            if (filtersId.Contains("1"))
+            if (tmp_IsExistMajor && filtersId.Contains("1"))
             {
                 lstXmChild = _Gc.ThisWithAllChildren(data.LstXmTree).Where(a => a.IsDel == false).ToList();
             }
@@ -140,7 +140,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                 var tempGc = dxItem.AutoCopy<ZaoJia_GcBase, Gcxx>();
                 if (tempGc.Lb == 2)
                 {
-                    no += 1;
+                    no = Math.Floor(no) + 1;
                 }
                 else
                 {
@@ -172,7 +172,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                         tempGc.ZljeHj += GetQfblValue(Qfbl, "ZLJE");
                         tempGc.ZygczgHj += GetQfblValue(Qfbl, "ZYGCZG");
                         tempGc.Aqwm += GetQfblValue(Qfbl, "AQWMSGF");
-                        tempGc.GfHj = item.GetJsCommon().JeWithRcj.JcGf + item.GetJsCommon().JeWithoutRcjTz.GfHj;
+                        tempGc.GfHj += item.GetJsCommon().JeWithRcj.JcGf + item.GetJsCommon().JeWithoutRcjTz.GfHj;
                     }
                 }
                 else
@@ -220,7 +220,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                 foreach (var dxItem in lstDxChild)
                 {
                     var Qfbl = dxItem.GcData(EpDataType.工程_费用比例, false) as ListEx<ZaoJia_GC_Qfbl>;
-                    tempGc.Aqwm += Qfbl.FirstOrDefault(o => o.FyBh == "AQWMSGF").Blsz;
+                    tempGc.Aqwm += Qfbl?.FirstOrDefault(o => o.FyBh == "AQWMSGF")?.Blsz ?? 0;
                 }
                 result.Add(tempGc);
             }
