@@ -101,7 +101,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                        return xmrcj.GetJsCommon().DwgcRcjDictionary.ContainsKey(gcTarget.GId)
                        && xmrcj.GetJsDwgcCommon(gcTarget).IsEqual(rcj.GetJsDwgcCommon(gc), true, false, true, false)
                        && xmrcj.GetJsDwgcCommon(gc).DicFqData[1].IsEqual(rcj.GetJsDwgcCommon(gc).DicFqData[1], false)
-                       && xmrcj.GetJsDwgcCommon(gcTarget).DicFqData[1].Jsj == rcj.GetJsDwgcCommon(gcTarget).DicFqData[1].Jsj
+                       && xmrcj.GetJsDwgcCommon(gcTarget).DicFqData[1].Jsj == rcj.GetJsDwgcCommon(gc).DicFqData[1].Jsj
                        && xmrcj.GetJsDwgcCommon(gcTarget).DicFqData[1].JsjTzxs == rcj.Tzxs;
                    };
                                     }
