@@ -252,6 +252,11 @@ public abstract class MatchDezcHelper
             break;
         }
 
+        if (index == -1 && shMatchParent != null)
+        {
+            index = source.IndexOf(shMatchParent); //无同类兄弟时，添加到父级下面
+        }
+
         index++;
 
         //找到要新增的数据(因该集合删除是修改状态，匹配原则不变)
@@ -262,13 +267,25 @@ public abstract class MatchDezcHelper
         {
             ZaoJia_GC_Dezc dezc = list[i].Item1;
 
+            InsertSsRemoveDezc(gc, de, source, index, dezc);
+
+            int childIndex = index + 1;
             foreach (ZaoJia_GC_Dezc child in dezc.Children.OfType<ZaoJia_GC_Dezc>())
             {
-                InsertSsRemoveDezc(gc, de, source, index, child);
+                childIndex = InsertSsRemoveDezcTree(gc, de, source, childIndex, child);
             }
-
-            InsertSsRemoveDezc(gc, de, source, index, dezc);
         }
+    }
+
+    private int InsertSsRemoveDezcTree(ZaoJia_GcBase gc, ZaoJia_GC_Zhys de, IList<ZaoJia_GC_Dezc> source, int insertIndex, ZaoJia_GC_Dezc dezc)
+    {
+        InsertSsRemoveDezc(gc, de, source, insertIndex++, dezc);
+        foreach (ZaoJia_GC_Dezc child in dezc.Children.OfType<ZaoJia_GC_Dezc>())
+        {
+            insertIndex = InsertSsRemoveDezcTree(gc, de, source, insertIndex, child);
+        }
+
+        return insertIndex;
     }
 
     /// <summary>
