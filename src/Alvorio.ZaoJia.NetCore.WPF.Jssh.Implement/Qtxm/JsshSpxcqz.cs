@@ -155,7 +155,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                         }
                         else
                         {
-                            existsLastQf = false;
+                            curQfid = o.Qfid;
+                            index = LstSpxcqz.Count;
+                            existsLastQf = true;
                         }
                     }
                     else
