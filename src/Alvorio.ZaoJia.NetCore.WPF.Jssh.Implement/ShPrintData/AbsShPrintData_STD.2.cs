@@ -338,8 +338,11 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     printXhs = printXhs.Remove(printXhs.Length - 1);
                 }
 
-                lstdw[0].Hjmc = xhs;
-                lstdw[0].PrintHjmc = printXhs;
+                if (lstdw.Count > 0)
+                {
+                    lstdw[0].Hjmc = xhs;
+                    lstdw[0].PrintHjmc = printXhs;
+                }
             }
 
             return lstdw;
