@@ -38,7 +38,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
             DictionaryEx<int, ListEx<ZaoJia_GC_Gcljss>> GclJssource = DicGcSource[EpDataType.GCLJS] as DictionaryEx<int, ListEx<ZaoJia_GC_Gcljss>>;
             foreach (var item in _lstGclmx.Union(_lstGclmxsb))
             {
-                if ((filtersId.Contains("2")&&item.ZhysLb==0&&item.Cch==0)||
+                if (filtersId==null||(filtersId.Contains("2")&&item.ZhysLb==0&&item.Cch==0)||
                     (filtersId.Contains("1")&&item.ZhysLb==1)||
                     (filtersId.Contains("3")&&item.ZhysLb==0&&item.Cch>0))
                 {
@@ -98,7 +98,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     .ToList();
             }
 
-            if (filtersId.Contains("1"))
+            if (iislocal != null && filtersId.Contains("1"))
             {
                 _src = _Gc.ThisWithAllChildren<ZaoJia_GcBase>(iislocal.LstXmTree).Where(p => p.Lb == 3||p.Lb==2).ToList();
             }
@@ -130,7 +130,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     lll.ShZzj = item.GetShCommon().Zzj;
                     lll.ShGf = _objdwxx.FirstOrDefault(o => o.Xmlb == "4").GetShCommon().Hj; //施工规费
                     lll.ShGfJc =  _objdwxx.FirstOrDefault(o => o.Xmlb == "14" )?.GetShCommon().Hj ?? 0m; //规费基础
-                    lll.ShAqwmsgf =lstfb.FirstOrDefault(o=>o.FyBh=="AQWMSGF").Blsz;// 施工安全文明施工费
+                    lll.ShAqwmsgf = item.GetShCommon().Aqwmsgf;// 施工安全文明施工费
                 }
                 lll.ZjJe = (lll.ShZzj - lll.SsZzj);
                 lll.ZjBl = lll.SsZzj == 0 ? (lll.ShZzj == 0 ? 0 : 100) : (lll.ZjJe * 100M /lll.SsZzj) ;
