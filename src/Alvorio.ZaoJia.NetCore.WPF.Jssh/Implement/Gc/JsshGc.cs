@@ -184,6 +184,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
             }
         }
 
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ModelBase, System.ComponentModel.PropertyChangedEventHandler> _zhysCommonHandlers
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<ModelBase, System.ComponentModel.PropertyChangedEventHandler>();
+
         /// <summary>
         /// 处理综合预估价【前端编辑影响综合预估价的属性,触发后端刷新事件】
         /// </summary>
@@ -204,14 +207,17 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
                     changeNeedRefreshAction(qdlb, true);
                 }
             }
-            if (isDel)
+            var shCommon = (ModelBase)zhys.BaseData.GetShCommon();
+            if (_zhysCommonHandlers.TryGetValue(shCommon, out var oldHandler))
             {
-                ((ModelBase)zhys.BaseData.GetShCommon()).PropertyChanged -= ZhysCommonPropertyChanged;
+                shCommon.PropertyChanged -= oldHandler;
+                _zhysCommonHandlers.Remove(shCommon);
             }
-            else
+            if (!isDel)
             {
-                ((ModelBase)zhys.BaseData.GetShCommon()).PropertyChanged -= ZhysCommonPropertyChanged;
-                ((ModelBase)zhys.BaseData.GetShCommon()).PropertyChanged += ZhysCommonPropertyChanged;
+                System.ComponentModel.PropertyChangedEventHandler handler = ZhysCommonPropertyChanged;
+                shCommon.PropertyChanged += handler;
+                _zhysCommonHandlers.Add(shCommon, handler);
             }
         }
 
