@@ -121,7 +121,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             {
                 Rcjhz zchjdata = new Rcjhz();
                 zchjdata.Mc1 = "主材合计";
-                zchjdata.FcHj = zchj;
+                zchjdata.ZcHj = zchj;
                 zchjdata.XHj = xhj;
                 lstdata.Add(zchjdata);
             }
