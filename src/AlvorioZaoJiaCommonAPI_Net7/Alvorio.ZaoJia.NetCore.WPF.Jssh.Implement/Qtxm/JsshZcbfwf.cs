@@ -262,7 +262,7 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
                         LstZcbfwf.Insert(index, o);
                     }
                 });
-                foreach (var zcbfwf in LstZcbfwf)
+                foreach (var zcbfwf in lstNewZcbfwf)
                 {
                     GetZcbfwfCommon(zcbfwf).Jsgs = zcbfwf.Jsgs;
                     GetZcbfwfCommon(zcbfwf).Fl = zcbfwf.Fl;
