@@ -426,7 +426,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 				if (isNeed_YssIp)
 				{
 					sumXhj_Yssl += (item.Yssl * item.Xxj);
-					item.XHj = sumXhj_Yssl;
+					item.XHj = item.Yssl * item.Xxj;
 				}
 
 				ltResult.Add(item);
