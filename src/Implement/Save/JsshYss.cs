@@ -109,13 +109,18 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
                     if (Convert.ToInt32(newValue) == 2 && csxmSelItem.GetJsshCommon(curGc).IsBreakHjRelation)
                     {
                         csxmSelItem.GetJsshCommon(curGc).IsBreakHjRelation = false;
-                        if (csxmSelItem.Cslb == 1)
+                        using (curGc.UsingPropertyInjectConfig(curGc.IsJs()
+                            ? new JsCalConfig().PropertyConfig
+                            : new ShCalConfig().PropertyConfig))
                         {
-                            GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalZjcs(curGc.GcGuid);
-                        }
-                        else
-                        {
-                            GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalQdZhdj(curGc.GcGuid, csxmSelItem);
+                            if (csxmSelItem.Cslb == 1)
+                            {
+                                GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalZjcs(curGc.GcGuid);
+                            }
+                            else
+                            {
+                                GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalQdZhdj(curGc.GcGuid, csxmSelItem);
+                            }
                         }
 
                         if (csxmSelItem.GetJsshCommon(curGc).Hj != csxmSelItem.GetJsshCommon(curGc).MemoryHj)
