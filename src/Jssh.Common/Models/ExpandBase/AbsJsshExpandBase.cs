@@ -66,7 +66,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 
         public void CopyBackup(string fromKey, string toKey)
         {
-            if (DataDictionary.TryGetValue(fromKey, out object data)) DataDictionary[toKey] = CopyFields(data);
+            if (DataDictionary.TryGetValue(fromKey, out object data)) DataDictionary[toKey] = CopyData(data);
         }
 
         public void CutBackup(string fromKey, string toKey)
@@ -81,10 +81,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
         {
             foreach (string key in keys)
             {
-                if (other.DataDictionary.TryGetValue(key, out object data)) DataDictionary[key] = CopyFields(data);
+                if (other.DataDictionary.TryGetValue(key, out object data)) DataDictionary[key] = CopyData(data);
                 else DataDictionary.Remove(key);
             }
         }
+
+        /// <summary>A whole copy of a kept data object (with its lists); other kept copies by their plain fields.</summary>
+        private static object CopyData(object data) => data is IBackupData
+            ? Newtonsoft.Json.JsonConvert.DeserializeObject(Newtonsoft.Json.JsonConvert.SerializeObject(data), data.GetType())
+            : CopyFields(data);
 
         /// <summary>The kept copy under a key, or null.</summary>
         public T GetBackup<T>(string key) where T : class => DataDictionary.TryGetValue(key, out object data) ? data as T : null;
