@@ -72,7 +72,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon
         /// <summary>Same unit settings for merging rcj across units: the price (计取价, tax-included when asked), 调差 when asked, periods when asked.</summary>
         public bool IsEqual(RcjJsCommon other, bool isMatchJqj = true, bool isMatchTc = true, bool isMatchFq = true, bool isMatchHsJqj = false)
             => other != null && (!isMatchJqj || Jqj == other.Jqj) && (!isMatchHsJqj || HsJqj == other.HsJqj) && (!isMatchTc || IsTc == other.IsTc)
-               && (!isMatchFq || DicFqData.Count == other.DicFqData.Count && DicFqData.All(p => other.DicFqData.TryGetValue(p.Key, out var o) && p.Value.IsEqual(o, false)));
+               && (!isMatchFq || DicFqData.Count == other.DicFqData.Count && DicFqData.All(p => other.DicFqData.TryGetValue(p.Key, out var o) && p.Value.IsEqual(o, isMatchHsJqj)));
 
         /// <summary>Same settlement price settings: 计取价 (and its tax-included form when asked), 调差, supply, fee and periods.</summary>
         public bool IsEquals(RcjJsCommon other, bool isMatchHsXxj = false)
