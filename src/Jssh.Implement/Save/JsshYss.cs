@@ -85,13 +85,18 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
 					}
 					ReuseGcl(sourceGc, curGc, selectedQd, rows, ReuseGclType, IsDealHtngcl, LcTop);
 					string xmTreeMcPath_WithOutXmMc = GetXmTreeMcPath_WithOutXmMc(globalZaoJia.LstXmTree, sourceGc);
-					SetGlQdData(sourceGc, selectedQd, rows, xmTreeMcPath_WithOutXmMc);
+					SetGlQdData(sourceGc, curGc, selectedQd, rows, xmTreeMcPath_WithOutXmMc);
 				}
 				GlobalZaoJia.ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalAll(curGc.GcGuid, Alvorio.ZaoJia.NetCore.InterfaceAndModel.EnumCal.SelfAndUp);
 			}
 		}
 
 		public void SetGlQdData(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase sourceGc, System.Collections.Generic.IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> source, System.Collections.Generic.IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> tag, string gcPath)
+		{
+			SetGlQdData(sourceGc, sourceGc, source, tag, gcPath);
+		}
+
+		private void SetGlQdData(Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase sourceGc, Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GcBase curGc, System.Collections.Generic.IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> source, System.Collections.Generic.IEnumerable<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> tag, string gcPath)
 		{
 			List<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> glQd = (from o in source
 			where o.ZhysLb == 1
@@ -102,7 +107,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
 			List<Alvorio.ZaoJia.NetCore.InterfaceAndModel.Model.ZaoJia_GC_Zhys> glJs = tagGlQd?.ToList();
 			for (int i = 0; i < glQd.Count; i++)
 			{
-				Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon.ZhysJsCommon jsshCommon = glJs[i].GetJsshCommon(sourceGc);
+				Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsCommon.ZhysJsCommon jsshCommon = glJs[i].GetJsshCommon(curGc);
 				jsshCommon.DicHtQdId = System.Tuple.Create(sourceGc.GId, glQd[i].Id);
 				jsshCommon.HtQdBh = gcPath + "/" + glQd[i].Bh;
 			}
