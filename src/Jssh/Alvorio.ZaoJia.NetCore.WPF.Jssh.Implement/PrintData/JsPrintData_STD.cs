@@ -574,8 +574,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                     {
                         var glqdTup = fbZhy.GetJsExpand().DataDictionary["Js"].DicHtQdId;
                         var gctGc = commonstd.TryGetGcByGId(glqdTup.Item1);
-                        var fbfxEntity = (gctGc.GcData(EpDataType.ZaoJia_GC_Zhys, false) as IList<ZaoJia_GC_Zhys>).Union(
-                            gctGc.GcData(EpDataType.ZaoJia_GC_Zhys_Csxm, false) as IList<ZaoJia_GC_Zhys>).FirstOrDefault(o => o.Id == glqdTup.Item2);
+                        var fbfxEntity = (gctGc?.GcData(EpDataType.ZaoJia_GC_Zhys, false) as IList<ZaoJia_GC_Zhys> ?? new List<ZaoJia_GC_Zhys>()).Union(
+                            gctGc?.GcData(EpDataType.ZaoJia_GC_Zhys_Csxm, false) as IList<ZaoJia_GC_Zhys> ?? new List<ZaoJia_GC_Zhys>()).FirstOrDefault(o => o.Id == glqdTup.Item2);
                         if (fbfxEntity != null)
                         {
                             fbZhysr.HtZhdj = fbfxEntity.Zhdj;
