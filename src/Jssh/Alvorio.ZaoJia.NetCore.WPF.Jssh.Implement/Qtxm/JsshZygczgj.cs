@@ -213,7 +213,9 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 						}
 						else
 						{
-							flag = false;
+							curQfid = o.Qfid;
+							num = LstZygczgj.Count;
+							flag = true;
 						}
 					}
 					else
@@ -227,7 +229,7 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 						LstZygczgj.Insert(num, o);
 					}
 				});
-				foreach (ZaoJia_GC_Zygczg lstZygczgj in LstZygczgj)
+				foreach (ZaoJia_GC_Zygczg lstZygczgj in lstNewItems)
 				{
 					GetZygczgjCommon(lstZygczgj).Jsgs = lstZygczgj.Jsgs;
 					if (!string.IsNullOrEmpty(GetZygczgjCommon(lstZygczgj).Jsgs))
