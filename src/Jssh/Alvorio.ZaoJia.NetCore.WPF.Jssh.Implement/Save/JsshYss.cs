@@ -119,6 +119,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
                 return;
             var lstfq = item.GetJsshCommon(curGc).LstFqGcl;
 
+            if (lstfq == null || !lstfq.Any(o => o.FqBl != decimal.Zero))
+                return;
             var maxbl = lstfq.Where(o => o.FqBl != decimal.Zero).Max(o => o.FqBl);
             ZhysFqGclJsCommon lastJl = lstfq.FirstOrDefault(o => o.FqBl == maxbl);
 
@@ -153,6 +155,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
                 return;
             var lstfq = ((ZhysJsCommon)item.GetShCommon(false)).LstFqGcl;
 
+            if (lstfq == null || !lstfq.Any(o => o.FqBl != decimal.Zero))
+                return;
             var maxbl = lstfq.Where(o => o.FqBl != decimal.Zero).Max(o => o.FqBl);
             ZhysFqGclJsCommon lastJl = lstfq.FirstOrDefault(o => o.FqBl == maxbl);
 
