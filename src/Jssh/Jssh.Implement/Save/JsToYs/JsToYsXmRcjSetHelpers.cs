@@ -18,9 +18,9 @@ public class JsToYsXmRcjSetHelpers
     private readonly IList<ZaoJia_Rcj> _xmRcjList;
 
     /// <summary>
-    /// (rcjId,xxj)-newRcjId
+    /// (rcjId,xxj,hsXxj,tzxs)-newRcjId
     /// </summary>
-    private Dictionary<Tuple<int,decimal>,int> RcjXxjDictionary { get; } = new();
+    private Dictionary<Tuple<int,decimal,decimal,decimal>,int> RcjXxjDictionary { get; } = new();
 
     /// <summary>
     /// (gcId,rcjId)-目标Id
@@ -52,7 +52,7 @@ public class JsToYsXmRcjSetHelpers
                     continue;
                 }
                 
-                var xxjTuple = new Tuple<int, decimal>(rcj.Id, xxj);
+                var xxjTuple = new Tuple<int, decimal, decimal, decimal>(rcj.Id, xxj, hsXxj, tzxs);
                 if (!RcjXxjDictionary.TryGetValue(xxjTuple,out var newRcjId))
                 {
                     newRcjId=AddNewRcj(rcj,xxj,hsXxj,tzxs);
