@@ -246,6 +246,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                     using (new UndoBatch(CurrentGc, "替换计日工", QtxmUndoRedoCallBack))
                     {
                         var result = BeforeInsertRcjToJrg(gcGuid, selectedJrgId, rcjmx);
+                        if (result.Item1 != 0)
+                        {
+                            return null;
+                        }
                         LstJrg.Insert(result.Item3, result.Item2);
                         LstJrg.Remove(selectedJrg);
                     }
@@ -306,7 +310,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
             selectedJrg.Bh = mx.Bh;
             selectedJrg.Dw = mx.Dw;
             selectedJrg.Tzxs = mx.Tzxs;
-            selectedJrg.HsXxj = _comFunc.GetHsj(selectedJrg.Dj, selectedJrg.Tzxs, csfs, presion);//计算含税单价=除税单价*调整系数
+            selectedJrg.HsXxj = _comFunc.GetHsj(mx.Xxj, selectedJrg.Tzxs, csfs, presion);//计算含税单价=除税单价*调整系数
             GetJrgCommon(selectedJrg).Dj = mx.Xxj;
             GetJrgCommon(selectedJrg).Hj = (GetJrgCommon(selectedJrg).Dj * GetJrgCommon(selectedJrg).Sl).Round(CurrentGc.GetPrecision("PreQtxm"));
 
