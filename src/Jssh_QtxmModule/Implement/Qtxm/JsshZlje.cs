@@ -244,7 +244,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                             }
                             else
                             {
-                                isCurQfIdExist = false;
+                                curQfid = o.Qfid;
+                                index = LstZlje.Count;
+                                isCurQfIdExist = true;
                             }
                         }
                         else
