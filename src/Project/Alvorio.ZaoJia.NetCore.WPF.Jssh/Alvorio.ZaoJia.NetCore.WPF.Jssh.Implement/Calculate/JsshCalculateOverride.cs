@@ -168,14 +168,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate
                     BeforeCal(gc);
 
                     // 检查并计算分期组装件
-                    if (this.CheckAndCalFqZzj(gc, delist, qdlist, ecal, false))
+                    if (this.CheckAndCalFqZzj(gc, delist, qdlist, ecal, needCheck))
                     {
                         delist = delist.Where(IsNeedCalZhys).ToList();
                         qdlist = qdlist.Where(IsNeedCalZhys).ToList();
                     }
 
 
-                    return Calc(gcGuid, delist, qdlist, ecal, false);
+                    return Calc(gcGuid, delist, qdlist, ecal, needCheck);
                 }
                 catch (Exception ex)
                 {
@@ -1036,7 +1036,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate
                     {
                         if (parent.IsBzj)
                         {
-                            bzjRate *= deFqGcl.FqResult;
+                            bzjRate *= Config.GetJsshCommon(parent)?.LstFqGcl?.FirstOrDefault(o => o.Fq == fq)?.FqResult ?? 1m;
                         }
                     }
 
