@@ -263,7 +263,7 @@ public partial class JsshYss : YssService, IJsshYss, IYsExtension, IMethodCallba
         }
         else
         {
-            if (oldValue != newValue)
+            if (Convert.ToDecimal(oldValue) != (decimal)newValue)
             {
                 ZhysJsshExtension.GetJsshCommon(selZhys, curGc).IsBreakHjRelation = true;
             }
