@@ -57,7 +57,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Rcj
             {
                 Func<ZaoJia_Rcj, bool> isTc = rcj => rcjTreeBm?.Contains("SS") == true ? rcj?.GetRcjDbShState(gc) != EnumDbShState.UnCommitted && GetDefaultSsRcjCommon(gc, rcj)?.IsTc == true :
                     rcjTreeBm?.Contains("SH") == true ? rcj?.GetRcjDbShState(gc) != EnumDbShState.Passed && GetDefaultShRcjCommon(gc, rcj)?.IsTc == true :
-                    gc?.IsJs() == true ? GetDefaultJsRcjCommon(gc, rcj).IsTc :
+                    gc?.IsJs() == true ? GetDefaultJsRcjCommon(gc, rcj)?.IsTc == true :
                     rcj?.GetRcjDbShState(gc) != EnumDbShState.Passed && GetDefaultShRcjCommon(gc, rcj)?.IsTc == true;
 
                 Func<ZaoJia_Rcj, bool> isCytc = rcj => gc?.IsJs() == true ? rcj.IsJsTc(gc) :
@@ -92,14 +92,14 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Rcj
                         return o => isCytc(o);
 
                     case "JGCL":
-                        return gc?.IsOnlyJssh() == true ? o => GetDefaultJsRcjCommon(gc, o).Ghfs == 1 &&
+                        return gc?.IsOnlyJssh() == true ? o => GetDefaultJsRcjCommon(gc, o)?.Ghfs == 1 &&
                             o?.GetRcjDbShState(gc) != EnumDbShState.Passed : gc?.IsYsSh() == true ?
                             o =>
                             {
                                 if (o.IsJg && rcjFilterFunc?.Invoke(o) == true)
                                     return o?.GetRcjDbShState(gc) != EnumDbShState.Passed;
                                 return false;
-                            } : o => GetDefaultJsRcjCommon(gc, o).Ghfs == 1;
+                            } : o => GetDefaultJsRcjCommon(gc, o)?.Ghfs == 1;
 
                     case "HtnAllRcj":
                     case "HtwAllRcj":
