@@ -255,6 +255,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             List<Rcjhz> resultList = new List<Rcjhz>();
             List<Rcjhz> _gclist = new List<Rcjhz>();
             decimal ceHjRg = 0; decimal ceHjCl = 0; decimal ceClZgHj = 0; decimal ceHjJx = 0;
+            if (_Gc == null)
+            {
+                return resultList;
+            }
             int precision = _Gc.GetPrecision("PreZCXhj");
 
 
@@ -475,6 +479,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                     return resultList;
             }
 
+            if (_Gc == null)
+            {
+                return resultList;
+            }
             int precision = _Gc.GetPrecision("PreZCXhj");
             var isJsfq = _Gc.IsJsfq();
 
