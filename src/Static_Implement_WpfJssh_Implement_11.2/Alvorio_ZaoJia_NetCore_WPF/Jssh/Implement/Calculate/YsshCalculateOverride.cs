@@ -94,7 +94,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate
                 }
 
                 var lstZbcl = DyZbcl(dicGcZbcl, dicxmZbcl);
-                dwgcZbcl.ForEach(o => { o.Sl = 0; });
+                dwgcZbcl.ForEach(o => { o.Sl = 0; o.FbfxSl = 0; o.CsxmSl = 0; });
                 foreach (var zbcl in lstZbcl)
                 {
                     if (rcjEditEndHelper.TrySearchRcj(gc, zbcl, ref rcj1) && dicGcZbcl.ContainsKey(zbcl.Id))
@@ -124,7 +124,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate
                 }
 
                 var lstCezscl = DyCeZsCl(dicGcCezscl, dicxmCecl);
-                dwgcCezscl.ForEach(o => { o.Sl = 0; });
+                dwgcCezscl.ForEach(o => { o.Sl = 0; o.FbfxSl = 0; o.CsxmSl = 0; });
                 var isFlowzbtb = calc.IsXmZbcl(gc.GcGuid) && gc.IsTb();
                 var tzfsCzj = "0".Equals(gc.GetCeZsTzfs());
                 foreach (var item in lstCezscl)
