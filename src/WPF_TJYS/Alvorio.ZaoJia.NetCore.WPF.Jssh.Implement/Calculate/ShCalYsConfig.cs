@@ -26,6 +26,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Calculate
             config.CreateDezcPropertyChangeFunc = dezc => new ShDezcPropertyInject(dezc, dezc.GetShCommon());
             return config;
         }
-        public bool CheckIsHtn(ZaoJia_GC_Zhys zhys) => zhys.GetJsExpand().IsHtn;
+        public bool CheckIsHtn(ZaoJia_GC_Zhys zhys) => zhys.GetShExpand().IsHtn;
     }
 }
