@@ -733,6 +733,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Rcj
                                 break;
                             case "Ghfs":
                                 bool isWk = false;//是否发生外扣修改
+                                List<RcjEditParams> lstPtParams = new List<RcjEditParams>();
                                 foreach (var editParams in lstRcjEditParams)
                                 {
                                     if (byte.TryParse(editParams.OldValue?.ToString(), out var oldGhfsValue))
@@ -789,13 +790,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Rcj
                                         }
                                     }
                                     isWk = true;
-                                    break;
+                                    lstPtParams.Add(editParams);
                                 }
                                 if (isWk)
                                 {
                                     using (RcjJsCommon.BeginEditRcjCommonWithUnReDo(gc, description, isRefresh: true, RefreshViewUndoRedoCallBack: RefreshViewUndoRedoCallBack))
                                     {
-                                        foreach (var editParams in lstRcjEditParams)
+                                        foreach (var editParams in lstPtParams)
                                         {
                                             if (editParams.Obj is RcjJsCommon rcjJsCommon)
                                             {
