@@ -39,9 +39,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.ShToYs
                 foreach (var (key, rcjCommon) in ((XmRcjJsCommon) rcj.GetShCommon()).DwgcRcjDictionary)
                 {
                     var oldDwgcId = key;
-                    var xxj = rcj.Xxj;
-                    var hsXxj = rcj.HsXxj;
-                    var tzxs = rcj.Tzxs;
+                    GetXxj(rcj, rcjCommon, out var xxj, out var hsXxj, out var tzxs);
                     var dicKey = new Tuple<int, decimal>(rcj.Id, xxj);
                     if (!RcjXxjDictionary.TryGetValue(dicKey, out var newRcjId))
                     {
