@@ -106,7 +106,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
                     string item = datalist[i];
                     if (item.Contains("["))
                     {
-                        int.TryParse(item.Substring(1, item.Length - 1).Substring(0, item.Length - 2), out int id);
+                        int.TryParse(item.Substring(1, item.Length - 1).Substring(0, Math.Max(0, item.Length - 2)), out int id);
                     }
                 }
             }
@@ -398,10 +398,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save
                 {
                     if (item.Cslb == (int)Alvorio.ZaoJia.NetCore.ControlFunctions.YssFunctions.Name.YssSl.CsType.计算基础)
                     {
-                        object oldjsjc = item.GetShCommon(false).Jsjc;
+                        object oldjsjc = item.GetJsshCommon(gc).Jsjc;
                         object newjsjc = "";
                         this.EditJsjc(gc, item, oldjsjc, newjsjc);
-                        oldjsjc = item.GetShCommon(false).Fl;
+                        oldjsjc = item.GetJsshCommon(gc).Fl;
                         newjsjc = 0m;
                         this.EditFl(gc, item, oldjsjc, newjsjc);
                     }
