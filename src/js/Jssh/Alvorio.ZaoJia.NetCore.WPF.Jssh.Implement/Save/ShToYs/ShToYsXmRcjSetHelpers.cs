@@ -12,7 +12,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.ShToYs
     public class ShToYsXmRcjSetHelpers
     {
         
-        private Dictionary<Tuple<int,decimal>, int> RcjXxjDictionary { get; } = new Dictionary<Tuple<int, decimal>, int>();
+        private Dictionary<Tuple<int,decimal,decimal,decimal>, int> RcjXxjDictionary { get; } = new Dictionary<Tuple<int, decimal, decimal, decimal>, int>();
         private Dictionary<Tuple<string,int>, int> GcRcjIdDictionary { get; } = new Dictionary<Tuple<string, int>, int>();
 
         private readonly ZaoJia_Project _project;
@@ -40,7 +40,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.ShToYs
                 {
                     var oldDwgcId = key;
                     GetXxj(rcj, rcjCommon, out var xxj, out var hsXxj, out var tzxs);
-                    var dicKey = new Tuple<int, decimal>(rcj.Id, xxj);
+                    var dicKey = new Tuple<int, decimal, decimal, decimal>(rcj.Id, xxj, hsXxj, tzxs);
                     if (!RcjXxjDictionary.TryGetValue(dicKey, out var newRcjId))
                     {
                         newRcjId = AddNewRcj(rcj, xxj, hsXxj, tzxs);
