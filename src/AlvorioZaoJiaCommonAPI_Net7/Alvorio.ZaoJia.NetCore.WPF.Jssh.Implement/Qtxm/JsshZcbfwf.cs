@@ -247,7 +247,9 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
                         }
                         else
                         {
-                            bOp = false;
+                            curQfid = o.Qfid;
+                            index = LstZcbfwf.Count;
+                            bOp = true;
                         }
                     }
                     else
