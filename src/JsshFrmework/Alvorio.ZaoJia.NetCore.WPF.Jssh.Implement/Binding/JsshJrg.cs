@@ -385,7 +385,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                         }
                         else
                         {
-                            isFind = false;
+                            curQfid = ch.Qfid;
+                            idx = LstJrg.Count;
+                            isFind = true;
                         }
                     }
                     else
