@@ -261,7 +261,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                             LstZlje.Insert(index, o);
                         }
                     });
-                    foreach (ZaoJia_GC_Zlje tmpZlje in LstZlje)
+                    foreach (ZaoJia_GC_Zlje tmpZlje in rLstZlje)
                     {
                         GetZljeCommon(tmpZlje).Jsgs = tmpZlje.Jsgs;
                         GetZljeCommon(tmpZlje).Fl = tmpZlje.Fl;
