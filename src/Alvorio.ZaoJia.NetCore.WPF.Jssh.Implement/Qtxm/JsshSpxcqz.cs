@@ -170,7 +170,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                         CurrentGc.SetDataID(o);
                         LstSpxcqz.Insert(index, o);
                     }
-                    foreach (var z in LstSpxcqz)
+                    foreach (var z in spxcqzs)
                     {
                         GetSpxcqzCommon(z).Sl = z.Sl;
                         GetSpxcqzCommon(z).Dj = z.Dj;
