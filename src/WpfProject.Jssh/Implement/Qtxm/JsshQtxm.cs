@@ -513,7 +513,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                     CurrentGc.SetDataID(o);
                     LstQtxm.Insert(index, o);
                 });
-                foreach (var item in LstQtxm)
+                foreach (var item in lstNewQtxms)
                 {
                     GetQtxmCommon(item).Jsjc = item.Jsjc;
                     GetQtxmCommon(item).Je = _qtxmFunc.GetJe(GetQtxmCommon(item).Jsjc);
