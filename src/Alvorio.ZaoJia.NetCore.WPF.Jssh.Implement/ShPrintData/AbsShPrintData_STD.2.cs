@@ -141,7 +141,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                             dwhz4.FyMc = dj.Gclx;
                             dwhz4.Xh = numQfid.ToString();
                             dwhz4.Jsyj = dj.Gclx;
-                            dwhz4.Je = dwhz.FirstOrDefault(o => o.Xmlb == "6" && o.Qfid == lstQfid[numQfid]).Je;
+                            dwhz4.Je = dwhz.FirstOrDefault(o => o.Xmlb == "6" && o.Qfid == lstQfid[numQfid])?.Je ?? dwhz4.Je;
                             lstdw.Add(dwhz4);
                             numQfid++;
                             if (numQfid >= lstQfid.Count())
@@ -320,7 +320,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 
                 foreach (var item in lstdw)
                 {
-                    if (item.FyBh != null && hj.Jsgs.Contains(item.FyBh))
+                    if (item.FyBh != null && hj != null && hj.Jsgs.Contains(item.FyBh))
                     {
                         sbnum.Append(item.Xh);
                         sbnum.Append("+");
