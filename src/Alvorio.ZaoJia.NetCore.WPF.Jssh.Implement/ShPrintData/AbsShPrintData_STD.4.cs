@@ -197,7 +197,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
             lstJrg.Add(hjxj);
 
             //总计
-            hjxj.JrgHj = (DicGcSource[EpDataType.ZaoJia_Gc_Jrg] as IList<ZaoJia_GC_Jrg>).FirstOrDefault(o => o.Xmlb == JrgXmlb.Hjje).Hj;
+            hjxj.JrgHj = (DicGcSource[EpDataType.ZaoJia_Gc_Jrg] as IList<ZaoJia_GC_Jrg>).FirstOrDefault(o => o.Xmlb == JrgXmlb.Hjje)?.Hj ?? 0;
             return lstJrg;
         }
     }
