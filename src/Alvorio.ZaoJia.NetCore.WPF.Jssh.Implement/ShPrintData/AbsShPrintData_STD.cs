@@ -107,7 +107,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                 var lll = PrintData_STD.AutoCopy<ZaoJia_GcBase, Gcxx>(item);
                 if (lll.Lb == 2)
                 {
-                    xh += 1;
+                    xh = Math.Floor(xh) + 1;
                 }
                 else
                 {
