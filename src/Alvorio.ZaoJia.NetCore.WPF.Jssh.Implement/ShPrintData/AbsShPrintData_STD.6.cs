@@ -123,7 +123,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                             item.SsGfJc = dwhz.FirstOrDefault(o => o.Xmlb == "14")?.GetSsCommon().Hj ?? 0;
                             item.ShGf = dwhz.FirstOrDefault(o => o.Xmlb == "4").GetShCommon().Hj;
                             item.ShGfJc = dwhz.FirstOrDefault(o => o.Xmlb == "14")?.GetShCommon().Hj ?? 0;
-                            item.ShAqwmsgf = qfbls.FirstOrDefault(o => o.FyBh == "AQWMSGF")?.Blsz ?? 0;
+                            item.ShAqwmsgf = t.GetShCommon().Aqwmsgf;
                             item.SsAqwmsgf = t.GetSsCommon().Aqwmsgf;
                             //安全文明措施费金额判断
                             var isAqwm = (t.GcData(EpDataType.ZaoJia_GC_LQJZ) as IList<ZaoJia_GC_Zhys>).Any(o => o.Cslb == 1 && o.CsfyBj == "1.1" && !o.IsDel);
