@@ -201,8 +201,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                         var glqdTup = fbfx.GetJsExpand().DataDictionary["Js"].DicHtQdId;
                         var gctGc = commonstd.TryGetGcByGId(glqdTup.Item1);
                         ZaoJia_GC_Zhys fbfxEntity = null;
-                        if (!(gctGc.GcData(EpDataType.ZaoJia_GC_Zhys, false) is IList<ZaoJia_GC_Zhys>))
-                            fbfxEntity = (gctGc.GcData(
+                        if (!(gctGc?.GcData(EpDataType.ZaoJia_GC_Zhys, false) is IList<ZaoJia_GC_Zhys>))
+                            fbfxEntity = (gctGc?.GcData(
                                     EpDataType.ZaoJia_GC_Zhys_Csxm, false) as IList<ZaoJia_GC_Zhys>)
                                 ?.FirstOrDefault(o => o.Id == glqdTup.Item2);
                         else
