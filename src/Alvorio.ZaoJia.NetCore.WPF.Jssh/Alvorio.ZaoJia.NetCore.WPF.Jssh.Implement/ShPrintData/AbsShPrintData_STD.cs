@@ -26,6 +26,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
             decimal de_CltzXChj = 0;
             decimal de_ZjcltzZGHj = 0;
             decimal de_JxtzXhj = 0;
+            if (_Gc == null)
+            {
+                return lst_deHzList;
+            }
             int AccuracyXXj = _Gc.GetPrecision("PreZCXhj");//保留小数位数
             bool bo_IsJsfq = _Gc.IsJsfq();      //判断是否为结算阶段
             bool bo_IsSb = false;
