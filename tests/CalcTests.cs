@@ -68,6 +68,15 @@ namespace Jssh.Tests
             ZaoJia_GcBase tj = Unit(Calc(TestProjects.CopyExample("calc/settlement.json"), "ys"), "土建");
             Assert.Equal((100m, 100m), (Row(tj, "1-2").GetJsCommon().Dj, Row(tj, "010101002001").GetJsCommon().Hj));
             Assert.Equal((0m, 0m), (Row(tj, "1-1").GetJsCommon().Dj, Row(tj, "安全文明施工费").GetJsCommon().Hj));
+
+            // on an audit the rows brought into the contract by the audit are left to the audit engine
+            string audit = Path.Combine(TestProjects.NewDir(), "audit.json");
+            Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "js2sh", TestProjects.CopyExample("calc/settlement.json"), audit }));
+            GlobalZaoJia data = JsshHost.Open(audit);
+            tj = Unit(data, "土建");
+            Row(tj, "010101002001").GetShExpand().IsHtn = Row(tj, "1-2").GetShExpand().IsHtn = true;
+            IOFunctions_STD.GetInstance().SaveFile(data.Project.GcGuid, audit, true);
+            Assert.Equal(0m, Row(Unit(Calc(audit, "ys"), "土建"), "1-2").GetShCommon().Dj);
         }
 
         [Fact]
@@ -80,6 +89,12 @@ namespace Jssh.Tests
             var cecl = ((IEnumerable)tj.GcData(EpDataType.GcCecl)).Cast<ZaoJia_GC_Cecl>().Single();
             Assert.Equal("水泥", data.LstXmCecl.Single(o => o.Id == cecl.RcjId).Mc);
             Assert.Equal((9500m, 10000m), (tj.Zzj, data.Project.Zzj));
+
+            // calculated again, the indicator row's quantities are summed afresh
+            string again = Path.Combine(TestProjects.NewDir(), "again.json");
+            IOFunctions_STD.GetInstance().SaveFile(data.Project.GcGuid, again, true);
+            var zbclAgain = ((IEnumerable)Unit(Calc(again), "土建").GcData(EpDataType.GcZbcl)).Cast<ZaoJia_GC_Zbcl>().Single();
+            Assert.Equal((2m, 2m), (zbclAgain.Sl, zbclAgain.FbfxSl));
         }
 
         [Fact]

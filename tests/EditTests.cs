@@ -80,6 +80,10 @@ namespace Jssh.Tests
             ZaoJia_GcBase gc = Run("template", null, "zlje", TestProjects.CopyExample("qtxm/template.json"), "0");
             Assert.Equal(new[] { "暂列金额", "暂列金额(模板)" }, gc.GetZljeList().Select(o => o.Mc));
             Assert.Equal(500m, gc.GetZljeList()[1].GetJsCommon().Je);
+            // a fee set with no rows yet gets the template's rows; the other set's settlement values stay
+            var rows = Run("template", null, "zlje", TestProjects.CopyExample("qtxm/template.json"), "1").GetZljeList();
+            Assert.Equal(new[] { "暂列金额", "暂列金额1", "暂列金额2", "暂列金额", "暂列金额(模板)" }, rows.Select(o => o.Mc));
+            Assert.Equal(("50", 50m), (rows[2].GetJsCommon().Jsgs, rows[2].GetJsCommon().Je));
         }
 
         [Fact]
@@ -156,8 +160,13 @@ namespace Jssh.Tests
                 Run("gchz", null, "edit", "3", "Jsgs", "A+@");
                 Run("gchz", null, "edit", "3", "Jsgs", "A+X");
                 Run("gchz", null, "edit", "1", "Jsgs", "C");
+                // a row D = C: A = D closes a loop through C; a row with no formula yet refuses a bad one
+                string json = File.ReadAllText(TestProjects.CopyExample("qtxm/settlement.json")).Replace("\"ZaoJia_GC_Dwhz\": [", "\"ZaoJia_GC_Dwhz\": [{\"Id\": 4, \"Xmlb\": \"X\", \"FyBh\": \"D\", \"Mc\": \"D\", \"ExpandModel\": {\"DwhzJsExpand\": "
+                    + "{\"$type\": \"Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.JsExpand.DwhzJsExpand, Alvorio.ZaoJia.NetCore.WPF.Jssh.Common\", \"DataDictionary\": {\"Js\": {\"Jsgs\": \"C\"}}}}},");
+                Run("gchz", TestProjects.Write(TestProjects.NewDir(), json), "edit", "1", "Jsgs", "D");
+                Run("gchz", TestProjects.Write(TestProjects.NewDir(), json.Replace("{\"Jsgs\": \"C\"}", "{}")), "edit", "4", "Jsgs", "A+@");
             });
-            Assert.Equal(new[] { "计算基数含有特殊字符!", "计算基数引用了不正确的变量!", "循环引用!" },
+            Assert.Equal(new[] { "计算基数含有特殊字符!", "计算基数引用了不正确的变量!", "循环引用!", "循环引用!", "计算基数含有特殊字符!" },
                 text.Split('\n').Where(l => l.StartsWith("refused: ")).Select(l => l.Substring(9).Trim()));
         }
 

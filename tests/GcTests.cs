@@ -116,6 +116,10 @@ namespace Jssh.Tests
             Assert.Equal("40 | 4 | 结算价合计：", Line("audit.json", "rcjhj", "3", "所有人材机", "CL"));
             Assert.Equal("40 | 4 | 市场价合计：", Line("yssh.json", "rcjhj", "3", "所有人材机", "CL", "1", "2"));
             Assert.Equal("石材 IsTc False Zycl True", Gc("yssh.json", "zycl", "3").Lines[2]);
+            // by main materials and equipment (the default): 石材 only, not every other material
+            string zcsb = TestProjects.CopyExample("gc/yssh.json");
+            File.WriteAllText(zcsb, File.ReadAllText(zcsb).Replace("\"Mc\": \"ISZCSB\",\n     \"Value\": \"0\"", "\"Mc\": \"ISZCSB\",\n     \"Value\": \"1\""));
+            Assert.Equal(new[] { "钢筋 IsTc False Zycl -", "水泥 IsTc False Zycl -", "石材 IsTc False Zycl True" }, Gc(zcsb, "zycl", "3").Lines);
             Assert.Equal(new[] { "钢材 t Ss 1.5 Sd 2 Zj 0.5", "水泥 t Ss 4 Sd 4 Zj 0" }, Gc("yssh.json", "sclb", "3").Lines);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Jssh.Example;
@@ -15,7 +16,7 @@ namespace Jssh.Tests
     public class PrintTests
     {
         private static List<T> Rows<T>(string project, string gid, string dataName, params string[] args)
-            => ((IEnumerable<T>)PrintCommand.Ask(TestProjects.CopyExample(project), dataName, args.Append("@" + gid).ToArray()).Single(a => a.Data != null).Data).ToList();
+            => ((IEnumerable<T>)PrintCommand.Ask(Path.IsPathRooted(project) ? project : TestProjects.CopyExample(project), dataName, args.Append("@" + gid).ToArray()).Single(a => a.Data != null).Data).ToList();
 
         [Fact]
         public void P1SettlementOverviewSummaryBillsDayWorkAndRcjTables()
@@ -39,6 +40,13 @@ namespace Jssh.Tests
             var rcj = Rows<Rcjhz>("print/settlement.json", "3", "RcjhzBt", "RcjhzBt>AllRcj");
             Assert.Equal(new[] { 600m, 1000m, 0m }, rcj.Select(o => o.XHj));
             Assert.Equal((6m, 750m), (((List<Rcjhz>)rcj[0].AllRcj).Single().JsSl, rcj[0].JsHj));
+
+            // a unit without the day-work total row, the category 6 summary row or a safety-fee rate still gets its report
+            string bare = TestProjects.CopyExample("print/settlement.json");
+            File.WriteAllText(bare, File.ReadAllText(bare).Replace("\"Xmlb\": 10,", "\"Xmlb\": 9,").Replace("\"Xmlb\": \"6\",", "\"Xmlb\": \"5\",").Replace("\"FyBh\": \"AQWMSGF\",", "\"FyBh\": \"X\","));
+            Assert.Equal(0m, Rows<Jrg>(bare, "3", "Jrgb").Last().JrgHj);
+            Assert.Equal(new[] { "A", "B" }, Rows<Dwhz>(bare, "3", "Gchz", "1", "3", "4", "16").Select(o => o.FyBh));
+            Assert.Equal(0m, Rows<Gcxx>(bare, "3", "XmxxMx").Single().Aqwm);
         }
 
         [Fact]

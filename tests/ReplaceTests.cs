@@ -16,9 +16,10 @@ namespace Jssh.Tests
     /// bill 010101001001 10 (quota 1-1, composition 0.05) against 5 (1-1, 0.06); bill 010101002001 20 with quota 1-2 (0.08).</summary>
     public class ReplaceTests
     {
-        private static ZaoJia_GcBase Replace(string contract, params string[] args)
+        private static ZaoJia_GcBase Replace(string contract, params string[] args) => Replace(TestProjects.CopyExample("ht/current.json"), contract, args);
+
+        private static ZaoJia_GcBase Replace(string current, string contract, string[] args)
         {
-            string current = TestProjects.CopyExample("ht/current.json");
             string audit = Path.Combine(Path.GetDirectoryName(current), "audit.json"), output = Path.Combine(Path.GetDirectoryName(current), "out.json");
             Assert.Equal(0, ConvertCommand.Run(new[] { "convert", "ys2sh", current, audit }));
             Assert.Equal(0, ReplaceCommand.Run(new[] { "replace", args[0], audit, contract ?? TestProjects.CopyExample("ht/contract.json"), output }.Concat(args.Skip(1)).ToArray()));
@@ -82,6 +83,13 @@ namespace Jssh.Tests
             ZaoJia_GC_Zhys to = Row(same, "1-2");
             Assert.Equal((1, "人工挖土方", 20m, 10m), (to.ParentId, to.Mc, to.GetShCommon().Sl, to.GetSsCommon().Sl));
             Assert.Equal(0.08m, same.GetDezcDic()[to.Id].Single().Sl);
+
+            // the unit's count of an rcj it has: 1.3 less the old 1-1's 0.5, plus the contract 1-1's 0.6
+            string current = TestProjects.CopyExample("ht/current.json"), contract = TestProjects.CopyExample("ht/contract.json");
+            File.WriteAllText(current, File.ReadAllText(current).Replace("\"Bh\": \"R001\",", "\"Bh\": \"R001\", \"DicRefSl\": {\"3\": 1.3},")
+                .Replace("\"Sl\": 0.05", "\"Sl\": 0.05, \"Sl_De\": 0.5").Replace("\"Sl\": 0.08", "\"Sl\": 0.08, \"Sl_De\": 0.8"));
+            File.WriteAllText(contract, File.ReadAllText(contract).Replace("\"Sl\": 0.06", "\"Sl\": 0.06, \"Sl_De\": 0.6"));
+            Assert.Equal(1.4m, Replace(current, contract, new[] { "de", "1-1" }).GetXmRcjList().Single().DicRefSl["3"]);
         }
     }
 }

@@ -113,6 +113,12 @@ namespace Jssh.Tests
             Assert.Empty(Q1(ys).ExpandModel.Keys);
             Assert.Equal(new[] { 1, 2 }, ys.Project.GetXmRcjList().Select(r => r.Id));
             Assert.Equal(2, Node(ys, "3").GetDezcDic()[2].Single().RcjId);
+
+            // the clone takes the unit's audited price
+            string priced = TestProjects.CopyExample("sh/removed.json"), json = File.ReadAllText(priced);
+            int at = json.IndexOf("\"Jsj\": 100.0", json.IndexOf("\"Sh\": {\n         \"DwgcRcjDictionary\""));
+            File.WriteAllText(priced, json.Remove(at, 12).Insert(at, "\"Jsj\": 120.0"));
+            Assert.Equal(120m, JsshHost.Open(Convert("sh2ys", priced)).Project.GetXmRcjList().Single(r => r.Id == 2).Xxj);
         }
 
         [Fact]

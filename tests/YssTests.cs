@@ -40,9 +40,14 @@ namespace Jssh.Tests
             var hj = Yss("edit.json", "hj", "3", "1", "50", "60").Lines;
             Assert.StartsWith("1 Q1 Yssl 10 | Sl 10 Dj 5 Hj 60 Fl 0 Jsjc  JsType 0 BreakHj True", Row(hj, "1 "));
             Assert.Equal("undo 修改结算合价(3) | calc 定额规则开始", hj.Last());
+            Assert.Contains("BreakHj False", Row(Yss("edit.json", "hj", "3", "1", "50", "50").Lines, "1 "));
             var sl = Yss("edit.json", "sl", "3", "1", "10", "12").Lines;
             Assert.StartsWith("1 Q1 Yssl 10 | Sl 12 ", Row(sl, "1 "));
             Assert.Equal("undo 修改预算书结算工程量(1) | calc JssJssh", sl.Last());
+            // split by differences (Fqfs 2) before any period has a share
+            string noShares = TestProjects.CopyExample("yss/edit.json");
+            File.WriteAllText(noShares, File.ReadAllText(noShares).Replace("\"Hj\": 50, \"Fqfs\": 1 }", "\"Hj\": 50, \"Fqfs\": 2, \"LstFqGcl\": [{\"Fq\": 1, \"FqBl\": 0, \"FqResult\": 10}] }"));
+            Assert.StartsWith("1 Q1 Yssl 10 | Sl 12 ", Row(Yss(noShares, "sl", "3", "1", "10", "12").Lines, "1 "));
             Assert.StartsWith("1 Q1 Yssl 10 | Sl 10 Dj 6 Hj 60 ", Row(Yss("edit.json", "dj", "3", "1", "5", "6").Lines, "1 "));
             Assert.Contains("Fl 12.5 Jsjc 10000", Row(Yss("edit.json", "fl", "3", "3", "10", "12.5").Lines, "3 "));
             Assert.Contains("Jsjc 20000", Row(Yss("edit.json", "jsjc", "3", "3", "10000", "20000").Lines, "3 "));
