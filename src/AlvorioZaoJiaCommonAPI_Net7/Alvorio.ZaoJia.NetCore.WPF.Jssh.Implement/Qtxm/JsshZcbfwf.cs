@@ -247,7 +247,9 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
                         }
                         else
                         {
-                            bOp = false;
+                            curQfid = o.Qfid;
+                            index = LstZcbfwf.Count;
+                            bOp = true;
                         }
                     }
                     else
@@ -262,7 +264,7 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
                         LstZcbfwf.Insert(index, o);
                     }
                 });
-                foreach (var zcbfwf in LstZcbfwf)
+                foreach (var zcbfwf in lstNewZcbfwf)
                 {
                     GetZcbfwfCommon(zcbfwf).Jsgs = zcbfwf.Jsgs;
                     GetZcbfwfCommon(zcbfwf).Fl = zcbfwf.Fl;

@@ -12,7 +12,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.ShToYs
     public class ShToYsXmRcjSetHelpers
     {
         
-        private Dictionary<Tuple<int,decimal>, int> RcjXxjDictionary { get; } = new Dictionary<Tuple<int, decimal>, int>();
+        private Dictionary<Tuple<int,decimal,decimal,decimal>, int> RcjXxjDictionary { get; } = new Dictionary<Tuple<int, decimal, decimal, decimal>, int>();
         private Dictionary<Tuple<string,int>, int> GcRcjIdDictionary { get; } = new Dictionary<Tuple<string, int>, int>();
 
         private readonly ZaoJia_Project _project;
@@ -39,10 +39,8 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Save.ShToYs
                 foreach (var (key, rcjCommon) in ((XmRcjJsCommon) rcj.GetShCommon()).DwgcRcjDictionary)
                 {
                     var oldDwgcId = key;
-                    var xxj = rcj.Xxj;
-                    var hsXxj = rcj.HsXxj;
-                    var tzxs = rcj.Tzxs;
-                    var dicKey = new Tuple<int, decimal>(rcj.Id, xxj);
+                    GetXxj(rcj, rcjCommon, out var xxj, out var hsXxj, out var tzxs);
+                    var dicKey = new Tuple<int, decimal, decimal, decimal>(rcj.Id, xxj, hsXxj, tzxs);
                     if (!RcjXxjDictionary.TryGetValue(dicKey, out var newRcjId))
                     {
                         newRcjId = AddNewRcj(rcj, xxj, hsXxj, tzxs);
