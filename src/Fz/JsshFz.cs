@@ -53,7 +53,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Fz
         [AutoTestMethod]
         public virtual void EditDezcJsSl(ZaoJia_GcBase curGc, decimal Sl, ZaoJia_GC_Dezc zaoJia_GC_Dezc, ZaoJia_Rcj rcj, object oldjssl, object newcellvalue)
         {
-            DezcJsCommon jsCommon = zaoJia_GC_Dezc.ExpandModel.Get<DezcJsExpand>().DataDictionary["Js"] as DezcJsCommon;
+            DezcJsCommon jsCommon = zaoJia_GC_Dezc.ExpandModel.Get<DezcJsExpand>().DataDictionary["Js"];
             if (Sl == 0)
             {
                 jsCommon.Sl = decimal.Parse(oldjssl.ToString());
@@ -97,7 +97,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Fz
         [AutoTestMethod]
         public virtual void EditDezcSdSl(ZaoJia_GcBase curGc, decimal Sl, ZaoJia_GC_Dezc zaoJia_GC_Dezc, ZaoJia_Rcj rcj, object oldSdSl, object newcellvalue)
         {
-            DezcShCommon shCommon = zaoJia_GC_Dezc.ExpandModel.Get<DezcShExpand>().DataDictionary["Sh"] as DezcShCommon;
+            DezcShCommon shCommon = zaoJia_GC_Dezc.ExpandModel.Get<DezcShExpand>().DataDictionary["Sh"];
             if (Sl == 0)
             {
                 ((DezcJsCommon)shCommon).Sl = decimal.Parse(oldSdSl.ToString());
@@ -131,10 +131,10 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Fz
             using (new UndoBatch(curGc, "修改定额组成含量", DezcJsCallBack))
             {
                 //重新赋值数量
-                Validator.ConvertBack(zaoJia_GC_Dezc.Sl_Jss, out decimal slTemp);
+                Validator.ConvertBack(zaoJia_GC_Dezc.Sl_Jss, out decimal newSlJss);
 
                 //获取原含量
-                Validator.ConvertBack(OldCellValue.ToString(), out decimal curGcJssSl);
+                Validator.ConvertBack(OldCellValue.ToString(), out decimal oldSlJss);
 
                 int preZCSl = curGc.GetPrecision("PreZCSl");
 
@@ -145,15 +145,15 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Fz
 
                 decimal oldDezcJsSl = JsCommon.Sl;
 
-                JsCommon.Sl = (slTemp * Sl).Round(preZCSl);
+                JsCommon.Sl = (newSlJss * Sl).Round(preZCSl);
 
-                zaoJia_GC_Dezc.Sl_Jss = slTemp.ToString();
-                zaoJia_GC_Dezc.Sl = slTemp;
+                zaoJia_GC_Dezc.Sl_Jss = newSlJss.ToString();
+                zaoJia_GC_Dezc.Sl = newSlJss;
 
                 //修改原始定额项中的数量（Dezc:定额组成）
-                gcFun.OnChanging(zaoJia_GC_Dezc, "ExpandModel[DezcJsExpand].DataDictionary[Js].Sl", (object)oldDezcJsSl, JsCommon.Sl);
-                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl", curGcJssSl, slTemp);
-                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl_Jss", curGcJssSl.ToString(), slTemp.ToString());
+                gcFun.OnChanging(zaoJia_GC_Dezc, "ExpandModel[DezcJsExpand].DataDictionary[Js].Sl", oldDezcJsSl, JsCommon.Sl);
+                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl", oldSlJss, newSlJss);
+                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl_Jss", oldSlJss.ToString(), newSlJss.ToString());
 
                 ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalAll(curGc.GcGuid, EnumCal.结算, false);
             }
@@ -167,28 +167,28 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Fz
         {
             using (new UndoBatch(curGc, "修改定额组成审定含量", DezcJsCallBack))
             {
-                DezcShCommon shCommon = zaoJia_GC_Dezc.ExpandModel.Get<DezcShExpand>().DataDictionary["Sh"] as DezcShCommon;
+                DezcShCommon shCommon = zaoJia_GC_Dezc.ExpandModel.Get<DezcShExpand>().DataDictionary["Sh"];
                 //重新赋值数量
-                Validator.ConvertBack(((DezcJsCommon)shCommon).Hl.ToString(), out decimal slTemp);
+                Validator.ConvertBack(((DezcJsCommon)shCommon).Hl.ToString(), out decimal newSlJss);
 
                 //获取原含量
-                Validator.ConvertBack(OldCellValue.ToString(), out decimal curGcJssSl);
+                Validator.ConvertBack(OldCellValue.ToString(), out decimal oldSlJss);
 
                 int preZCSl = curGc.GetPrecision("PreZCSl");
 
                 //获取定额计算公式类
                 var gcFun = CommonFunc.GetGcFunctions(curGc);
 
-                decimal oldDezcJsSl = ((DezcJsCommon)shCommon).Sl;
-                decimal oldDezcJsHl = zaoJia_GC_Dezc.Sl;
+                decimal oldDezcShSl = ((DezcJsCommon)shCommon).Sl;
+                decimal oldDezcShHl = zaoJia_GC_Dezc.Sl;
 
-                ((DezcJsCommon)shCommon).Sl = (slTemp * Sl).Round(preZCSl);
+                ((DezcJsCommon)shCommon).Sl = (newSlJss * Sl).Round(preZCSl);
 
-                zaoJia_GC_Dezc.Sl = slTemp;
+                zaoJia_GC_Dezc.Sl = newSlJss;
 
                 //修改原始定额项中的数量（Dezc:定额组成）
-                gcFun.OnChanging(zaoJia_GC_Dezc, "ExpandModel[DezcShExpand].DataDictionary[Sh].Sl", oldDezcJsSl, ((DezcJsCommon)shCommon).Sl);
-                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl", oldDezcJsHl, slTemp);
+                gcFun.OnChanging(zaoJia_GC_Dezc, "ExpandModel[DezcShExpand].DataDictionary[Sh].Sl", oldDezcShSl, ((DezcJsCommon)shCommon).Sl);
+                gcFun.OnChanging(zaoJia_GC_Dezc, "Sl", oldDezcShHl, newSlJss);
 
                 ZaoJiaData[curGc.ProjectGcGuid].Project.Cal.CalAll(curGc.GcGuid, EnumCal.结算, false);
             }
