@@ -87,7 +87,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
         /// 单元内容编辑提交事件（保存预算文件中该数据数值）
         /// </summary>
         /// <param name="gcGuid">工程GUID</param>
-        /// <param name="args">0:jrg.Id,1:要变更的属性名，2：newVal 3:oldVal</param>
+        /// <param name="args">0:jrg.Id,1:要变更的属性名，2：oldVal 3:newVal</param>
         /// <returns></returns>
         [MethodCallbackRefresh]
         [AutoTestMethod]
@@ -107,9 +107,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
             }
 
             string propertyName = args[1].ToString();
-            object newVal = args[2];
-            object oldVal = args[3];
-            if (oldVal == null || newVal?.ToString() == oldVal?.ToString())
+            object oldVal = args[2];
+            object newVal = args[3];
+            if (newVal == null || oldVal?.ToString() == newVal?.ToString())
             {
                 return null;
             }
@@ -119,7 +119,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
 
             using (new UndoBatch(CurrentGc, "编辑计日工", QtxmUndoRedoCallBack))
             {
-                _comFunc.SetPropertyValue(GetJrgCommon(jrg), propertyName, args[3]);
+                _comFunc.SetPropertyValue(GetJrgCommon(jrg), propertyName, newVal);
                 decimal oldHj = GetJrgCommon(jrg).Hj;
 
                 //特殊属性赋值
@@ -138,7 +138,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                 }
 
                 //通用属性赋值
-                ChangeFactory.OnChanging(CurrentGc, jrg, GetStrCommon(EpDataType.eJrg) + propertyName, newVal, oldVal);
+                ChangeFactory.OnChanging(CurrentGc, jrg, GetStrCommon(EpDataType.eJrg) + propertyName, oldVal, newVal);
                 this.ResetDbShState(jrg);
             }
             CalAll();//计算全部

@@ -119,13 +119,13 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                 _qtxmFunc = QtxmFunctions_STD.GetInstance(gcGuid);
 
                 int qtxmId = (int)args[0];
-                string bh = (string)args[1];
+                string propertyName = (string)args[1];
                 object oldValue = args[2];
                 object newValue = args[3];
                 string strResult = string.Empty;
                 ZaoJia_GC_Qtxm selItem = LstQtxm.FirstOrDefault(o => o.Id == qtxmId);
 
-                if (bh == "Jsjc" && newValue != null)
+                if (propertyName == "Jsjc" && newValue != null)
                 {
                     bool isNumber = decimal.TryParse(newValue.ToString(), out decimal value);
                     bool isComplate = newValue.ToString() == value.ToString();
@@ -295,7 +295,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
 
                 //1 获得数组的首要信息
                 int qtxmId = Convert.ToInt32(args[0]);
-                string bh = (string)args[1];
+                string propertyName = (string)args[1];
                 object oldValue = args[2];
                 object newValue = args[3];
 
@@ -307,40 +307,40 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                 //2 对比类中使用反射进行赋值
                 if (args.Length < 5 || Convert.ToInt32(args[4]) != 1)
                 {
-                    _comFunc.SetPropertyValue(GetQtxmCommon(selItem), bh, newValue);
+                    _comFunc.SetPropertyValue(GetQtxmCommon(selItem), propertyName, newValue);
                 }
                 else
                 {
-                    _comFunc.SetPropertyValue(GetQtxmCommon(selItem), bh, oldValue);
+                    _comFunc.SetPropertyValue(GetQtxmCommon(selItem), propertyName, oldValue);
                 }
 
                 using (new UndoBatch(CurrentGc, "编辑其他项目", QtxmUndoRedoCallBack, EnumUndoRedoView.To))
                 {
-                    switch (bh)
+                    switch (propertyName)
                     {
                         case "Jsjc":
                             if (selItem.Xmlb != "0" && args.Length >= 5 && Convert.ToInt32(args[4]) == 6)
                             {
                                 ChangeRelatedJsjc(selItem, (string)oldValue);
                             }
-                            decimal changedJe = GetQtxmCommon(selItem).Je;
+                            decimal oldJe = GetQtxmCommon(selItem).Je;
                             GetQtxmCommon(selItem).Je = _qtxmFunc.GetJe(GetQtxmCommon(selItem).Jsjc);
-                            GlobalData.ChangeFactory.OnChanging(CurrentGc, selItem, GetStrCommon(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm) + "Je", changedJe, GetQtxmCommon(selItem).Je);
+                            GlobalData.ChangeFactory.OnChanging(CurrentGc, selItem, GetStrCommon(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm) + "Je", oldJe, GetQtxmCommon(selItem).Je);
                             break;
 
                         case "Je":
                             GetQtxmCommon(selItem).Je = MathExtension.Round(GetQtxmCommon(selItem).Je, CurrentGc.GetPrecision("PreQtxm"));
                             if (string.IsNullOrEmpty(GetQtxmCommon(selItem).Jsjc) || decimal.TryParse(GetQtxmCommon(selItem).Jsjc, out _))
                             {
-                                string changedJsjc = GetQtxmCommon(selItem).Jsjc;
+                                string oldJsjc = GetQtxmCommon(selItem).Jsjc;
                                 GetQtxmCommon(selItem).Jsjc = GetQtxmCommon(selItem).Je.ToString();
-                                GlobalData.ChangeFactory.OnChanging(CurrentGc, selItem, GetStrCommon(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm) + "Jsjc", changedJsjc, GetQtxmCommon(selItem).Jsjc);
+                                GlobalData.ChangeFactory.OnChanging(CurrentGc, selItem, GetStrCommon(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm) + "Jsjc", oldJsjc, GetQtxmCommon(selItem).Jsjc);
                             }
                             break;
                     }
                     if (args.Length < 5 || Convert.ToInt32(args[4]) != 1)
                     {
-                        GlobalData.ChangeFactory.OnChanging(CurrentGc, selItem, GetStrCommon(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm) + bh, oldValue, newValue);
+                        GlobalData.ChangeFactory.OnChanging(CurrentGc, selItem, GetStrCommon(Alvorio.NetCore.Factory.EpDataType.ZaoJia_GC_Qtxm) + propertyName, oldValue, newValue);
                     }
 
                     this.ResetDbShState(selItem);

@@ -86,25 +86,25 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
 
             var zcbfwfId = (int)args[0];
             var zcbfwfPropertyName = (string)args[1];
-            var newValue = args[2];
-            var paraValue = args[3];
+            var oldValue = args[2];
+            var newValue = args[3];
             var errorMsg = string.Empty;
 
             var curZcbfwf = LstZcbfwf.FirstOrDefault(o => o.Id == zcbfwfId);
             if ("Jsgs".Equals(zcbfwfPropertyName)) {
-                var isWarning = false;
-                var valid = false;
-                var hasWrongQfid = false;
-                if (paraValue != null &&
-                    !QtxmService.DetermineByJsgs(CurrentGc, paraValue.ToString(), curZcbfwf.Qfid, out isWarning, out valid, out hasWrongQfid)) {
-                    GetZcbfwfCommon(curZcbfwf).Jsgs = newValue?.ToString();
+                var isNumberOk = false;
+                var isFormulaOk = false;
+                var isVariableOk = false;
+                if (newValue != null &&
+                    !QtxmService.DetermineByJsgs(CurrentGc, newValue.ToString(), curZcbfwf.Qfid, out isNumberOk, out isFormulaOk, out isVariableOk)) {
+                    GetZcbfwfCommon(curZcbfwf).Jsgs = oldValue?.ToString();
 
-                    if (!valid) {
+                    if (!isFormulaOk) {
                         errorMsg = "计算式存在错误，请重新编辑\\OK";
                         return errorMsg;
                     }
 
-                    if (!isWarning) {
+                    if (!isNumberOk) {
                         errorMsg = "存在不正确的数字变量，请重新编辑\\OK";
                         return errorMsg;
                     }
@@ -137,13 +137,13 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
             return null;
         }
         var zcbfwfPropertyName = args[1].ToString();
-        var newValue = args[2];
-        var paraValue = args[3];
+        var oldValue = args[2];
+        var newValue = args[3];
         var errorMsg = string.Empty;
         _qtxmFunc = QtxmFunctions_STD.GetInstance(gcGuid);
         //属性赋值（修改后的值）
 
-        _comFunc.SetPropertyValue(GetZcbfwfCommon(curZcbfwf), zcbfwfPropertyName, paraValue);
+        _comFunc.SetPropertyValue(GetZcbfwfCommon(curZcbfwf), zcbfwfPropertyName, newValue);
         var oldJe = GetZcbfwfCommon(curZcbfwf).Je;
         var oldXmjz = GetZcbfwfCommon(curZcbfwf).Xmjz;
         var oldJsgs = GetZcbfwfCommon(curZcbfwf).Jsgs;
@@ -190,7 +190,7 @@ public class JsshZcbfwf : JsshQtxmBase, IJsshZcbfwf
             }
 
             GlobalData.ChangeFactory.OnChanging(CurrentGc, curZcbfwf,
-                GetStrCommon(EpDataType.EpGc_Zcbfwf) + zcbfwfPropertyName, newValue, paraValue);
+                GetStrCommon(EpDataType.EpGc_Zcbfwf) + zcbfwfPropertyName, oldValue, newValue);
             this.ResetDbShState(curZcbfwf);
         }
         CalAll();

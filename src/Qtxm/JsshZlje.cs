@@ -95,19 +95,19 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Qtxm
                 //计算式验证错误不执行
                 if (bdPropertyName == "Jsgs")
                 {
-                    bool bGSVERR = false;
-                    bool bVARERR = false;
-                    bool bMODERR = false;
+                    bool isFormulaOk = false;
+                    bool isNumberOk = false;
+                    bool isVariableOk = false;
                     if (newValue != null)
                     {
-                        if (!QtxmService.DetermineByJsgs(CurrentGc, newValue.ToString(), selZlje.Qfid, out bVARERR, out bGSVERR, out bMODERR))
+                        if (!QtxmService.DetermineByJsgs(CurrentGc, newValue.ToString(), selZlje.Qfid, out isNumberOk, out isFormulaOk, out isVariableOk))
                         {
                             GetZljeCommon(selZlje).Jsgs = oldValue is null ? null : oldValue.ToString();
-                            if (!bGSVERR)
+                            if (!isFormulaOk)
                             {
                                 result = "计算式存在错误，请重新编辑\\OK";
                             }
-                            else if (!bVARERR)
+                            else if (!isNumberOk)
                             {
                                 result = "存在不正确的数字变量，请重新编辑\\OK";
                             }
