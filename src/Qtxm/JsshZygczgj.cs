@@ -81,31 +81,31 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 			CurrentGc = _comFunc.Gc(gcGuid);
 			LstZygczgj = CurrentGc.GcData(EpDataType.ZaoJia_GC_Zygczg) as ListEx<ZaoJia_GC_Zygczg>;
 			int zygczgjId = (int)args[0];
-			string text = (string)args[1];
+			string propName = (string)args[1];
 			object oldValue = args[2];
 			object newValue = args[3];
-			string empty = string.Empty;
+			string errorMsg = string.Empty;
 			ZaoJia_GC_Zygczg selZygczgj = LstZygczgj.FirstOrDefault((ZaoJia_GC_Zygczg o) => o.Id == zygczgjId);
-			if ("Jsgs".Equals(text) && newValue != null)
+			if ("Jsgs".Equals(propName) && newValue != null)
 			{
 				if (!QtxmService.DetermineByJsgs(CurrentGc, newValue.ToString(), selZygczgj.Qfid, out var isNumKeyLegal, out var isCalLegal, out var isQfLegal))
 				{
-					GetZygczgjCommon(selZygczgj).Jsgs = ((oldValue != null) ? oldValue.ToString() : null);
+					GetZygczgjCommon(selZygczgj).Jsgs = oldValue?.ToString();
 					if (!isCalLegal)
 					{
-						empty = "计算式存在错误，请重新编辑\\OK";
-						return empty;
+						errorMsg = "计算式存在错误，请重新编辑\\OK";
+						return errorMsg;
 					}
 					if (!isNumKeyLegal)
 					{
-						empty = "存在不正确的数字变量，请重新编辑\\OK";
-						return empty;
+						errorMsg = "存在不正确的数字变量，请重新编辑\\OK";
+						return errorMsg;
 					}
-					empty = "存在不正确的取费变量，请重新编辑\\OK";
-					return empty;
+					errorMsg = "存在不正确的取费变量，请重新编辑\\OK";
+					return errorMsg;
 				}
 			}
-			return empty;
+			return errorMsg;
 		}
 		catch (Exception ex)
 		{
@@ -130,7 +130,7 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 		string propName = args[1].ToString();
 		object oldValue = args[2];
 		object newValue = args[3];
-		string text = string.Empty;
+		string errorMsg = string.Empty;
 		_qtxmFunc = QtxmFunctions_STD.GetInstance(gcGuid);
 		_comFunc.SetPropertyValue(GetZygczgjCommon(item), propName, newValue);
 		using (new UndoBatch(CurrentGc, "编辑专业工程暂估价", QtxmUndoRedoCallBack))
@@ -142,16 +142,16 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 				if (!string.IsNullOrWhiteSpace(GetZygczgjCommon(item).Jsgs))
 				{
 					oldJe = GetZygczgjCommon(item).Je;
-					decimal d = Convert.ToDecimal(GlobalData.CalcEngine.Evaluate(GetZygczgjCommon(item).Jsgs));
-					GetZygczgjCommon(item).Je = Alvorio.NetCore.Factory.MathExtension.Round(d, CurrentGc.GetPrecision("PreQtxm"));
+					decimal je = Convert.ToDecimal(GlobalData.CalcEngine.Evaluate(GetZygczgjCommon(item).Jsgs));
+					GetZygczgjCommon(item).Je = Alvorio.NetCore.Factory.MathExtension.Round(je, CurrentGc.GetPrecision("PreQtxm"));
 					GlobalData.ChangeFactory.OnChanging(CurrentGc, item, GetStrCommon(EpDataType.ZaoJia_GC_Zygczg) + "Je", oldJe, GetZygczgjCommon(item).Je, null, 0);
 				}
 				break;
 			case "Je":
 			{
 				GetZygczgjCommon(item).Je = Alvorio.NetCore.Factory.MathExtension.Round(GetZygczgjCommon(item).Je, CurrentGc.GetPrecision("PreQtxm"));
-				string a = GetZygczgjCommon(item).Jsgs?.Trim();
-				if (string.IsNullOrEmpty(a) || decimal.TryParse(GetZygczgjCommon(item).Jsgs, out var _))
+				string jsgs = GetZygczgjCommon(item).Jsgs?.Trim();
+				if (string.IsNullOrEmpty(jsgs) || decimal.TryParse(GetZygczgjCommon(item).Jsgs, out var _))
 				{
 					string oldJsgs = GetZygczgjCommon(item).Jsgs;
 					GetZygczgjCommon(item).Jsgs = GetZygczgjCommon(item).Je.ToString();
@@ -164,7 +164,7 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 			ResetDbShState(item);
 		}
 		CalAll();
-		return text;
+		return errorMsg;
 	}
 
 	[MethodCallbackRefresh]
@@ -179,17 +179,17 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 		{
 			return 1;
 		}
-		List<string> list = new List<string>();
+		List<string> lstJsgs = new List<string>();
 		foreach (ZaoJia_GC_Zygczg lstItem in lstItems)
 		{
-			list.Add(lstItem.Jsgs);
+			lstJsgs.Add(lstItem.Jsgs);
 		}
-		IList<ZaoJia_GC_Qfbl> source = CurrentGc.GcData(EpDataType.ZaoJia_GC_Qfbl) as IList<ZaoJia_GC_Qfbl>;
-		if (_qtxmFunc.QfblAvailable(list, qfid, source))
+		IList<ZaoJia_GC_Qfbl> lstQfbl = CurrentGc.GcData(EpDataType.ZaoJia_GC_Qfbl) as IList<ZaoJia_GC_Qfbl>;
+		if (_qtxmFunc.QfblAvailable(lstJsgs, qfid, lstQfbl))
 		{
-			foreach (ZaoJia_GC_Zygczg item2 in lstItems)
+			foreach (ZaoJia_GC_Zygczg srcItem in lstItems)
 			{
-				ZaoJia_GC_Zygczg item = item2.DeepCopyObj();
+				ZaoJia_GC_Zygczg item = srcItem.DeepCopyObj();
 				item.Qfid = qfid;
 				_qtxmFunc.SetQtxmOtherPropertyInfo(gcGuid, item);
 				lstNewItems.Add(item);
@@ -197,45 +197,45 @@ public class JsshZygczgj : JsshQtxmBase, IJsshZygczgj
 			using (new UndoBatch(CurrentGc, "应用专业工程暂估模板", QtxmUndoRedoCallBack))
 			{
 				short curQfid = -9999;
-				int num = 0;
-				bool flag = false;
+				int index = 0;
+				bool existsLastQf = false;
 				lstNewItems.ForEach(delegate(ZaoJia_GC_Zygczg o)
 				{
 					if (o.Qfid != curQfid)
 					{
-						ZaoJia_GC_Zygczg zaoJia_GC_Zygczg = LstZygczgj.FirstOrDefault((ZaoJia_GC_Zygczg obj) => obj.Qfid == o.Qfid);
-						if (zaoJia_GC_Zygczg != null)
+						ZaoJia_GC_Zygczg tmpZygczgj = LstZygczgj.FirstOrDefault((ZaoJia_GC_Zygczg obj) => obj.Qfid == o.Qfid);
+						if (tmpZygczgj != null)
 						{
 							curQfid = o.Qfid;
-							num = LstZygczgj.IndexOf(zaoJia_GC_Zygczg);
+							index = LstZygczgj.IndexOf(tmpZygczgj);
 							LstZygczgj.RemoveAll((ZaoJia_GC_Zygczg s) => s.Qfid == curQfid);
-							flag = true;
+							existsLastQf = true;
 						}
 						else
 						{
 							curQfid = o.Qfid;
-							num = LstZygczgj.Count;
-							flag = true;
+							index = LstZygczgj.Count;
+							existsLastQf = true;
 						}
 					}
 					else
 					{
-						flag = true;
-						num++;
+						existsLastQf = true;
+						index++;
 					}
-					if (flag)
+					if (existsLastQf)
 					{
 						CurrentGc.SetDataID(o);
-						LstZygczgj.Insert(num, o);
+						LstZygczgj.Insert(index, o);
 					}
 				});
-				foreach (ZaoJia_GC_Zygczg lstZygczgj in lstNewItems)
+				foreach (ZaoJia_GC_Zygczg newItem in lstNewItems)
 				{
-					GetZygczgjCommon(lstZygczgj).Jsgs = lstZygczgj.Jsgs;
-					if (!string.IsNullOrEmpty(GetZygczgjCommon(lstZygczgj).Jsgs))
+					GetZygczgjCommon(newItem).Jsgs = newItem.Jsgs;
+					if (!string.IsNullOrEmpty(GetZygczgjCommon(newItem).Jsgs))
 					{
-						decimal d = Convert.ToDecimal(GlobalData.CalcEngine.Evaluate(GetZygczgjCommon(lstZygczgj).Jsgs));
-						GetZygczgjCommon(lstZygczgj).Je = Alvorio.NetCore.Factory.MathExtension.Round(d, CurrentGc.GetPrecision("PreQtxm"));
+						decimal je = Convert.ToDecimal(GlobalData.CalcEngine.Evaluate(GetZygczgjCommon(newItem).Jsgs));
+						GetZygczgjCommon(newItem).Je = Alvorio.NetCore.Factory.MathExtension.Round(je, CurrentGc.GetPrecision("PreQtxm"));
 					}
 				}
 				CalAll();
