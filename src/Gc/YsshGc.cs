@@ -181,7 +181,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 				List<Tuple<ZaoJia_Rcj, decimal>> tupleList = new List<Tuple<ZaoJia_Rcj, decimal>>();
 				foreach (ZaoJia_Rcj item in rcjList)
 				{
-					tupleList.Add(Tuple.Create<ZaoJia_Rcj, decimal>(item, item.Xxj * item.GetJsshDwgcCommon(gc, null).Sl));
+					tupleList.Add(Tuple.Create(item, item.Xxj * item.GetJsshDwgcCommon(gc, null).Sl));
 				}
 				List<ZaoJia_Rcj> sortRcjLst = (from o in tupleList
 				orderby o.Item2 descending
@@ -311,22 +311,9 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 					});
 				}
 				decimal scJcHj = hj;
-				Action<string> action = SetHjAndHjJcValueActios[0];
-				if (action != null)
-				{
-					action(scHj.ToString(CultureInfo.InvariantCulture));
-				}
-				Action<string> action2 = SetHjAndHjJcValueActios[1];
-				if (action2 != null)
-				{
-					action2(scJcHj.ToString(CultureInfo.InvariantCulture));
-				}
-				Action<string> action3 = SetHjAndHjJcValueActios[2];
-				if (action3 == null)
-				{
-					return;
-				}
-				action3("市场价合计：");
+				SetHjAndHjJcValueActios[0]?.Invoke(scHj.ToString(CultureInfo.InvariantCulture));
+				SetHjAndHjJcValueActios[1]?.Invoke(scJcHj.ToString(CultureInfo.InvariantCulture));
+				SetHjAndHjJcValueActios[2]?.Invoke("市场价合计：");
 			}
 		}
 
@@ -384,49 +371,29 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 					{
 						Func<ZaoJia_GC_XmRcjHz_View, decimal> getSlFunc = (ZaoJia_GC_XmRcjHz_View o) => ((XmRcjJsCommon)o.BaseData.GetShCommon()).DwgcRcjDictionary.Values.Sum((RcjJsCommon a) => a.Sl);
 						listRcj = listRcj.FindAll((ZaoJia_GC_XmRcjHz_View o) => !o.BaseData.IsChaiFen && o.Visible);
-						decimal num = 0m;
+						decimal hj = 0m;
 						if (listRcj != null)
 						{
 							listRcj.ForEach(delegate(ZaoJia_GC_XmRcjHz_View o)
 							{
-								num += MathExtension.Round(o.BaseData.Xxj * getSlFunc(o), 2);
+								hj += MathExtension.Round(o.BaseData.Xxj * getSlFunc(o), 2);
 							});
 						}
-						decimal tmpHj = num;
-						num = 0m;
+						decimal tmpHj = hj;
+						hj = 0m;
 						if (listRcj != null)
 						{
 							listRcj.ForEach(delegate(ZaoJia_GC_XmRcjHz_View o)
 							{
-								num += MathExtension.Round((o.BaseData.Xxj - o.BaseData.Dej) * getSlFunc(o), 2);
+								hj += MathExtension.Round((o.BaseData.Xxj - o.BaseData.Dej) * getSlFunc(o), 2);
 							});
 						}
-						decimal tmpHjJc = num;
-						Action<object> action = setHjAndHjJcValueActions[0];
-						if (action != null)
-						{
-							action(tmpHj.ToString(CultureInfo.InvariantCulture));
-						}
-						Action<object> action2 = setHjAndHjJcValueActions[1];
-						if (action2 != null)
-						{
-							action2(tmpHjJc.ToString(CultureInfo.InvariantCulture));
-						}
-						Action<object> action3 = setHjAndHjJcValueActions[3];
-						if (action3 != null)
-						{
-							action3(true);
-						}
-						Action<object> action4 = setHjAndHjJcValueActions[4];
-						if (action4 != null)
-						{
-							action4(true);
-						}
-						Action<object> action5 = setHjAndHjJcValueActions[5];
-						if (action5 != null)
-						{
-							action5(true);
-						}
+						decimal tmpHjJc = hj;
+						setHjAndHjJcValueActions[0]?.Invoke(tmpHj.ToString(CultureInfo.InvariantCulture));
+						setHjAndHjJcValueActions[1]?.Invoke(tmpHjJc.ToString(CultureInfo.InvariantCulture));
+						setHjAndHjJcValueActions[3]?.Invoke(true);
+						setHjAndHjJcValueActions[4]?.Invoke(true);
+						setHjAndHjJcValueActions[5]?.Invoke(true);
 					}
 				}
 			}
@@ -734,7 +701,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.Gc
 			{
 				if (item.Cslb != 1 && item.ZhysLb != EnuZhysLb.Up && item.ZhysLb != EnuZhysLb.Up2)
 				{
-					item.LockZhdjState = new bool?(IsHt);
+					item.LockZhdjState = IsHt;
 				}
 				else if (item.ZhysLb == EnuZhysLb.Down)
 				{
