@@ -62,140 +62,140 @@ public partial class JsshYss : YssService, IJsshYss, IYsExtension, IMethodCallba
             return;
         }
 
-        ZaoJia_GC_Dezc zaoJia_GC_Dezc = objArr[0] as ZaoJia_GC_Dezc;
-        ZaoJia_Rcj zaoJia_Rcj = objArr[1] as ZaoJia_Rcj;
-        int rcjId = zaoJia_GC_Dezc.RcjId;
-        var num = false;
-        List<ZaoJia_GC_Dezc> zaoJia_GC_Dezcs = new List<ZaoJia_GC_Dezc>();
-        var flag = true;
+        ZaoJia_GC_Dezc selDezc = objArr[0] as ZaoJia_GC_Dezc;
+        ZaoJia_Rcj selRcj = objArr[1] as ZaoJia_Rcj;
+        int rcjId = selDezc.RcjId;
+        var needNewRcjBh = false;
+        List<ZaoJia_GC_Dezc> editDezcs = new List<ZaoJia_GC_Dezc>();
+        var isEditAll = true;
         if (!args.GcFunc.Gc.IsTb())
         {
-            if (!args.GcFunc.Dezc.IsTbXgDezc(args.PropertyName) && !RcjViewCommonFunctions.GetInstance().IsZbcl(zaoJia_Rcj) &&
-                !zaoJia_Rcj.IsCetz)
+            if (!args.GcFunc.Dezc.IsTbXgDezc(args.PropertyName) && !RcjViewCommonFunctions.GetInstance().IsZbcl(selRcj) &&
+                !selRcj.IsCetz)
             {
-                flag = false;
+                isEditAll = false;
             }
             else
             {
-                flag = true;
+                isEditAll = true;
             }
         }
         else if (!args.GcFunc.Dezc.IsTbXgDezc(args.PropertyName))
         {
-            flag = false;
+            isEditAll = false;
         }
         else
         {
-            flag = true;
+            isEditAll = true;
         }
 
         if (!"RcjLbMx".Equals(args.PropertyName) && !"Xxj".Equals(args.PropertyName))
         {
-            flag = false;
+            isEditAll = false;
         }
 
-        if (!flag)
+        if (!isEditAll)
         {
-            zaoJia_GC_Dezcs = new List<ZaoJia_GC_Dezc>
+            editDezcs = new List<ZaoJia_GC_Dezc>
             {
-                zaoJia_GC_Dezc
+                selDezc
             };
         }
         else
         {
             if ("RcjLbMx".Equals(args.PropertyName))
             {
-                List<ZaoJia_GC_Dezc> dezc = GetEditList(args.GcFunc, zaoJia_GC_Dezc);
-                List<ZaoJia_GC_Dezc> zaoJiaGcDezcs = new List<ZaoJia_GC_Dezc>();
-                List<ZaoJia_GC_Dezc> zaoJiaGcDezcs1 = new List<ZaoJia_GC_Dezc>();
-                if (dezc != null)
+                List<ZaoJia_GC_Dezc> sameRcjDezcs = GetEditList(args.GcFunc, selDezc);
+                List<ZaoJia_GC_Dezc> topDezcs = new List<ZaoJia_GC_Dezc>();
+                List<ZaoJia_GC_Dezc> childDezcs = new List<ZaoJia_GC_Dezc>();
+                if (sameRcjDezcs != null)
                 {
-                    foreach (ZaoJia_GC_Dezc zaoJiaGcDezc in dezc)
+                    foreach (ZaoJia_GC_Dezc item in sameRcjDezcs)
                     {
-                        if (zaoJiaGcDezc.Parent == null)
+                        if (item.Parent == null)
                         {
-                            zaoJiaGcDezcs.Add(zaoJiaGcDezc);
+                            topDezcs.Add(item);
                         }
                         else
                         {
-                            zaoJiaGcDezcs1.Add(zaoJiaGcDezc);
+                            childDezcs.Add(item);
                         }
                     }
                 }
 
-                var zaoJiaGcDezcs2 = zaoJiaGcDezcs.Union(args.GcFunc.Rcj.FilterDezc(zaoJiaGcDezcs1,
+                var matchedDezcs = topDezcs.Union(args.GcFunc.Rcj.FilterDezc(childDezcs,
                     (ZaoJia_GC_Dezc o) => (o.Parent as ZaoJia_GC_Dezc)?.RcjId ?? -100,
                     rcj => rcj.PbLb == 6));
-                zaoJia_GC_Dezcs = zaoJiaGcDezcs2?.ToList();
-                if (zaoJia_GC_Dezcs == null)
+                editDezcs = matchedDezcs?.ToList();
+                if (editDezcs == null)
                 {
-                    zaoJia_GC_Dezcs = new List<ZaoJia_GC_Dezc>();
+                    editDezcs = new List<ZaoJia_GC_Dezc>();
                 }
 
-                if (dezc?.Count != zaoJia_GC_Dezcs?.Count)
+                if (sameRcjDezcs?.Count != editDezcs?.Count)
                 {
-                    num = true;
+                    needNewRcjBh = true;
                 }
             }
             else
             {
-                zaoJia_GC_Dezcs = GetEditList(args.GcFunc, zaoJia_GC_Dezc);
+                editDezcs = GetEditList(args.GcFunc, selDezc);
             }
 
-            var zaoJiaGcDezcs3 = new List<ZaoJia_GC_Dezc>();
-            foreach (ZaoJia_GC_Dezc zaoJiaGcDezc1 in zaoJia_GC_Dezcs)
+            var htwDezcs = new List<ZaoJia_GC_Dezc>();
+            foreach (ZaoJia_GC_Dezc item in editDezcs)
             {
-                if (!args.GcFunc.Zhys.GetZhys(zaoJiaGcDezc1.Ysid).GetJsExpand().IsHtn)
+                if (!args.GcFunc.Zhys.GetZhys(item.Ysid).GetJsExpand().IsHtn)
                 {
-                    zaoJiaGcDezcs3.Add(zaoJiaGcDezc1);
+                    htwDezcs.Add(item);
                 }
             }
 
-            if (zaoJia_GC_Dezcs.Count != zaoJiaGcDezcs3.Count)
+            if (editDezcs.Count != htwDezcs.Count)
             {
                 IsReSetRcjBh = true;
             }
 
-            zaoJia_GC_Dezcs = zaoJiaGcDezcs3;
+            editDezcs = htwDezcs;
         }
 
         if ("Xxj".Equals(args.PropertyName))
         {
-            args.GcFunc.Project.YgzXxjCalTz(zaoJia_Rcj);
+            args.GcFunc.Project.YgzXxjCalTz(selRcj);
         }
 
         JsshRcjViewHelpers.EditDezcRcj(args);
-        foreach (ZaoJia_GC_Dezc zaoJiaGcDezc2 in zaoJia_GC_Dezcs)
+        foreach (ZaoJia_GC_Dezc item in editDezcs)
         {
-            zaoJiaGcDezc2.RcjId = 0;
+            item.RcjId = 0;
         }
 
-        foreach (RcjJsCommon zaoJiaRcjSjfx in zaoJia_Rcj.GetJsCommon().DwgcRcjDictionary.Values)
+        foreach (RcjJsCommon rcjCommon in selRcj.GetJsCommon().DwgcRcjDictionary.Values)
         {
-            zaoJiaRcjSjfx.IsUse = false;
+            rcjCommon.IsUse = false;
         }
 
-        if (zaoJia_Rcj.GetJsCommon().DwgcRcjDictionary.TryGetValue(args.GcFunc.Gc.GId, out RcjJsCommon value))
+        if (selRcj.GetJsCommon().DwgcRcjDictionary.TryGetValue(args.GcFunc.Gc.GId, out RcjJsCommon value))
         {
             value.IsUse = true;
         }
 
-        zaoJia_Rcj = args.GcFunc.Rcj.InsertCloneRcjIntoList(zaoJia_Rcj, IsReSetRcjBh, IsEditBh,
+        selRcj = args.GcFunc.Rcj.InsertCloneRcjIntoList(selRcj, IsReSetRcjBh, IsEditBh,
             IsMatchHsXxj, args.GcFunc.Gc, null, true);
-        if (num)
+        if (needNewRcjBh)
         {
-            ZaoJia_Rcj zaoJiaRcj = args.GcFunc.Rcj.SetNewRcjBh(zaoJia_Rcj, true);
-            if (zaoJiaRcj != null && zaoJia_Rcj != zaoJiaRcj)
+            ZaoJia_Rcj newBhRcj = args.GcFunc.Rcj.SetNewRcjBh(selRcj, true);
+            if (newBhRcj != null && selRcj != newBhRcj)
             {
-                zaoJia_Rcj = zaoJiaRcj;
+                selRcj = newBhRcj;
             }
         }
 
-        zaoJia_GC_Dezc.RcjId = rcjId;
-        foreach (ZaoJia_GC_Dezc zaoJiaGcDezc3 in zaoJia_GC_Dezcs)
+        selDezc.RcjId = rcjId;
+        foreach (ZaoJia_GC_Dezc item in editDezcs)
         {
-            zaoJiaGcDezc3.RcjId = zaoJia_Rcj.Id;
-            args.GcFunc.OnChanging(zaoJiaGcDezc3, "RcjId", rcjId, zaoJia_Rcj.Id);
+            item.RcjId = selRcj.Id;
+            args.GcFunc.OnChanging(item, "RcjId", rcjId, selRcj.Id);
         }
     }
 
