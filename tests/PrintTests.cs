@@ -19,7 +19,7 @@ namespace Jssh.Tests
             => ((IEnumerable<T>)PrintCommand.Ask(Path.IsPathRooted(project) ? project : TestProjects.CopyExample(project), dataName, args.Append("@" + gid).ToArray()).Single(a => a.Data != null).Data).ToList();
 
         [Fact]
-        public void P1SettlementOverviewSummaryBillsDayWorkAndRcjTables()
+        public void SettlementOverviewSummaryBillsDayWorkAndRcjTables()
         {
             Gcxx single = Rows<Gcxx>("print/settlement.json", "1", "Gc_Children").Single();
             Assert.Equal(("1", 950m, 10m, 15m, 3m), (single.Xh, single.JsZzj, single.Dfzj, single.Zgj, single.Aqwm));
@@ -50,7 +50,7 @@ namespace Jssh.Tests
         }
 
         [Fact]
-        public void P2AuditOverviewSummaryBillComparisonRelationOtherItemsAndRcj()
+        public void AuditOverviewSummaryBillComparisonRelationOtherItemsAndRcj()
         {
             var tree = Rows<Gcxx>("print/audit.json", "1", "Gc_AllChildren");
             Assert.Equal(new[] { ("1", -50m, -5m), ("1.1", -50m, -5m) }, tree.Select(o => (o.Xh, o.ZjJe, o.ZjBl)));
@@ -71,7 +71,7 @@ namespace Jssh.Tests
         }
 
         [Fact]
-        public void P3BudgetAuditIsServedByTheBudgetAuditClass()
+        public void BudgetAuditIsServedByTheBudgetAuditClass()
         {
             var answers = PrintCommand.Ask(TestProjects.CopyExample("print/yssh.json"), "Gc_AllChildren", "@1");
             Assert.Equal("YsshPrintData_STD", answers.Single(a => a.Data != null).By);
