@@ -25,49 +25,49 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
         {
             List<Jrg> jrgData = new List<Jrg>();//人材机汇总信息
             //先拿出来人材机汇总（只要人工，材料，机械，小计,管理费和利润）
-            var zjrch = DicGcSource[EpDataType.单位工程级_计算后的人材机汇总数据].GetData<IList<ZaoJia_GC_Jrg>>().Where(o => o.Xmlb != 10).ToList();
+            var zjrch = DicGcSource[EpDataType.单位工程级_计算后的人材机汇总数据].GetData<IList<ZaoJia_GC_Jrg>>().Where(o => o.Xmlb != JrgXmlb.Hjje).ToList();
             decimal hj;
             decimal jshj;
             foreach (var item in zjrch)
             {
-                if (item.Xmlb == 1 || item.Xmlb == 4)//人工
+                if (item.Xmlb == JrgXmlb.Rgjrgf || item.Xmlb == JrgXmlb.Rgbxf)//人工
                 {
                     jrgData.Add(GetJsJrgxx(_Gc, item));
                 }
             }
-            var RGXJ = zjrch.FirstOrDefault(o => o.Xmlb == 7);
-            hj = RGXJ == null ? zjrch.Where(o => o.Xmlb == 1).Sum(p => p.Hj) : RGXJ.Hj;
-            var RGXJjj = zjrch.FirstOrDefault(o => o.Xmlb == 7);
-            jshj = RGXJjj == null ? zjrch.Where(o => o.Xmlb == 1).Sum(p => p.GetJsCommon().Hj) : RGXJjj.GetJsCommon().Hj;
-            Jrg cl = new Jrg() { Xmlb = 7, Mc = "人工小计", Hj = hj, Zdhj = hj, JsHj = jshj };
+            var RGXJ = zjrch.FirstOrDefault(o => o.Xmlb == JrgXmlb.Rgxj);
+            hj = RGXJ == null ? zjrch.Where(o => o.Xmlb == JrgXmlb.Rgjrgf).Sum(p => p.Hj) : RGXJ.Hj;
+            var RGXJjj = zjrch.FirstOrDefault(o => o.Xmlb == JrgXmlb.Rgxj);
+            jshj = RGXJjj == null ? zjrch.Where(o => o.Xmlb == JrgXmlb.Rgjrgf).Sum(p => p.GetJsCommon().Hj) : RGXJjj.GetJsCommon().Hj;
+            Jrg cl = new Jrg() { Xmlb = JrgXmlb.Rgxj, Mc = "人工小计", Hj = hj, Zdhj = hj, JsHj = jshj };
             jrgData.Add(cl);
 
             foreach (var item in zjrch)
             {
-                if (item.Xmlb == 2 || item.Xmlb == 5)//材料
+                if (item.Xmlb == JrgXmlb.Cljrgf || item.Xmlb == JrgXmlb.Clbxf)//材料
                 {
                     jrgData.Add(GetJsJrgxx(_Gc, item));
                 }
             }
-            var CLXJ = zjrch.FirstOrDefault(o => o.Xmlb == 8);
-            hj = CLXJ == null ? zjrch.Where(o => o.Xmlb == 2).Sum(p => p.Hj) : CLXJ.Hj;
-            var CLXJjj = zjrch.FirstOrDefault(o => o.Xmlb == 8);
-            jshj = CLXJjj == null ? zjrch.Where(o => o.Xmlb == 2).Sum(p => p.GetJsCommon().Hj) : CLXJjj.GetJsCommon().Hj;
-            cl = new Jrg() { Xmlb = 8, Mc = "材料小计", Hj = hj, Zdhj = hj, JsHj = jshj };
+            var CLXJ = zjrch.FirstOrDefault(o => o.Xmlb == JrgXmlb.Clxj);
+            hj = CLXJ == null ? zjrch.Where(o => o.Xmlb == JrgXmlb.Cljrgf).Sum(p => p.Hj) : CLXJ.Hj;
+            var CLXJjj = zjrch.FirstOrDefault(o => o.Xmlb == JrgXmlb.Clxj);
+            jshj = CLXJjj == null ? zjrch.Where(o => o.Xmlb == JrgXmlb.Cljrgf).Sum(p => p.GetJsCommon().Hj) : CLXJjj.GetJsCommon().Hj;
+            cl = new Jrg() { Xmlb = JrgXmlb.Clxj, Mc = "材料小计", Hj = hj, Zdhj = hj, JsHj = jshj };
             jrgData.Add(cl);
 
             foreach (var item in zjrch)
             {
-                if (item.Xmlb == 3 || item.Xmlb == 6)//机械
+                if (item.Xmlb == JrgXmlb.Jxjrgf || item.Xmlb == JrgXmlb.Jxbxf)//机械
                 {
                     jrgData.Add(GetJsJrgxx(_Gc, item));
                 }
             }
-            var JXXJ = zjrch.FirstOrDefault(o => o.Xmlb == 9);
-            hj = JXXJ == null ? zjrch.Where(o => o.Xmlb == 3).Sum(p => p.Hj) : JXXJ.Hj;
-            var JXXJjj = zjrch.FirstOrDefault(o => o.Xmlb == 9);
-            jshj = JXXJjj == null ? zjrch.Where(o => o.Xmlb == 3).Sum(p => p.GetJsCommon().Hj) : JXXJjj.GetJsCommon().Hj;
-            cl = new Jrg() { Xmlb = 9, Mc = "施工机械小计", Hj = hj, Zdhj = hj, JsHj = jshj };
+            var JXXJ = zjrch.FirstOrDefault(o => o.Xmlb == JrgXmlb.Jxxj);
+            hj = JXXJ == null ? zjrch.Where(o => o.Xmlb == JrgXmlb.Jxjrgf).Sum(p => p.Hj) : JXXJ.Hj;
+            var JXXJjj = zjrch.FirstOrDefault(o => o.Xmlb == JrgXmlb.Jxxj);
+            jshj = JXXJjj == null ? zjrch.Where(o => o.Xmlb == JrgXmlb.Jxjrgf).Sum(p => p.GetJsCommon().Hj) : JXXJjj.GetJsCommon().Hj;
+            cl = new Jrg() { Xmlb = JrgXmlb.Jxxj, Mc = "施工机械小计", Hj = hj, Zdhj = hj, JsHj = jshj };
             jrgData.Add(cl);
 
             //获取四企业管理费和利润
@@ -75,7 +75,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             jshj = zjrch.Where(o => o.Xmlb == 11 || o.Xmlb == 12).Sum(p => p.GetJsCommon().Hj);
             cl = new Jrg() { Xmlb = 11, Xh = "四", Mc = "四、企业管理费和利润", Hj = hj, Zdhj = hj, JsHj = jshj };
             jrgData.Add(cl);
-            cl.JrgHj = (DicGcSource[EpDataType.单位工程级_计算后的人材机汇总数据].GetData<IList<ZaoJia_GC_Jrg>>()).FirstOrDefault(o => o.Xmlb == 10)?.Hj ?? 0;
+            cl.JrgHj = (DicGcSource[EpDataType.单位工程级_计算后的人材机汇总数据].GetData<IList<ZaoJia_GC_Jrg>>()).FirstOrDefault(o => o.Xmlb == JrgXmlb.Hjje)?.Hj ?? 0;
             return jrgData;
         }
         /// <summary>

@@ -66,7 +66,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                 //是否符合清单描述选择
                 if (IsPrintTccl(_Gc, m))
                 {
-                    if (m.RcjLb == (byte)2 && m.IsChaiFen)
+                    if (m.RcjLb == (byte)RcjLb.材料 && m.IsChaiFen)
                         continue;
 
                     if (GetIsPrintCl(m, _Gc) == false && !_Gc.IsHt())
@@ -88,19 +88,19 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     {
                         continue;
                     }
-                    if (m.RcjLb == (byte)1)
+                    if (m.RcjLb == (byte)RcjLb.人工)
                     {
                         de_RgXhj += rcjHzModel.XHjCe;
                     }
-                    if (m.RcjLb == (byte)2 && !m.IsZg)
+                    if (m.RcjLb == (byte)RcjLb.材料 && !m.IsZg)
                     {
                         de_CltzXChj += rcjHzModel.XHjCe;
                     }
-                    if (m.RcjLb == (byte)2 && m.IsZg)
+                    if (m.RcjLb == (byte)RcjLb.材料 && m.IsZg)
                     {
                         de_ZjcltzZGHj += rcjHzModel.XHjCe;
                     }
-                    if (m.RcjLb == (byte)3)
+                    if (m.RcjLb == (byte)RcjLb.机械)
                     {
                         de_JxtzXhj += rcjHzModel.XHjCe;
                     }
@@ -130,7 +130,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     rcjhzrgHz.RcjLb = (byte)100; ;
                     foreach (Rcjhz m in lst_Rcj)
                     {
-                        if (m.RcjLb == (byte)1)
+                        if (m.RcjLb == (byte)RcjLb.人工)
                         {
                             m.Xh = Num.ToString();
                             Num++;
@@ -171,7 +171,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     Rcjhz rcjhzclHz = new Rcjhz();
                     rcjhzclHz.Mc1 = "材料调整小计";
                     rcjhzclHz.RcjLb = (byte)100;
-                    foreach (Rcjhz m in lst_Rcj.Where(x => x.RcjLb == (byte)2 && (!x.IsZg || filtersId.Contains("6"))))
+                    foreach (Rcjhz m in lst_Rcj.Where(x => x.RcjLb == (byte)RcjLb.材料 && (!x.IsZg || filtersId.Contains("6"))))
                     {
                         m.Xh = Num.ToString();
                         Num++;
@@ -227,7 +227,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     Rcjhz rcjhzzgcl_caigou_zhijiafangHz = new Rcjhz();
                     rcjhzzgcl_caigou_zhijiafangHz.Mc1 = "暂估材料调整小计";
                     rcjhzzgcl_caigou_zhijiafangHz.RcjLb = (byte)100;
-                    foreach (Rcjhz m in lst_Rcj.Where(x => x.RcjLb == (byte)2 && x.IsZg))
+                    foreach (Rcjhz m in lst_Rcj.Where(x => x.RcjLb == (byte)RcjLb.材料 && x.IsZg))
                     {
                         m.Xh = Num.ToString();
                         Num++;
@@ -302,7 +302,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                     Rcjhz rcjhzclHz = new Rcjhz();
                     rcjhzclHz.Mc1 = "机械调整小计";
                     rcjhzclHz.RcjLb = (byte)100;
-                    foreach (Rcjhz m in lst_Rcj.Where(x => x.RcjLb == (byte)3))
+                    foreach (Rcjhz m in lst_Rcj.Where(x => x.RcjLb == (byte)RcjLb.机械))
                     {
                         m.Xh = Num.ToString();
                         Num++;
