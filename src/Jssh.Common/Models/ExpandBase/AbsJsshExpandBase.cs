@@ -88,7 +88,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Common.Models.ExpandBase
 
         /// <summary>A whole copy of a kept data object (with its lists); other kept copies by their plain fields.</summary>
         private static object CopyData(object data) => data is IBackupData
-            ? Newtonsoft.Json.JsonConvert.DeserializeObject(Newtonsoft.Json.JsonConvert.SerializeObject(data), data.GetType())
+            ? EntityHelper.DeepCopyWithSerialize(data)
             : CopyFields(data);
 
         /// <summary>The kept copy under a key, or null.</summary>
