@@ -1005,7 +1005,6 @@ public class JsshGchz : IJsshGchz, IMethodCallbackRefresh
     /// <param name="lstGchz"></param>
     private void ChangeJsxhWithParents<T>(T selDwhz, IList<T> lstGchz, ZaoJia_GcBase gc) where T : ZaoJia_GC_Dwhz
     {
-        var xiugai = GetDwhzValue(gc, selDwhz, "Jsgs") as string;
         var comp = lstGchz.Where(o => GlobalData.CalcEngine.BlFromExpression(GetDwhzValue(gc, o, "Jsgs") as string).Contains(selDwhz.FyBh?.ToUpper())).ToList();
         if (comp.Count == 0) return;
 

@@ -265,10 +265,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             var isJsfq = _Gc.IsJsfq();
             bool isSUMHJ = false;
             bool IsZGJ = true;
-            if (_Gc == null)
-            {
-                return resultList;
-            }
             var IList = _Gc.GetJsshDwgcRcjhzMxList();
             if (IList == null)
             {
@@ -486,10 +482,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             int precision = _Gc.GetPrecision("PreZCXhj");
             var isJsfq = _Gc.IsJsfq();
 
-            if (_Gc == null)
-            {
-                return resultList;
-            }
             var IList = _Gc.GetJsshDwgcRcjhzMxList();
             if (IList == null)
             {

@@ -327,7 +327,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 
 			bool isNeed_YssIp = false;
 			bool isNeed_Cfk = false;
-			decimal sumXhj_Yssl = 0;
 
 			Rcjhz rcjBt = objRcjBt as Rcjhz;
 			bool isNeedRcjByBuChaiFeng = true;
@@ -337,7 +336,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 				if (filtersId.Contains("1"))
 				{
 					isNeed_YssIp = true;
-					sumXhj_Yssl = 0;
 				}
 				if (filtersId.Contains("2"))
 				{
@@ -425,7 +423,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
 				//需要合计项目用量
 				if (isNeed_YssIp)
 				{
-					sumXhj_Yssl += (item.Yssl * item.Xxj);
 					item.XHj = item.Yssl * item.Xxj;
 				}
 

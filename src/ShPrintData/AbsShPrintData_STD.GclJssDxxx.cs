@@ -119,7 +119,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                 {
                     lll.Dfzj = lll.Zzj / lll.Jzmj;
                 }
-                var lstfb = item.GcData( EpDataType.GCQFBLB , false) as ListEx<ZaoJia_GC_Qfbl>;
                 var _objdwxx = item.GcData( EpDataType.GCZZJ , false) as ListEx<ZaoJia_GC_Dwhz>;
                 lll.SsZzj = item.GetSsCommon().Zzj;
                 lll.SsGf =_objdwxx.FirstOrDefault(o => o.Xmlb == "4" ).GetSsCommon().Hj; //施工规费

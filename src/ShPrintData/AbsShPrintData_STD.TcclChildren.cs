@@ -35,10 +35,6 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
             bool bo_IsSb = false;
             bool bo_ZgclDl = true;
             bool bo_ShowXj = true;
-            if (_Gc == null)
-            {
-                return lst_deHzList;
-            }
             IList<ZaoJia_Rcj> lst_childRcj = _Gc.GetJsshDwgcRcjhzMxList();
             if (lst_childRcj == null)
             {
