@@ -267,13 +267,7 @@ public abstract class MatchDezcHelper
         {
             ZaoJia_GC_Dezc dezc = list[i].Item1;
 
-            InsertSsRemoveDezc(gc, de, source, index, dezc);
-
-            int childIndex = index + 1;
-            foreach (ZaoJia_GC_Dezc child in dezc.Children.OfType<ZaoJia_GC_Dezc>())
-            {
-                childIndex = InsertSsRemoveDezcTree(gc, de, source, childIndex, child);
-            }
+            InsertSsRemoveDezcTree(gc, de, source, index, dezc);
         }
     }
 
