@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Alvorio.ZaoJia.NetCore.WPF.PrintModel;
 using Jssh.Example;
 using Xunit;
@@ -17,6 +18,30 @@ namespace Jssh.Tests
     {
         private static List<T> Rows<T>(string project, string gid, string dataName, params string[] args)
             => ((IEnumerable<T>)PrintCommand.Ask(Path.IsPathRooted(project) ? project : TestProjects.CopyExample(project), dataName, args.Append("@" + gid).ToArray()).Single(a => a.Data != null).Data).ToList();
+
+        /// <summary>A copy of a print project whose unit "3" also has measures: a section 单价措施 (level 0, shown as "Bh Mc") over 脚手架, both copies of its bill;
+        /// <paramref name="settled"/> false leaves 脚手架 without its settlement entry.</summary>
+        private static string WithMeasures(string project, bool settled = true)
+        {
+            string path = TestProjects.CopyExample(project);
+            JsonNode root = JsonNode.Parse(File.ReadAllText(path));
+            JsonNode datas = root["Gcs"].AsArray().Single(g => (string)g["GId"] == "3")["Datas"];
+            JsonNode Row(int id, int zhysLb, int cch, string mc)
+            {
+                JsonNode row = datas["ZaoJia_GC_Zhys"][0].DeepClone();
+                row["Id"] = id;
+                row["ZhysLb"] = zhysLb;
+                row["Cch"] = cch;
+                row["Mc"] = mc;
+                row["Cslb"] = 2;
+                return row;
+            }
+            JsonNode bill = Row(11, 1, 1, "脚手架");
+            if (!settled) bill["ExpandModel"]["ZhysJsExpand"]["DataDictionary"].AsObject().Remove("Js");
+            datas["ZaoJia_GC_Csxm"] = new JsonArray(Row(10, 3, 0, "单价措施"), bill);
+            File.WriteAllText(path, root.ToJsonString());
+            return path;
+        }
 
         [Fact]
         public void SettlementOverviewSummaryBillsDayWorkAndRcjTables()
@@ -47,6 +72,10 @@ namespace Jssh.Tests
             Assert.Equal(0m, Rows<Jrg>(bare, "3", "Jrgb").Last().JrgHj);
             Assert.Equal(new[] { "A", "B" }, Rows<Dwhz>(bare, "3", "Gchz", "1", "3", "4", "16").Select(o => o.FyBh));
             Assert.Equal(0m, Rows<Gcxx>(bare, "3", "XmxxMx").Single().Aqwm);
+
+            // the bill table's filter 13 keeps the measure sections that filter 1 or 2 chose; a row it cannot read fails the table instead of cutting it short
+            Assert.Equal(new[] { "平整场地", "单价措施", "脚手架" }, Rows<FbfxAndCsxm>(WithMeasures("print/settlement.json"), "3", "FbfxAndCsxmQdjjb", "2", "13").Select(o => o.Mc.Split(' ').Last()));
+            Assert.All(PrintCommand.Ask(WithMeasures("print/settlement.json", settled: false), "FbfxAndCsxmQdjjb", "2", "@3"), a => Assert.Null(a.Data));
         }
 
         [Fact]
@@ -60,6 +89,7 @@ namespace Jssh.Tests
 
             FbfxAndCsxm bill = Rows<FbfxAndCsxm>("print/audit.json", "3", "FbfxAndCsxmQdjjb", "5").Single();
             Assert.Equal((10m, 12m, 11m, -1m, -50m), (bill.Yssl, bill.SsYssl, bill.ShYssl, bill.JsLc, bill.ZjJe));
+            Assert.Equal(new[] { "平整场地", "单价措施", "脚手架" }, Rows<FbfxAndCsxm>(WithMeasures("print/audit.json"), "3", "FbfxAndCsxmQdjjb", "1", "13").Select(o => o.Mc.Split(' ').Last()));
 
             QdDb pair = Rows<QdDb>("print/audit.json", "3", "FbfxGlQd").Single();
             Assert.Equal(("1", "1", "1", 12m, 11m, -50m), (pair.SameId, pair.SsId, pair.ShId, pair.SsSl, pair.ShSl, pair.ZjJe));

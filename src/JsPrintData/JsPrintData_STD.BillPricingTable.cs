@@ -549,7 +549,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
                                 o.Cslb == (byte) CslbEnum.dj && o.ZhysLb != (byte) ZhysLbEnum.dbbd &&
                                 (o.ZhysLb == (byte) ZhysLbEnum.jcsgf ||
                                  o.ZhysLb == (byte) ZhysLbEnum.cj && o.Cch == 1 ||
-                                 o.ZhysLb == (byte) ZhysLbEnum.cscs))
+                                 o.ZhysLb == (byte) ZhysLbEnum.cscs) || fbZhys.Contains(o)) //保留过滤1、2已选的分部
                             .ToList();
                     if (filtersId.Contains("16"))
                         fbZhys = fbZhys.Where(o => !(o.ZhysLb == (byte) ZhysLbEnum.dbbd)).ToList();
@@ -797,6 +797,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.JsPrintData
             }
             catch (Exception)
             {
+                throw; //交由GetData记录并返回空，不返回残缺的表
             }
 
             return rst;

@@ -650,7 +650,7 @@ namespace Alvorio.ZaoJia.NetCore.WPF.Jssh.Implement.ShPrintData
                                     return true;
                                 }
                             }
-                            return false;
+                            return gczhys.Contains(o); //保留过滤1、2已选的分部
                         }
                     ).ToList();
                 }
